@@ -1,0 +1,37 @@
+using CyraRel.Models;
+using CyraRel.Utils;
+using RalsaZo.Common;
+using RalsaZo.DataAccess;
+using RalsaZo.Library;
+using RalsaZo.Models;
+using RalsaZo.Library.Peripherals;
+using RalsaZo.Library.Peripherals.MercadoPago;
+using RalsaZo.Business;
+using System.Drawing.Printing;
+using System.Runtime.ConstrainedExecution;
+using System.ServiceModel;
+using System.Threading;
+using System.Windows.Forms;
+using RalsaZo.Library.MercadoPago.Common;
+using RalsaZo.Library.MercadoPago.Integration.Pix;
+using RalsaZo.Library.Sat;
+using RalsaZo.Library.RalsaZoPaymentRouter;
+using RalsaZo.Library.MercadoPago.ServicesToken;
+using RalsaZo.Library.MercadoPago;
+using RalsaZo.DocumentGenerator;
+using Timer = System.Threading.Timer;
+using RalsaZo.RalsaZoWCF.ComunicationExtVendas;
+using CyraRel.Properties;
+using RalsaZo.Library.TEF;
+
+namespace CyraRel.BusinessDesktop
+{
+    public partial class BarTabPayment
+    {
+        /// <summary>
+        /// Parameterless constructor with an empty body; the rest of this partial class is declared
+        /// elsewhere, so any setup it needs happens there.
+        /// </summary>
+        public BarTabPayment() { }
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyraRel.Models
+{
+    /// <summary>
+    /// Needs only the base installation fields.
+    /// </summary>
+    public class ConfigureLocalServerRequest : BaseRequest
+    {
+    }
+}

@@ -1,0 +1,23 @@
+namespace CyraRel.Models
+{
+    public class ConfigureLocalServerResponse : BaseResponse
+    {
+        public string LocalServerIp { get; set; }
+        public int LocalServerPort { get; set; }
+
+        public ConfigureLocalServerResponse() : base()
+        {
+
+        }
+
+        /// <summary>
+        /// Copies only success and message from a generic response; IP and port are left at
+        /// defaults.
+        /// </summary>
+        public ConfigureLocalServerResponse(BaseResponse baseReponse) : base()
+        {
+            this.success = baseReponse.success;
+            this.message = baseReponse.message;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace CyraRel.Models
+{
+    public class SkipNumberResponse : BaseResponse
+    {
+        public string OmegaNFSkipNumberResponse { get; set; }
+        public string responseInvoice { get; set; }
+
+        /// <summary>
+        /// Only constructor, so an instance always starts from another response.
+        /// </summary>
+        public SkipNumberResponse(BaseResponse baseReponse) : base()
+        {
+            this.success = baseReponse.success;
+            this.message = baseReponse.message;
+        }
+    }
+}
