@@ -93,7 +93,7 @@ namespace CyraRel
             cboPort.SelectedIndex = 0;
 
             //IP DEVICES
-            List<string> ipList = UtilsDesktop.GetIPAddressListUsingNetworkInterfaces();
+            List<string> ipList = UtilsDesktop.GetIPAddressListUsingNetworkInterfaces().ToList();
             List<ListItem<string>> IPList = ipList.Select(a => new ListItem<string>(a, a)).ToList();
 
             cboIp.ValueMember = "Value";
@@ -230,7 +230,7 @@ namespace CyraRel
                 bw.ReportProgress(UtilsDesktop.CalculateProgress(step, totalSteps), $"Para serviço");
                 MainForm mainForm = UtilsDesktop.GetMainFormInstance();
                 // A failure to stop the service is ignored, and the step still counts.
-                mainForm.StopLocalServerService(fSaveState: false);
+                mainForm.StopLocalServerService(updateConfigWindow: false);
             }
             catch (Exception ex)
             {
@@ -466,7 +466,7 @@ namespace CyraRel
                 {
                     MainForm mainForm = UtilsDesktop.GetMainFormInstance();
                     if (mainForm != null)
-                        mainForm.EnableLocalServer(ip: result.Ip, port: result.Port, fSaveState: true, fSendNotification: false);
+                        mainForm.EnableLocalServer(ip: result.Ip, port: result.Port, updateConfigWindow: true, checkService: true);
                 }
                 catch (Exception ex)
                 {

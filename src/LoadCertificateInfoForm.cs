@@ -1,9 +1,5 @@
-using RalsaZo.Business.InvoiceIssuer;
-using RalsaZo.Common;
 using RalsaZo.Interfaces.Security.Certificates;
 using RalsaZo.Library;
-using RalsaZo.Library.Sat;
-using RalsaZo.Library.Sat.Xml;
 using RalsaZo.Models.Fiscal;
 using CyraRel.Models;
 using System;

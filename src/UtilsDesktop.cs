@@ -482,6 +482,14 @@ namespace CyraRel
 
             return true;
         }
+        /// <summary>
+        /// Registry value names of the saved certificates.
+        /// </summary>
+        public enum SavedCertificatesEnum
+        {
+            MUPCertificateCollection
+        }
+
         public static ICertificate SelectCertificate(IWin32Window owner, CertificateTypeEnum type, bool flagExportable = false)
         {
             ICertificate certSignature = null;

@@ -1,5 +1,4 @@
 using RalsaZo.Library;
-using RalsaZo.Models;
 using CyraRel.Models;
 using CyraRel.Utils;
 using System;
