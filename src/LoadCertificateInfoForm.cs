@@ -242,20 +242,13 @@ namespace CyraRel
 
                     if (item.Oid.Value == "2.5.29.17")
                     {
-                        AsnEncodedData d = new AsnEncodedData(item.Oid, item.RawData);
-                        // Format(true) renders the extension as multi-line text, with each
-                        // other-name value shown as space-separated hex byte pairs after its OID.
-                        string raw = d.Format(true);
-                        if (raw.Contains(cnpjOID))
+                        // The other-name value is read from the extension's DER bytes, since
+                        // the text of AsnEncodedData.Format differs between platforms. Only
+                        // printable ASCII (32 to 126) is kept.
+                        byte[] value = GetOtherNameValue(item.RawData, cnpjOID);
+                        if (value != null)
                         {
-                            int startPosition = raw.IndexOf(cnpjOID) + cnpjOID.Length + 1;
-                            // 48 characters cover 16 "xx " byte groups. Trim drops the trailing
-                            // space. Substring throws if fewer than 48 characters follow the
-                            // marker, and Convert.ToByte throws on any token that is not hex.
-                            string b = raw.Substring(startPosition, 48).Trim();
-                            // Only printable ASCII (32 to 126) is kept, so encoding bytes such as
-                            // 0x04 or 0x0E before the value are dropped.
-                            var c = b.Split(' ').Select(hex => Convert.ToByte(hex, 16)).Where(x => x >= 32 && x <= 126).ToArray();
+                            var c = value.Where(x => x >= 32 && x <= 126).ToArray();
                             cnpj = Encoding.ASCII.GetString(c);
                         }
                     }
@@ -278,6 +271,77 @@ namespace CyraRel
 
             worker.ReportProgress(100, "Finalizado");
             e.Result = this.ServiceResponse;
+        }
+
+        /// <summary>
+        /// Value of the otherName with the given OID in a subject alternative name (GeneralNames:
+        /// SEQUENCE of [0] { OID, [0] { string } }), or null when there is none.
+        /// </summary>
+        private static byte[] GetOtherNameValue(byte[] subjectAlternativeName, string oid)
+        {
+            int position = 0;
+            ReadDerHeader(subjectAlternativeName, ref position, out byte tag, out int length);
+            int end = position + length;
+
+            while (position < end)
+            {
+                ReadDerHeader(subjectAlternativeName, ref position, out tag, out length);
+                int next = position + length;
+
+                if (tag == 0xA0)
+                {
+                    ReadDerHeader(subjectAlternativeName, ref position, out byte oidTag, out int oidLength);
+                    string typeId = DecodeDerOid(subjectAlternativeName, position, oidLength);
+                    position += oidLength;
+
+                    if (oidTag == 0x06 && typeId == oid)
+                    {
+                        ReadDerHeader(subjectAlternativeName, ref position, out tag, out length);
+                        ReadDerHeader(subjectAlternativeName, ref position, out tag, out length);
+                        return subjectAlternativeName.Skip(position).Take(length).ToArray();
+                    }
+                }
+
+                position = next;
+            }
+
+            return null;
+        }
+
+        private static void ReadDerHeader(byte[] data, ref int position, out byte tag, out int length)
+        {
+            tag = data[position++];
+            length = data[position++];
+            if ((length & 0x80) != 0)
+            {
+                int count = length & 0x7F;
+                length = 0;
+                for (int i = 0; i < count; i++)
+                    length = (length << 8) | data[position++];
+            }
+        }
+
+        private static string DecodeDerOid(byte[] data, int offset, int length)
+        {
+            var arcs = new System.Collections.Generic.List<long>();
+            long value = 0;
+            for (int i = offset; i < offset + length; i++)
+            {
+                value = (value << 7) | (data[i] & 0x7F);
+                if ((data[i] & 0x80) == 0)
+                {
+                    arcs.Add(value);
+                    value = 0;
+                }
+            }
+
+            if (arcs.Count == 0)
+                return string.Empty;
+
+            long first = Math.Min(arcs[0] / 40, 2);
+            arcs.Insert(1, arcs[0] - (first * 40));
+            arcs[0] = first;
+            return string.Join(".", arcs);
         }
 
         /// <summary>

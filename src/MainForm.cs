@@ -472,7 +472,7 @@ namespace CyraRel
                 if (!UtilsDesktop.LocalServerEnabled)
                     return;
 
-                var url = string.Format("https://local-{0}.dsk.desktop-host.example:{1}/Message/Test", UtilsConfiguration.LocalServerIp.Replace(".", "-"), UtilsConfiguration.LocalServerPort);
+                var url = string.Format("https://{0}:{1}/Message/Test", UtilsDesktop.LocalServerHost, UtilsConfiguration.LocalServerPort);
                 var html = "";
                 try
                 {   // Chamar a url para manter o serviço de pé

@@ -11,8 +11,8 @@ namespace CyraRel
     {
         public static void SaveSelectedCertificate(int installID, string installDomain, ICertificate certificate)
         {
-            // Entries for this installation with a different thumbprint are dropped first, so that
-            // only the new one stays linked to it.
+            // Every entry of this installation is dropped first (one with the same thumbprint too,
+            // so entries do not pile up), so that only the new one stays linked to it.
             RemoveOtherSavedCertificatesIfExists(installID, certificate);
 
             // This is re-read because each removal saves its own copy of the collection.
@@ -26,7 +26,6 @@ namespace CyraRel
         {
             var certificates = UtilsConfiguration.GetSavedCertificates();
 
-            var selectedCertificateThumbprint = certificate.X509Certificate.Thumbprint;
             var keyExists = certificates.FirstOrDefault(existingCertificate => existingCertificate.InstallID == installID) != null;
 
             if (keyExists == false)
@@ -36,8 +35,7 @@ namespace CyraRel
 
             foreach (var existingSavedCertificate in certificates.Where(existingSavedCertificate => existingSavedCertificate.InstallID == installID))
             {
-                if (existingSavedCertificate.Thumbprint != selectedCertificateThumbprint)
-                    RemoveSavedCertificate(existingSavedCertificate);
+                RemoveSavedCertificate(existingSavedCertificate);
             }
         }
 
@@ -57,9 +55,9 @@ namespace CyraRel
 
         public static void RemoveSavedCertificate(SavedCertificate certificateToRemove)
         {
-            // Entries are matched only by thumbprint, so the first entry with that thumbprint is
-            // removed whatever its installation.
-            var certificateToRemoveOnCollectionIndex = UtilsConfiguration.GetSavedCertificates().FindIndex(savedCertificate => savedCertificate.Thumbprint == certificateToRemove.Thumbprint);
+            // Entries are matched by installation and thumbprint, so another installation's entry
+            // for the same certificate stays.
+            var certificateToRemoveOnCollectionIndex = UtilsConfiguration.GetSavedCertificates().FindIndex(savedCertificate => savedCertificate.InstallID == certificateToRemove.InstallID && savedCertificate.Thumbprint == certificateToRemove.Thumbprint);
 
             if (certificateToRemoveOnCollectionIndex == -1)
             {

@@ -588,7 +588,9 @@ namespace CyraRel
                         }
                         catch(Exception ex)
                         {
-                            if(ex.Message.Contains("password") || ex.Message.Contains("senha"))
+                            // A wrong password is a CryptographicException; only some platforms say
+                            // "password" in its text.
+                            if(ex is System.Security.Cryptography.CryptographicException || ex.Message.Contains("password") || ex.Message.Contains("senha"))
                             {
                                 UtilsDesktop.ShowMessageBoxError(owner, "Senha do certificado inválida", ex, MethodBase.GetCurrentMethod());
                                 continue;

@@ -86,6 +86,9 @@ namespace CyraRel.Models
 			return ShortInfo;
 		}
 
+		// Left out of the JSON sent to the ERP: the certificate itself cannot be serialised on
+		// every platform.
+		[Newtonsoft.Json.JsonIgnore]
 		public X509Certificate2 Certificate { get; set; }
 
 		/// <summary>

@@ -774,7 +774,7 @@ namespace CyraRel.Service
 
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is SendForm)
+                    if (form is ConfigLocalServerServiceForm)
                     {
                         // Faz o form ser destacado, será mostrado por cima das outras janelas
                         form.Focus();
@@ -2110,7 +2110,7 @@ namespace CyraRel.Service
             catch (Exception ex)
             {
                 Log.WriteError(ex.Message, ex, MethodBase.GetCurrentMethod());
-                return new GenerateContingencyNfceResponse(new BaseResponse(false, ex.Message));
+                return new BaseResponse(false, ex.Message);
             }
         }
 
