@@ -1,4 +1,4 @@
-using MarketUP.Library.WCF;
+using RalsaZo.Library.WCF;
 using CyraRel.BusinessDesktop;
 using CyraRel.Models;
 using CyraRel.Properties;
@@ -15,7 +15,7 @@ using System.ServiceModel;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using MarketUP.Library.Extensions;
+using RalsaZo.Library.Extensions;
 
 namespace CyraRel
 {
@@ -141,7 +141,7 @@ namespace CyraRel
             // The CURL version is only logged. Failing to load it does not stop start-up.
             try
             {
-                Log.WriteInformation($"Versão CURL: {MarketUP.Interoperability.Net.CURLClient.GetVersion()}", MethodBase.GetCurrentMethod());
+                Log.WriteInformation($"Versão CURL: {RalsaZo.Interoperability.Net.CURLClient.GetVersion()}", MethodBase.GetCurrentMethod());
             }
             catch (Exception ex)
             {
@@ -211,7 +211,7 @@ namespace CyraRel
         {
             ConfigForm configForm = UtilsDesktop.GetConfigFormInstance();
             if (configForm != null)
-                configForm.BindLocalServerServiceSituation();
+                configForm.BindMainServiceSituation();
         }
 
         /// <summary>
@@ -289,6 +289,7 @@ namespace CyraRel
                 ChangeMainServiceStatus(MainServiceStatus.ErrorCheckService, message, true);
 
                 ShowMainServiceError(message, exception);
+                return;
             }
 
             ChangeMainServiceStatus(MainServiceStatus.Running, "", true);
