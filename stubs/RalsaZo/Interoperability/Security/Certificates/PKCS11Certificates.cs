@@ -83,6 +83,8 @@ namespace RalsaZo.Interoperability.Security.Certificates
                     foreach (ISlot slot in library.GetSlotList(SlotsType.WithTokenPresent))
                     {
                         ITokenInfo tokenInfo = slot.GetTokenInfo();
+                        if (!tokenInfo.TokenFlags.TokenInitialized)
+                            continue;
 
                         using (ISession session = slot.OpenSession(SessionType.ReadOnly))
                         {
