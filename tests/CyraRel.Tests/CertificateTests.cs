@@ -1,0 +1,333 @@
+using CyraRel.Models;
+using CyraRel.Models.Security.Certificates;
+using RalsaZo.Interfaces.Security.Certificates;
+using RalsaZo.Interoperability.Security.Certificates;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Xunit;
+
+namespace CyraRel.Tests
+{
+    /// <summary>
+    /// Certificates (issue 5) and the local-server host (issue 4). The certificate files are made by
+    /// stubs/setup.d/cert.sh: A1 .pfx files (password "senha123") and the SoftHSM2 token "CyraRel A3" (PIN 1234).
+    /// Dialogs of the program's code run in this process are driven through their controls (CertUi); dialogs of the
+    /// running program are driven with xdotool (ProgramUi).
+    /// </summary>
+    [Collection("Program")]
+    public class CertificateTests
+    {
+        private const string Password = "senha123";
+        private const string Pin = "1234";
+        private readonly ProgramFixture program;
+
+        public CertificateTests(ProgramFixture program)
+        {
+            this.program = program;
+        }
+
+        private static string TestCertificate(string name) => Path.Combine(CertUi.Generated, "certificates-test", name);
+
+        #region Issue 5: certificates
+
+        [Fact]
+        public void A1_PickedWithPassword_IsSavedForTheInstallationAndUsedAgain_WrongPasswordAsksAgain()
+        {
+            string file = TestCertificate("a1-pj.pfx");
+            var texts = new List<string>();
+
+            ICertificate picked = CertUi.Run(() => UtilsDesktop.SelectCertificate(null, CertificateTypeEnum.A1),
+                form => CertUi.ChooseFile(form, file),
+                form => CertUi.TypeAndConfirm(form, "errada"),
+                form => { texts.AddRange(CertUi.Texts(form)); CertUi.Click(form, "OK"); },
+                form => CertUi.TypeAndConfirm(form, Password));
+
+            Assert.Contains(texts, t => t.Contains("Senha do certificado inválida"));
+            Assert.IsAssignableFrom<IPKCS12Certificate>(picked);
+            Assert.True(picked.HasPrivateKey);
+
+            UtilsCertificate.SaveSelectedCertificate(990001, "teste-a1", picked);
+            ICertificate saved = UtilsCertificate.GetSavedCertificate(990001);
+
+            Assert.Equal(picked.X509Certificate.Thumbprint, saved.X509Certificate.Thumbprint);
+            Assert.True(saved.HasPrivateKey);
+        }
+
+        [Fact]
+        public void ChoosingAnotherCertificate_ReplacesOnlyThatInstallationsChoice()
+        {
+            var company = new PKCS12Certificate(Password, TestCertificate("a1-pj.pfx"));
+            var person = new PKCS12Certificate(Password, TestCertificate("a1-pf.pfx"));
+
+            UtilsCertificate.SaveSelectedCertificate(990011, "teste-1", company);
+            UtilsCertificate.SaveSelectedCertificate(990012, "teste-2", company);
+            UtilsCertificate.SaveSelectedCertificate(990012, "teste-2", person);
+
+            Assert.Equal(company.X509Certificate.Thumbprint, UtilsCertificate.GetSavedCertificate(990011).X509Certificate.Thumbprint);
+            Assert.Equal(person.X509Certificate.Thumbprint, UtilsCertificate.GetSavedCertificate(990012).X509Certificate.Thumbprint);
+            Assert.Single(UtilsConfiguration.GetSavedCertificates(), s => s.InstallID == 990012);
+        }
+
+        [Fact]
+        public void A3_PickedOnTheToken_IsSavedByItsUris_RestoredAndSigns()
+        {
+            ICertificate picked = CertUi.Run(() => UtilsDesktop.SelectCertificate(null, CertificateTypeEnum.A3),
+                form => CertUi.SelectListItem(form, "EMPRESA A3 TESTE"),
+                form => CertUi.TypeAndConfirm(form, Pin));
+
+            var token = Assert.IsAssignableFrom<IPKCS11Certificate>(picked);
+            Assert.Contains("token=CyraRel%20A3", token.CertificateURI);
+
+            UtilsCertificate.SaveSelectedCertificate(990002, "teste-a3", picked);
+            SavedCertificate saved = UtilsConfiguration.GetSavedCertificates().Single(s => s.InstallID == 990002);
+            Assert.Equal(CertificateType.PKCS11, saved.Type);
+            Assert.Equal(token.PrivateKeyURI, saved.PrivateKeyURI);
+
+            ICertificate restored = UtilsCertificate.GetSavedCertificate(990002);
+            byte[] data = Encoding.UTF8.GetBytes("<infNFe Id=\"NFe1\"/>");
+            byte[] signature = restored.RSAPrivateKey.SignData(data, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
+
+            Assert.True(restored.X509Certificate.GetRSAPublicKey().VerifyData(data, signature, HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1));
+        }
+
+        [Fact]
+        public void LoadCertificateInfo_AnswersTheCnpjOfTheTokenCertificate()
+        {
+            var ui = new ProgramUi();
+            Task<string> call = Task.Run(() => program.Post("LoadCertificateInfo", new { installId = 990003, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
+
+            string form = ui.WaitNewWindow();
+            ui.Click(form, 242, 165);                       // Selecionar certificado... (A3 is checked)
+            ui.Key(ui.WaitNewWindow(), "Return");           // the token certificate, first in the list
+            ui.Type(ui.WaitNewWindow(), Pin + "\n");
+            ui.WaitGone(form, 1);
+            ui.Click(form, 307, 359);                       // Carregar Certificado
+
+            var response = Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
+            Assert.True((bool)response["success"], (string)response["message"]);
+            Assert.Equal("11222333000181", (string)response["certificateCnpj"]);
+        }
+
+        [Fact]
+        public void LoadCertificateInfo_RefusesTheCertificateOfAPerson()
+        {
+            string file = TestCertificate("a1-pf.pfx");
+            var texts = new List<string>();
+
+            LoadCertificateInfoResponse response = CertUi.Run(() => { LoadCertificateInfoForm.ShowDialog(null, new BaseRequest(), out LoadCertificateInfoResponse r); return r; },
+                form => { CertUi.Control<RadioButton>(form, "radTypeA1").Checked = true; CertUi.Click(form, "btnSelectCertificate"); },
+                form => CertUi.ChooseFile(form, file),
+                form => CertUi.TypeAndConfirm(form, Password),
+                form => CertUi.Click(form, "btnAction"),
+                form => { texts.AddRange(CertUi.Texts(form)); form.Close(); },
+                form => CertUi.Click(form, "btnCancel"));
+
+            Assert.False(response.success);
+            Assert.Null(response.certificateCnpj);
+            Assert.Contains(texts, t => t.Contains("Não é valido para abertura de conta"));
+        }
+
+        [Fact]
+        public void GetCertificateInfo_AnswersThroughItsForm()
+        {
+            var ui = new ProgramUi();
+            Task<string> call = Task.Run(() => program.Post("GetCertificateInfo", new { installId = 990004, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
+
+            string form = ui.WaitNewWindow();
+            ui.Click(form, 242, 165);
+            ui.Key(ui.WaitNewWindow(), "Return");
+            ui.Type(ui.WaitNewWindow(), Pin + "\n");
+            ui.WaitGone(form, 1);
+            ui.Click(form, 307, 359);
+
+            var response = Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
+            Assert.True((bool)response["success"], (string)response["message"]);
+            string info = Encoding.UTF8.GetString(Convert.FromBase64String((string)response["message"]));
+            Assert.Contains("EMPRESA A3 TESTE LTDA:11222333000181", info);
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Runs program code that opens dialogs on an STA thread of this process and answers each dialog, in order, as a
+    /// user would, through its controls.
+    /// </summary>
+    internal static class CertUi
+    {
+        public static string Generated => Environment.GetEnvironmentVariable("STUBS_GENERATED")
+            ?? Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "generated"));
+
+        public static T Run<T>(Func<T> action, params Action<Form>[] steps)
+        {
+            T result = default(T);
+            Exception error = null;
+            int next = 0;
+            Form handled = null, seen = null;
+            int seenTicks = 0;
+
+            var thread = new Thread(() =>
+            {
+                var timer = new System.Windows.Forms.Timer { Interval = 150 };
+                timer.Tick += (sender, e) =>
+                {
+                    Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                    if (top == null || top == handled || next >= steps.Length)
+                        return;
+                    seenTicks = top == seen ? seenTicks + 1 : 0;
+                    seen = top;
+                    if (seenTicks < 2)
+                        return;
+                    handled = top;
+                    Action<Form> step = steps[next++];
+                    top.BeginInvoke(new Action(() => step(top)));
+                };
+                timer.Start();
+                try { result = action(); }
+                catch (Exception ex) { error = ex; }
+                timer.Stop();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            if (!thread.Join(TimeSpan.FromSeconds(60)))
+                throw new TimeoutException($"Dialogs not finished; {next} of {steps.Length} steps done");
+            if (error != null)
+                throw new InvalidOperationException("The program code failed", error);
+            Assert.Equal(steps.Length, next);
+            return result;
+        }
+
+        public static IEnumerable<System.Windows.Forms.Control> All(System.Windows.Forms.Control parent)
+        {
+            foreach (System.Windows.Forms.Control child in parent.Controls)
+            {
+                yield return child;
+                foreach (var grandChild in All(child))
+                    yield return grandChild;
+            }
+        }
+
+        public static T Control<T>(Form form, string name) where T : System.Windows.Forms.Control
+            => All(form).OfType<T>().First(c => c.Name == name);
+
+        public static IEnumerable<string> Texts(Form form) => new[] { form.Text }.Concat(All(form).Select(c => c.Text));
+
+        /// <summary>Clicks the button with that name, or else with that text.</summary>
+        public static void Click(Form form, string nameOrText)
+            => All(form).OfType<Button>().First(b => b.Name == nameOrText || (b.Name == string.Empty && b.Text == nameOrText)).PerformClick();
+
+        /// <summary>Types into the form's text box and confirms with Return (the password and PIN prompt).</summary>
+        public static void TypeAndConfirm(Form form, string text)
+        {
+            var box = All(form).OfType<TextBox>().First();
+            box.Text = text;
+            Control<Button>(form, "btnOK").PerformClick();
+        }
+
+        /// <summary>Answers Mono's open-file dialog with a path.</summary>
+        public static void ChooseFile(Form form, string path)
+        {
+            All(form).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+            All(form).OfType<Button>().First(b => b.Text.Contains("Open")).PerformClick();
+        }
+
+        public static void SelectListItem(Form form, string text)
+        {
+            var list = Control<ListBox>(form, "lstCertificates");
+            list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(i => i.ToString().Contains(text));
+            Control<Button>(form, "btnOK").PerformClick();
+        }
+    }
+
+    /// <summary>
+    /// Drives the running program's windows with xdotool on the shared X display. Windows are told apart by order of
+    /// appearance: each wait returns a visible window that was not there before.
+    /// </summary>
+    internal class ProgramUi
+    {
+        private readonly HashSet<string> known;
+
+        public ProgramUi()
+        {
+            known = new HashSet<string>(Windows());
+        }
+
+        public static T Wait<T>(Task<T> task)
+        {
+            Assert.True(task.Wait(TimeSpan.FromSeconds(60)), "the operation did not answer");
+            return task.Result;
+        }
+
+        public string WaitNewWindow()
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                string window = Windows().FirstOrDefault(w => !known.Contains(w));
+                if (window != null)
+                {
+                    known.Add(window);
+                    Thread.Sleep(700);
+                    return window;
+                }
+                Thread.Sleep(200);
+            }
+            throw new TimeoutException("no new window");
+        }
+
+        /// <summary>Waits until only `count` of the windows opened after `window` remain (the dialogs closed).</summary>
+        public void WaitGone(string window, int count)
+        {
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed < TimeSpan.FromSeconds(30) && Windows().Count(w => long.Parse(w) >= long.Parse(window)) > count)
+                Thread.Sleep(200);
+            Thread.Sleep(500);
+        }
+
+        public void Click(string window, int x, int y)
+        {
+            Xdotool($"windowfocus --sync {window}");
+            Xdotool($"mousemove --window {window} {x} {y} click 1");
+            Thread.Sleep(300);
+        }
+
+        public void Key(string window, string key)
+        {
+            Xdotool($"windowfocus --sync {window}");
+            Xdotool($"key --window {window} {key}");
+            Thread.Sleep(300);
+        }
+
+        public void Type(string window, string text)
+        {
+            Xdotool($"windowfocus --sync {window}");
+            Xdotool($"type --delay 30 --window {window} \"{text}\"");
+            Thread.Sleep(300);
+        }
+
+        private static List<string> Windows()
+        {
+            return Xdotool("search --onlyvisible --name .").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(long.Parse).ToList();
+        }
+
+        private static string Xdotool(string arguments)
+        {
+            var info = new ProcessStartInfo("xdotool", arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (var process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+    }
+}
