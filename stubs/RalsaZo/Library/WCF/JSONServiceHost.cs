@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Runtime.Serialization.Json;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -110,6 +111,11 @@ namespace RalsaZo.Library.WCF
                 this.context = context;
             }
 
+            protected override void AddServerErrorHandlers(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
+            {
+                endpointDispatcher.ChannelDispatcher.ErrorHandlers.Add(new JsonErrorHandler());
+            }
+
             public override void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
             {
                 base.ApplyDispatchBehavior(endpoint, endpointDispatcher);
@@ -118,20 +124,51 @@ namespace RalsaZo.Library.WCF
                     OperationDescription description = endpoint.Contract.Operations.Find(operation.Name);
                     if (description == null)
                         continue;
-                    operation.Formatter = new JsonFormatter(description.SyncMethod);
+                    operation.Formatter = new JsonFormatter(description.SyncMethod, operation.Formatter);
                     if (context != null)
                         operation.Invoker = new ContextInvoker(operation.Invoker, context);
                 }
             }
         }
 
+        /// <summary>A reply with the object as JSON (Newtonsoft), the status and the CORS headers.</summary>
+        private static Message CreateJsonReply(MessageVersion messageVersion, object result, HttpStatusCode status)
+        {
+            // The JSON text is handed to WCF's JSON writer as its XML reading, so the encoder writes it unchanged
+            byte[] json = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
+            XmlDictionaryReader reader = JsonReaderWriterFactory.CreateJsonReader(json, XmlDictionaryReaderQuotas.Max);
+            Message reply = Message.CreateMessage(messageVersion, null, reader);
+            reply.Properties[WebBodyFormatMessageProperty.Name] = new WebBodyFormatMessageProperty(WebContentFormat.Json);
+            var property = new HttpResponseMessageProperty { StatusCode = status };
+            property.Headers[HttpResponseHeader.ContentType] = "application/json; charset=utf-8";
+            property.Headers["Access-Control-Allow-Origin"] = "*";
+            property.Headers["Access-Control-Allow-Methods"] = "GET, POST, PUT, DELETE, OPTIONS";
+            property.Headers["Access-Control-Allow-Headers"] = "Content-Type, Accept, Authorization, X-Requested-With";
+            property.Headers["Access-Control-Max-Age"] = "1728000";
+            reply.Properties[HttpResponseMessageProperty.Name] = property;
+            return reply;
+        }
+
+        /// <summary>An operation that fails answers HTTP 500 with its message as JSON.</summary>
+        private class JsonErrorHandler : IErrorHandler
+        {
+            public bool HandleError(Exception error) => true;
+
+            public void ProvideFault(Exception error, MessageVersion version, ref Message fault)
+            {
+                fault = CreateJsonReply(version, new { success = false, message = error.Message }, HttpStatusCode.InternalServerError);
+            }
+        }
+
         private class JsonFormatter : IDispatchMessageFormatter
         {
             private readonly MethodInfo method;
+            private readonly IDispatchMessageFormatter webFormatter;
 
-            public JsonFormatter(MethodInfo method)
+            public JsonFormatter(MethodInfo method, IDispatchMessageFormatter webFormatter)
             {
                 this.method = method;
+                this.webFormatter = webFormatter;
             }
 
             public void DeserializeRequest(Message message, object[] parameters)
@@ -140,7 +177,13 @@ namespace RalsaZo.Library.WCF
                 if (infos.Length == 0)
                     return;
                 string body = null;
-                if (!message.IsEmpty)
+                if (message.GetType().GetProperty("Stream")?.GetValue(message) is Stream raw)
+                {
+                    // Mono hands the raw body over as a stream
+                    using (var streamReader = new StreamReader(raw, Encoding.UTF8))
+                        body = streamReader.ReadToEnd();
+                }
+                else if (!message.IsEmpty)
                 {
                     using (XmlDictionaryReader reader = message.GetReaderAtBodyContents())
                     {
@@ -154,47 +197,10 @@ namespace RalsaZo.Library.WCF
             public Message SerializeReply(MessageVersion messageVersion, object[] parameters, object result)
             {
                 OutgoingWebResponseContext response = WebOperationContext.Current.OutgoingResponse;
-                response.Headers["Access-Control-Allow-Origin"] = "*";
-                response.Headers["Access-Control-Allow-Methods"] = "GET, POST, PUT, DELETE, OPTIONS";
-                response.Headers["Access-Control-Allow-Headers"] = "Content-Type, Accept, Authorization, X-Requested-With";
-                response.Headers["Access-Control-Max-Age"] = "1728000";
+                if (result is Stream)
+                    return webFormatter.SerializeReply(messageVersion, parameters, result);
 
-                byte[] bytes;
-                if (result is Stream stream)
-                {
-                    using (var memory = new MemoryStream())
-                    {
-                        stream.CopyTo(memory);
-                        bytes = memory.ToArray();
-                    }
-                    if (string.IsNullOrEmpty(response.ContentType))
-                        response.ContentType = "application/octet-stream";
-                }
-                else
-                {
-                    bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(result));
-                    response.ContentType = "application/json; charset=utf-8";
-                }
-                Message reply = Message.CreateMessage(messageVersion, null, new RawBodyWriter(bytes));
-                reply.Properties[WebBodyFormatMessageProperty.Name] = new WebBodyFormatMessageProperty(WebContentFormat.Raw);
-                return reply;
-            }
-        }
-
-        private class RawBodyWriter : BodyWriter
-        {
-            private readonly byte[] bytes;
-
-            public RawBodyWriter(byte[] bytes) : base(true)
-            {
-                this.bytes = bytes;
-            }
-
-            protected override void OnWriteBodyContents(XmlDictionaryWriter writer)
-            {
-                writer.WriteStartElement("Binary");
-                writer.WriteBase64(bytes, 0, bytes.Length);
-                writer.WriteEndElement();
+                return CreateJsonReply(messageVersion, result, response.StatusCode);
             }
         }
 
