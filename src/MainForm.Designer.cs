@@ -54,6 +54,7 @@ namespace CyraRel
             // ctxMenuMain
             // 
             this.ctxMenuMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.ctxMenuMain_OpenSite,
             this.ctxMenuMain_SendErroReport,
             this.ctxMenuMain_Config,
             this.ctxMenuMain_CheckUpdates,

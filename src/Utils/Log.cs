@@ -2,6 +2,7 @@ using RalsaZo.Library;
 using RalsaZo.Library.Extensions;
 using CyraRel.Logging;
 using CyraRel.Models;
+using SharpCompress.Writers;
 using System;
 using System.Configuration;
 using System.Diagnostics;
@@ -114,8 +115,8 @@ namespace CyraRel.Utils
             // Passing false overwrites any earlier log.zip instead of appending to it.
             using (StreamWriter streamWriter = new StreamWriter(GetLogFolder() + "\\log.zip", false, Encoding.UTF8))
             {
-                SharpCompress.Common.CompressionInfo compressionInfo = new SharpCompress.Common.CompressionInfo { Type = SharpCompress.Common.CompressionType.Deflate };
-                using (SharpCompress.Writer.Zip.ZipWriter sharpCompressWriter = new SharpCompress.Writer.Zip.ZipWriter(streamWriter.BaseStream, compressionInfo))
+                SharpCompress.Writers.Zip.ZipWriterOptions compressionInfo = new SharpCompress.Writers.Zip.ZipWriterOptions(SharpCompress.Common.CompressionType.Deflate);
+                using (SharpCompress.Writers.Zip.ZipWriter sharpCompressWriter = new SharpCompress.Writers.Zip.ZipWriter(streamWriter.BaseStream, compressionInfo))
                 {
                     foreach (FileInfo fi in files)
                     {
