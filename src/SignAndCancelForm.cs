@@ -1,10 +1,8 @@
 using RalsaZo.Interfaces.Security.Certificates;
 using RalsaZo.InvoiceIssuer.Business;
-using RalsaZo.InvoiceIssuer.Models.Enumeration.Net;
 using RalsaZo.InvoiceIssuer.Models.ViewModel;
 using RalsaZo.Library;
 using RalsaZo.Models.Fiscal;
-using CyraRel.Business;
 using CyraRel.Models;
 using CyraRel.Properties;
 using CyraRel.Utils;

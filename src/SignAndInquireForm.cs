@@ -13,7 +13,6 @@ using CyraRel.Properties;
 using CyraRel.Service;
 using CyraRel.Utils;
 using Newtonsoft.Json;
-using RalsaZo.InvoiceIssuer.Models.Enumeration.Net;
 using RalsaZo.Library;
 using RalsaZo.InvoiceIssuer.Business;
 using CyraRel.OmegaNFHelper;

@@ -1,5 +1,4 @@
 using RalsaZo.Library;
-using RalsaZo.Models.Exceptions;
 using CyraRel.Models;
 using CyraRel.Utils;
 using Newtonsoft.Json;
@@ -174,8 +173,8 @@ namespace CyraRel
                 // switches to A1.
                 selectedCertificate = UtilsDesktop.SelectCertificate(
                     owner: this,
-                    certificateTypeEnum: this.radTypeA3.Checked ? CertificateTypeEnum.A3 : CertificateTypeEnum.A1,
-                    showTestValidationMessage: false
+                    type: this.radTypeA3.Checked ? CertificateTypeEnum.A3 : CertificateTypeEnum.A1,
+                    flagExportable: false
                 );
                 // When no certificate is picked, Inutilizar stays hidden, so btnAction_Click can
                 // only be reached once a certificate is selected.
