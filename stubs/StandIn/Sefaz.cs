@@ -9,7 +9,7 @@
 // The body is <nfeDadosMsg> with the XML, or <nfeDadosMsgZip> with it GZip + Base64. Every signed element
 // (infNFe, infEvento, infInut) must carry an enveloped XML-DSig that checks against the certificate in its
 // X509Data (298 when missing, 297 when it does not check, 290 when the certificate is out of date or, with
-// SEFAZ_TRUSTED_CA or stubs/generated/ca.crt found, not issued by that CA). Answers use the SEFAZ codes:
+// SEFAZ_TRUSTED_CA, $STUBS_GENERATED/ca.crt or stubs/generated/ca.crt found, not issued by that CA). Answers use the SEFAZ codes:
 // 100 authorised, 101 cancelled, 102 numbers voided, 103/104/106 batch, 135 event registered, 204 duplicate,
 // 217 not found, 218 already cancelled, 222 protocol differs, 241/256 range used, 253 check digit, 573 duplicate event,
 // 580 event needs an authorised NF-e. What it authorised, cancelled and voided is kept in memory.
@@ -319,6 +319,9 @@ public static class Sefaz
     static X509Certificate2 LoadTrustedCa()
     {
         string path = Environment.GetEnvironmentVariable("SEFAZ_TRUSTED_CA");
+        string generated = Environment.GetEnvironmentVariable("STUBS_GENERATED");
+        if (path == null && generated != null && File.Exists(Path.Combine(generated, "ca.crt")))
+            path = Path.Combine(generated, "ca.crt");
         for (var dir = new DirectoryInfo(AppContext.BaseDirectory); path == null && dir != null; dir = dir.Parent)
         {
             string candidate = Path.Combine(dir.FullName, "stubs", "generated", "ca.crt");
