@@ -422,7 +422,8 @@ public static class InvoiceIssuerApi
                     break;
                 }
             default:
-                (success, description) = (false, $"Resposta da SEFAZ não reconhecida: {ret.LocalName}.");
+                string fault = ret.GetElementsByTagName("Text", "http://www.w3.org/2003/05/soap-envelope").Cast<XmlElement>().FirstOrDefault()?.InnerText;
+                (success, description) = (false, fault != null ? $"Falha SOAP da SEFAZ: {fault}" : $"Resposta da SEFAZ não reconhecida: {ret.LocalName}.");
                 break;
         }
 

@@ -81,12 +81,13 @@ namespace RalsaZo.InvoiceIssuer.Models.ViewModel
                     using (var reader = new StreamReader(ex.Response.GetResponseStream(), Encoding.UTF8))
                         fault = reader.ReadToEnd();
                 logger?.Error(requestInfo, "SEFAZ [" + ex.Status + "] " + address, ex, fault);
-                return string.Empty;
+                // A SOAP fault is the authority's answer; only no answer at all gives an empty string.
+                return ReadResult(fault);
             }
         }
 
         /// <summary>
-        /// The content of nfeResultMsg; the whole answer when it is no SOAP envelope.
+        /// The content of nfeResultMsg; the whole answer when it has none (a SOAP fault, a page).
         /// </summary>
         private static string ReadResult(string answer)
         {
@@ -94,7 +95,14 @@ namespace RalsaZo.InvoiceIssuer.Models.ViewModel
                 return string.Empty;
 
             var document = new XmlDocument();
-            document.LoadXml(answer);
+            try
+            {
+                document.LoadXml(answer);
+            }
+            catch (XmlException)
+            {
+                return answer;
+            }
             var result = document.GetElementsByTagName("nfeResultMsg", "*");
             if (result.Count == 0)
                 result = document.GetElementsByTagName("nfeResultMsg");
