@@ -4,8 +4,6 @@ using RalsaZo.InvoiceIssuer.Models.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Validation;
 using RalsaZo.Interfaces.Security.Certificates;
 using RalsaZo.Library.SAT;
-using RalsaZo.Library.Security;
-using RalsaZo.Library.Security.Certificates;
 using CyraRel.Models;
 using CyraRel.Service;
 using CyraRel.Utils;

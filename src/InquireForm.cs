@@ -329,7 +329,7 @@ namespace CyraRel
 
         private void OnLogEvent(string message, string details, long elapsedTime)
         {
-            CyraRel.Utils.Log.WriteInformation(message, details: details, method: MethodBase.GetCurrentMethod());
+            CyraRel.Utils.Log.WriteInformation(message, additionalInfo: details, method: MethodBase.GetCurrentMethod());
         }
 
         private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)

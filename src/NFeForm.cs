@@ -72,7 +72,7 @@ namespace CyraRel
             f.ServiceRequest = serviceRequest;
             // This default is what the caller gets if the dialog closes without any path replacing
             // ServiceResponse.
-            f.ServiceResponse = new SendResponse(new BaseResponse(false, "Processo cancelado"));
+            f.ServiceResponse = new Models.SendResponse(new BaseResponse(false, "Processo cancelado"));
             f.Focus();
             DialogResult result = f.ShowDialog(owner);
             serviceResponse = f.ServiceResponse;
@@ -185,7 +185,7 @@ namespace CyraRel
                 {
                     sb.Insert(0, "Parâmetros inválidos recebidos:\r\n");
 
-                    this.ServiceResponse = new SendResponse(new BaseResponse(false, sb.ToString()));
+                    this.ServiceResponse = new Models.SendResponse(new BaseResponse(false, sb.ToString()));
                     UtilsDesktop.ShowCriticalError(this, sb.ToString(), null, MethodBase.GetCurrentMethod(), null);
                     this.DialogResult = DialogResult.Cancel;
                     this.Close();
@@ -238,7 +238,7 @@ namespace CyraRel
                     throw new InvalidOperationException($"Tipo de requisição inválido [{ServiceRequest.RequestType}]");
             }
 
-            NFResponse nfResp = new InquireResponse();
+            NFResponse nfResp = new OmegaNFHelper.InquireResponse();
             if (resp.certificateInformation != null)
                 nfResp.CertificateInformation =
                     new CertificateInformation
@@ -279,7 +279,7 @@ namespace CyraRel
                 // is blanked and the response is re-serialized.
                 if (this.ServiceRequest.RequestType == RequestTypeEnum.Inquire)
                 {
-                    var tempNFResp = nfResp as InquireResponse;
+                    var tempNFResp = nfResp as OmegaNFHelper.InquireResponse;
                     tempNFResp.XML = string.Empty;
                     r.OmegaNFResponse = Converter.Serialize(tempNFResp);
                 }
@@ -434,6 +434,7 @@ namespace CyraRel
 
                 if (this.selectedCertificate == null)
                 {
+                    this.btnCancel.Visible = true;
                     this.btnAction.Visible = false;
                     this.pnlSelectedCertficate.Visible = false;
                     this.lblStatus.Text = string.Empty;
@@ -451,6 +452,7 @@ namespace CyraRel
             catch (Exception ex)
             {
                 this.selectedCertificate = null;
+                this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
                 this.pnlSelectedCertficate.Visible = false;
                 this.lblStatus.Text = string.Empty;

@@ -1,24 +1,13 @@
-using RalsaZo.Business;
-using RalsaZo.DataAccess.Models;
 using RalsaZo.Interfaces.Security.Certificates;
 using RalsaZo.InvoiceIssuer.Business;
 using RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Fiscal.Base;
 using RalsaZo.InvoiceIssuer.Models.Validation;
-using RalsaZo.Library.Peripherals.Models.TEF.Sitef;
 using RalsaZo.Library.SAT;
 using RalsaZo.Library.SAT.Models;
-using RalsaZo.Library.TEF;
-using RalsaZo.Library.TEF.Extensions.Sitef;
-using RalsaZo.Library.TEF.Sitef;
-using RalsaZo.Library.WCF;
-using RalsaZo.Utils;
-using CyraRel.Business;
-using CyraRel.Data;
-using CyraRel.Loaders;
 using CyraRel.Models;
-using CyraRel.ZenvoVoHelper;
+using CyraRel.OmegaNFHelper;
 using CyraRel.Service;
 using CyraRel.Utils;
 using Newtonsoft.Json;
@@ -93,7 +82,7 @@ namespace CyraRel
 
       // Without a request payload there is nothing to deserialize, so the dialog closes at once as
       // Cancel.
-      if (string.IsNullOrEmpty(request.ZenvoVoSendRequest))
+      if (string.IsNullOrEmpty(request.OmegaNFSendRequest))
       {
         this.ServiceResponse = new CyraRel.Models.SendResponse(new CyraRel.Models.BaseResponse(false, "SendRequest não informado."));
         UtilsDesktop.ShowCriticalError(this, "SendRequest não informado.", null, MethodBase.GetCurrentMethod(), null);
@@ -102,7 +91,7 @@ namespace CyraRel
         return;
       }
 
-      var apiRequest = JsonConvert.DeserializeObject<ZenvoVoHelper.SendRequest>(request.ZenvoVoSendRequest);
+      var apiRequest = JsonConvert.DeserializeObject<OmegaNFHelper.SendRequest>(request.OmegaNFSendRequest);
 
       requestInvoice = apiRequest.requestInvoice;
       requestInvoice.satSignature = apiRequest.SatSignature;
@@ -293,7 +282,7 @@ namespace CyraRel
 
       bw.ReportProgress(50);
 
-      var response = new ZenvoVoHelper.SendResponse();
+      var response = new OmegaNFHelper.SendResponse();
       ResponseInvoice responseInvoice = null;
       ResponseInvoice consultaResponse = null;
 
@@ -336,7 +325,7 @@ namespace CyraRel
 
           this.ServiceResponse.success = false;
           this.ServiceResponse.errorMessage = this.ServiceResponse.message = response.Message;
-          this.ServiceResponse.ZenvoVoSendResponse = JsonConvert.SerializeObject(response);
+          this.ServiceResponse.OmegaNFSendResponse = JsonConvert.SerializeObject(response);
 
           e.Result = this.ServiceResponse;
           bw.ReportProgress(100, "Finalizado");
@@ -357,7 +346,7 @@ namespace CyraRel
           
           this.ServiceResponse.success = false;
           this.ServiceResponse.errorMessage = this.ServiceResponse.message = response.Message;
-          this.ServiceResponse.ZenvoVoSendResponse = JsonConvert.SerializeObject(response);
+          this.ServiceResponse.OmegaNFSendResponse = JsonConvert.SerializeObject(response);
 
           e.Result = this.ServiceResponse;
           bw.ReportProgress(100, "Finalizado");
@@ -396,7 +385,7 @@ namespace CyraRel
 
           this.ServiceResponse.success = false;
           this.ServiceResponse.errorMessage = this.ServiceResponse.message = response.Message;
-          this.ServiceResponse.ZenvoVoSendResponse = JsonConvert.SerializeObject(response);
+          this.ServiceResponse.OmegaNFSendResponse = JsonConvert.SerializeObject(response);
 
           e.Result = this.ServiceResponse;
           bw.ReportProgress(100, "Finalizado");
@@ -405,7 +394,7 @@ namespace CyraRel
         }
 
         response.SentXml = satResponse.Xml;
-        response.InquireResponse = new ZenvoVoHelper.InquireResponse();
+        response.InquireResponse = new OmegaNFHelper.InquireResponse();
         // This is always true here, since unauthorized results returned above.
         response.InquireResponse.Success = authorized;
         response.InquireResponse.InvoiceNumber = response.InvoiceNumber;
@@ -415,7 +404,7 @@ namespace CyraRel
         this.ServiceResponse.InvoiceID = this.invoiceId ?? 0;
         this.ServiceResponse.InvoiceJson = JsonConvert.SerializeObject(this.requestInvoice.invoice);
         this.ServiceResponse.Html = danfe?.danfe;
-        this.ServiceResponse.ZenvoVoSendResponse = JsonConvert.SerializeObject(response);
+        this.ServiceResponse.OmegaNFSendResponse = JsonConvert.SerializeObject(response);
       }
       else
       {
@@ -430,7 +419,7 @@ namespace CyraRel
 
         if (responseInvoice.certificateInformation != null)
         {
-          response.CertificateInformation = new ZenvoVoHelper.CertificateInformation
+          response.CertificateInformation = new OmegaNFHelper.CertificateInformation
           {
             Issuer = responseInvoice.certificateInformation.issuer,
             Subject = responseInvoice.certificateInformation.subject,
@@ -463,7 +452,7 @@ namespace CyraRel
           if (responseInvoice?.errors?.Count > 0)
             this.ServiceResponse.errorMessage = this.ServiceResponse.message = responseInvoice?.errors.Select(error => error.message).Aggregate((errorMessage, message) => (message + "\r\n" + errorMessage));
           
-          this.ServiceResponse.ZenvoVoSendResponse = JsonConvert.SerializeObject(response);
+          this.ServiceResponse.OmegaNFSendResponse = JsonConvert.SerializeObject(response);
 
           e.Result = this.ServiceResponse;
           bw.ReportProgress(100, "Finalizado");
@@ -480,10 +469,10 @@ namespace CyraRel
         // here. Every other model, or any other code, goes on to the inquiry below.
         if (response.Code == 100 && requestInvoice.invoice.InvoiceModel == EnumInvoiceModel.NFCe)
         {
-          response.InquireResponse = new ZenvoVoHelper.InquireResponse();
+          response.InquireResponse = new OmegaNFHelper.InquireResponse();
           if (responseInvoice.certificateInformation != null)
           {
-            response.InquireResponse.CertificateInformation = new ZenvoVoHelper.CertificateInformation
+            response.InquireResponse.CertificateInformation = new OmegaNFHelper.CertificateInformation
             {
               Issuer = responseInvoice.certificateInformation.issuer,
               Subject = responseInvoice.certificateInformation.subject,
@@ -505,10 +494,10 @@ namespace CyraRel
           this.ServiceResponse.InvoiceJson = JsonConvert.SerializeObject(responseInvoice.invoice);
           this.ServiceResponse.Html = responseInvoice.danfe;
           this.ServiceResponse.success = true;
-          this.ServiceResponse.ZenvoVoSendResponse = JsonConvert.SerializeObject(response);
+          this.ServiceResponse.OmegaNFSendResponse = JsonConvert.SerializeObject(response);
 
           bw.ReportProgress(100, "Finalizado");
-          OnLog(MethodBase.GetCurrentMethod(), "Send [response]", this.ServiceResponse.ZenvoVoSendResponse);
+          OnLog(MethodBase.GetCurrentMethod(), "Send [response]", this.ServiceResponse.OmegaNFSendResponse);
           e.Result = this.ServiceResponse;
           return;
         }
@@ -524,10 +513,10 @@ namespace CyraRel
 
         consultaResponse = zenvoVoInvoiceService.Inquire(requestInvoice).GetAwaiter().GetResult();
 
-        response.InquireResponse = new ZenvoVoHelper.InquireResponse();
+        response.InquireResponse = new OmegaNFHelper.InquireResponse();
         if (consultaResponse.certificateInformation != null)
         {
-          response.InquireResponse.CertificateInformation = new ZenvoVoHelper.CertificateInformation
+          response.InquireResponse.CertificateInformation = new OmegaNFHelper.CertificateInformation
           {
             Issuer = consultaResponse.certificateInformation.issuer,
             Subject = consultaResponse.certificateInformation.subject,
@@ -548,7 +537,7 @@ namespace CyraRel
           if (consultaResponse?.errors?.Count > 0)
             this.ServiceResponse.errorMessage = this.ServiceResponse.message = consultaResponse?.errors.Select(error => error.message).Aggregate((errorMessage, message) => (message + "\r\n" + errorMessage));
           
-          this.ServiceResponse.ZenvoVoSendResponse = JsonConvert.SerializeObject(response);
+          this.ServiceResponse.OmegaNFSendResponse = JsonConvert.SerializeObject(response);
 
           e.Result = this.ServiceResponse;
           bw.ReportProgress(100, "Finalizado");
@@ -568,11 +557,11 @@ namespace CyraRel
         this.ServiceResponse.InvoiceJson = JsonConvert.SerializeObject(responseInvoice.invoice);
         this.ServiceResponse.Html = consultaResponse.danfe;
         this.ServiceResponse.success = true;
-        this.ServiceResponse.ZenvoVoSendResponse = JsonConvert.SerializeObject(response);
+        this.ServiceResponse.OmegaNFSendResponse = JsonConvert.SerializeObject(response);
       }
 
       bw.ReportProgress(100, "Finalizado");
-      OnLog(MethodBase.GetCurrentMethod(), "Send [response]", this.ServiceResponse.ZenvoVoSendResponse);
+      OnLog(MethodBase.GetCurrentMethod(), "Send [response]", this.ServiceResponse.OmegaNFSendResponse);
       e.Result = this.ServiceResponse;
       #endregion
     }
@@ -617,7 +606,7 @@ namespace CyraRel
 
     private void WebserviceComunicationProblemEvent(string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
     {
-      string certificateCA = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesZenvoVo\CertificatesCA", false);
+      string certificateCA = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
     }
 
     private void Cancel()

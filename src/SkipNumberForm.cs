@@ -1,4 +1,4 @@
-using MarketUP.Interfaces.Security.Certificates;
+using RalsaZo.Interfaces.Security.Certificates;
 using CyraRel.Models;
 using CyraRel.OmegaNFHelper;
 using CyraRel.Properties;
@@ -13,11 +13,11 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
-using MarketUP.InvoiceIssuer.Models.Enumeration.Configuration;
-using MarketUP.InvoiceIssuer.Models.Fiscal;
-using MarketUP.InvoiceIssuer.Models.Fiscal.Base;
-using MarketUP.InvoiceIssuer.Models.Validation;
-using MarketUP.Library;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
+using RalsaZo.InvoiceIssuer.Models.Fiscal;
+using RalsaZo.InvoiceIssuer.Models.Fiscal.Base;
+using RalsaZo.InvoiceIssuer.Models.Validation;
+using RalsaZo.Library;
 
 namespace CyraRel
 {
@@ -78,7 +78,7 @@ namespace CyraRel
             if (string.IsNullOrEmpty(skipNumberRequestv5.OmegaNFSkipNumberRequest))
             {
                 this.ServiceResponse = new SkipNumberResponse(new BaseResponse(false, "SkipNumberRequest não informado."));
-                UtilsDesktop.ShowCriticalError(this, "SkipNumberRequest não informado.", innerError: null, method: MethodBase.GetCurrentMethod());
+                UtilsDesktop.ShowCriticalError(this, "SkipNumberRequest não informado.", exception: null, method: MethodBase.GetCurrentMethod());
                 DialogResult = DialogResult.Cancel;
                 Close();
             }
@@ -142,7 +142,7 @@ namespace CyraRel
                 if (errosDados.Length > 0)
                 {
                     errosDados.Insert(0, "Parâmetros inválidos recebidos:\r\n");
-                    UtilsDesktop.ShowCriticalError(this, errosDados.ToString(), innerError: null, method: MethodBase.GetCurrentMethod());
+                    UtilsDesktop.ShowCriticalError(this, errosDados.ToString(), exception: null, method: MethodBase.GetCurrentMethod());
                     DialogResult = DialogResult.Cancel;
                     Close();
                 }
@@ -173,7 +173,7 @@ namespace CyraRel
                     this.pnlSelectedCertficate.Visible = false;
                     this.lblStatus.Text = string.Empty;
 
-                    UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", innerError: null, method: MethodBase.GetCurrentMethod());
+                    UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", exception: null, method: MethodBase.GetCurrentMethod());
                     return;
                 }
 
@@ -217,7 +217,7 @@ namespace CyraRel
             }
             catch (Exception ex)
             {
-                UtilsDesktop.ShowMessageBoxError(this, string.Format("Erro ao iniciar o processo de envio -- {0}", ex.Message), innerError: ex, method: MethodBase.GetCurrentMethod());
+                UtilsDesktop.ShowMessageBoxError(this, string.Format("Erro ao iniciar o processo de envio -- {0}", ex.Message), exception: ex, method: MethodBase.GetCurrentMethod());
                 AfterAction(success: false);
             }
         }
@@ -298,7 +298,7 @@ namespace CyraRel
             nfResponse.SentXml = responseSkipNumberInvoice?.file?.request?.xml;
             nfResponse.ReceivedXml = responseSkipNumberInvoice?.file?.response?.xml;
 
-            ServiceResponse.OmegaNFResponse = Converter.Serialize(nfResponse);
+            ServiceResponse.OmegaNFSkipNumberResponse = Converter.Serialize(nfResponse);
 
             worker.ReportProgress(100, "Finalizado");
 
@@ -346,7 +346,7 @@ namespace CyraRel
 
         private void WebserviceComunicationProblemEvent(String url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
         {
-            String currentDirectory = MarketUP.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
+            String currentDirectory = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
         }
 
         private void Cancel()

@@ -1,14 +1,11 @@
-using RalsaZo.DataAccess;
 using RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Fiscal.Base;
 using RalsaZo.InvoiceIssuer.Models.Fiscal.Response;
-using RalsaZo.Models.System;
-using RalsaZo.Models.Tax;
-using RalsaZo.Models.Fiscal;
-using RalsaZo.Models.Utils;
+using InvoicePayment = RalsaZo.Models.Fiscal.InvoicePayment;
+using InvoiceDuplicate = RalsaZo.Models.Fiscal.InvoiceDuplicate;
+using InvoiceItemTax = RalsaZo.Models.Fiscal.InvoiceItemTax;
 
-using RalsaZo.OmegaNF.Response;
 using CyraRel.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -141,7 +141,7 @@ namespace CyraRel.Service
             this.requestInfo = requestInfo;
         }
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> Send(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.SendAsync(requestInfo, request);
-        public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> CalcAndSend(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request, int isSyncEmission = 0) => business.CalcAndSendAsync(requestInfo, request, isSyncEmission);
+        public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> CalcAndSend(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request, RalsaZo.InvoiceIssuer.Models.Fiscal.TRANSMITE_NFCE isSyncEmission = RalsaZo.InvoiceIssuer.Models.Fiscal.TRANSMITE_NFCE.ALWAYS_TRANSMIT) => business.CalcAndSendAsync(requestInfo, request, isSyncEmission);
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> Inquire(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.InquireAsync(requestInfo, request);
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> InquireInvoice(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.InquireInvoiceAsync(requestInfo, request);
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> Cancel(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.CancelAsync(requestInfo, request);
@@ -152,7 +152,7 @@ namespace CyraRel.Service
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> Event(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.EventAsync(requestInfo, request, RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration.EnumMethodRequest.SendEvent);
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> GenerateContingency(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateContingencyAsync(requestInfo, request);
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> GenerateContingencyCancel(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateContingencyCancelAsync(requestInfo, request);
-        public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.GenerateDanfeRequest> GenerateDanfe(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateDanfeAsync(requestInfo, request);
+        public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> GenerateDanfe(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateDanfeAsync(requestInfo, request);
         public RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice GenerateSatXml(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateSatXml(request);
         public RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice GenerateSatXmlCancel(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateSatXmlCancel(request);
     }

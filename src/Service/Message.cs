@@ -249,7 +249,7 @@ namespace CyraRel.Service
 
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is CancelForm)
+                    if (form is SkipNumberForm)
                     {
                         // Faz o form ser destacado, será mostrado por cima das outras janelas
                         form.Focus();
@@ -296,7 +296,7 @@ namespace CyraRel.Service
 
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is CancelForm)
+                    if (form is NFeForm)
                     {
                         // Faz o form ser destacado, será mostrado por cima das outras janelas
                         form.Focus();
@@ -323,6 +323,8 @@ namespace CyraRel.Service
 
                 BaseResponse response = null;
 
+                request.RequestType = RequestTypeEnum.Correction;
+
                 if (NFeForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
 
@@ -343,7 +345,7 @@ namespace CyraRel.Service
 
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is CancelForm)
+                    if (form is NFeForm)
                     {
                         // Faz o form ser destacado, será mostrado por cima das outras janelas
                         form.Focus();
@@ -369,6 +371,8 @@ namespace CyraRel.Service
                 if (request == null) return GetResponseParamNull();
 
                 BaseResponse response = null;
+
+                request.RequestType = RequestTypeEnum.Inquire;
 
                 if (NFeForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;

@@ -1,0 +1,16 @@
+namespace CyraRel.Models
+{
+    public class InquireResponse : BaseResponse
+    {
+        public int InvoiceID { get; set; }
+        public RalsaZo.Models.Fiscal.Invoice Invoice { get; set; }
+        public string Certificate { get; set; }
+        public string XmlInquireResponse { get; set; }
+
+        public InquireResponse(BaseResponse baseReponse) : base()
+        {
+            this.success = baseReponse.success;
+            this.message = baseReponse.message;
+        }
+    }
+}
