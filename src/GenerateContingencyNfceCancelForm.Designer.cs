@@ -3,29 +3,16 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
-using RalsaZo.XSDs;
-using RalsaZo.Business;
-using RalsaZo.Common;
-using RalsaZo.LibrarySat;
-using RalsaZo.Models;
-using RalsaZo.Utils;
-using RalsaZo.Library;
-using RalsaZo.InvoiceIssuer;
 using CyraRel.Utils;
 using Newtonsoft.Json;
 using System.ServiceModel;
 using System.ServiceModel.Web;
 using System.ServiceModel.Description;
-using RalsaZo_Service_Client;
-using RalsaZo_Library_WCF;
-using RalsaZo.Interoperability.ConexaoRevenda;
-using RalsaZo_Library_WCF.Models;
 using System.Security.Cryptography.X509Certificates;
 using CyraRel.Models;
-using RalsaZo.InvoiceIssuer.Models.Security.Certificates;
-using RalsaZo.Library.Sat;
 using RalsaZo.InvoiceIssuer.Models.Fiscal;
 using CyraRel.Models.Security.Certificates;
+using CyraRel.Service;
 
 namespace CyraRel
 {
@@ -253,7 +240,21 @@ namespace CyraRel
 
         private void workerGenerateContingencyNfceCancel_DoWork(object sender, DoWorkEventArgs e)
         {
-            throw new NotImplementedException("Precisa ser implementado o método de cancelamento de NFC-e em contingência no InvoiceIssuer.");
+            var backgroundWorker = (BackgroundWorker)sender;
+
+            if (selectedCertificate == null)
+                throw new InvalidOperationException("Certificado não selecionado");
+
+            // O evento de cancelamento é assinado com o certificado selecionado, sem envio à SEFAZ
+            requestInvoice.certificate = selectedCertificate;
+
+            var soapClient = ErpFactory.CreateSoapClient();
+            var providerService = ErpFactory.CreateProviderService(soapClient);
+            var invoiceIssuerClient = ErpFactory.CreateInvoiceIssuer(providerService);
+
+            var response = invoiceIssuerClient.GenerateContingencyCancel(requestInvoice).GetAwaiter().GetResult();
+            backgroundWorker.ReportProgress(100, "Finalizado");
+            e.Result = response;
         }
 
         private void workerGenerateContingencyNfceCancel_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -271,11 +272,11 @@ namespace CyraRel
                 return;
             }
 
-            var ret = (CyraRel.Models.GenerateContingencyNfceCancelResponse)e.Result;
+            var ret = (ResponseInvoice)e.Result;
 
             this.AfterAction(ret.success);
 
-            this.responseInvoice = null; //Atribuindo resposta
+            this.responseInvoice = ret; //Atribuindo resposta
 
             this.DialogResult = DialogResult.OK;
 

@@ -7,7 +7,6 @@ using RalsaZo.InvoiceIssuer.Models.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Validation;
 using RalsaZo.Models.Fiscal;
 using RalsaZo.Models.Sync;
-using RalsaZo.Models.OmegaNF;
 using CyraRel.Models;
 using CyraRel.Models.Security.Certificates;
 using CyraRel.Utils;
@@ -16,6 +15,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -296,9 +296,16 @@ namespace CyraRel
 			// computed number instead.
 			serviceResponse.InvoiceNumber = response.invoiceNumber.GetValueOrDefault();
 			serviceResponse.InvoiceSerie = invoice.InvoiceSerie;
-			serviceResponse.InvoiceJson = JsonConvert.SerializeObject(invoice);
+			// The issued invoice carries the signed XML, access key and QR code the later transmission needs.
+			serviceResponse.InvoiceJson = JsonConvert.SerializeObject(response.invoice ?? request.invoice);
 			serviceResponse.Html = response.danfe;
-			serviceResponse.message = string.Format("NFCe gerada em contingência no modo offline -- Invoice: (número={0}, série={1})", invoiceNumber, invoiceSerie);
+			if (response.success)
+				serviceResponse.message = string.Format("NFCe gerada em contingência no modo offline -- Invoice: (número={0}, série={1})", invoiceNumber, invoiceSerie);
+			else
+			{
+				serviceResponse.message = string.Format("NFCe não gerada em contingência no modo offline -- {0}", response.description);
+				serviceResponse.errorMessage = string.Join(", ", (response.errors ?? new List<ErrorMessage>()).Select(error => error.message));
+			}
 			backgroundWorker.ReportProgress(100, "Finalizado");
 			e.Result = serviceResponse;
 		}

@@ -14,7 +14,6 @@ using RalsaZo.InvoiceIssuer.Interfaces.Business;
 using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using RalsaZo.InvoiceIssuer.Models.Fiscal;
 using RalsaZo.Interfaces.Logging;
-using RalsaZo.Models.Common;
 using Microsoft.Extensions.Configuration;
 
 namespace CyraRel.Service

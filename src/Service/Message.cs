@@ -688,6 +688,27 @@ namespace CyraRel.Service
             {
                 if (IsCORSRequest()) return new GenerateContingencyNfceCancelResponse(new BaseResponse(true, "CORS"));
 
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form is GenerateContingencyNfceCancelForm)
+                    {
+                        // Faz o form ser destacado, será mostrado por cima das outras janelas
+                        form.Focus();
+
+                        return new GenerateContingencyNfceCancelResponse(GetResponseDuplicateCall());
+                    }
+                    else if (form is NeedUpdateForm)
+                    {
+                        // Faz o form ser mostrado, independente se está minimizado ou escondido
+                        if (form.WindowState != FormWindowState.Normal) form.WindowState = FormWindowState.Normal;
+
+                        // Faz o form ser destacado, será mostrado por cima das outras janelas
+                        form.Focus();
+
+                        return new GenerateContingencyNfceCancelResponse(GetResponseActionNeedUpdate());
+                    }
+                }
+
                 Log.WriteInformation("WCF GenerateContingencyNfceCancel()", MethodBase.GetCurrentMethod(), string.Format("Request: {0}", JsonConvert.SerializeObject(request)));
 
                 StoreRequestInstallationInfo(request);
@@ -698,18 +719,22 @@ namespace CyraRel.Service
                 RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice parsedRequest = new RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice();
                 parsedRequest.invoice = JsonConvert.DeserializeObject<RalsaZo.InvoiceIssuer.Models.Fiscal.Invoice>(request.RequestString, new IsoDateTimeConverter() { DateTimeFormat = "dd/MM/yyyy HH:mm:ss" });
 
-                RalsaZo.InvoiceIssuer.Business.SoapClient erpSoapClient = ErpFactory.CreateSoapClient();
+                // O form assina o evento de cancelamento com o certificado da emissão offline
+                if (GenerateContingencyNfceCancelForm.ShowDialog(null, parsedRequest, out RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice generateContingencyCancelResponse) != DialogResult.OK)
+                    return new GenerateContingencyNfceCancelResponse(GetResponseActionCanceled());
 
-                RalsaZo.InvoiceIssuer.Business.ProviderService erpProviderService = ErpFactory.CreateProviderService(erpSoapClient);
-
-                InvoiceIssuerClient invoiceIssuerBusiness = ErpFactory.CreateInvoiceIssuer(erpProviderService);
-
-                RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice generateContingencyCancelResponse = Task.Run(async () => await invoiceIssuerBusiness.GenerateContingencyCancel(parsedRequest)).GetAwaiter().GetResult();
+                if (!generateContingencyCancelResponse.success)
+                {
+                    response.success = false;
+                    response.message = $"NFCe não cancelada em contingência no modo offline -- {generateContingencyCancelResponse.description}";
+                    response.errorMessage = string.Join(", ", generateContingencyCancelResponse.errors.Select(errorMessage => errorMessage.message));
+                    return response;
+                }
 
                 generateContingencyCancelResponse.invoice.CancelXml = response.CancelXml = HttpUtility.UrlEncode(generateContingencyCancelResponse.invoice.CancelXml);
                 response.InvoiceJson = JsonConvert.SerializeObject(generateContingencyCancelResponse.invoice);
 
-                response.success = true;
+                response.success = generateContingencyCancelResponse.success;
                 response.message = $"NFCe cancelada em contingência no modo offline -- Invoice: (número={generateContingencyCancelResponse.invoice.InvoiceNumber}, série={generateContingencyCancelResponse.invoice.InvoiceSerie})";
 
                 return response;

@@ -1,0 +1,21 @@
+namespace CyraRel.Models
+{
+    public class GenerateContingencyNfceCancelResponse : BaseResponse
+    {
+        /// <summary>
+        /// Copies only success and message; the cancel fields stay empty until filled.
+        /// </summary>
+        public GenerateContingencyNfceCancelResponse(BaseResponse baseReponse) : this()
+        {
+            this.success = baseReponse.success;
+            this.message = baseReponse.message;
+        }
+
+        public GenerateContingencyNfceCancelResponse() : base()
+        {
+        }
+
+        public string CancelXml { get; set; }
+        public string InvoiceJson { get; set; }
+    }
+}
