@@ -1,6 +1,11 @@
 using System;
+using System.Globalization;
+using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Validation;
@@ -9,22 +14,109 @@ namespace RalsaZo.InvoiceIssuer.Business
 {
     /// <summary>
     /// NFC-e issued offline (contingência off-line, tpEmis 9): the XML is made and signed here and sent to
-    /// the tax authority later; so is its cancel event.
+    /// the tax authority later, so there is no web-service call; so is its cancel event.
     /// </summary>
     public partial class InvoiceIssuerBusiness
     {
+        private const int EMISSION_OFFLINE = 9;
+        private const string CONTINGENCY_CANCEL_JUSTIFICATION = "Cancelamento de NFC-e emitida em contingencia off-line";
+        private static readonly XNamespace DsNs = "http://www.w3.org/2000/09/xmldsig#";
+
+        /// <summary>
+        /// The offline NFC-e of the request's invoice: taxes from the invoice's items or its tax matrix,
+        /// XML with tpEmis 9 (dhCont and xJust from the contingency date and reason), signed with the
+        /// request's certificate, the offline QR code (with the digest of the signature, from the company's
+        /// CSC token) in infNFeSupl, and the DANFE. The invoice comes back with its access key (Danfe), Xml
+        /// and QRCode.
+        /// </summary>
         public Task<ResponseInvoice> GenerateContingencyAsync(RalsaZo.Interfaces.Logging.RequestInfoMup requestInfo, RequestInvoice request)
         {
             var response = ValidateContingency(request);
             if (response != null) return Task.FromResult(response);
-            throw new NotImplementedException("Geração de NFC-e em contingência: aguardando o gerador de XML do emissor.");
+
+            var invoice = request.invoice;
+            invoice.EmissionType = EMISSION_OFFLINE;
+            invoice.IssueDate = invoice.IssueDate ?? DateTime.Now;
+            invoice.ContingencyDate = invoice.ContingencyDate ?? invoice.IssueDate;
+
+            var errors = NFeXml.Validate(invoice);
+            if (errors.Count == 0) errors.AddRange(NFeXml.CalculateTaxes(invoice));
+            if (errors.Count > 0) return Task.FromResult(Failure("Nota fiscal com erros de validação", invoice, errors));
+
+            int cNF = new Random().Next(10000000, 99999999);
+            if (cNF == invoice.InvoiceNumber) cNF++;
+            var nfe = NFeXml.BuildNFe(invoice, invoice.IssueDate.Value, cNF);
+
+            int stateIbgeCode = invoice.CompanyFatAddress.StateIbgeCode;
+            var provider = invoiceIssuerControl.GetProvider(stateIbgeCode, EnumInvoiceModel.NFCe, invoice.Environment, InvoiceIssuerControl.AUTORIZACAO);
+            var signed = XElement.Parse(providerService.Sign(provider, NFeXml.ToXml(nfe), request.certificate));
+
+            invoiceIssuerControl.GetNfceUrls(stateIbgeCode, out string qrCodeUrl, out string queryUrl);
+            string digestValue = signed.Descendants(DsNs + "DigestValue").First().Value;
+            invoice.QRCode = OfflineQRCode(qrCodeUrl, invoice, digestValue);
+            // infNFeSupl goes between infNFe and the Signature, which signs infNFe only.
+            signed.Element(NFeXml.Ns + "infNFe").AddAfterSelf(new XElement(NFeXml.Ns + "infNFeSupl",
+                new XElement(NFeXml.Ns + "qrCode", new XCData(invoice.QRCode)),
+                new XElement(NFeXml.Ns + "urlChave", queryUrl)));
+            invoice.Xml = NFeXml.ToXml(signed);
+
+            response = new ResponseInvoice(HttpStatusCode.OK, "NFC-e gerada em contingência off-line");
+            response.invoice = invoice;
+            response.invoiceNumber = invoice.InvoiceNumber;
+            response.qrcode = invoice.QRCode;
+            response.XML = invoice.Xml;
+            response.file = new FileInvoice { request = new FileXml(invoice.Xml) };
+            response.danfe = danfeBusiness.Generate(invoice);
+            logger?.Information(requestInfo, "GenerateContingency", string.Format("chave {0}", invoice.Danfe));
+            return Task.FromResult(response);
         }
 
+        /// <summary>
+        /// The cancel event (110111) of an offline NFC-e, signed with the request's certificate and kept in
+        /// the invoice's CancelXml, to be sent with the NFC-e. The justification is the incident's
+        /// description when the request has one.
+        /// </summary>
         public Task<ResponseInvoice> GenerateContingencyCancelAsync(RalsaZo.Interfaces.Logging.RequestInfoMup requestInfo, RequestInvoice request)
         {
             var response = ValidateContingency(request);
             if (response != null) return Task.FromResult(response);
-            throw new NotImplementedException("Cancelamento de NFC-e em contingência: aguardando o gerador de eventos do emissor.");
+
+            var invoice = request.invoice;
+            string key = NFeXml.Digits(invoice.Danfe);
+            if (key.Length != 44)
+                return Task.FromResult(Failure("Chave de acesso da NFC-e não informada", invoice, null));
+
+            string justification = string.IsNullOrWhiteSpace(request.incident?.Description) ? CONTINGENCY_CANCEL_JUSTIFICATION : request.incident.Description.Trim();
+            int tpAmb = NFeXml.TpAmb(invoice.Environment);
+            var envEvento = NFeXml.EnvEvento(DateTime.Now.Ticks % 1000000000000000, tpAmb, key, NFeXml.EVENT_CANCEL, 1, DateTime.Now, NFeXml.Digits(invoice.Protocol), justification);
+
+            int stateIbgeCode = int.Parse(key.Substring(0, 2), CultureInfo.InvariantCulture);
+            var provider = invoiceIssuerControl.GetProvider(stateIbgeCode, EnumInvoiceModel.NFCe, invoice.Environment, InvoiceIssuerControl.RECEPCAO_EVENTO);
+            invoice.CancelXml = providerService.Sign(provider, NFeXml.ToXml(envEvento), request.certificate);
+
+            response = new ResponseInvoice(HttpStatusCode.OK, "Cancelamento de NFC-e em contingência gerado");
+            response.invoice = invoice;
+            response.invoiceNumber = invoice.InvoiceNumber;
+            response.XML = invoice.CancelXml;
+            response.file = new FileInvoice { request = new FileXml(invoice.CancelXml) };
+            logger?.Information(requestInfo, "GenerateContingencyCancel", string.Format("chave {0}", key));
+            return Task.FromResult(response);
+        }
+
+        /// <summary>
+        /// QR code of an NFC-e issued offline (version 2): chave|2|tpAmb|day of issue|vNF|digVal|idToken and
+        /// the SHA-1 of that plus the CSC; digVal is the signature's DigestValue in hexadecimal.
+        /// </summary>
+        private static string OfflineQRCode(string baseUrl, Invoice invoice, string digestValue)
+        {
+            string digVal = BitConverter.ToString(Encoding.UTF8.GetBytes(digestValue)).Replace("-", string.Empty);
+            string parameters = string.Format(CultureInfo.InvariantCulture, "{0}|2|{1}|{2:dd}|{3}|{4}|{5}",
+                invoice.Danfe, NFeXml.TpAmb(invoice.Environment), invoice.IssueDate.Value, NFeXml.Money(invoice.Total), digVal, int.Parse(NFeXml.Digits(invoice.QRCodeTokenID), CultureInfo.InvariantCulture));
+            using (var sha1 = SHA1.Create())
+            {
+                string hash = BitConverter.ToString(sha1.ComputeHash(Encoding.UTF8.GetBytes(parameters + invoice.QRCodeTokenCsc))).Replace("-", string.Empty);
+                return baseUrl + "?p=" + parameters + "|" + hash;
+            }
         }
 
         /// <summary>
@@ -36,11 +128,15 @@ namespace RalsaZo.InvoiceIssuer.Business
             if (request == null || request.invoice == null) error = "Nota fiscal não informada";
             else if (request.invoice.InvoiceModel != EnumInvoiceModel.NFCe) error = string.Format("Modelo {0} não pode ser emitido em contingência off-line, apenas NFC-e", (int)request.invoice.InvoiceModel);
             else if (request.certificate == null) error = "Certificado não informado";
-            if (error == null) return null;
+            return error == null ? null : Failure(error, request?.invoice, null);
+        }
 
-            var response = new ResponseInvoice(HttpStatusCode.BadRequest, error);
-            response.errors.Add(new ErrorMessage { message = error });
-            response.invoice = request?.invoice;
+        private static ResponseInvoice Failure(string description, Invoice invoice, System.Collections.Generic.List<ErrorMessage> errors)
+        {
+            var response = new ResponseInvoice(HttpStatusCode.BadRequest, description);
+            response.errors.AddRange(errors ?? new System.Collections.Generic.List<ErrorMessage> { new ErrorMessage(null, description) });
+            response.invoice = invoice;
+            response.invoiceNumber = invoice?.InvoiceNumber;
             return response;
         }
     }
