@@ -967,7 +967,7 @@ namespace CyraRel
             return true;
         }
 
-        public static string TrucanteText(string text, int maxLength)
+        public static string TrucanteText(this string text, int maxLength)
         {
             if(text == null)
                 return null;

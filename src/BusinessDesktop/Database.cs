@@ -32,7 +32,7 @@ namespace CyraRel.BusinessDesktop
         {
             DatabaseFile databaseFile = new DatabaseFile(this.databaseConfig);
             // Passing true builds a new database file rather than only checking the existing one.
-            databaseFile.Prepare(createNewDatabase: true);
+            databaseFile.Prepare(recreate: true);
         }
 
         ///<summary>
@@ -66,7 +66,7 @@ namespace CyraRel.BusinessDesktop
         {
             DatabaseFile databaseFile = new DatabaseFile(this.databaseConfig);
             // Passing false checks the existing structure instead of creating a new database.
-            databaseFile.Prepare(createNewDatabase: false);
+            databaseFile.Prepare(recreate: false);
         }
 
         /// <summary> Gets the structure of the given table.</summary>

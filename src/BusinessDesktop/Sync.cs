@@ -89,7 +89,7 @@ namespace CyraRel.BusinessDesktop
 
                 }
 
-                var database = new Database(transaction);
+                var database = new DataAccess.Database(transaction);
 
                 response.AffectedRecords = database.SaveSyncData(syncDataInfo, request.IsSyncFull, completeSync);
 

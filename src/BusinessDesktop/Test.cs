@@ -18,7 +18,7 @@ namespace CyraRel.BusinessDesktop
 
             using (var transaction = new DatabaseTransaction(databaseConfig))
             {
-                var database = new Database(transaction);
+                var database = new DataAccess.Database(transaction);
 
                 rowsAffected = database.ExecuteNonQuery(transaction, sql);
 

@@ -8,7 +8,6 @@ namespace CyraRel.DataAccess
     using RalsaZo.Models.Sync;
     using CyraRel.Utils;
     using System.Text;
-    using RalsaZo.Common.Database;
     using System.Data.SQLite;
 
     /// <summary>
@@ -77,7 +76,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public int DeleteInactiveConsumptions()
         {
-            var inactiveConsumptions = ExecuteList<ConsumptionItem>(transaction, "SELECT c.ID FROM Consumptions c LEFT JOIN BarTabs b ON b.ConsumptionID = c.ID WHERE b.ID IS NULL");
+            var inactiveConsumptions = ExecuteList<RalsaZo.Models.Sync.ConsumptionItem>(transaction, "SELECT c.ID FROM Consumptions c LEFT JOIN BarTabs b ON b.ConsumptionID = c.ID WHERE b.ID IS NULL");
             var inactiveConsumptionIds = inactiveConsumptions.Select(x => x.ID).ToList();
 
             if (inactiveConsumptionIds.Count() == 0)
@@ -105,7 +104,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public int DeleteInactiveConsumptionItems()
         {
-            var inactiveConsumptions = ExecuteList<ConsumptionItem>(transaction, "SELECT ci.ID FROM Consumptions c LEFT JOIN BarTabs b ON b.ConsumptionID = c.ID INNER JOIN ConsumptionItems ci ON c.ID = ci.ConsumptionID WHERE b.ID IS NULL");
+            var inactiveConsumptions = ExecuteList<RalsaZo.Models.Sync.ConsumptionItem>(transaction, "SELECT ci.ID FROM Consumptions c LEFT JOIN BarTabs b ON b.ConsumptionID = c.ID INNER JOIN ConsumptionItems ci ON c.ID = ci.ConsumptionID WHERE b.ID IS NULL");
             var inactiveConsumptionIds = inactiveConsumptions.Select(x => x.ID).ToList();
 
             if (inactiveConsumptionIds.Count() == 0)

@@ -4,7 +4,6 @@ namespace CyraRel.DataAccess
 	using System.Collections.Generic;
 	using RalsaZo.Models.Sync;
 	using CyraRel.Utils;
-	using RalsaZo.Common.Database;
 	using System.Data.SQLite;
 
 	/// <summary>
@@ -25,7 +24,7 @@ namespace CyraRel.DataAccess
 		/// <returns>Uma lista com as razões de uma comanda ser alterada</returns>
 		public List<RalsaZo.Models.Sync.BarTabChangeReason> ListBarTabChangeReason()
 		{
-			var sql = $"SELECT * FROM {TablesEnum.BarTabChangeReason.ToString()}";
+			var sql = $"SELECT * FROM {TablesEnum.BarTabChangeReasonList.ToString()}";
 			var result = ExecuteList<RalsaZo.Models.Sync.BarTabChangeReason>(transaction, sql);
 			return result;
 		}

@@ -19,7 +19,7 @@ namespace CyraRel.DataAccess
 
         public List<RalsaZo.Models.Sync.BarTabPrinter> ListBarTabPrinters()
         {
-            string sql = string.Format("SELECT * FROM {0}", TablesEnum.BarTabPrinter);
+            string sql = string.Format("SELECT * FROM {0}", TablesEnum.BarTabPrinters);
             List<RalsaZo.Models.Sync.BarTabPrinter> ret = ExecuteList<RalsaZo.Models.Sync.BarTabPrinter>(transaction, sql);
             return ret;
         }
@@ -30,7 +30,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public List<RalsaZo.Models.Sync.BarTabPrinter> ListBarTabPrintersOfBarTab(long bartabNumber)
         {
-            string sql = string.Format("SELECT * FROM {0} WHERE BarTabID IN (SELECT ID FROM {1} WHERE NUMBER = {2})", TablesEnum.BarTabPrinter, TablesEnum.BarTab, bartabNumber);
+            string sql = string.Format("SELECT * FROM {0} WHERE BarTabID IN (SELECT ID FROM {1} WHERE NUMBER = {2})", TablesEnum.BarTabPrinters, TablesEnum.BarTabs, bartabNumber);
             List<RalsaZo.Models.Sync.BarTabPrinter> ret = ExecuteList<RalsaZo.Models.Sync.BarTabPrinter>(transaction, sql);
             return ret;
         }

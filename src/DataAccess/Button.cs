@@ -20,7 +20,7 @@ namespace CyraRel.DataAccess
         public List<RalsaZo.Models.Sync.Button> ListButtons()
         {
             // Ordered by OrderNumber so that buttons come back in the order they are displayed.
-            string sql = string.Format("SELECT * FROM {0} ORDER BY OrderNumber", TablesEnum.Button);
+            string sql = string.Format("SELECT * FROM {0} ORDER BY OrderNumber", TablesEnum.Buttons);
             List<RalsaZo.Models.Sync.Button> ret = ExecuteList<RalsaZo.Models.Sync.Button>(transaction, sql);
             return ret;
         }

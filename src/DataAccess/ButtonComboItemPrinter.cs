@@ -19,7 +19,7 @@ namespace CyraRel.DataAccess
 
         public List<RalsaZo.Models.Sync.ButtonComboItemPrinter> ListButtonComboItemPrinters()
         {
-            string sql = string.Format("SELECT * FROM {0}", TablesEnum.ButtonComboItemPrinter);
+            string sql = string.Format("SELECT * FROM {0}", TablesEnum.ButtonComboItemPrinters);
             List<RalsaZo.Models.Sync.ButtonComboItemPrinter> ret = ExecuteList<RalsaZo.Models.Sync.ButtonComboItemPrinter>(transaction, sql);
             return ret;
         }

@@ -21,7 +21,7 @@ namespace CyraRel.DataAccess
         {
             // Ordered by OrderNumber, the same as buttons, so that groups come back in their
             // display order.
-            string sql = string.Format("SELECT * FROM {0} ORDER BY OrderNumber", TablesEnum.ButtonGroup);
+            string sql = string.Format("SELECT * FROM {0} ORDER BY OrderNumber", TablesEnum.ButtonGroups);
             List<RalsaZo.Models.Sync.ButtonGroup> ret = ExecuteList<RalsaZo.Models.Sync.ButtonGroup>(transaction, sql);
             return ret;
         }

@@ -19,7 +19,7 @@ namespace CyraRel.DataAccess
 
         public List<RalsaZo.Models.Sync.ButtonGroupPrinter> ListButtonGroupPrinters()
         {
-            string sql = string.Format("SELECT * FROM {0}", TablesEnum.ButtonGroupPrinter);
+            string sql = string.Format("SELECT * FROM {0}", TablesEnum.ButtonGroupPrinters);
             List<RalsaZo.Models.Sync.ButtonGroupPrinter> ret = ExecuteList<RalsaZo.Models.Sync.ButtonGroupPrinter>(transaction, sql);
             return ret;
         }

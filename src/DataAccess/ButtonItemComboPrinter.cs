@@ -19,7 +19,7 @@ namespace CyraRel.DataAccess
 
         public List<RalsaZo.Models.Sync.ButtonItemComboPrinter> ListButtonItemComboPrinters()
         {
-            string sql = string.Format("SELECT * FROM {0}", TablesEnum.ButtonItemComboPrinter);
+            string sql = string.Format("SELECT * FROM {0}", TablesEnum.ButtonItemComboPrinters);
             List<RalsaZo.Models.Sync.ButtonItemComboPrinter> ret = ExecuteList<RalsaZo.Models.Sync.ButtonItemComboPrinter>(transaction, sql);
             return ret;
         }

@@ -23,7 +23,7 @@ namespace CyraRel.DataAccess
         public List<RalsaZo.Models.Sync.Consumption> ListConsumptionsOpen()
         {
             // A consumption counts as open while its EndDate is NULL.
-            string sql = string.Format("SELECT * FROM {0} WHERE EndDate IS NULL", TablesEnum.Consumption);
+            string sql = string.Format("SELECT * FROM {0} WHERE EndDate IS NULL", TablesEnum.Consumptions);
             List<RalsaZo.Models.Sync.Consumption> ret = ExecuteList<RalsaZo.Models.Sync.Consumption>(transaction, sql);
 
             return ret;
@@ -35,7 +35,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public RalsaZo.Models.Sync.Consumption GetConsumptionByID(long id)
         {
-            string sql = string.Format("SELECT * FROM {0} WHERE ID = {1}", TablesEnum.Consumption, id);
+            string sql = string.Format("SELECT * FROM {0} WHERE ID = {1}", TablesEnum.Consumptions, id);
             RalsaZo.Models.Sync.Consumption itemRet = ExecuteFirstOrDefault<RalsaZo.Models.Sync.Consumption>(transaction, sql);
             if (itemRet != null)
             {
@@ -56,7 +56,7 @@ namespace CyraRel.DataAccess
         {
             // Single quotes are doubled because the ID is embedded as a literal. A null ID matches
             // only an empty OperationID. Events are not loaded here.
-            string sql = string.Format("SELECT * FROM {0} WHERE OperationID = '{1}'", TablesEnum.Consumption, (operationID ?? string.Empty).Replace("'", "''"));
+            string sql = string.Format("SELECT * FROM {0} WHERE OperationID = '{1}'", TablesEnum.Consumptions, (operationID ?? string.Empty).Replace("'", "''"));
             RalsaZo.Models.Sync.Consumption itemRet = ExecuteFirstOrDefault<RalsaZo.Models.Sync.Consumption>(transaction, sql);
             if (itemRet != null)
                 itemRet.Items = new ConsumptionItem(transaction).ListConsumptionItemsByConsumptionID(itemRet.ID);
@@ -69,7 +69,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public List<RalsaZo.Models.Sync.Consumption> GetConsumptionsByOperationID(string operationID)
         {
-            string sql = string.Format("SELECT * FROM {0} WHERE OperationID = '{1}'", TablesEnum.Consumption, (operationID ?? string.Empty).Replace("'", "''"));
+            string sql = string.Format("SELECT * FROM {0} WHERE OperationID = '{1}'", TablesEnum.Consumptions, (operationID ?? string.Empty).Replace("'", "''"));
             List<RalsaZo.Models.Sync.Consumption> itemsRet = ExecuteList<RalsaZo.Models.Sync.Consumption>(transaction, sql);
             if (itemsRet != null)
             {
@@ -85,7 +85,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public List<RalsaZo.Models.Sync.Consumption> GetListConsumptionByOperationID(string operationID)
         {
-            string sql = string.Format("SELECT * FROM {0} WHERE OperationID = '{1}'", TablesEnum.Consumption, (operationID ?? string.Empty).Replace("'", "''"));
+            string sql = string.Format("SELECT * FROM {0} WHERE OperationID = '{1}'", TablesEnum.Consumptions, (operationID ?? string.Empty).Replace("'", "''"));
             List<RalsaZo.Models.Sync.Consumption> itemsRet = ExecuteList<RalsaZo.Models.Sync.Consumption>(transaction, sql);
 
             return itemsRet;
@@ -97,7 +97,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public int InsertComsumption(RalsaZo.Models.Sync.Consumption consumption)
         {
-            var tableStructure = CyraRel.Utils.UtilsDesktop.GetTableStructure(TablesEnum.Consumption);
+            var tableStructure = CyraRel.UtilsDesktop.GetTableStructure(TablesEnum.Consumptions);
 
             // Older databases may not have the Block column. Dropping it from the structure keeps
             // the INSERT valid on those databases.
@@ -125,7 +125,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public int UpdateComsumption(RalsaZo.Models.Sync.Consumption consumption)
         {
-            var tableStructure = CyraRel.Utils.UtilsDesktop.GetTableStructure(TablesEnum.Consumption);
+            var tableStructure = CyraRel.UtilsDesktop.GetTableStructure(TablesEnum.Consumptions);
 
             var hasBlockColumn = new Database(transaction).GetTableStructure("Consumptions")
                                                           .ColumnDefitions.Any(x => x.Name == "Block");

@@ -1,7 +1,5 @@
 using CyraRel.Models;
 using System.Collections.Generic;
-using RalsaZo.Business.Common;
-using RalsaZo.Common;
 using RalsaZo.Models.Sync;
 using System.Linq;
 

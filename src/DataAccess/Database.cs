@@ -2,7 +2,6 @@ using RalsaZo.Models.Sync;
 using CyraRel.Models;
 using CyraRel.Service;
 using CyraRel.Utils;
-using CyraRel.Views;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

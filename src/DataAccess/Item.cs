@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.Linq;
-using static CyraRel.Utils.UtilsDesktop;
+using static CyraRel.UtilsDesktop;
 using RalsaZo.Utils;
 using CyraRel.Models;
 using RalsaZo.Models.Sync;
@@ -41,7 +41,7 @@ namespace CyraRel.DataAccess
             // A missing table skips all enrichment rather than querying a table that is not there.
             if (tagTable != null && comboItemTable != null && comboItemTagsTable != null && additionalItemTagsTable != null && combinedItemTagsTable != null)
             {
-                var tagsSql = $@"SELECT A.ID, A.TagID, A.ItemID, B.Name FROM {TablesEnum.Tag_Items} A INNER JOIN {TablesEnum.Items} B ON A.ItemID=B.ID ORDER BY B.Name";
+                var tagsSql = $@"SELECT A.ID, A.TagID, A.ItemID, B.Name FROM {TablesEnum.ItemTags} A INNER JOIN {TablesEnum.Items} B ON A.ItemID=B.ID ORDER BY B.Name";
 
                 var itemTags = ExecuteList<RalsaZo.Models.Sync.ItemTag>(transaction, tagsSql);
 
@@ -66,11 +66,11 @@ namespace CyraRel.DataAccess
                     itemCombo.ExtraTags = extratags;
                 }
                 
-                var additionalTagsSql = $@"SELECT A.AdditionalItemTagID, A.TagID, A.ItemID, A.Name FROM {TablesEnum.Tag_AdditionalItems} A ";
+                var additionalTagsSql = $@"SELECT A.AdditionalItemTagID, A.TagID, A.ItemID, A.Name FROM {TablesEnum.AdditionalItemTags} A ";
 
                 var additionalTags = ExecuteList<RalsaZo.Models.Sync.AdditionalItemTag>(transaction, additionalTagsSql);
 
-                var combinedTagsSql = $@"SELECT A.CombinedItemTagID, A.TagID, A.ItemID, A.Name FROM {TablesEnum.Tag_CombinedItems} A ";
+                var combinedTagsSql = $@"SELECT A.CombinedItemTagID, A.TagID, A.ItemID, A.Name FROM {TablesEnum.CombinedItemTags} A ";
 
                 var combinedTags = ExecuteList<RalsaZo.Models.Sync.CombinedItemTag>(transaction, combinedTagsSql);
 

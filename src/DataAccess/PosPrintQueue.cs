@@ -1,5 +1,5 @@
 using System.Data.SQLite;
-using static CyraRel.Utils.UtilsDesktop;
+using static CyraRel.UtilsDesktop;
 using RalsaZo.Utils;
 using CyraRel.Models;
 using RalsaZo.Models.Sync;

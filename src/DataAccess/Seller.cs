@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SQLite;
-using static CyraRel.Utils.UtilsDesktop;
+using static CyraRel.UtilsDesktop;
 using RalsaZo.Utils;
 using CyraRel.Models;
 using RalsaZo.Models.Sync;

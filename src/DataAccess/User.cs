@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
-using static CyraRel.Utils.UtilsDesktop;
+using static CyraRel.UtilsDesktop;
 using RalsaZo.Utils;
 using CyraRel.Models;
 using RalsaZo.Models.Sync;
@@ -24,7 +24,7 @@ namespace CyraRel.DataAccess
 
         public List<RalsaZo.Models.Sync.User> ListUsers()
         {
-            var sql = $@"SELECT * FROM {TablesEnum.User}";
+            var sql = $@"SELECT * FROM {TablesEnum.Users}";
             var users = ExecuteList<RalsaZo.Models.Sync.User>(transaction, sql);
             return users;
         }
@@ -34,14 +34,14 @@ namespace CyraRel.DataAccess
         /// </summary>
         public List<RalsaZo.Models.Sync.User> ListUsers(List<long> listIds)
         {
-            var sql = $@"SELECT * FROM {TablesEnum.User} WHERE ID IN ({ string.Join(",", listIds) })";
+            var sql = $@"SELECT * FROM {TablesEnum.Users} WHERE ID IN ({ string.Join(",", listIds) })";
             var users = ExecuteList<RalsaZo.Models.Sync.User>(transaction, sql);
             return users;
         }
 
         public RalsaZo.Models.Sync.User GetUserByNumber(long number)
         {
-            var sql = $@"SELECT * FROM {TablesEnum.User} WHERE Number = {number}";
+            var sql = $@"SELECT * FROM {TablesEnum.Users} WHERE Number = {number}";
 
             var user = this.ExecuteFirstOrDefault<RalsaZo.Models.Sync.User>(this.transaction, sql);
 
@@ -54,7 +54,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public RalsaZo.Models.Sync.User GetUserByShortPassword(string shortPassword)
         {
-            var sql = $@"SELECT * FROM {TablesEnum.User} WHERE ShortPassword = '{shortPassword?.Replace("'", "''")}'";
+            var sql = $@"SELECT * FROM {TablesEnum.Users} WHERE ShortPassword = '{shortPassword?.Replace("'", "''")}'";
 
             var user = this.ExecuteFirstOrDefault<RalsaZo.Models.Sync.User>(this.transaction, sql);
 
@@ -63,7 +63,7 @@ namespace CyraRel.DataAccess
 
         public RalsaZo.Models.Sync.User GetUser(long id)
         {
-            var sql = $@"SELECT * FROM {TablesEnum.User} WHERE ID = {id}";
+            var sql = $@"SELECT * FROM {TablesEnum.Users} WHERE ID = {id}";
 
             var user = this.ExecuteFirstOrDefault<RalsaZo.Models.Sync.User>(this.transaction, sql);
 
@@ -76,7 +76,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public RalsaZo.Models.Sync.User GetUserByLoginEncrypted(string loginEncrypted)
         {
-            var sql = $@"SELECT * FROM {TablesEnum.User} WHERE Login = '{loginEncrypted?.Replace("'", "''")}'";
+            var sql = $@"SELECT * FROM {TablesEnum.Users} WHERE Login = '{loginEncrypted?.Replace("'", "''")}'";
 
             var user = this.ExecuteFirstOrDefault<RalsaZo.Models.Sync.User>(this.transaction, sql);
 
@@ -89,7 +89,7 @@ namespace CyraRel.DataAccess
         /// </summary>
         public RalsaZo.Models.Sync.User GetUserByLoginAndPasswordEncrypted(string loginEncrypted, string passwordEncrypted)
         {
-            var sql = $@"SELECT * FROM {TablesEnum.User} WHERE Login = '{loginEncrypted?.Replace("'", "''")}' AND Password = '{passwordEncrypted?.Replace("'", "''")}'";
+            var sql = $@"SELECT * FROM {TablesEnum.Users} WHERE Login = '{loginEncrypted?.Replace("'", "''")}' AND Password = '{passwordEncrypted?.Replace("'", "''")}'";
 
             var user = this.ExecuteFirstOrDefault<RalsaZo.Models.Sync.User>(this.transaction, sql);
 

@@ -1443,7 +1443,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetBarTabDataResponse response = new BarTab(databaseConfig).GetBarTabData(request);
+                Models.GetBarTabDataResponse response = new BusinessDesktop.BarTab(databaseConfig).GetBarTabData(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1475,7 +1475,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetBarTabResponse response = new BarTab(databaseConfig).GetBarTab(request);
+                Models.GetBarTabResponse response = new BusinessDesktop.BarTab(databaseConfig).GetBarTab(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1507,7 +1507,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CheckAttendantShortPasswordResponse response = new BarTab(databaseConfig).CheckAttendantShortPassword(request);
+                Models.CheckAttendantShortPasswordResponse response = new BusinessDesktop.BarTab(databaseConfig).CheckAttendantShortPassword(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1539,7 +1539,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CheckBarTabNumberAndAttendantUserNumberResponse response = new BarTab(databaseConfig).CheckBarTabNumberAndAttendantUserNumber(request);
+                Models.CheckBarTabNumberAndAttendantUserNumberResponse response = new BusinessDesktop.BarTab(databaseConfig).CheckBarTabNumberAndAttendantUserNumber(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1571,7 +1571,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetConsumptionResponse response = new BarTab(databaseConfig).GetConsumption(request);
+                Models.GetConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).GetConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1603,7 +1603,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetConsumptionResponse response = new BarTab(databaseConfig).GetConsumptionByOperationID(request);
+                Models.GetConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).GetConsumptionByOperationID(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1636,7 +1636,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ListBarTabResponse response = new BarTab(databaseConfig).ListBarTab(request);
+                Models.ListBarTabResponse response = new BusinessDesktop.BarTab(databaseConfig).ListBarTab(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1668,7 +1668,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.SendConsumptionResponse response = new BarTab(databaseConfig).SendConsumption(request);
+                Models.SendConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).SendConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1700,7 +1700,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.TransferConsumptionItemsResponse response = new BarTab(databaseConfig).TransferConsumptionItems(request);
+                Models.TransferConsumptionItemsResponse response = new BusinessDesktop.BarTab(databaseConfig).TransferConsumptionItems(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1732,7 +1732,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.TransferConsumptionResponse response = new BarTab(databaseConfig).TransferConsumption(request);
+                Models.TransferConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).TransferConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1764,7 +1764,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CancelConsumptionResponse response = new BarTab(databaseConfig).CancelConsumption(request);
+                Models.CancelConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).CancelConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1796,7 +1796,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.RequestConsumptionBillResponse response = new BarTab(databaseConfig).RequestConsumptionBill(request);
+                Models.RequestConsumptionBillResponse response = new BusinessDesktop.BarTab(databaseConfig).RequestConsumptionBill(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1828,7 +1828,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ReopenConsumptionBillResponse response = new BarTab(databaseConfig).ReopenConsumptionBill(request);
+                Models.ReopenConsumptionBillResponse response = new BusinessDesktop.BarTab(databaseConfig).ReopenConsumptionBill(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1861,7 +1861,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.SetConsumptionStatusInPaymentResponse response = new BarTab(databaseConfig).SetConsumptionStatusInPayment(request);
+                Models.SetConsumptionStatusInPaymentResponse response = new BusinessDesktop.BarTab(databaseConfig).SetConsumptionStatusInPayment(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1894,7 +1894,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ClearConsumptionStatusInPaymentResponse response = new BarTab(databaseConfig).ClearConsumptionStatusInPayment(request);
+                Models.ClearConsumptionStatusInPaymentResponse response = new BusinessDesktop.BarTab(databaseConfig).ClearConsumptionStatusInPayment(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1926,7 +1926,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ChangeConsumptionBillDatesResponse response = new BarTab(databaseConfig).ChangeConsumptionBillDates(request);
+                Models.ChangeConsumptionBillDatesResponse response = new BusinessDesktop.BarTab(databaseConfig).ChangeConsumptionBillDates(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1959,7 +1959,7 @@ namespace CyraRel.Service
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CloseConsumptionResponse response = new BarTab(databaseConfig).CloseConsumption(request);
+                Models.CloseConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).CloseConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 

@@ -1,0 +1,7 @@
+namespace CyraRel.Models
+{
+    public class GetConsumptionByOperationIDRequest : BaseRequest
+    {
+        public string OperationID { get; set; }
+    }
+}
