@@ -707,6 +707,7 @@ namespace CyraRel.BusinessDesktop
                 success = r.success,
                 message = r.message,
                 SyncRequired = r.SyncRequired,
+                HttpStatusCode = r.HttpStatusCode,
                 ErrorInvalidApprovalUser = r.ErrorInvalidApprovalUser,
                 ErrorInvalidBarTabFrom = r.ErrorInvalidBarTabFrom,
                 ErrorInvalidBarTabTo = r.ErrorInvalidBarTabTo
@@ -1181,7 +1182,7 @@ namespace CyraRel.BusinessDesktop
             if (!string.IsNullOrEmpty(request.ClientCnpj))
             {
                 request.ClientCnpj = Validation.NormalizeCnpj(request.ClientCnpj);
-                if (!Validation.IsCpf(request.ClientCnpj))
+                if (!Validation.IsCnpj(request.ClientCnpj))
                 {
                     return new RequestConsumptionBillResponse()
                     {
@@ -1872,7 +1873,7 @@ namespace CyraRel.BusinessDesktop
                     consumptionItem.AttendantUserName = parentConsumptionItem.AttendantUserName;
                     consumptionItem.IsNew = true;
                     consumptionItem.Date = DateTime.Now;
-                    consumptionItem.ID = (long)new DataAccess.ConsumptionItem(transaction).InsertConsumptionItem(consumptionItem);
+                    new DataAccess.ConsumptionItem(transaction).InsertConsumptionItem(consumptionItem);
                 }
                 else
                     new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(consumptionItem);
