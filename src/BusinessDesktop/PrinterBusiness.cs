@@ -1046,6 +1046,10 @@ namespace CyraRel.BusinessDesktop
             // to a new page.
             int printableAreaHeight = (int)e.PageSettings.PrintableArea.Height;
             int printableAreaWidth = (int)e.PageSettings.PrintableArea.Width;
+            // A print system that reports no printable area (Mono leaves it empty) gets the width
+            // inside the page margins instead; with 0 every line would be cut letter by letter.
+            if (printableAreaWidth == 0)
+                printableAreaWidth = e.MarginBounds.Width;
 
             int startChar = 0;
             int endChar = text.Length;
