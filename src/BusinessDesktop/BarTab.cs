@@ -503,8 +503,6 @@ namespace CyraRel.BusinessDesktop
                 else
                 {
                     c = new DataAccess.Consumption(transaction).GetConsumptionByID(barTab.ConsumptionID.Value);    
-                    if (request.OperationID == null && c != null)
-                        c.OperationID = null;
                     if (c == null)
                     {
                         return new SendConsumptionResponse() 
@@ -744,7 +742,7 @@ namespace CyraRel.BusinessDesktop
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
-                        ErrorInvalidBarTabFrom = true,
+                        ErrorInvalidBarTabTo = true,
                         message = string.Format("Mesa/Comanda de destino ({0}) inválido", request.BarTabNumberTo)
                     };
             

@@ -1371,24 +1371,30 @@ namespace CyraRel.Service
                 Log.WriteInformation("WCF SyncDesktop()", MethodBase.GetCurrentMethod(), string.Format("Request: {0}", JsonConvert.SerializeObject(request)));
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new SyncDesktopResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
                 SyncDesktopResponse response = new Sync(databaseConfig).ExecuteSync(request);
-                
+
+                SetHttpStatus(response.HttpStatusCode);
+
                 return response;
             }
             catch (Exception ex)
             {
                 Log.WriteError(ex.Message, ex, MethodBase.GetCurrentMethod());
+                SetHttpStatus(HttpStatusCode.InternalServerError);
                 return new SyncDesktopResponse() { success = false, message = ex.Message };
             }
         }
@@ -1400,12 +1406,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.LogInResponse() { success = true, message = "OK" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.LogInResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1432,12 +1441,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetBarTabDataResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetBarTabDataResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1464,12 +1476,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetBarTabResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetBarTabResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1496,12 +1511,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.CheckAttendantShortPasswordResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.CheckAttendantShortPasswordResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1528,12 +1546,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.CheckBarTabNumberAndAttendantUserNumberResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.CheckBarTabNumberAndAttendantUserNumberResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1560,12 +1581,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1592,12 +1616,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1625,12 +1652,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.ListBarTabResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.ListBarTabResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1657,12 +1687,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.SendConsumptionResponse() { success = false, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.SendConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1689,12 +1722,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.TransferConsumptionItemsResponse() { success = false, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.TransferConsumptionItemsResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1721,12 +1757,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.TransferConsumptionResponse() { success = false, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.TransferConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1753,12 +1792,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.CancelConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.CancelConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1785,12 +1827,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.RequestConsumptionBillResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.RequestConsumptionBillResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1817,12 +1862,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.ReopenConsumptionBillResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.ReopenConsumptionBillResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1850,12 +1898,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.SetConsumptionStatusInPaymentResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.SetConsumptionStatusInPaymentResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1883,12 +1934,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.ClearConsumptionStatusInPaymentResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.ClearConsumptionStatusInPaymentResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1915,12 +1969,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.ChangeConsumptionBillDatesResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.ChangeConsumptionBillDatesResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1948,12 +2005,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.CloseConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.CloseConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
