@@ -13,7 +13,8 @@ for pkg in cups cups-client printer-driver-cups-pdf poppler-utils libsqlcipher0 
     dpkg -s "$pkg" >/dev/null 2>&1 || need+=("$pkg")
 done
 if [ ${#need[@]} -gt 0 ]; then
-    apt-get install -y --no-install-recommends "${need[@]}"
+    apt-get update -qq
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq --no-install-recommends "${need[@]}"
 fi
 
 # CUPS scheduler
