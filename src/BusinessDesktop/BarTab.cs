@@ -503,8 +503,6 @@ namespace CyraRel.BusinessDesktop
                 else
                 {
                     c = new DataAccess.Consumption(transaction).GetConsumptionByID(barTab.ConsumptionID.Value);    
-                    if (request.OperationID == null && c != null)
-                        c.OperationID = null;
                     if (c == null)
                     {
                         return new SendConsumptionResponse() 
@@ -707,6 +705,7 @@ namespace CyraRel.BusinessDesktop
                 success = r.success,
                 message = r.message,
                 SyncRequired = r.SyncRequired,
+                HttpStatusCode = r.HttpStatusCode,
                 ErrorInvalidApprovalUser = r.ErrorInvalidApprovalUser,
                 ErrorInvalidBarTabFrom = r.ErrorInvalidBarTabFrom,
                 ErrorInvalidBarTabTo = r.ErrorInvalidBarTabTo
@@ -743,7 +742,7 @@ namespace CyraRel.BusinessDesktop
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
-                        ErrorInvalidBarTabFrom = true,
+                        ErrorInvalidBarTabTo = true,
                         message = string.Format("Mesa/Comanda de destino ({0}) inválido", request.BarTabNumberTo)
                     };
             
@@ -1181,7 +1180,7 @@ namespace CyraRel.BusinessDesktop
             if (!string.IsNullOrEmpty(request.ClientCnpj))
             {
                 request.ClientCnpj = Validation.NormalizeCnpj(request.ClientCnpj);
-                if (!Validation.IsCpf(request.ClientCnpj))
+                if (!Validation.IsCnpj(request.ClientCnpj))
                 {
                     return new RequestConsumptionBillResponse()
                     {
@@ -1872,7 +1871,7 @@ namespace CyraRel.BusinessDesktop
                     consumptionItem.AttendantUserName = parentConsumptionItem.AttendantUserName;
                     consumptionItem.IsNew = true;
                     consumptionItem.Date = DateTime.Now;
-                    consumptionItem.ID = (long)new DataAccess.ConsumptionItem(transaction).InsertConsumptionItem(consumptionItem);
+                    new DataAccess.ConsumptionItem(transaction).InsertConsumptionItem(consumptionItem);
                 }
                 else
                     new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(consumptionItem);

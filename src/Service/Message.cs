@@ -1400,24 +1400,30 @@ namespace CyraRel.Service
                 Log.WriteInformation("WCF SyncDesktop()", MethodBase.GetCurrentMethod(), string.Format("Request: {0}", JsonConvert.SerializeObject(request)));
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new SyncDesktopResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
                 SyncDesktopResponse response = new Sync(databaseConfig).ExecuteSync(request);
-                
+
+                SetHttpStatus(response.HttpStatusCode);
+
                 return response;
             }
             catch (Exception ex)
             {
                 Log.WriteError(ex.Message, ex, MethodBase.GetCurrentMethod());
+                SetHttpStatus(HttpStatusCode.InternalServerError);
                 return new SyncDesktopResponse() { success = false, message = ex.Message };
             }
         }
@@ -1429,12 +1435,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.LogInResponse() { success = true, message = "OK" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.LogInResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1461,18 +1470,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetBarTabDataResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetBarTabDataResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetBarTabDataResponse response = new BarTab(databaseConfig).GetBarTabData(request);
+                Models.GetBarTabDataResponse response = new BusinessDesktop.BarTab(databaseConfig).GetBarTabData(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1493,18 +1505,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetBarTabResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetBarTabResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetBarTabResponse response = new BarTab(databaseConfig).GetBarTab(request);
+                Models.GetBarTabResponse response = new BusinessDesktop.BarTab(databaseConfig).GetBarTab(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1525,18 +1540,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.CheckAttendantShortPasswordResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.CheckAttendantShortPasswordResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CheckAttendantShortPasswordResponse response = new BarTab(databaseConfig).CheckAttendantShortPassword(request);
+                Models.CheckAttendantShortPasswordResponse response = new BusinessDesktop.BarTab(databaseConfig).CheckAttendantShortPassword(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1557,18 +1575,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.CheckBarTabNumberAndAttendantUserNumberResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.CheckBarTabNumberAndAttendantUserNumberResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CheckBarTabNumberAndAttendantUserNumberResponse response = new BarTab(databaseConfig).CheckBarTabNumberAndAttendantUserNumber(request);
+                Models.CheckBarTabNumberAndAttendantUserNumberResponse response = new BusinessDesktop.BarTab(databaseConfig).CheckBarTabNumberAndAttendantUserNumber(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1589,18 +1610,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetConsumptionResponse response = new BarTab(databaseConfig).GetConsumption(request);
+                Models.GetConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).GetConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1621,18 +1645,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetConsumptionResponse response = new BarTab(databaseConfig).GetConsumptionByOperationID(request);
+                Models.GetConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).GetConsumptionByOperationID(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1654,18 +1681,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.ListBarTabResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.ListBarTabResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ListBarTabResponse response = new BarTab(databaseConfig).ListBarTab(request);
+                Models.ListBarTabResponse response = new BusinessDesktop.BarTab(databaseConfig).ListBarTab(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1686,18 +1716,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.SendConsumptionResponse() { success = false, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.SendConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.SendConsumptionResponse response = new BarTab(databaseConfig).SendConsumption(request);
+                Models.SendConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).SendConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1718,18 +1751,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.TransferConsumptionItemsResponse() { success = false, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.TransferConsumptionItemsResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.TransferConsumptionItemsResponse response = new BarTab(databaseConfig).TransferConsumptionItems(request);
+                Models.TransferConsumptionItemsResponse response = new BusinessDesktop.BarTab(databaseConfig).TransferConsumptionItems(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1750,18 +1786,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.TransferConsumptionResponse() { success = false, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.TransferConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.TransferConsumptionResponse response = new BarTab(databaseConfig).TransferConsumption(request);
+                Models.TransferConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).TransferConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1782,18 +1821,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.CancelConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.CancelConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CancelConsumptionResponse response = new BarTab(databaseConfig).CancelConsumption(request);
+                Models.CancelConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).CancelConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1814,18 +1856,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.RequestConsumptionBillResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.RequestConsumptionBillResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.RequestConsumptionBillResponse response = new BarTab(databaseConfig).RequestConsumptionBill(request);
+                Models.RequestConsumptionBillResponse response = new BusinessDesktop.BarTab(databaseConfig).RequestConsumptionBill(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1846,18 +1891,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.ReopenConsumptionBillResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.ReopenConsumptionBillResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ReopenConsumptionBillResponse response = new BarTab(databaseConfig).ReopenConsumptionBill(request);
+                Models.ReopenConsumptionBillResponse response = new BusinessDesktop.BarTab(databaseConfig).ReopenConsumptionBill(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1879,18 +1927,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.SetConsumptionStatusInPaymentResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.SetConsumptionStatusInPaymentResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.SetConsumptionStatusInPaymentResponse response = new BarTab(databaseConfig).SetConsumptionStatusInPayment(request);
+                Models.SetConsumptionStatusInPaymentResponse response = new BusinessDesktop.BarTab(databaseConfig).SetConsumptionStatusInPayment(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1912,18 +1963,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.ClearConsumptionStatusInPaymentResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.ClearConsumptionStatusInPaymentResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ClearConsumptionStatusInPaymentResponse response = new BarTab(databaseConfig).ClearConsumptionStatusInPayment(request);
+                Models.ClearConsumptionStatusInPaymentResponse response = new BusinessDesktop.BarTab(databaseConfig).ClearConsumptionStatusInPayment(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1944,18 +1998,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.ChangeConsumptionBillDatesResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.ChangeConsumptionBillDatesResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ChangeConsumptionBillDatesResponse response = new BarTab(databaseConfig).ChangeConsumptionBillDates(request);
+                Models.ChangeConsumptionBillDatesResponse response = new BusinessDesktop.BarTab(databaseConfig).ChangeConsumptionBillDates(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1977,18 +2034,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.CloseConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.CloseConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CloseConsumptionResponse response = new BarTab(databaseConfig).CloseConsumption(request);
+                Models.CloseConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).CloseConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
