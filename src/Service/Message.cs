@@ -1282,6 +1282,8 @@ namespace CyraRel.Service
 
             try
             {
+                if (IsCORSRequest()) return new SatStatusResponse() { success = true, message = "CORS" };
+
                 SatBase instance = SatBase.Create(UtilsConfiguration.SatActivationCode, UtilsConfiguration.SatBrandEnum, UtilsConfiguration.SatVersion);
 
                 if (instance == null)
@@ -1330,6 +1332,8 @@ namespace CyraRel.Service
         {
             try
             {
+                if (IsCORSRequest()) return new SendSatResponse(new BaseResponse(true, "CORS"));
+
                 if (Session.ExistsSentSatCoupon(request.CouponID))
                 {
                     return Session.GetSendSatResponse(request.CouponID);
@@ -2158,7 +2162,7 @@ namespace CyraRel.Service
 
                 Log.WriteInformation("WCF ReadWeight()", MethodBase.GetCurrentMethod());
 
-                if (UtilsConfiguration.ScaleModel == BaseScale.BaseScaleEnum.Undefined)
+                if (UtilsConfiguration.ScaleModel == ScaleModelsEnum.Empty)
                     return new BasePeripheralResponse<ScaleReadWeightResponse>(false, "Balança não configurada!");
 
                 var scaleImplementation = BaseScale.Create(UtilsConfiguration.ScaleModel);
