@@ -140,6 +140,9 @@ namespace RalsaZo.Library.TEF.Sitef
         {
             var response = current;
             response.WaitingInput = false;
+            response.Command = 0;
+            response.FieldType = 0;
+            response.MinLength = response.MaxLength = 0;
             response.Question = null;
             response.Options.Clear();
 
