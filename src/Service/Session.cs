@@ -36,5 +36,11 @@ namespace CyraRel.Service
         {
             satEmissions.AddOrUpdate(id, new SatEmission { Response = response }, (key, emission) => { emission.Response = response; return emission; });
         }
+
+        // The operation's ID is a number in the sync model; CheckCouponSentSat sends it as text.
+        public static void AddSatEmission(string pdvId, long operationId) => AddSatEmission(pdvId, operationId.ToString());
+        public static bool ExistsSentSatCoupon(long operationId) => ExistsSentSatCoupon(operationId.ToString());
+        public static SendSatResponse GetSendSatResponse(long id) => GetSendSatResponse(id.ToString());
+        public static void UpdateSatEmission(long id, SendSatResponse response) => UpdateSatEmission(id.ToString(), response);
     }
 }
