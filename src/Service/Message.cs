@@ -1311,6 +1311,8 @@ namespace CyraRel.Service
 
             try
             {
+                if (IsCORSRequest()) return new SatStatusResponse() { success = true, message = "CORS" };
+
                 SatBase instance = SatBase.Create(UtilsConfiguration.SatActivationCode, UtilsConfiguration.SatBrandEnum, UtilsConfiguration.SatVersion);
 
                 if (instance == null)
@@ -1359,6 +1361,8 @@ namespace CyraRel.Service
         {
             try
             {
+                if (IsCORSRequest()) return new SendSatResponse(new BaseResponse(true, "CORS"));
+
                 if (Session.ExistsSentSatCoupon(request.CouponID))
                 {
                     return Session.GetSendSatResponse(request.CouponID);
@@ -2247,7 +2251,7 @@ namespace CyraRel.Service
 
                 Log.WriteInformation("WCF ReadWeight()", MethodBase.GetCurrentMethod());
 
-                if (UtilsConfiguration.ScaleModel == BaseScale.BaseScaleEnum.Undefined)
+                if (UtilsConfiguration.ScaleModel == ScaleModelsEnum.Empty)
                     return new BasePeripheralResponse<ScaleReadWeightResponse>(false, "Balança não configurada!");
 
                 var scaleImplementation = BaseScale.Create(UtilsConfiguration.ScaleModel);
