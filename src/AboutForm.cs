@@ -1,3 +1,4 @@
+using CyraRel.Models;
 using System;
 using System.Windows.Forms;
 

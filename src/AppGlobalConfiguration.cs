@@ -1,9 +1,8 @@
-using CyraRel.Models;
 using CyraRel.Properties;
 using System.Collections.Generic;
 using System.Drawing;
 
-namespace CyraRel
+namespace CyraRel.Models
 {
     public class AppGlobalConfiguration
     {

@@ -1,4 +1,3 @@
-using RalsaZo.DataAccess.Utils;
 using RalsaZo.InvoiceIssuer;
 using RalsaZo.InvoiceIssuer.Business;
 using RalsaZo.Library;
@@ -11,7 +10,6 @@ using RalsaZo.Library.TEF;
 using RalsaZo.Library.TEF.Models;
 using RalsaZo.Models.Configuration;
 using RalsaZo.Models.Fiscal;
-using RalsaZo.Models.OmegaNF;
 using RalsaZo.Models.Sync;
 using RalsaZo.Utils;
 using CyraRel.BusinessDesktop;
