@@ -4,7 +4,8 @@
 //   http show sslcert
 // The reservations and bindings are kept in a state file. A binding is made real for Mono's HttpListener, which takes the
 // certificate of an HTTPS port from ~/.config/.mono/httplistener/PORT.cer and PORT.pvk: the certificate with that
-// thumbprint is read, with its private key, from the LocalMachine store and written there.
+// thumbprint is read, with its private key, from the LocalMachine store (the key from the certutil stand-in's record,
+// ~/.config/.mono/certutil/THUMBPRINT.pvk, when the store has none) and written there.
 using Mono.Security.Authenticode;
 using System;
 using System.Collections.Generic;
@@ -17,6 +18,7 @@ static class Program
 {
     static readonly string ListenerFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "httplistener");
     static readonly string StateFile = Path.Combine(ListenerFolder, "netsh-state.txt");
+    static readonly string CertutilRecordFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), ".mono", "certutil");
 
     static int Main(string[] args)
     {
@@ -97,14 +99,19 @@ static class Program
             store.Open(OpenFlags.ReadOnly);
             certificate = store.Certificates.Find(X509FindType.FindByThumbprint, thumbprint, false).OfType<X509Certificate2>().FirstOrDefault();
         }
-        if (certificate == null || !certificate.HasPrivateKey)
+        // Mono's store keeps no private keys: the key of a certificate imported by the certutil stand-in is in its record.
+        string recordKey = Path.Combine(CertutilRecordFolder, thumbprint.ToUpperInvariant() + ".pvk");
+        if (certificate == null || (!certificate.HasPrivateKey && !File.Exists(recordKey)))
         {
             Console.WriteLine("SSL Certificate add failed, Error: 1312\r\nA specified logon session does not exist. It may already have been terminated.");
             return 1;
         }
         string port = ipPort.Substring(ipPort.LastIndexOf(':') + 1);
         File.WriteAllBytes(Path.Combine(ListenerFolder, port + ".cer"), certificate.RawData);
-        new PrivateKey { RSA = (RSA)certificate.PrivateKey }.Save(Path.Combine(ListenerFolder, port + ".pvk"));
+        if (certificate.HasPrivateKey)
+            new PrivateKey { RSA = (RSA)certificate.PrivateKey }.Save(Path.Combine(ListenerFolder, port + ".pvk"));
+        else
+            File.Copy(recordKey, Path.Combine(ListenerFolder, port + ".pvk"), true);
         state.Add($"sslcert {ipPort} {thumbprint} {storeName}");
         File.WriteAllLines(StateFile, state);
         Console.WriteLine("SSL Certificate successfully added");
