@@ -156,6 +156,121 @@ namespace CyraRel.Tests
         }
 
         #endregion
+
+        #region Issue 4: local-server host
+
+        private const int LocalServerInstall = 990020;
+
+        private void RestartWithoutLocalServer(string storedIp = null) => program.Restart(() =>
+        {
+            UtilsConfiguration.LocalServerIp = storedIp;
+            UtilsConfiguration.LocalServerPort = storedIp == null ? 0 : 9003;
+            UtilsConfiguration.InstallID = LocalServerInstall;
+            UtilsConfiguration.Authorization = "teste-servidor-local";
+        });
+
+        /// <summary>Opens the wizard through ConfigureLocalServer, starts it with the first IP and the default port
+        /// and closes it when the LAN service runs; answers the operation's response.</summary>
+        private Newtonsoft.Json.Linq.JObject ConfigureLocalServer()
+        {
+            var ui = new ProgramUi();
+            Task<string> call = Task.Run(() => program.Post("ConfigureLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
+            string wizard = ui.WaitNewWindow();
+            ui.Click(wizard, 86, 218);                      // Iniciar configuração
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed < TimeSpan.FromSeconds(60) && !(bool)program.PostJson("ClientInfo", new { })["localServerRunning"])
+                Thread.Sleep(500);
+            ui.Click(wizard, 475, 471);                     // Fechar
+            return Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
+        }
+
+        [Fact]
+        public void ConfigureLocalServer_ServesTheLanServiceOverHttpsAtItsHostName()
+        {
+            RestartWithoutLocalServer();
+            string logFile = Path.Combine(ProgramFixture.ProgramFolder, "log", LocalServerInstall.ToString(), DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+            long logStart = File.Exists(logFile) ? new FileInfo(logFile).Length : 0;
+
+            var response = ConfigureLocalServer();
+
+            Assert.True((bool)response["success"], (string)response["message"]);
+            string ip = (string)response["LocalServerIp"];
+            Assert.Equal(9003, (int)response["LocalServerPort"]);
+            var info = program.PostJson("ClientInfo", new { });
+            Assert.True((bool)info["localServerRunning"], (string)info["localServerMessage"]);
+            Assert.Equal(ip, (string)info["localServerIp"]);
+
+            var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create($"https://local-{ip.Replace('.', '-')}.dsk.erp.example:9003/Message/Test");
+            using (var lan = (System.Net.HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(lan.GetResponseStream()))
+                Assert.Contains("OK!", reader.ReadToEnd());
+
+            // The ERP check (GetServerConfig on the ERP stand-in) ran without an error
+            Thread.Sleep(2000);
+            string log = File.ReadAllText(logFile).Substring((int)logStart);
+            Assert.DoesNotContain("Erro ao obter a configuração do CyraRel no servidor", log);
+            Assert.DoesNotContain("Erro ao obter o status do Servidor Local no ERP", log);
+        }
+
+        [Fact]
+        public void ConfigureLocalServer_WizardRefusesAPortInUse()
+        {
+            RestartWithoutLocalServer();
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 9003);
+            listener.Start();
+            try
+            {
+                var ui = new ProgramUi();
+                Task<string> call = Task.Run(() => program.Post("ConfigureLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
+                string wizard = ui.WaitNewWindow();
+                ui.Click(wizard, 86, 218);
+                ui.Key(ui.WaitNewWindow(), "Escape");       // "A porta 9003 já está sendo utilizada...": Cancelar
+                ui.WaitGone(wizard, 1);
+                ui.Click(wizard, 475, 471);
+
+                var response = Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
+                Assert.False((bool)response["success"]);
+                Assert.False((bool)program.PostJson("ClientInfo", new { })["localServerEnabled"]);
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void RemoveLocalServer_StopsTheLanService()
+        {
+            RestartWithoutLocalServer();
+            Assert.True((bool)ConfigureLocalServer()["success"]);
+
+            var response = program.PostJson("RemoveLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" });
+
+            Assert.True((bool)response["success"], (string)response["message"]);
+            var info = program.PostJson("ClientInfo", new { });
+            Assert.False((bool)info["localServerEnabled"]);
+            Assert.False((bool)info["localServerRunning"]);
+        }
+
+        [Fact]
+        public void StartWithAStoredIpThisMachineNoLongerHas_ReportsTheIpError()
+        {
+            try
+            {
+                RestartWithoutLocalServer("10.255.255.1");
+
+                var info = program.PostJson("ClientInfo", new { });
+
+                Assert.False((bool)info["localServerRunning"]);
+                Assert.Contains("10.255.255.1 não está mais diponível", (string)info["localServerMessage"]);
+            }
+            finally
+            {
+                RestartWithoutLocalServer();
+            }
+        }
+
+        #endregion
     }
 
     /// <summary>
