@@ -69,8 +69,8 @@ namespace CyraRel
 
             // NFC-e offline
             chkNfceOfflineEnabled.Checked = UtilsConfiguration.NFceOfflineEnabled;
-            numNfceOfflineSerie.Value = Math.Min(numNfceOfflineSerie.Maximum, UtilsConfiguration.NfceOfflineSerie);
-            numNfceOfflineNumber.Value = Math.Min(numNfceOfflineNumber.Maximum, UtilsConfiguration.NfceOfflineNumber);
+            SetValue(numNfceOfflineSerie, UtilsConfiguration.NfceOfflineSerie);
+            SetValue(numNfceOfflineNumber, UtilsConfiguration.NfceOfflineNumber);
             txtNfceOfflineCertificatePath.Text = UtilsConfiguration.NfceOfflineCertificatePath;
             txtNfceOfflineCertificatePassword.Text = UtilsConfiguration.NfceOfflineCertificatePassword;
 
@@ -99,7 +99,7 @@ namespace CyraRel
             }
 
             // Certificado
-            numCertificateWaintingTime.Value = Math.Min(numCertificateWaintingTime.Maximum, UtilsConfiguration.CertificateWaintingTime);
+            SetValue(numCertificateWaintingTime, UtilsConfiguration.CertificateWaintingTime);
             chkUseWindowsCertificateInterfaceOnly.Checked = UtilsConfiguration.UseWindowsCertificateInterfaceOnly;
 
             if (this.Mode == Modes.LocalServer)
@@ -109,6 +109,11 @@ namespace CyraRel
             }
             else
                 this.ActiveControl = btnSave;
+        }
+
+        private static void SetValue(NumericUpDown control, decimal value)
+        {
+            control.Value = Math.Max(control.Minimum, Math.Min(control.Maximum, value));
         }
 
         #region SITUAÇÃO DOS SERVIÇOS
