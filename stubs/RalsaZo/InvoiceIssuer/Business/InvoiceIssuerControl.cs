@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using Microsoft.Extensions.Configuration;
+using Microsoft.Win32;
 using RalsaZo.InvoiceIssuer.Models.Configuration;
 using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal;
@@ -10,14 +10,15 @@ namespace RalsaZo.InvoiceIssuer.Business
 {
     /// <summary>
     /// The tax authorities' NF-e 4.00 web services: which authority serves each state (cUF) and
-    /// model, and the address of each service in each environment. The host of every address can be
-    /// replaced by the setting "SefazHost" (appSettings of the program, or the environment variable
-    /// RALSAZO_SEFAZ_HOST), e.g. to reach a test server.
+    /// model, its host in each environment, and the services at https://host/ws/&lt;service&gt;.asmx.
+    /// The host of every address can be replaced by the setting "SefazHost" (the configuration
+    /// handed in, else the machine's registry value HKLM\SOFTWARE\RalsaZo\InvoiceIssuer\SefazHost),
+    /// e.g. to reach a test server.
     /// </summary>
     public class InvoiceIssuerControl
     {
         public const string SEFAZ_HOST_SETTING = "SefazHost";
-        public const string SEFAZ_HOST_ENVIRONMENT = "RALSAZO_SEFAZ_HOST";
+        public const string SETTINGS_KEY = @"SOFTWARE\RalsaZo\InvoiceIssuer";
 
         public const string AUTORIZACAO = "NFeAutorizacao4";
         public const string RET_AUTORIZACAO = "NFeRetAutorizacao4";
@@ -30,33 +31,14 @@ namespace RalsaZo.InvoiceIssuer.Business
             public string Name;
             public string ProductionHost;
             public string HomologationHost;
-            public Dictionary<string, string> Paths;
             public string QRCodeUrl;
             public string QueryUrl;
         }
 
-        private static readonly Dictionary<string, string> SvrsPaths = new Dictionary<string, string>
-        {
-            { AUTORIZACAO, "/ws/NfeAutorizacao/NFeAutorizacao4.asmx" },
-            { RET_AUTORIZACAO, "/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx" },
-            { CONSULTA_PROTOCOLO, "/ws/NfeConsulta/NfeConsulta4.asmx" },
-            { RECEPCAO_EVENTO, "/ws/recepcaoevento/recepcaoevento4.asmx" },
-            { INUTILIZACAO, "/ws/nfeinutilizacao/nfeinutilizacao4.asmx" },
-        };
-
-        private static readonly Dictionary<string, string> SpPaths = new Dictionary<string, string>
-        {
-            { AUTORIZACAO, "/ws/nfeautorizacao4.asmx" },
-            { RET_AUTORIZACAO, "/ws/nferetautorizacao4.asmx" },
-            { CONSULTA_PROTOCOLO, "/ws/nfeconsultaprotocolo4.asmx" },
-            { RECEPCAO_EVENTO, "/ws/nferecepcaoevento4.asmx" },
-            { INUTILIZACAO, "/ws/nfeinutilizacao4.asmx" },
-        };
-
-        private static readonly Authority SpNFe = new Authority { Name = "SP", ProductionHost = "nfe.fazenda.sp.gov.br", HomologationHost = "homologacao.nfe.fazenda.sp.gov.br", Paths = SpPaths };
-        private static readonly Authority SpNFCe = new Authority { Name = "SP", ProductionHost = "nfce.fazenda.sp.gov.br", HomologationHost = "homologacao.nfce.fazenda.sp.gov.br", Paths = SpPaths, QRCodeUrl = "https://www.nfce.fazenda.sp.gov.br/NFCeConsultaPublica/Paginas/ConsultaQRCode.aspx", QueryUrl = "https://www.nfce.fazenda.sp.gov.br/NFCeConsultaPublica" };
-        private static readonly Authority SvrsNFe = new Authority { Name = "SVRS", ProductionHost = "nfe.svrs.rs.gov.br", HomologationHost = "nfe-homologacao.svrs.rs.gov.br", Paths = SvrsPaths };
-        private static readonly Authority SvrsNFCe = new Authority { Name = "SVRS", ProductionHost = "nfce.svrs.rs.gov.br", HomologationHost = "nfce-homologacao.svrs.rs.gov.br", Paths = SvrsPaths, QRCodeUrl = "https://www.sefaz.rs.gov.br/NFCE/NFCE-COM.aspx", QueryUrl = "www.sefaz.rs.gov.br/nfce/consulta" };
+        private static readonly Authority SpNFe = new Authority { Name = "SP", ProductionHost = "nfe.fazenda.sp.gov.br", HomologationHost = "homologacao.nfe.fazenda.sp.gov.br" };
+        private static readonly Authority SpNFCe = new Authority { Name = "SP", ProductionHost = "nfce.fazenda.sp.gov.br", HomologationHost = "homologacao.nfce.fazenda.sp.gov.br", QRCodeUrl = "https://www.nfce.fazenda.sp.gov.br/NFCeConsultaPublica/Paginas/ConsultaQRCode.aspx", QueryUrl = "https://www.nfce.fazenda.sp.gov.br/NFCeConsultaPublica" };
+        private static readonly Authority SvrsNFe = new Authority { Name = "SVRS", ProductionHost = "nfe.svrs.rs.gov.br", HomologationHost = "nfe-homologacao.svrs.rs.gov.br" };
+        private static readonly Authority SvrsNFCe = new Authority { Name = "SVRS", ProductionHost = "nfce.svrs.rs.gov.br", HomologationHost = "nfce-homologacao.svrs.rs.gov.br", QRCodeUrl = "https://www.sefaz.rs.gov.br/NFCE/NFCE-COM.aspx", QueryUrl = "www.sefaz.rs.gov.br/nfce/consulta" };
 
         /// <summary>Method (SOAP operation) of each service.</summary>
         private static readonly Dictionary<string, string> Methods = new Dictionary<string, string>
@@ -91,8 +73,9 @@ namespace RalsaZo.InvoiceIssuer.Business
             get
             {
                 string host = configuration?[SEFAZ_HOST_SETTING];
-                if (string.IsNullOrEmpty(host)) host = ConfigurationManager.AppSettings[SEFAZ_HOST_SETTING];
-                if (string.IsNullOrEmpty(host)) host = Environment.GetEnvironmentVariable(SEFAZ_HOST_ENVIRONMENT);
+                if (string.IsNullOrEmpty(host))
+                    using (RegistryKey key = Registry.LocalMachine.OpenSubKey(SETTINGS_KEY))
+                        host = key?.GetValue(SEFAZ_HOST_SETTING) as string;
                 return string.IsNullOrEmpty(host) ? null : host;
             }
         }
@@ -112,7 +95,7 @@ namespace RalsaZo.InvoiceIssuer.Business
             return new Provider
             {
                 Name = authority.Name,
-                Url = scheme + host.TrimEnd('/') + authority.Paths[service],
+                Url = scheme + host.TrimEnd('/') + "/ws/" + service + ".asmx",
                 Service = service,
                 Method = Methods[service],
                 SignTag = signTag,
