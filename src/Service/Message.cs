@@ -692,6 +692,27 @@ namespace CyraRel.Service
             {
                 if (IsCORSRequest()) return new GenerateContingencyNfceCancelResponse(new BaseResponse(true, "CORS"));
 
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form is GenerateContingencyNfceCancelForm)
+                    {
+                        // Faz o form ser destacado, será mostrado por cima das outras janelas
+                        form.Focus();
+
+                        return new GenerateContingencyNfceCancelResponse(GetResponseDuplicateCall());
+                    }
+                    else if (form is NeedUpdateForm)
+                    {
+                        // Faz o form ser mostrado, independente se está minimizado ou escondido
+                        if (form.WindowState != FormWindowState.Normal) form.WindowState = FormWindowState.Normal;
+
+                        // Faz o form ser destacado, será mostrado por cima das outras janelas
+                        form.Focus();
+
+                        return new GenerateContingencyNfceCancelResponse(GetResponseActionNeedUpdate());
+                    }
+                }
+
                 Log.WriteInformation("WCF GenerateContingencyNfceCancel()", MethodBase.GetCurrentMethod(), string.Format("Request: {0}", JsonConvert.SerializeObject(request)));
 
                 StoreRequestInstallationInfo(request);
@@ -702,18 +723,22 @@ namespace CyraRel.Service
                 RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice parsedRequest = new RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice();
                 parsedRequest.invoice = JsonConvert.DeserializeObject<RalsaZo.InvoiceIssuer.Models.Fiscal.Invoice>(request.RequestString, new IsoDateTimeConverter() { DateTimeFormat = "dd/MM/yyyy HH:mm:ss" });
 
-                RalsaZo.InvoiceIssuer.Business.SoapClient erpSoapClient = ErpFactory.CreateSoapClient();
+                // O form assina o evento de cancelamento com o certificado da emissão offline
+                if (GenerateContingencyNfceCancelForm.ShowDialog(null, parsedRequest, out RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice generateContingencyCancelResponse) != DialogResult.OK)
+                    return new GenerateContingencyNfceCancelResponse(GetResponseActionCanceled());
 
-                RalsaZo.InvoiceIssuer.Business.ProviderService erpProviderService = ErpFactory.CreateProviderService(erpSoapClient);
-
-                InvoiceIssuerClient invoiceIssuerBusiness = ErpFactory.CreateInvoiceIssuer(erpProviderService);
-
-                RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice generateContingencyCancelResponse = Task.Run(async () => await invoiceIssuerBusiness.GenerateContingencyCancel(parsedRequest)).GetAwaiter().GetResult();
+                if (!generateContingencyCancelResponse.success)
+                {
+                    response.success = false;
+                    response.message = $"NFCe não cancelada em contingência no modo offline -- {generateContingencyCancelResponse.description}";
+                    response.errorMessage = string.Join(", ", generateContingencyCancelResponse.errors.Select(errorMessage => errorMessage.message));
+                    return response;
+                }
 
                 generateContingencyCancelResponse.invoice.CancelXml = response.CancelXml = HttpUtility.UrlEncode(generateContingencyCancelResponse.invoice.CancelXml);
                 response.InvoiceJson = JsonConvert.SerializeObject(generateContingencyCancelResponse.invoice);
 
-                response.success = true;
+                response.success = generateContingencyCancelResponse.success;
                 response.message = $"NFCe cancelada em contingência no modo offline -- Invoice: (número={generateContingencyCancelResponse.invoice.InvoiceNumber}, série={generateContingencyCancelResponse.invoice.InvoiceSerie})";
 
                 return response;
@@ -778,7 +803,7 @@ namespace CyraRel.Service
 
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form is SendForm)
+                    if (form is ConfigLocalServerServiceForm)
                     {
                         // Faz o form ser destacado, será mostrado por cima das outras janelas
                         form.Focus();
@@ -1286,6 +1311,8 @@ namespace CyraRel.Service
 
             try
             {
+                if (IsCORSRequest()) return new SatStatusResponse() { success = true, message = "CORS" };
+
                 SatBase instance = SatBase.Create(UtilsConfiguration.SatActivationCode, UtilsConfiguration.SatBrandEnum, UtilsConfiguration.SatVersion);
 
                 if (instance == null)
@@ -1334,6 +1361,8 @@ namespace CyraRel.Service
         {
             try
             {
+                if (IsCORSRequest()) return new SendSatResponse(new BaseResponse(true, "CORS"));
+
                 if (Session.ExistsSentSatCoupon(request.CouponID))
                 {
                     return Session.GetSendSatResponse(request.CouponID);
@@ -1375,24 +1404,30 @@ namespace CyraRel.Service
                 Log.WriteInformation("WCF SyncDesktop()", MethodBase.GetCurrentMethod(), string.Format("Request: {0}", JsonConvert.SerializeObject(request)));
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new SyncDesktopResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
                 SyncDesktopResponse response = new Sync(databaseConfig).ExecuteSync(request);
-                
+
+                SetHttpStatus(response.HttpStatusCode);
+
                 return response;
             }
             catch (Exception ex)
             {
                 Log.WriteError(ex.Message, ex, MethodBase.GetCurrentMethod());
+                SetHttpStatus(HttpStatusCode.InternalServerError);
                 return new SyncDesktopResponse() { success = false, message = ex.Message };
             }
         }
@@ -1404,12 +1439,15 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.LogInResponse() { success = true, message = "OK" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.LogInResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
@@ -1436,18 +1474,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetBarTabDataResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetBarTabDataResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetBarTabDataResponse response = new BarTab(databaseConfig).GetBarTabData(request);
+                Models.GetBarTabDataResponse response = new BusinessDesktop.BarTab(databaseConfig).GetBarTabData(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1468,18 +1509,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetBarTabResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetBarTabResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetBarTabResponse response = new BarTab(databaseConfig).GetBarTab(request);
+                Models.GetBarTabResponse response = new BusinessDesktop.BarTab(databaseConfig).GetBarTab(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1500,18 +1544,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.CheckAttendantShortPasswordResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.CheckAttendantShortPasswordResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CheckAttendantShortPasswordResponse response = new BarTab(databaseConfig).CheckAttendantShortPassword(request);
+                Models.CheckAttendantShortPasswordResponse response = new BusinessDesktop.BarTab(databaseConfig).CheckAttendantShortPassword(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1532,18 +1579,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.CheckBarTabNumberAndAttendantUserNumberResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.CheckBarTabNumberAndAttendantUserNumberResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CheckBarTabNumberAndAttendantUserNumberResponse response = new BarTab(databaseConfig).CheckBarTabNumberAndAttendantUserNumber(request);
+                Models.CheckBarTabNumberAndAttendantUserNumberResponse response = new BusinessDesktop.BarTab(databaseConfig).CheckBarTabNumberAndAttendantUserNumber(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1564,18 +1614,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetConsumptionResponse response = new BarTab(databaseConfig).GetConsumption(request);
+                Models.GetConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).GetConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1596,18 +1649,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.GetConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.GetConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.GetConsumptionResponse response = new BarTab(databaseConfig).GetConsumptionByOperationID(request);
+                Models.GetConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).GetConsumptionByOperationID(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1629,18 +1685,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.ListBarTabResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.ListBarTabResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ListBarTabResponse response = new BarTab(databaseConfig).ListBarTab(request);
+                Models.ListBarTabResponse response = new BusinessDesktop.BarTab(databaseConfig).ListBarTab(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1661,18 +1720,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.SendConsumptionResponse() { success = false, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.SendConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.SendConsumptionResponse response = new BarTab(databaseConfig).SendConsumption(request);
+                Models.SendConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).SendConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1693,18 +1755,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.TransferConsumptionItemsResponse() { success = false, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.TransferConsumptionItemsResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.TransferConsumptionItemsResponse response = new BarTab(databaseConfig).TransferConsumptionItems(request);
+                Models.TransferConsumptionItemsResponse response = new BusinessDesktop.BarTab(databaseConfig).TransferConsumptionItems(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1725,18 +1790,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.TransferConsumptionResponse() { success = false, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.TransferConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.TransferConsumptionResponse response = new BarTab(databaseConfig).TransferConsumption(request);
+                Models.TransferConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).TransferConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1757,18 +1825,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.CancelConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.CancelConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CancelConsumptionResponse response = new BarTab(databaseConfig).CancelConsumption(request);
+                Models.CancelConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).CancelConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1789,18 +1860,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.RequestConsumptionBillResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.RequestConsumptionBillResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.RequestConsumptionBillResponse response = new BarTab(databaseConfig).RequestConsumptionBill(request);
+                Models.RequestConsumptionBillResponse response = new BusinessDesktop.BarTab(databaseConfig).RequestConsumptionBill(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1821,18 +1895,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new CyraRel.Models.ReopenConsumptionBillResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new CyraRel.Models.ReopenConsumptionBillResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ReopenConsumptionBillResponse response = new BarTab(databaseConfig).ReopenConsumptionBill(request);
+                Models.ReopenConsumptionBillResponse response = new BusinessDesktop.BarTab(databaseConfig).ReopenConsumptionBill(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1854,18 +1931,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.SetConsumptionStatusInPaymentResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.SetConsumptionStatusInPaymentResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.SetConsumptionStatusInPaymentResponse response = new BarTab(databaseConfig).SetConsumptionStatusInPayment(request);
+                Models.SetConsumptionStatusInPaymentResponse response = new BusinessDesktop.BarTab(databaseConfig).SetConsumptionStatusInPayment(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1887,18 +1967,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.ClearConsumptionStatusInPaymentResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.ClearConsumptionStatusInPaymentResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ClearConsumptionStatusInPaymentResponse response = new BarTab(databaseConfig).ClearConsumptionStatusInPayment(request);
+                Models.ClearConsumptionStatusInPaymentResponse response = new BusinessDesktop.BarTab(databaseConfig).ClearConsumptionStatusInPayment(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1919,18 +2002,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.ChangeConsumptionBillDatesResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.ChangeConsumptionBillDatesResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.ChangeConsumptionBillDatesResponse response = new BarTab(databaseConfig).ChangeConsumptionBillDates(request);
+                Models.ChangeConsumptionBillDatesResponse response = new BusinessDesktop.BarTab(databaseConfig).ChangeConsumptionBillDates(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -1952,18 +2038,21 @@ namespace CyraRel.Service
                 if (IsCORSRequest()) return new Models.CloseConsumptionResponse() { success = true, message = "CORS" };
 
                 if (!UtilsDesktop.ValidateBaseRequest(request))
+                {
+                    SetHttpStatus(HttpStatusCode.BadRequest);
                     return new Models.CloseConsumptionResponse()
                     {
                         success = false,
                         HttpStatusCode = HttpStatusCode.BadRequest,
                         message = appGlobalConfiguration.ERROR_REQUEST_BASE_PARAMETERS_REQUIRED
                     };
+                }
 
                 StoreRequestInstallationInfo(request);
 
                 DatabaseConfig databaseConfig = DatabaseConfig.CreateFromBaseRequest(request);
 
-                Models.CloseConsumptionResponse response = new BarTab(databaseConfig).CloseConsumption(request);
+                Models.CloseConsumptionResponse response = new BusinessDesktop.BarTab(databaseConfig).CloseConsumption(request);
 
                 SetHttpStatus(response.HttpStatusCode);
 
@@ -2114,7 +2203,7 @@ namespace CyraRel.Service
             catch (Exception ex)
             {
                 Log.WriteError(ex.Message, ex, MethodBase.GetCurrentMethod());
-                return new GenerateContingencyNfceResponse(new BaseResponse(false, ex.Message));
+                return new BaseResponse(false, ex.Message);
             }
         }
 
@@ -2162,7 +2251,7 @@ namespace CyraRel.Service
 
                 Log.WriteInformation("WCF ReadWeight()", MethodBase.GetCurrentMethod());
 
-                if (UtilsConfiguration.ScaleModel == BaseScale.BaseScaleEnum.Undefined)
+                if (UtilsConfiguration.ScaleModel == ScaleModelsEnum.Empty)
                     return new BasePeripheralResponse<ScaleReadWeightResponse>(false, "Balança não configurada!");
 
                 var scaleImplementation = BaseScale.Create(UtilsConfiguration.ScaleModel);
