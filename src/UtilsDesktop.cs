@@ -482,6 +482,14 @@ namespace CyraRel
 
             return true;
         }
+        /// <summary>
+        /// Registry value names of the saved certificates.
+        /// </summary>
+        public enum SavedCertificatesEnum
+        {
+            MUPCertificateCollection
+        }
+
         public static ICertificate SelectCertificate(IWin32Window owner, CertificateTypeEnum type, bool flagExportable = false)
         {
             ICertificate certSignature = null;
@@ -580,7 +588,9 @@ namespace CyraRel
                         }
                         catch(Exception ex)
                         {
-                            if(ex.Message.Contains("password") || ex.Message.Contains("senha"))
+                            // A wrong password is a CryptographicException; only some platforms say
+                            // "password" in its text.
+                            if(ex is System.Security.Cryptography.CryptographicException || ex.Message.Contains("password") || ex.Message.Contains("senha"))
                             {
                                 UtilsDesktop.ShowMessageBoxError(owner, "Senha do certificado inválida", ex, MethodBase.GetCurrentMethod());
                                 continue;
