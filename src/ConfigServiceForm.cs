@@ -73,7 +73,7 @@ namespace CyraRel
                 }
                 catch (Exception ex)
                 {
-                    UtilsDesktop.ShowMessageBoxError(owner:this,message:"Erro ao marcar esse programa para iniciar junto com o Windows", ex: ex, method: MethodBase.GetCurrentMethod());
+                    UtilsDesktop.ShowMessageBoxError(owner:this,message:"Erro ao marcar esse programa para iniciar junto com o Windows", exception: ex, method: MethodBase.GetCurrentMethod());
                 }
             }
 
@@ -288,7 +288,7 @@ namespace CyraRel
                 lblLastStatus.Text = "Erro no processo de configuração";
                 pctLastStatus.Image = global::CyraRel.Properties.Resources.cancel_16x16;
 
-                UtilsDesktop.ShowMessageBoxError(owner: this, message: result.Message, ex: null, method: null);
+                UtilsDesktop.ShowMessageBoxError(owner: this, message: result.Message, exception: null, method: null);
 
                 this.Success = false;
                 this.cboPort.Enabled = true;
