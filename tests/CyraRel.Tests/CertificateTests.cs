@@ -282,6 +282,35 @@ namespace CyraRel.Tests
         public static string Generated => Environment.GetEnvironmentVariable("STUBS_GENERATED")
             ?? Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "generated"));
 
+        private static System.Windows.Forms.Control uiThread;
+
+        /// <summary>
+        /// One UI thread for every run: Mono sends every WinForms SynchronizationContext post (a BackgroundWorker's
+        /// completion) to the thread of one static control, so dialogs must run on that thread.
+        /// </summary>
+        private static System.Windows.Forms.Control UiThread()
+        {
+            lock (typeof(CertUi))
+            {
+                if (uiThread != null)
+                    return uiThread;
+                var ready = new ManualResetEventSlim();
+                var thread = new Thread(() =>
+                {
+                    uiThread = new System.Windows.Forms.Control();
+                    uiThread.CreateControl();
+                    typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.SetValue(null, uiThread);
+                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+                    ready.Set();
+                    Application.Run();
+                }) { IsBackground = true };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                ready.Wait();
+                return uiThread;
+            }
+        }
+
         public static T Run<T>(Func<T> action, params Action<Form>[] steps)
         {
             T result = default(T);
@@ -289,8 +318,9 @@ namespace CyraRel.Tests
             int next = 0;
             Form handled = null, seen = null;
             int seenTicks = 0;
+            var done = new ManualResetEventSlim();
 
-            var thread = new Thread(() =>
+            UiThread().BeginInvoke(new Action(() =>
             {
                 var timer = new System.Windows.Forms.Timer { Interval = 150 };
                 timer.Tick += (sender, e) =>
@@ -309,12 +339,16 @@ namespace CyraRel.Tests
                 timer.Start();
                 try { result = action(); }
                 catch (Exception ex) { error = ex; }
-                timer.Stop();
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            if (!thread.Join(TimeSpan.FromSeconds(60)))
+                timer.Dispose();
+                done.Set();
+            }));
+
+            if (!done.Wait(TimeSpan.FromSeconds(60)))
+            {
+                UiThread().BeginInvoke(new Action(() => { foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList()) form.Close(); }));
+                done.Wait(TimeSpan.FromSeconds(10));
                 throw new TimeoutException($"Dialogs not finished; {next} of {steps.Length} steps done");
+            }
             if (error != null)
                 throw new InvalidOperationException("The program code failed", error);
             Assert.Equal(steps.Length, next);
@@ -334,7 +368,10 @@ namespace CyraRel.Tests
         public static T Control<T>(Form form, string name) where T : System.Windows.Forms.Control
             => All(form).OfType<T>().First(c => c.Name == name);
 
-        public static IEnumerable<string> Texts(Form form) => new[] { form.Text }.Concat(All(form).Select(c => c.Text));
+        /// <summary>The texts a user reads on the form, also those a form draws itself (Mono's message box).</summary>
+        public static IEnumerable<string> Texts(Form form) => new[] { form.Text }.Concat(All(form).Select(c => c.Text))
+            .Concat(form.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(form)).Where(t => t != null));
 
         /// <summary>Clicks the button with that name, or else with that text.</summary>
         public static void Click(Form form, string nameOrText)
