@@ -78,7 +78,7 @@ namespace CyraRel
             this.btnAction.Name = "btnAction";
             this.btnAction.Size = new System.Drawing.Size(150, 28);
             this.btnAction.TabIndex = 1;
-            this.btnAction.Text = "Confirmar";
+            this.btnAction.Text = "Obter Informações";
             this.btnAction.UseVisualStyleBackColor = true;
             this.btnAction.Click += new System.EventHandler(this.btnAction_Click);
             // 

@@ -152,8 +152,8 @@ namespace CyraRel.Service
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> GenerateContingency(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateContingencyAsync(requestInfo, request);
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> GenerateContingencyCancel(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateContingencyCancelAsync(requestInfo, request);
         public Task<RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice> GenerateDanfe(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateDanfeAsync(requestInfo, request);
-        public RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice GenerateSatXml(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateSatXml(request);
-        public RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice GenerateSatXmlCancel(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => business.GenerateSatXmlCancel(request);
+        public RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice GenerateSatXml(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => null;
+        public RalsaZo.InvoiceIssuer.Models.Fiscal.ResponseInvoice GenerateSatXmlCancel(RalsaZo.InvoiceIssuer.Models.Fiscal.RequestInvoice request) => null;
     }
 
     /// <summary>

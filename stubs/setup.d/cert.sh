@@ -54,11 +54,11 @@ mkdir -p "$records"
 openssl x509 -in localserver.crt -outform DER -out "$records/$thumb.cer"
 openssl rsa -in localserver.key -outform PVK -pvk-none -out "$records/$thumb.pvk" 2>/dev/null
 
-# local-<ip>.dsk.erp.example for every IPv4 address of this machine, all served on this machine
-names=$(for ip in 127.0.0.1 $(hostname -I 2>/dev/null); do
-  case "$ip" in *.*.*.*) echo -n "local-${ip//./-}.dsk.erp.example ";; esac; done)
-sed -i '/# cyrarel-localserver$/d' /etc/hosts
-echo "127.0.0.1 $names# cyrarel-localserver" >> /etc/hosts
+# local-<ip>.dsk.erp.example for every IPv4 address of this machine, all served on this machine (names are only added)
+for ip in 127.0.0.1 $(ip -4 -o addr show 2>/dev/null | awk '{print $4}' | cut -d/ -f1); do
+  name="local-${ip//./-}.dsk.erp.example"
+  grep -q " $name " /etc/hosts || echo "127.0.0.1 $name # cyrarel-localserver" >> /etc/hosts
+done
 
 # Test A1 certificates: a company (CNPJ only in the subject alternative name, as e-CNPJ certificates carry it) and a
 # person (CPF, no CNPJ); password "senha123"

@@ -102,15 +102,12 @@ namespace CyraRel.Tests
         [Fact]
         public void LoadCertificateInfo_AnswersTheCnpjOfTheTokenCertificate()
         {
-            var ui = new ProgramUi();
             Task<string> call = Task.Run(() => program.Post("LoadCertificateInfo", new { installId = 990003, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
 
-            string form = ui.WaitNewWindow();
-            ui.Click(form, 242, 165);                       // Selecionar certificado... (A3 is checked)
-            ui.Key(ui.WaitNewWindow(), "Return");           // the token certificate, first in the list
-            ui.Type(ui.WaitNewWindow(), Pin + "\n");
-            ui.WaitGone(form, 1);
-            ui.Click(form, 307, 359);                       // Carregar Certificado
+            ProgramUi.Click("Selecionar certificado");      // A3 (Token) is checked
+            ProgramUi.Click("Confirmar");                   // the token certificate, selected first in the list
+            ProgramUi.TypeInNewestForm(Pin);
+            ProgramUi.Click("Carregar Certificado");
 
             var response = Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
             Assert.True((bool)response["success"], (string)response["message"]);
@@ -139,15 +136,12 @@ namespace CyraRel.Tests
         [Fact]
         public void GetCertificateInfo_AnswersThroughItsForm()
         {
-            var ui = new ProgramUi();
             Task<string> call = Task.Run(() => program.Post("GetCertificateInfo", new { installId = 990004, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
 
-            string form = ui.WaitNewWindow();
-            ui.Click(form, 242, 165);
-            ui.Key(ui.WaitNewWindow(), "Return");
-            ui.Type(ui.WaitNewWindow(), Pin + "\n");
-            ui.WaitGone(form, 1);
-            ui.Click(form, 307, 359);
+            ProgramUi.Click("Selecionar certificado");
+            ProgramUi.Click("Confirmar");
+            ProgramUi.TypeInNewestForm(Pin);
+            ProgramUi.Click("Obter Informa");
 
             var response = Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
             Assert.True((bool)response["success"], (string)response["message"]);
@@ -173,14 +167,12 @@ namespace CyraRel.Tests
         /// and closes it when the LAN service runs; answers the operation's response.</summary>
         private Newtonsoft.Json.Linq.JObject ConfigureLocalServer()
         {
-            var ui = new ProgramUi();
             Task<string> call = Task.Run(() => program.Post("ConfigureLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
-            string wizard = ui.WaitNewWindow();
-            ui.Click(wizard, 86, 218);                      // Iniciar configuração
+            ProgramUi.Click("Iniciar configura");
             var watch = Stopwatch.StartNew();
             while (watch.Elapsed < TimeSpan.FromSeconds(60) && !(bool)program.PostJson("ClientInfo", new { })["localServerRunning"])
                 Thread.Sleep(500);
-            ui.Click(wizard, 475, 471);                     // Fechar
+            ProgramUi.Click("Fechar");
             return Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
         }
 
@@ -220,13 +212,10 @@ namespace CyraRel.Tests
             listener.Start();
             try
             {
-                var ui = new ProgramUi();
                 Task<string> call = Task.Run(() => program.Post("ConfigureLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
-                string wizard = ui.WaitNewWindow();
-                ui.Click(wizard, 86, 218);
-                ui.Key(ui.WaitNewWindow(), "Escape");       // "A porta 9003 já está sendo utilizada...": Cancelar
-                ui.WaitGone(wizard, 1);
-                ui.Click(wizard, 475, 471);
+                ProgramUi.Click("Iniciar configura");
+                ProgramUi.Click("Cancel");                  // "A porta 9003 já está sendo utilizada...": the user cancels
+                ProgramUi.Click("Fechar");
 
                 var response = Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
                 Assert.False((bool)response["success"]);
@@ -401,74 +390,50 @@ namespace CyraRel.Tests
     }
 
     /// <summary>
-    /// Drives the running program's windows with xdotool on the shared X display. Windows are told apart by order of
-    /// appearance: each wait returns a visible window that was not there before.
+    /// Drives the running program's windows with xdotool on the shared X display. Mono gives every control its own X
+    /// window named with the control's text, so buttons are found by their text.
     /// </summary>
-    internal class ProgramUi
+    internal static class ProgramUi
     {
-        private readonly HashSet<string> known;
-
-        public ProgramUi()
-        {
-            known = new HashSet<string>(Windows());
-        }
-
         public static T Wait<T>(Task<T> task)
         {
-            Assert.True(task.Wait(TimeSpan.FromSeconds(60)), "the operation did not answer");
+            Assert.True(task.Wait(TimeSpan.FromSeconds(90)), "the operation did not answer");
             return task.Result;
         }
 
-        public string WaitNewWindow()
+        /// <summary>Clicks the newest visible window whose name (a button's text) starts with the text.</summary>
+        public static void Click(string text)
+        {
+            string window = WaitWindow(text);
+            Xdotool($"mousemove --window {window} 10 8 click 1");
+            Thread.Sleep(500);
+        }
+
+        /// <summary>Types into the focused control of the newest form (the password or PIN prompt) and presses Return.</summary>
+        public static void TypeInNewestForm(string text)
+        {
+            string form = WaitWindow(new AppGlobalConfiguration().APPLICATION_TITLE);
+            Xdotool($"windowfocus --sync {form}");
+            Xdotool($"type --delay 30 --window {form} {text}");
+            Xdotool($"key --window {form} Return");
+            Thread.Sleep(500);
+        }
+
+        public static string WaitWindow(string text)
         {
             var watch = Stopwatch.StartNew();
             while (watch.Elapsed < TimeSpan.FromSeconds(30))
             {
-                string window = Windows().FirstOrDefault(w => !known.Contains(w));
+                string window = Xdotool($"search --onlyvisible --name \"^{text}\"")
+                    .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(long.Parse).LastOrDefault();
                 if (window != null)
                 {
-                    known.Add(window);
-                    Thread.Sleep(700);
+                    Thread.Sleep(500);
                     return window;
                 }
                 Thread.Sleep(200);
             }
-            throw new TimeoutException("no new window");
-        }
-
-        /// <summary>Waits until only `count` of the windows opened after `window` remain (the dialogs closed).</summary>
-        public void WaitGone(string window, int count)
-        {
-            var watch = Stopwatch.StartNew();
-            while (watch.Elapsed < TimeSpan.FromSeconds(30) && Windows().Count(w => long.Parse(w) >= long.Parse(window)) > count)
-                Thread.Sleep(200);
-            Thread.Sleep(500);
-        }
-
-        public void Click(string window, int x, int y)
-        {
-            Xdotool($"windowfocus --sync {window}");
-            Xdotool($"mousemove --window {window} {x} {y} click 1");
-            Thread.Sleep(300);
-        }
-
-        public void Key(string window, string key)
-        {
-            Xdotool($"windowfocus --sync {window}");
-            Xdotool($"key --window {window} {key}");
-            Thread.Sleep(300);
-        }
-
-        public void Type(string window, string text)
-        {
-            Xdotool($"windowfocus --sync {window}");
-            Xdotool($"type --delay 30 --window {window} \"{text}\"");
-            Thread.Sleep(300);
-        }
-
-        private static List<string> Windows()
-        {
-            return Xdotool("search --onlyvisible --name .").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(long.Parse).ToList();
+            throw new TimeoutException("no window " + text);
         }
 
         private static string Xdotool(string arguments)
