@@ -6,7 +6,6 @@ using RalsaZo.Library.Peripherals.Models;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 
 namespace CyraRel
@@ -244,23 +243,6 @@ namespace CyraRel
 
         private void btnSave_Click(object sender, EventArgs e)
         {
-            // Validações antes de gravar qualquer valor
-            string certificatePath = txtNfceOfflineCertificatePath.Text.Trim();
-            if (!string.IsNullOrEmpty(certificatePath))
-            {
-                try
-                {
-                    new X509Certificate2(certificatePath, txtNfceOfflineCertificatePassword.Text);
-                }
-                catch (Exception ex)
-                {
-                    UtilsDesktop.ShowMessageBoxError(this, string.Format("Não foi possível abrir o certificado A1 da NFC-e offline, verifique o arquivo e a senha -- {0}", ex.Message), ex, MethodBase.GetCurrentMethod());
-                    tabMain.SelectedTab = tabNfce;
-                    txtNfceOfflineCertificatePassword.Focus();
-                    return;
-                }
-            }
-
             ScaleConfiguration scaleConfiguration = null;
             if (!string.IsNullOrWhiteSpace(txtScaleConfiguration.Text))
             {
@@ -290,7 +272,7 @@ namespace CyraRel
             UtilsConfiguration.NFceOfflineEnabled = chkNfceOfflineEnabled.Checked;
             UtilsConfiguration.NfceOfflineSerie = (int)numNfceOfflineSerie.Value;
             UtilsConfiguration.NfceOfflineNumber = (long)numNfceOfflineNumber.Value;
-            UtilsConfiguration.NfceOfflineCertificatePath = certificatePath;
+            UtilsConfiguration.NfceOfflineCertificatePath = txtNfceOfflineCertificatePath.Text.Trim();
             UtilsConfiguration.NfceOfflineCertificatePassword = txtNfceOfflineCertificatePassword.Text;
 
             UtilsConfiguration.SatBrand = cboSatBrand.SelectedItem as string;
