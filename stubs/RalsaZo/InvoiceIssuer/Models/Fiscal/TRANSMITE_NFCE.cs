@@ -1,9 +1,9 @@
 namespace RalsaZo.InvoiceIssuer.Models.Fiscal
 {
     /// <summary>
-    /// How CalcAndSend treats an NFC-e: ALWAYS_TRANSMIT sends to the authority and reports its
-    /// answer; CONTINGENCIA_LOCAL also sends, but issues the NFC-e offline (tpEmis 9) when the
-    /// authority cannot be reached.
+    /// How the caller wants CalcAndSend to treat an NFC-e (the desktop passes CONTINGENCIA_LOCAL for
+    /// NFC-e, ALWAYS_TRANSMIT otherwise). This issuer transmits in both cases; an NFC-e issued
+    /// off-line (tpEmis 9) is GenerateContingency's job.
     /// </summary>
     public enum TRANSMITE_NFCE
     {
