@@ -4,9 +4,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.Xml;
+using System.Threading;
 using System.Threading.Tasks;
-using System.Web;
+using System.Net;
 using System.Xml;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
@@ -36,7 +38,7 @@ namespace CyraRel.Tests
         [Fact]
         public void GenerateContingencyNfce_IssuesSignedOfflineNfceWithQRCodeAndDanfe_AndAdvancesTheNumber()
         {
-            ConfigureOffline(true, 41);
+            program.Restart(() => ConfigureOffline(true, 41));
 
             var response = program.PostJson("GenerateContingencyNfce", GenerateRequest());
 
@@ -51,26 +53,26 @@ namespace CyraRel.Tests
             Assert.StartsWith("https://", Value(xml, "qrCode"));
             Assert.Contains("?p=" + key + "|2|2|", Value(xml, "qrCode"));
             Assert.Contains("EMITIDA EM CONTINGÊNCIA", (string)response["Html"]);
-            Assert.Equal(42, UtilsConfiguration.NfceOfflineNumber);
+            Assert.Equal("42", SavedSetting("NfceOfflineNumber", "42"));
         }
 
         [Fact]
         public void GenerateContingencyNfce_WithoutOfflineSettings_IsRefusedByTheForm()
         {
-            ConfigureOffline(false, 41);
+            program.Restart(() => ConfigureOffline(false, 41));
 
             // The form asks whether to configure it and then says it is not configured: both boxes are closed.
             var response = WhileClosingMessageBoxes(() => program.PostJson("GenerateContingencyNfce", GenerateRequest()));
 
             Assert.False((bool)response["success"]);
             Assert.Equal("Operação cancelada", (string)response["message"]);
-            Assert.Equal(41, UtilsConfiguration.NfceOfflineNumber);
+            Assert.Equal("41", SavedSetting("NfceOfflineNumber", "41"));
         }
 
         [Fact]
         public void GenerateContingencyNfceCancel_SignsTheCancelEventOfTheOfflineNfce()
         {
-            ConfigureOffline(true, 70);
+            program.Restart(() => ConfigureOffline(true, 70));
             var issued = program.PostJson("GenerateContingencyNfce", GenerateRequest());
             var invoice = JsonConvert.DeserializeObject<RalsaZo.InvoiceIssuer.Models.Fiscal.Invoice>((string)issued["InvoiceJson"]);
             string key = Xml(invoice.Xml).SelectSingleNode(ACCESS_KEY_PATH).Value.Substring(3);
@@ -81,7 +83,7 @@ namespace CyraRel.Tests
             });
 
             Assert.True((bool)response["success"], (string)response["message"] + " " + (string)response["errorMessage"]);
-            var xml = Xml(HttpUtility.UrlDecode((string)response["CancelXml"]));
+            var xml = Xml(WebUtility.UrlDecode((string)response["CancelXml"]));
             Assert.Equal("110111", Value(xml, "tpEvento"));
             Assert.Equal(key, Value(xml, "chNFe"));
             Assert.True(SignatureIsValid(xml));
@@ -121,7 +123,7 @@ namespace CyraRel.Tests
             UtilsConfiguration.NFceOfflineEnabled = enabled;
             UtilsConfiguration.NfceOfflineNumber = lastNumber;
             UtilsConfiguration.NfceOfflineSerie = 3;
-            UtilsConfiguration.NfceOfflineCertificatePath = Path.Combine(RepositoryPath(), "stubs", "generated", "nfce-offline.pfx");
+            UtilsConfiguration.NfceOfflineCertificatePath = Path.Combine(ProgramFixture.RepositoryFolder, "stubs", "generated", "nfce-offline.pfx");
             UtilsConfiguration.NfceOfflineCertificatePassword = "1234";
         }
 
@@ -206,12 +208,19 @@ namespace CyraRel.Tests
             return signedXml.CheckSignature();
         }
 
-        private static string RepositoryPath()
+        /// <summary>
+        /// A setting as the program saved it (its registry file), waiting a little for the value expected.
+        /// </summary>
+        private static string SavedSetting(string name, string expected)
         {
-            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (directory != null && !File.Exists(Path.Combine(directory.FullName, "CyraRel.sln")))
-                directory = directory.Parent;
-            return directory?.FullName;
+            string value = null;
+            for (int i = 0; i < 40 && value != expected; i++)
+            {
+                Thread.Sleep(250);
+                if (File.Exists(ProgramFixture.RegistryValuesFile))
+                    value = XDocument.Load(ProgramFixture.RegistryValuesFile).Root.Elements("value").FirstOrDefault(v => (string)v.Attribute("name") == name)?.Value;
+            }
+            return value;
         }
     }
 }

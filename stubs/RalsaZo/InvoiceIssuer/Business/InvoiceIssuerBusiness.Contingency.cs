@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Net;
@@ -20,7 +21,6 @@ namespace RalsaZo.InvoiceIssuer.Business
     {
         private const int EMISSION_OFFLINE = 9;
         private const string CONTINGENCY_CANCEL_JUSTIFICATION = "Cancelamento de NFC-e emitida em contingencia off-line";
-        private static readonly XNamespace DsNs = "http://www.w3.org/2000/09/xmldsig#";
 
         /// <summary>
         /// The offline NFC-e of the request's invoice: taxes from the invoice's items or its tax matrix,
@@ -31,8 +31,13 @@ namespace RalsaZo.InvoiceIssuer.Business
         /// </summary>
         public Task<ResponseInvoice> GenerateContingencyAsync(RalsaZo.Interfaces.Logging.RequestInfoMup requestInfo, RequestInvoice request)
         {
-            var response = ValidateContingency(request);
-            if (response != null) return Task.FromResult(response);
+            return Run(requestInfo, "GenerateContingency", () => GenerateContingency(request));
+        }
+
+        private ResponseInvoice GenerateContingency(RequestInvoice request)
+        {
+            var refused = ValidateContingency(request);
+            if (refused != null) return refused;
 
             var invoice = request.invoice;
             invoice.EmissionType = EMISSION_OFFLINE;
@@ -40,11 +45,11 @@ namespace RalsaZo.InvoiceIssuer.Business
             invoice.ContingencyDate = invoice.ContingencyDate ?? invoice.IssueDate;
 
             var errors = NFeXml.Validate(invoice);
-            if (errors.Count == 0) errors.AddRange(NFeXml.CalculateTaxes(invoice));
-            if (errors.Count > 0) return Task.FromResult(Failure("Nota fiscal com erros de validação", invoice, errors));
+            if (errors.Count == 0) errors = NFeXml.CalculateTaxes(invoice);
+            if (errors.Count > 0) return Invalid(errors, invoice);
 
-            int cNF = new Random().Next(10000000, 99999999);
-            if (cNF == invoice.InvoiceNumber) cNF++;
+            int cNF;
+            do cNF = random.Next(10000000, 100000000); while (cNF == invoice.InvoiceNumber);
             var nfe = NFeXml.BuildNFe(invoice, invoice.IssueDate.Value, cNF);
 
             int stateIbgeCode = invoice.CompanyFatAddress.StateIbgeCode;
@@ -52,23 +57,20 @@ namespace RalsaZo.InvoiceIssuer.Business
             var signed = XElement.Parse(providerService.Sign(provider, NFeXml.ToXml(nfe), request.certificate));
 
             invoiceIssuerControl.GetNfceUrls(stateIbgeCode, out string qrCodeUrl, out string queryUrl);
-            string digestValue = signed.Descendants(DsNs + "DigestValue").First().Value;
-            invoice.QRCode = OfflineQRCode(qrCodeUrl, invoice, digestValue);
-            // infNFeSupl goes between infNFe and the Signature, which signs infNFe only.
-            signed.Element(NFeXml.Ns + "infNFe").AddAfterSelf(new XElement(NFeXml.Ns + "infNFeSupl",
-                new XElement(NFeXml.Ns + "qrCode", new XCData(invoice.QRCode)),
-                new XElement(NFeXml.Ns + "urlChave", queryUrl)));
+            invoice.QRCode = OfflineQRCode(qrCodeUrl, invoice, NFeXml.Value(signed, "DigestValue"));
+            // infNFeSupl sits between infNFe and the signature, outside what is signed.
+            NFeXml.Find(signed, "infNFe").AddAfterSelf(new XElement(NFeXml.Ns + "infNFeSupl",
+                new XElement(NFeXml.Ns + "qrCode", invoice.QRCode), new XElement(NFeXml.Ns + "urlChave", queryUrl)));
             invoice.Xml = NFeXml.ToXml(signed);
 
-            response = new ResponseInvoice(HttpStatusCode.OK, "NFC-e gerada em contingência off-line");
+            var response = new ResponseInvoice(HttpStatusCode.OK, "NFC-e gerada em contingência off-line");
             response.invoice = invoice;
             response.invoiceNumber = invoice.InvoiceNumber;
             response.qrcode = invoice.QRCode;
             response.XML = invoice.Xml;
             response.file = new FileInvoice { request = new FileXml(invoice.Xml) };
             response.danfe = danfeBusiness.Generate(invoice);
-            logger?.Information(requestInfo, "GenerateContingency", string.Format("chave {0}", invoice.Danfe));
-            return Task.FromResult(response);
+            return response;
         }
 
         /// <summary>
@@ -78,29 +80,31 @@ namespace RalsaZo.InvoiceIssuer.Business
         /// </summary>
         public Task<ResponseInvoice> GenerateContingencyCancelAsync(RalsaZo.Interfaces.Logging.RequestInfoMup requestInfo, RequestInvoice request)
         {
-            var response = ValidateContingency(request);
-            if (response != null) return Task.FromResult(response);
+            return Run(requestInfo, "GenerateContingencyCancel", () => GenerateContingencyCancel(request));
+        }
+
+        private ResponseInvoice GenerateContingencyCancel(RequestInvoice request)
+        {
+            var refused = ValidateContingency(request);
+            if (refused != null) return refused;
 
             var invoice = request.invoice;
             string key = NFeXml.Digits(invoice.Danfe);
-            if (key.Length != 44)
-                return Task.FromResult(Failure("Chave de acesso da NFC-e não informada", invoice, null));
+            if (key.Length != 44) return Refuse("Chave de acesso da NFC-e não informada", invoice);
 
             string justification = string.IsNullOrWhiteSpace(request.incident?.Description) ? CONTINGENCY_CANCEL_JUSTIFICATION : request.incident.Description.Trim();
-            int tpAmb = NFeXml.TpAmb(invoice.Environment);
-            var envEvento = NFeXml.EnvEvento(DateTime.Now.Ticks % 1000000000000000, tpAmb, key, NFeXml.EVENT_CANCEL, 1, DateTime.Now, NFeXml.Digits(invoice.Protocol), justification);
+            var envEvento = NFeXml.EnvEvento(NewBatchID(), NFeXml.TpAmb(invoice.Environment), key, NFeXml.EVENT_CANCEL, 1, DateTime.Now, NFeXml.Digits(invoice.Protocol), justification);
 
             int stateIbgeCode = int.Parse(key.Substring(0, 2), CultureInfo.InvariantCulture);
             var provider = invoiceIssuerControl.GetProvider(stateIbgeCode, EnumInvoiceModel.NFCe, invoice.Environment, InvoiceIssuerControl.RECEPCAO_EVENTO);
             invoice.CancelXml = providerService.Sign(provider, NFeXml.ToXml(envEvento), request.certificate);
 
-            response = new ResponseInvoice(HttpStatusCode.OK, "Cancelamento de NFC-e em contingência gerado");
+            var response = new ResponseInvoice(HttpStatusCode.OK, "Cancelamento de NFC-e em contingência gerado");
             response.invoice = invoice;
             response.invoiceNumber = invoice.InvoiceNumber;
             response.XML = invoice.CancelXml;
             response.file = new FileInvoice { request = new FileXml(invoice.CancelXml) };
-            logger?.Information(requestInfo, "GenerateContingencyCancel", string.Format("chave {0}", key));
-            return Task.FromResult(response);
+            return response;
         }
 
         /// <summary>
@@ -124,20 +128,16 @@ namespace RalsaZo.InvoiceIssuer.Business
         /// </summary>
         private static ResponseInvoice ValidateContingency(RequestInvoice request)
         {
-            string error = null;
-            if (request == null || request.invoice == null) error = "Nota fiscal não informada";
-            else if (request.invoice.InvoiceModel != EnumInvoiceModel.NFCe) error = string.Format("Modelo {0} não pode ser emitido em contingência off-line, apenas NFC-e", (int)request.invoice.InvoiceModel);
-            else if (request.certificate == null) error = "Certificado não informado";
-            return error == null ? null : Failure(error, request?.invoice, null);
+            if (request?.invoice == null) return Refuse("Nota fiscal não informada", null);
+            if (request.invoice.InvoiceModel != EnumInvoiceModel.NFCe)
+                return Refuse(string.Format("Modelo {0} não pode ser emitido em contingência off-line, apenas NFC-e", (int)request.invoice.InvoiceModel), request.invoice);
+            if (request.certificate == null) return Refuse("Certificado não informado", request.invoice);
+            return null;
         }
 
-        private static ResponseInvoice Failure(string description, Invoice invoice, System.Collections.Generic.List<ErrorMessage> errors)
+        private static ResponseInvoice Refuse(string description, Invoice invoice)
         {
-            var response = new ResponseInvoice(HttpStatusCode.BadRequest, description);
-            response.errors.AddRange(errors ?? new System.Collections.Generic.List<ErrorMessage> { new ErrorMessage(null, description) });
-            response.invoice = invoice;
-            response.invoiceNumber = invoice?.InvoiceNumber;
-            return response;
+            return Invalid(new List<ErrorMessage> { new ErrorMessage(null, description) }, invoice);
         }
     }
 }

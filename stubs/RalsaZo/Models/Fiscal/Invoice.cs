@@ -7,7 +7,7 @@ namespace RalsaZo.Models.Fiscal
     /// The ERP's invoice. Its property names are those of the issuer's invoice
     /// (RalsaZo.InvoiceIssuer.Models.Fiscal.Invoice), because callers copy one onto the other through JSON.
     /// </summary>
-    public class Invoice
+    public partial class Invoice
     {
         public int InvoiceID { get; set; }
         public int InstallID { get; set; }
@@ -124,7 +124,7 @@ namespace RalsaZo.Models.Fiscal
         public string Name { get; set; }
     }
 
-    public class InvoiceItem
+    public partial class InvoiceItem
     {
         public long InvoiceItemID { get; set; }
         public long ItemID { get; set; }
