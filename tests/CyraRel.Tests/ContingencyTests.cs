@@ -89,6 +89,32 @@ namespace CyraRel.Tests
             Assert.True(SignatureIsValid(xml));
         }
 
+        [Fact]
+        public void GenerateContingencyNfce_WhenTheIssuerRefuses_ReportsItsErrors()
+        {
+            program.Restart(() => ConfigureOffline(true, 80));
+            var company = TestCompany();
+            company.QRCodeNfceTokenCsc = null;
+
+            var response = program.PostJson("GenerateContingencyNfce", GenerateRequest(company));
+
+            Assert.False((bool)response["success"]);
+            Assert.Contains("não gerada", (string)response["message"]);
+            Assert.Contains("CSC", (string)response["errorMessage"]);
+        }
+
+        [Fact]
+        public void GenerateContingencyNfceCancel_WithoutAccessKey_ReportsTheIssuersRefusal()
+        {
+            program.Restart(() => ConfigureOffline(true, 90));
+
+            var response = program.PostJson("GenerateContingencyNfceCancel", new { RequestString = "{\"InvoiceModel\":2,\"InvoiceNumber\":90,\"InvoiceSerie\":\"3\"}" });
+
+            Assert.False((bool)response["success"]);
+            Assert.Contains("Chave de acesso", (string)response["errorMessage"]);
+            Assert.Null((string)response["CancelXml"]);
+        }
+
         /// <summary>
         /// A coupon discount is shared out over the items in proportion to their value, and the item's own
         /// CFOP rule wins over its transaction nature's.
@@ -131,7 +157,7 @@ namespace CyraRel.Tests
         /// What the PDV page sends: an operation with two items paid in cash, the company with its CSC token,
         /// one tax rule, the IBPT burden, all as a JSON string with the dates as "dd/MM/yyyy HH:mm:ss".
         /// </summary>
-        private static object GenerateRequest()
+        private static object GenerateRequest(Company company = null)
         {
             var now = DateTime.Now;
             var request = new
@@ -144,7 +170,7 @@ namespace CyraRel.Tests
                 ContigencyReason = "SEM COMUNICACAO COM A SEFAZ",
                 AdditionalInformation = "Mesa 4",
                 Pdv = new Pdv { PdvID = 1, Name = "CAIXA 1" },
-                Company = TestCompany(),
+                Company = company ?? TestCompany(),
                 Operation = new Operation
                 {
                     ID = 1001,
