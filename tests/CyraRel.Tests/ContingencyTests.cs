@@ -53,6 +53,7 @@ namespace CyraRel.Tests
             Assert.StartsWith("https://", Value(xml, "qrCode"));
             Assert.Contains("?p=" + key + "|2|2|", Value(xml, "qrCode"));
             Assert.Contains("EMITIDA EM CONTINGÊNCIA", (string)response["Html"]);
+            Assert.Contains(Value(xml, "qrCode"), (string)response["Html"]);
             Assert.Equal("42", SavedSetting("NfceOfflineNumber", "42"));
         }
 
