@@ -340,29 +340,14 @@ namespace CyraRel.Tests
             return body;
         }
 
-        private string DatabaseFile(Dictionary<string, object> install)
+        private static string DatabaseFile(Dictionary<string, object> install)
         {
-            string exeFolder = Path.GetDirectoryName(typeof(CyraRel.Models.BaseRequest).Assembly.Location);
-            return Path.Combine(exeFolder, "Database", (string)install["fullInstallationDomain"], "TelleRa.sqlite");
+            return Path.Combine(ProgramFixture.ProgramFolder, "Database", (string)install["fullInstallationDomain"], new CyraRel.Models.AppGlobalConfiguration().SQLITE_FILE_NAME);
         }
 
         // ---- printed pages (cups-pdf) ----
 
-        private static string PrintersFolder
-        {
-            get
-            {
-                string generated = Environment.GetEnvironmentVariable("STUBS_GENERATED");
-                if (string.IsNullOrEmpty(generated))
-                {
-                    var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-                    while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "stubs")))
-                        dir = dir.Parent;
-                    generated = Path.Combine(dir.FullName, "stubs", "generated");
-                }
-                return Path.Combine(generated, "printers");
-            }
-        }
+        private static readonly string PrintersFolder = Path.Combine(ProgramFixture.RepositoryFolder, "stubs", "generated", "printers");
 
         private static List<string> PrintedSince(string queue, DateTime since, string text)
         {
