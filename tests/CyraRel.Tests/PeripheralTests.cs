@@ -231,5 +231,102 @@ namespace CyraRel.Tests
             Assert.Equal("10000", (string)status["ConteudoRetorno"]["ErrorCode"]);
             Assert.Equal("900000001", (string)status["ConteudoRetorno"]["SerialNumber"]);
         }
+
+        // ---- Pix payment pages of a bar tab (the payment provider is the StandIn) ----
+
+        private const int PaymentInstallId = 4322;
+
+        private JObject LocalServer(JObject install, string operation, object fields)
+        {
+            var body = (JObject)install.DeepClone();
+            body.Merge(JObject.FromObject(fields));
+            return program.PostJson(operation, body);
+        }
+
+        /// <summary>An installation whose tabs 1 and 2 are occupied (2 x 12,00 and 1 x 30,00).</summary>
+        private JObject OccupiedTabs()
+        {
+            string domain = "pay" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            var install = new JObject { ["installId"] = PaymentInstallId, ["installationDomain"] = domain, ["fullInstallationDomain"] = domain + ".erp.example" };
+            var data = new RalsaZo.Models.Sync.SyncData
+            {
+                Company = new System.Collections.Generic.List<RalsaZo.Models.Sync.Company> { new RalsaZo.Models.Sync.Company { ID = "1", OmegaID = PaymentInstallId, Name = "Bar Teste", CNPJ = "11222333000181", UseBarTab = 1, UseBarTabServer = 1 } },
+                Users = new System.Collections.Generic.List<RalsaZo.Models.Sync.User> { new RalsaZo.Models.Sync.User { ID = "1", Number = 10, Name = "Maria" } },
+                Items = new System.Collections.Generic.List<RalsaZo.Models.Sync.Item> { new RalsaZo.Models.Sync.Item { ID = "101", ItemID = "101", Name = "Cerveja", SaleValue = 12 } },
+                BarTabs = Enumerable.Range(1, 3).Select(n => new RalsaZo.Models.Sync.BarTab { ID = n.ToString(), Number = n }).ToList(),
+            };
+            JObject synced = LocalServer(install, "SyncDesktop", new { IsSyncFull = true, SyncData = JsonConvert.SerializeObject(data) });
+            Assert.True((bool)synced["success"], (string)synced["message"]);
+            foreach (var tab in new[] { new { Number = 1, Amount = 2.0, Value = 12.0 }, new { Number = 2, Amount = 1.0, Value = 30.0 } })
+            {
+                var item = new RalsaZo.Models.Sync.ConsumptionItem { ItemID = "101", ItemName = "Cerveja", ItemAmount = tab.Amount, ItemUnitValue = tab.Value };
+                JObject sent = LocalServer(install, "SendConsumption", new { BarTabNumber = tab.Number, UserID = 1, AttendantUserID = 1, ClientQuantity = 1, Items = new[] { item } });
+                Assert.True((bool)sent["success"], (string)sent["message"]);
+            }
+            return install;
+        }
+
+        private string PaymentPage(JObject install, int barTab)
+        {
+            return program.Get($"PaymentRequest?installId={install["installId"]}&installationDomain={install["installationDomain"]}&fullInstallationDomain={install["fullInstallationDomain"]}&barTabNumber={barTab}&userId=1");
+        }
+
+        private static string Link(string page, string id)
+        {
+            return WebUtility.HtmlDecode(Regex.Match(page, "id=\"" + id + "\" href=\"([^\"]+)\"").Groups[1].Value);
+        }
+
+        private static void PayAtProvider(string chargeId, decimal amount)
+        {
+            var request = (HttpWebRequest)WebRequest.Create("https://api.erp.example/v1/PaymentRouter/pix/charges/" + chargeId + "/pay");
+            request.Method = "POST";
+            request.ContentType = "application/json";
+            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { amount }));
+            using (Stream stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            using (request.GetResponse()) { }
+        }
+
+        [Fact]
+        public void PaymentPageShowsThePixChargeAndThePaidReturnClosesTheTab()
+        {
+            JObject install = OccupiedTabs();
+
+            string page = PaymentPage(install, 1);
+            Assert.StartsWith("text/html", program.LastHeaders[HttpResponseHeader.ContentType]);
+            Assert.Contains("R$ 24,00", page);
+            string pixCode = Regex.Match(page, "<textarea id=\"pixCode\"[^>]*>([^<]+)</textarea>").Groups[1].Value;
+            Assert.StartsWith("000201", pixCode);
+            Assert.Contains("540524.00", pixCode);
+            Assert.NotNull((string)LocalServer(install, "GetBarTab", new { BarTabNumber = 1 })["Consumption"]["OperationID"]);
+
+            string chargeId = Regex.Match(page, "<span id=\"chargeId\">([^<]+)</span>").Groups[1].Value;
+            Assert.Contains("Pagamento pendente", program.Get(Link(page, "returnLink")));
+            PayAtProvider(chargeId, 24.00m);
+
+            Assert.Contains("Pagamento aprovado", program.Get(Link(page, "returnLink")));
+            JToken freed = LocalServer(install, "GetBarTab", new { BarTabNumber = 1 })["Consumption"];
+            Assert.True(freed == null || freed.Type == JTokenType.Null);
+        }
+
+        [Fact]
+        public void PaymentCancelPageTakesTheTabOutOfPayment()
+        {
+            JObject install = OccupiedTabs();
+            string page = PaymentPage(install, 2);
+
+            Assert.Contains("Pagamento cancelado", program.Get(Link(page, "cancelLink")));
+            JToken consumption = LocalServer(install, "GetBarTab", new { BarTabNumber = 2 })["Consumption"];
+            Assert.Equal(JTokenType.Null, consumption["OperationID"].Type);
+        }
+
+        [Fact]
+        public void PaymentPageOfAnUnknownTabIsAnErrorPage()
+        {
+            JObject install = OccupiedTabs();
+            string page = PaymentPage(install, 99);
+            Assert.Contains("Erro no pagamento", page);
+            Assert.Contains("99", Regex.Match(page, "<p id=\"error\">([^<]+)</p>").Groups[1].Value);
+        }
     }
 }
