@@ -1,3 +1,4 @@
+using CyraRel.Models;
 using CyraRel.Utils;
 using System;
 using System.Diagnostics;
