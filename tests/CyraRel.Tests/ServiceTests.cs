@@ -1,3 +1,4 @@
+using CyraRel.Models;
 using Microsoft.Win32;
 using System;
 using System.IO;
