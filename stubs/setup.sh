@@ -56,7 +56,7 @@ for tool in "$stubs"/*/; do
   name=$(basename "$tool")
   case "$name" in netsh|certutil)
     dotnet build "$tool" -v q -nologo >/dev/null
-    cp "$tool"/bin/Debug/net48/$name.exe "$bin/$name.exe";;
+    install -m 755 "$tool"/bin/Debug/net48/$name.exe "$bin/$name.exe";;
   esac
 done
 

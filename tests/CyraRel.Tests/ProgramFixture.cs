@@ -148,17 +148,20 @@ namespace CyraRel.Tests
         {
             T result = default(T);
             Exception error = null;
+            string seen = "";
             var thread = new Thread(() =>
             {
                 var timer = new System.Windows.Forms.Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
                 {
+                    seen = string.Join(" | ", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name + ": " + string.Join(" / ", f.Controls.Cast<Control>().Select(c => c.Text))));
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                     {
+                        // Posted, not run in the tick: a dialog it opens would stop this timer until it closes
                         if (form.GetType().Name == "MessageBoxForm")
-                            form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "OK")?.PerformClick();
+                            form.BeginInvoke((Action)(() => form.Controls.OfType<Button>().FirstOrDefault(b => b.Text == "OK")?.PerformClick()));
                         else
-                            act(form);
+                            form.BeginInvoke((Action)(() => act(form)));
                     }
                 };
                 timer.Start();
@@ -169,7 +172,7 @@ namespace CyraRel.Tests
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             if (!thread.Join(timeoutSeconds * 1000))
-                throw new TimeoutException("The dialog did not close");
+                throw new TimeoutException("The dialog did not close: " + seen);
             if (error != null)
                 throw error;
             return result;

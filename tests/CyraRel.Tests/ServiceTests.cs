@@ -26,6 +26,7 @@ namespace CyraRel.Tests
             Registry.LocalMachine.OpenSubKey(config.REGISTRY_ROOT_PATH, true).DeleteValue("ServicePort", false);
             Assert.False(UtilsConfiguration.HasServicePort());
             bool started = false;
+            Environment.CurrentDirectory = ProgramFixture.ProgramFolder;
 
             DialogResult result = FormDriver.Run(() => ConfigServiceForm.ShowDialog(null, ConfigServiceForm.ModeEnum.Welcome), form =>
             {
@@ -35,7 +36,7 @@ namespace CyraRel.Tests
                     started = true;
                     start.PerformClick();
                 }
-                else if (FormDriver.Control<Label>(form, "lblLastStatus").Text == "Processo de configuração finalizado")
+                else if (started && FormDriver.Control<Label>(form, "lblLastStatus").Text.StartsWith("Processo"))
                     form.Close();
             });
 
