@@ -5,7 +5,8 @@
 //                                 methodRequest 1 enviNFe (indSinc 0), 11 enviNFe (indSinc 1), 2 inquiry
 //                                 (consReciNFe while a receipt waits, else consSitNFe of invoiceControlData or the
 //                                 document's key), 6 cancel event 110111
-//   POST /GenerateEventXml       {invoiceData, incident, methodRequest 5}: correction letter (CC-e) 110110
+//   POST /GenerateEventXml       {invoiceData, incident {Description, Sequence}, methodRequest 5}: correction letter
+//                                 (CC-e) 110110 with the incident's text and sequence
 //   POST /GenerateSkipNumberXml  {invoiceData, methodRequest 4}: inutNFe
 //        -> {success, errorMessage, invoiceData, xml (unsigned), provider {Name, Url, Service, Method, SignTag,
 //            Compress, Version, TimeoutSeconds}}; the web service is SEFAZ_URL (default https://nfe.sefaz.erp.example)
@@ -293,11 +294,12 @@ public static class InvoiceIssuerApi
     {
         if (data.Status != "Authorised")
             throw new Failure("Carta de correção exige um documento fiscal autorizado.");
-        string text = IncidentText(incident) ?? data.Correction;
+        var (incidentText, incidentSequence) = IncidentOf(incident);
+        string text = incidentText ?? data.Correction;
         if (string.IsNullOrWhiteSpace(text) || text.Trim().Length < 15 || text.Trim().Length > 1000)
             throw new Failure("Texto da carta de correção deve ter entre 15 e 1000 caracteres.");
         data.Correction = text.Trim();
-        int seq = data.Events.Count(e => e.Type == "110110") + 1;
+        int seq = incidentSequence > 0 ? incidentSequence : data.Events.Count(e => e.Type == "110110") + 1;
         if (seq > 20)
             throw new Failure("Limite de 20 cartas de correção atingido.");
         return Event(data, "110110", seq, new XElement(Nfe + "detEvento", new XAttribute("versao", "1.00"),
@@ -476,15 +478,19 @@ public static class InvoiceIssuerApi
 
     static string Write(InvoiceData data) => JsonSerializer.Serialize(data, Options);
 
-    static string IncidentText(JsonElement? incident)
+    /// <summary>The correction text (Description) and sequence of the incident the ERP sends with an event.</summary>
+    static (string text, int sequence) IncidentOf(JsonElement? incident)
     {
         if (incident == null || incident.Value.ValueKind != JsonValueKind.Object)
-            return null;
-        foreach (var property in incident.Value.EnumerateObject())
-            if (property.Value.ValueKind == JsonValueKind.String &&
-                new[] { "Correction", "CorrectionText", "xCorrecao", "Description", "Text" }.Contains(property.Name, StringComparer.OrdinalIgnoreCase))
-                return property.Value.GetString();
-        return null;
+            return (null, 0);
+        var values = incident.Value.Deserialize<IncidentData>(Options);
+        return (values?.Description, values?.Sequence ?? 0);
+    }
+
+    class IncidentData
+    {
+        public string Description { get; set; }
+        public int Sequence { get; set; }
     }
 
     static string CertificateName(string certificate)

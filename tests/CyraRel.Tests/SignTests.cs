@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.Threading.Tasks;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -28,15 +30,23 @@ namespace CyraRel.Tests
         private static readonly string Generated = FindGenerated();
         private static long lastNumber = DateTime.UtcNow.Ticks / 10000000 % 100000000;
 
+        private static bool configured;
         private readonly ProgramFixture program;
 
         public SignTests(ProgramFixture program)
         {
             this.program = program;
-            UtilsCertificate.SaveSelectedCertificate(InstallId, Domain, new PKCS12Certificate("1234", Path.Combine(Generated, "sign-a1.pfx")));
-            UtilsCertificate.SaveSelectedCertificate(UntrustedInstallId, Domain, new PKCS12Certificate("1234", Path.Combine(Generated, "sign-untrusted.pfx")));
-            // Each unit waits 30 s before SignAndSend posts (a stored 0 reads as the 15-minute default).
-            UtilsConfiguration.CertificateWaintingTime = 1;
+            if (configured)
+                return;
+            // The program reads the saved certificates and settings from the registry it loaded when it started.
+            program.Restart(() =>
+            {
+                UtilsCertificate.SaveSelectedCertificate(InstallId, Domain, new PKCS12Certificate("1234", Path.Combine(Generated, "sign-a1.pfx")));
+                UtilsCertificate.SaveSelectedCertificate(UntrustedInstallId, Domain, new PKCS12Certificate("1234", Path.Combine(Generated, "sign-untrusted.pfx")));
+                // SignAndSend waits 30 s per unit before it posts (a stored 0 reads as the 15-minute default).
+                UtilsConfiguration.CertificateWaintingTime = 1;
+            });
+            configured = true;
         }
 
         [Fact]
@@ -98,7 +108,7 @@ namespace CyraRel.Tests
         [Fact]
         public void SignAndEvent_RegistersACorrectionLetter()
         {
-            var response = SignAnd("SignAndEvent", Authorise(NewInvoiceData()), incident: new { Correction = "Endereco do destinatario: Rua das Flores, 100" });
+            var response = SignAnd("SignAndEvent", Authorise(NewInvoiceData()), incident: new { Sequence = 1, Description = "Endereco do destinatario: Rua das Flores, 100" });
 
             Assert.Null((string)response["errorMessage"]);
             var letter = JObject.Parse((string)response["invoiceData"])["Events"][0];
@@ -121,9 +131,21 @@ namespace CyraRel.Tests
             Assert.StartsWith("256 - Rejeição", (string)again["errorMessage"]);
         }
 
-        private JObject SignAnd(string operation, string invoiceData, int? issync = null, int installId = InstallId, string[] controlList = null, object incident = null)
+        [Fact]
+        public void SignAndSend_RefusesARequestFromAnotherApp()
         {
-            var basicInfo = new { SourceID = 0, InvoiceModel = 1, InstallID = installId, InvoiceID = 77, IsSyncEmission = issync, IsContigency = (bool?)null, Issued = false };
+            // The form shows its error window; Return presses its focused Close button.
+            var call = Task.Run(() => SignAnd("SignAndSend", NewInvoiceData(), issync: 1, sourceId: 57));
+            while (!call.Wait(TimeSpan.FromSeconds(1)))
+                Process.Start(new ProcessStartInfo("xdotool", "key Return") { UseShellExecute = false })?.WaitForExit();
+
+            Assert.False((bool)call.Result["success"]);
+            Assert.Equal("Operação cancelada", (string)call.Result["message"]);
+        }
+
+        private JObject SignAnd(string operation, string invoiceData, int? issync = null, int installId = InstallId, string[] controlList = null, object incident = null, int sourceId = 0)
+        {
+            var basicInfo = new { SourceID = sourceId, InvoiceModel = 1, InstallID = installId, InvoiceID = 77, IsSyncEmission = issync, IsContigency = (bool?)null, Issued = false };
             string inner = JsonConvert.SerializeObject(new { InvoiceData = invoiceData, InvoiceBasicInfo = basicInfo, InvoiceControlDataList = controlList, Incident = incident });
             return program.PostJson(operation, new { installId, installationDomain = Domain, fullInstallationDomain = FullDomain, OmegaNFSendRequest = inner });
         }
