@@ -9,7 +9,7 @@
 //                                 (CC-e) 110110 with the incident's text and sequence
 //   POST /GenerateSkipNumberXml  {invoiceData, methodRequest 4}: inutNFe
 //        -> {success, errorMessage, invoiceData, xml (unsigned), provider {Name, Url, Service, Method, SignTag,
-//            Compress, Version, TimeoutSeconds}}; the web service is SEFAZ_URL (default https://nfe.sefaz.erp.example)
+//            Compress, Version}}; the web service is SEFAZ_URL (default https://nfe.sefaz.erp.example)
 //            + /ws/<Service>.asmx
 //   POST /ProcessDesktopResults  {invoiceData, provider, invoiceID, certificate, xmlRequest, xmlResponse, useDesktop,
 //                                 methodRequest}: reads the authority's ret* reply into the document
@@ -188,8 +188,7 @@ public static class InvoiceIssuerApi
                 Method = method,
                 SignTag = signTag,
                 Compress = compress,
-                Version = xml.Attribute("versao")?.Value,
-                TimeoutSeconds = 60
+                Version = xml.Attribute("versao")?.Value
             };
             return Results.Json(new { success = true, invoiceData = Write(data), xml = xml.ToString(SaveOptions.DisableFormatting), provider });
         }

@@ -28,9 +28,6 @@ namespace RalsaZo.InvoiceIssuer.Models.Configuration
         /// <summary>Layout version of the service, e.g. "4.00".</summary>
         public string Version { get; set; }
 
-        /// <summary>Seconds to wait for the answer; zero means the default.</summary>
-        public int TimeoutSeconds { get; set; }
-
         /// <summary>WSDL namespace of the service.</summary>
         public string Namespace => "http://www.portalfiscal.inf.br/nfe/wsdl/" + Service;
     }

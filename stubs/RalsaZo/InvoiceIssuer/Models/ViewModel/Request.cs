@@ -17,7 +17,7 @@ namespace RalsaZo.InvoiceIssuer.Models.ViewModel
     public class Request
     {
         public const string INVALID_HANDSHAKE = "InvalidHandShake";
-        private const int DEFAULT_TIMEOUT_SECONDS = 60;
+        private const int TIMEOUT_MILLISECONDS = 60000;
 
         private readonly ILoggerInvoiceIssuer logger;
 
@@ -51,7 +51,7 @@ namespace RalsaZo.InvoiceIssuer.Models.ViewModel
                 var httpRequest = (HttpWebRequest)WebRequest.Create(address);
                 httpRequest.Method = "POST";
                 httpRequest.ContentType = string.Format("application/soap+xml; charset=utf-8; action=\"{0}\"", action);
-                httpRequest.Timeout = 1000 * (Provider != null && Provider.TimeoutSeconds > 0 ? Provider.TimeoutSeconds : DEFAULT_TIMEOUT_SECONDS);
+                httpRequest.Timeout = TIMEOUT_MILLISECONDS;
                 httpRequest.KeepAlive = false;
                 if (Certificate != null)
                     httpRequest.ClientCertificates.Add(Certificate);
