@@ -5,7 +5,9 @@
 # - Test A1 certificates for the SignAnd* jobs: sign-a1.pfx, issued by the test CA (the SEFAZ stand-in trusts it),
 #   and sign-untrusted.pfx, self-signed (the SEFAZ stand-in refuses its signatures). Password: 1234. PKCS#12
 #   with -legacy, as Mono cannot read OpenSSL 3's default.
+# - xdotool, with which SignTests closes the error window of a refused request.
 set -e
+dpkg -s xdotool >/dev/null 2>&1 || { apt-get update -qq; DEBIAN_FRONTEND=noninteractive apt-get install -y -qq xdotool >/dev/null; }
 SEFAZ_HOST=nfe.sefaz.erp.example
 grep -qE "^127\.0\.0\.1\s+(.*\s)?${SEFAZ_HOST//./\\.}(\s|$)" /etc/hosts || echo "127.0.0.1 $SEFAZ_HOST" >> /etc/hosts
 
