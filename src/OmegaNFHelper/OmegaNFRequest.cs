@@ -12,6 +12,12 @@ namespace CyraRel.OmegaNFHelper
         public RequestInvoice requestInvoice { get; set; }
         public string SatSignature { get; set; }
         public int? InvoiceID { get; set; }
+
+        /// <summary>
+        /// Legacy payload read by Converter.SendRequestToRequestInvoice.
+        /// </summary>
+        public string OmegaNFSendRequest { get; set; }
+        public RalsaZo.Models.Fiscal.Invoice Invoice { get; set; }
     }
 
     /// <summary>

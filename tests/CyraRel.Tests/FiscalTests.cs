@@ -46,6 +46,8 @@ namespace CyraRel.Tests
             Assert.Matches("^[0-9]{15}$", (string)invoice["Protocol"]);
             Assert.StartsWith("<nfeProc", (string)invoice["Xml"]);
             Assert.Contains("<protNFe", (string)invoice["Xml"]);
+            // The item's own NCM rule of the tax matrix, not the general one: 18% of 21.00.
+            Assert.Contains("<vICMS>3.78</vICMS>", (string)invoice["Xml"]);
             var sent = JObject.Parse((string)response["OmegaNFSendResponse"]);
             Assert.Equal(103, (int)sent["Code"]);
             Assert.Equal(100, (int)sent["InquireResponse"]["Code"]);
@@ -71,6 +73,7 @@ namespace CyraRel.Tests
         public void Send_ItemWithoutTaxRule_ComesBackWithTheValidationError()
         {
             JObject invoice = NewInvoice(1);
+            invoice["taxMatrix"] = new JArray(invoice["taxMatrix"][1]);
             invoice["taxMatrix"][0]["NcmCode"] = "99999999";
 
             JObject response = Send(invoice);
@@ -164,7 +167,10 @@ namespace CyraRel.Tests
 
         private static long NextNumber() => ++lastNumber;
 
-        /// <summary>A homologation invoice of model 1 (NF-e) or 2 (NFC-e) with one item taxed by the tax matrix.</summary>
+        /// <summary>
+        /// A homologation invoice of model 1 (NF-e) or 2 (NFC-e) with one item taxed by the tax matrix, which has a
+        /// general rule and one for the item's NCM.
+        /// </summary>
         private static JObject NewInvoice(int model)
         {
             return JObject.FromObject(new
@@ -176,7 +182,11 @@ namespace CyraRel.Tests
                 CompanyFatAddress = new { StreetName = "Rua Direita", StreetNumber = "10", Quarter = "Centro", CityIbgeCode = 3550308, City = "São Paulo", StateUF = "SP", StateIbgeCode = 35, ZipCode = "01002000" },
                 Items = new[] { new { ItemID = 5, InternalCode = "CERV-01", Item = new { Name = "Cerveja lata 350ml" }, ItemUnit = new { Code = "UN" }, NcmCode = "22030000", TaxCfopCode = "5102", Amount = 2, Value = 10.5 } },
                 Payments = new[] { new { PaymentTypeID = 1, Value = 21 } },
-                taxMatrix = new[] { new { NcmCode = "22030000", IcmsCst = "00", IcmsAliquot = 18, PisCst = "01", PisAliquot = 1.65, CofinsCst = "01", CofinsAliquot = 7.6 } }
+                taxMatrix = new[]
+                {
+                    new { NcmCode = "", IcmsCst = "00", IcmsAliquot = 12.0, PisCst = "01", PisAliquot = 0.65, CofinsCst = "01", CofinsAliquot = 3.0 },
+                    new { NcmCode = "22030000", IcmsCst = "00", IcmsAliquot = 18.0, PisCst = "01", PisAliquot = 1.65, CofinsCst = "01", CofinsAliquot = 7.6 }
+                }
             });
         }
     }
