@@ -35,8 +35,8 @@ namespace RalsaZo.Business.Fiscal
         }
 
         /// <summary>
-        /// The tax rules in the issuer's tax-matrix terms: the CSOSN stands in for the CST under the Simples
-        /// Nacional (a rule that has only one of them), missing aliquots are zero.
+        /// The tax rules in the issuer's tax-matrix terms: the CSOSN stands in for the CST of a rule that has
+        /// none, missing aliquots are zero.
         /// </summary>
         public Task<List<TaxCalculationInvoice>> CastITaxCalculationInvoiceAsync(RalsaZo.Common.Models.RequestInfoMup requestInfo, List<TaxCalculation> list)
         {
@@ -45,7 +45,8 @@ namespace RalsaZo.Business.Fiscal
                 TaxCalculationID = t.ID,
                 NcmCode = Digits(t.Ncm),
                 TaxCfopCode = Digits(t.Cfop),
-                IcmsCst = FirstNotEmpty(t.Csosn, t.CstIcms),
+                IcmsCst = FirstNotEmpty(t.CstIcms, t.Csosn),
+                Csosn = t.Csosn,
                 IcmsAliquot = t.IcmsAliquot ?? 0,
                 IcmsReduction = t.IcmsBaseReduction ?? 0,
                 PisCst = t.CstPis,
@@ -254,7 +255,7 @@ namespace RalsaZo.Business.Fiscal
             var taxBase = Round(item.Total - item.Discount + item.GeneralTaxes);
             // Simples Nacional (CRT 1/2) uses the CSOSN, the normal regime the ICMS CST.
             // Simples Nacional (CRT 1/2) has a CSOSN and no ICMS highlighted; the normal regime a CST and the aliquot.
-            var icmsCst = FirstNotEmpty(taxCalculation?.IcmsCst, crt == 3 ? "00" : "102");
+            var icmsCst = crt == 3 ? FirstNotEmpty(taxCalculation?.IcmsCst, "00") : FirstNotEmpty(taxCalculation?.Csosn, "102");
             var icmsAliquot = crt == 3 ? taxCalculation?.IcmsAliquot ?? 0 : 0;
             var icmsBase = crt == 3 ? Round(taxBase * (1 - (taxCalculation?.IcmsReduction ?? 0) / 100)) : 0;
             item.InvoiceItemTaxList.Add(Tax(TRIBUTE_ICMS, "ICMS", icmsCst, icmsBase, icmsAliquot, taxCalculation?.IcmsReduction));

@@ -9,8 +9,9 @@ namespace RalsaZo.Models.Fiscal
         public long TaxCalculationID { get; set; }
         public string NcmCode { get; set; }
         public string TaxCfopCode { get; set; }
-        /// <summary>CST (normal regime) or CSOSN (Simples Nacional) of the ICMS.</summary>
+        /// <summary>CST (normal regime) or, for a rule without it, CSOSN (Simples Nacional) of the ICMS.</summary>
         public string IcmsCst { get; set; }
+        public string Csosn { get; set; }
         public double IcmsAliquot { get; set; }
         public double IcmsReduction { get; set; }
         public string PisCst { get; set; }
