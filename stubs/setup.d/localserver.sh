@@ -1,12 +1,12 @@
 #!/bin/bash
 # Local server (bar tabs) setup: CUPS print queues that stand in for the kitchen, bar, bill and
-# label printers, each printing to PDF with cups-pdf into $STUBS_GENERATED/printers/<queue>/, and
+# label printers, each printing to PDF with cups-pdf into /var/spool/cyrarel-printers/<queue>/ (one
+# place for every checkout of the repository, as the queues are the machine's), and
 # the program's printer slots (registry value BarTabPrinterName, "Label,Queue;..." for slots 1..10)
 # pointed at them. Idempotent; run as root.
 set -euo pipefail
 
-STUBS_GENERATED="${STUBS_GENERATED:-$(cd "$(dirname "$0")/.." && pwd)/generated}"
-PRINTERS_OUT="$STUBS_GENERATED/printers"
+PRINTERS_OUT=/var/spool/cyrarel-printers
 
 need=()
 for pkg in cups cups-client printer-driver-cups-pdf poppler-utils libsqlcipher0 libgdiplus; do

@@ -15,7 +15,8 @@ namespace CyraRel.Tests
     /// <summary>
     /// The local server (bar tabs) through the running program's HTTP service. Each test plays the
     /// PDV: it makes its own installation (its own database file) and fills it with SyncDesktop.
-    /// Printed pages are read back from the cups-pdf queues made by stubs/setup.d/localserver.sh.
+    /// Printed pages are read back from the cups-pdf queues made by stubs/setup.d/localserver.sh
+    /// (/var/spool/cyrarel-printers/<queue>).
     /// </summary>
     [Collection("Program")]
     public class LocalServerTests
@@ -26,6 +27,9 @@ namespace CyraRel.Tests
         public LocalServerTests(ProgramFixture program)
         {
             this.program = program;
+            // Printer slots 1..3 on the cups-pdf queues (setup.d seeds the same value)
+            if (UtilsConfiguration.BarTabPrinterName[2] != "COZINHA,Cozinha")
+                program.Restart(() => UtilsConfiguration.BarTabPrinterName = new Dictionary<int, string> { { 1, "CAIXA,Caixa" }, { 2, "COZINHA,Cozinha" }, { 3, "BAR,Bar" } });
         }
 
         // ---- issue 6: sync, login, reads ----
@@ -347,7 +351,7 @@ namespace CyraRel.Tests
 
         // ---- printed pages (cups-pdf) ----
 
-        private static readonly string PrintersFolder = Path.Combine(ProgramFixture.RepositoryFolder, "stubs", "generated", "printers");
+        private const string PrintersFolder = "/var/spool/cyrarel-printers";
 
         private static List<string> PrintedSince(string queue, DateTime since, string text)
         {
