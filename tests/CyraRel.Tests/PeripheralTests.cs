@@ -232,6 +232,55 @@ namespace CyraRel.Tests
             Assert.Equal("900000001", (string)status["ConteudoRetorno"]["SerialNumber"]);
         }
 
+        /// <summary>Send and Cancel of a CF-e: the forms the program opens, run here and clicked as the user does.</summary>
+        [Fact]
+        public void SendAndCancelOfACfeGoThroughTheSat()
+        {
+            UtilsConfiguration.SatBrand = "Sweda";
+            UtilsConfiguration.SatSerialNumber = "900000001";
+            UtilsConfiguration.SatActivationCode = "12345678";
+            UtilsConfiguration.SatVersion = "0.08";
+            var invoice = new RalsaZo.InvoiceIssuer.Models.Fiscal.Invoice
+            {
+                InvoiceModel = RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal.EnumInvoiceModel.CFe,
+                InstallID = 4321,
+                CompanyCrt = 1,
+                Company = new RalsaZo.InvoiceIssuer.Models.Fiscal.CompanyConfiguration { Cnpj = "11222333000181", OfficialName = "Restaurante Teste" },
+                Total = 10m,
+                ProductTotal = 10m,
+                Items = new System.Collections.Generic.List<RalsaZo.InvoiceIssuer.Models.Fiscal.InvoiceItem>
+                {
+                    new RalsaZo.InvoiceIssuer.Models.Fiscal.InvoiceItem { ItemID = 101, InternalCode = "101", Item = new RalsaZo.InvoiceIssuer.Models.Fiscal.Item { Name = "Agua" }, ItemUnit = new RalsaZo.InvoiceIssuer.Models.Fiscal.ItemUnit { Code = "UN" }, NcmCode = "22011000", TaxCfopCode = "5102", Amount = 1m, Value = 10m, Total = 10m }
+                },
+                Payments = new System.Collections.Generic.List<RalsaZo.InvoiceIssuer.Models.Fiscal.InvoicePayment> { new RalsaZo.InvoiceIssuer.Models.Fiscal.InvoicePayment { PaymentTypeID = 1, Value = 10m } }
+            };
+
+            var send = new CyraRel.Models.SendRequest { installId = 4321, OmegaNFSendRequest = JsonConvert.SerializeObject(new { requestInvoice = new { invoice }, SatSignature, InvoiceID = 5 }) };
+            CyraRel.Models.SendResponse sent = null;
+            CyraRel.Models.CancelResponse cancelled = null;
+            JObject issued = null;
+            var clicked = new System.Collections.Generic.HashSet<System.Windows.Forms.Form>();
+            // Both dialogs on one UI thread, as in the program.
+            FormDriver.Run(() =>
+            {
+                SendForm.ShowDialog(null, send, out sent);
+                if (!sent.success) return System.Windows.Forms.DialogResult.Abort;
+                issued = JObject.Parse(sent.InvoiceJson);
+                var cancel = new CyraRel.Models.CancelRequest { installId = 4321, OmegaNFCancelRequest = JsonConvert.SerializeObject(new { requestInvoice = new { invoice = issued, satSignature = SatSignature } }) };
+                return CancelForm.ShowDialog(null, cancel, out cancelled);
+            }, form =>
+            {
+                var button = FormDriver.Control<System.Windows.Forms.Button>(form, "btnAction");
+                if (button != null && button.Visible && button.Enabled && clicked.Add(form))
+                    button.PerformClick();
+            });
+
+            Assert.True(sent.success, sent.message);
+            Assert.Matches("^[0-9]{44}$", (string)issued["Danfe"]);
+            Assert.True(cancelled.success, cancelled.message);
+            Assert.Contains("<CFeCanc>", (string)JObject.Parse(cancelled.InvoiceJson)["CancelProtocolXml"]);
+        }
+
         // ---- Pix payment pages of a bar tab (the payment provider is the StandIn) ----
 
         private const int PaymentInstallId = 4322;
