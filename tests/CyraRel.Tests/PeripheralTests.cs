@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -8,9 +9,12 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal;
+using RalsaZo.InvoiceIssuer.Models.Fiscal;
 using RalsaZo.Library.Peripherals;
 using RalsaZo.Library.Peripherals.Scales;
 using Xunit;
+using Sync = RalsaZo.Models.Sync;
 
 namespace CyraRel.Tests
 {
@@ -240,26 +244,26 @@ namespace CyraRel.Tests
             UtilsConfiguration.SatSerialNumber = "900000001";
             UtilsConfiguration.SatActivationCode = "12345678";
             UtilsConfiguration.SatVersion = "0.08";
-            var invoice = new RalsaZo.InvoiceIssuer.Models.Fiscal.Invoice
+            var invoice = new Invoice
             {
-                InvoiceModel = RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal.EnumInvoiceModel.CFe,
+                InvoiceModel = EnumInvoiceModel.CFe,
                 InstallID = 4321,
                 CompanyCrt = 1,
-                Company = new RalsaZo.InvoiceIssuer.Models.Fiscal.CompanyConfiguration { Cnpj = "11222333000181", OfficialName = "Restaurante Teste" },
+                Company = new CompanyConfiguration { Cnpj = "11222333000181", OfficialName = "Restaurante Teste" },
                 Total = 10m,
                 ProductTotal = 10m,
-                Items = new System.Collections.Generic.List<RalsaZo.InvoiceIssuer.Models.Fiscal.InvoiceItem>
+                Items = new List<InvoiceItem>
                 {
-                    new RalsaZo.InvoiceIssuer.Models.Fiscal.InvoiceItem { ItemID = 101, InternalCode = "101", Item = new RalsaZo.InvoiceIssuer.Models.Fiscal.Item { Name = "Agua" }, ItemUnit = new RalsaZo.InvoiceIssuer.Models.Fiscal.ItemUnit { Code = "UN" }, NcmCode = "22011000", TaxCfopCode = "5102", Amount = 1m, Value = 10m, Total = 10m }
+                    new InvoiceItem { ItemID = 101, InternalCode = "101", Item = new Item { Name = "Agua" }, ItemUnit = new ItemUnit { Code = "UN" }, NcmCode = "22011000", TaxCfopCode = "5102", Amount = 1m, Value = 10m, Total = 10m }
                 },
-                Payments = new System.Collections.Generic.List<RalsaZo.InvoiceIssuer.Models.Fiscal.InvoicePayment> { new RalsaZo.InvoiceIssuer.Models.Fiscal.InvoicePayment { PaymentTypeID = 1, Value = 10m } }
+                Payments = new List<InvoicePayment> { new InvoicePayment { PaymentTypeID = 1, Value = 10m } }
             };
 
             var send = new CyraRel.Models.SendRequest { installId = 4321, OmegaNFSendRequest = JsonConvert.SerializeObject(new { requestInvoice = new { invoice }, SatSignature, InvoiceID = 5 }) };
             CyraRel.Models.SendResponse sent = null;
             CyraRel.Models.CancelResponse cancelled = null;
             JObject issued = null;
-            var clicked = new System.Collections.Generic.HashSet<System.Windows.Forms.Form>();
+            var clicked = new HashSet<System.Windows.Forms.Form>();
             // Both dialogs on one UI thread, as in the program.
             FormDriver.Run(() =>
             {
@@ -297,18 +301,18 @@ namespace CyraRel.Tests
         {
             string domain = "pay" + Guid.NewGuid().ToString("N").Substring(0, 10);
             var install = new JObject { ["installId"] = PaymentInstallId, ["installationDomain"] = domain, ["fullInstallationDomain"] = domain + ".erp.example" };
-            var data = new RalsaZo.Models.Sync.SyncData
+            var data = new Sync.SyncData
             {
-                Company = new System.Collections.Generic.List<RalsaZo.Models.Sync.Company> { new RalsaZo.Models.Sync.Company { ID = "1", OmegaID = PaymentInstallId, Name = "Bar Teste", CNPJ = "11222333000181", UseBarTab = 1, UseBarTabServer = 1 } },
-                Users = new System.Collections.Generic.List<RalsaZo.Models.Sync.User> { new RalsaZo.Models.Sync.User { ID = "1", Number = 10, Name = "Maria" } },
-                Items = new System.Collections.Generic.List<RalsaZo.Models.Sync.Item> { new RalsaZo.Models.Sync.Item { ID = "101", ItemID = "101", Name = "Cerveja", SaleValue = 12 } },
-                BarTabs = Enumerable.Range(1, 3).Select(n => new RalsaZo.Models.Sync.BarTab { ID = n.ToString(), Number = n }).ToList(),
+                Company = new List<Sync.Company> { new Sync.Company { ID = "1", OmegaID = PaymentInstallId, Name = "Bar Teste", CNPJ = "11222333000181", UseBarTab = 1, UseBarTabServer = 1 } },
+                Users = new List<Sync.User> { new Sync.User { ID = "1", Number = 10, Name = "Maria" } },
+                Items = new List<Sync.Item> { new Sync.Item { ID = "101", ItemID = "101", Name = "Cerveja", SaleValue = 12 } },
+                BarTabs = Enumerable.Range(1, 3).Select(n => new Sync.BarTab { ID = n.ToString(), Number = n }).ToList(),
             };
             JObject synced = LocalServer(install, "SyncDesktop", new { IsSyncFull = true, SyncData = JsonConvert.SerializeObject(data) });
             Assert.True((bool)synced["success"], (string)synced["message"]);
             foreach (var tab in new[] { new { Number = 1, Amount = 2.0, Value = 12.0 }, new { Number = 2, Amount = 1.0, Value = 30.0 } })
             {
-                var item = new RalsaZo.Models.Sync.ConsumptionItem { ItemID = "101", ItemName = "Cerveja", ItemAmount = tab.Amount, ItemUnitValue = tab.Value };
+                var item = new Sync.ConsumptionItem { ItemID = "101", ItemName = "Cerveja", ItemAmount = tab.Amount, ItemUnitValue = tab.Value };
                 JObject sent = LocalServer(install, "SendConsumption", new { BarTabNumber = tab.Number, UserID = 1, AttendantUserID = 1, ClientQuantity = 1, Items = new[] { item } });
                 Assert.True((bool)sent["success"], (string)sent["message"]);
             }
