@@ -12,6 +12,7 @@ fi
 SHIM_DIR=/usr/local/lib/ralsazo
 SHIM=$SHIM_DIR/libmonoserialpty.so
 if [ ! -f "$SHIM" ]; then
+    command -v gcc >/dev/null 2>&1 || DEBIAN_FRONTEND=noninteractive apt-get install -y gcc
     mkdir -p "$SHIM_DIR"
     cat > "$SHIM_DIR/monoserialpty.c" <<'CEOF'
 #include <errno.h>
