@@ -20,7 +20,8 @@ fi
 
 # Test CA and one server certificate for every host name the program and its stand-ins use
 if [ ! -f ca.crt ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=CyraRel Test CA" -keyout ca.key -out ca.crt 2>/dev/null
+  # a name of its own for each checkout, so that the CAs of several checkouts on one machine are all trusted
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=CyraRel Test CA $(date +%s%N)" -keyout ca.key -out ca.crt 2>/dev/null
 fi
 if [ ! -f server.crt ]; then
   openssl req -newkey rsa:2048 -nodes -subj "/CN=*.erp.example" -keyout server.key -out server.csr 2>/dev/null
@@ -40,7 +41,8 @@ grep -q "cyrarel-stand-ins" /etc/hosts || echo "127.0.0.1 $hosts # cyrarel-stand
 
 # The main service's certificate on its ports, for Mono's HttpListener (on Windows the installer binds it)
 for port in 9002 10323 11428; do
-  [ -f "$HOME/.config/.mono/httplistener/$port.cer" ] || httpcfg -add -port $port -pvk server.pvk -cert server.cer >/dev/null
+  httpcfg -del -port $port >/dev/null 2>&1 || true
+  httpcfg -add -port $port -pvk server.pvk -cert server.cer >/dev/null
 done
 
 # Windows facts the program reads from the registry: .NET Framework 4.8 (Mono provides it) and the Run key
