@@ -94,6 +94,8 @@ namespace CyraRel.Tests
 
         public string Send(string method, string operation, string json)
         {
+            if (program == null || program.HasExited)
+                Restart(null);
             var request = (HttpWebRequest)WebRequest.Create($"{BaseUrl}/{operation}");
             request.Method = method;
             request.KeepAlive = false;
@@ -143,13 +145,40 @@ namespace CyraRel.Tests
     /// <summary>Shows one of the program's dialogs in this process, as the program does, and acts on it as a user would.</summary>
     public static class FormDriver
     {
-        /// <summary>Runs showDialog on a UI thread; every 200 ms act sees the open forms, and message boxes are answered OK.</summary>
+        // One UI thread for the whole run: Mono's WinForms synchronization context posts every BackgroundWorker
+        // completion to the thread that first used it.
+        private static Control ui;
+        private static readonly object sync = new object();
+
+        private static void EnsureUiThread()
+        {
+            lock (sync)
+            {
+                if (ui != null)
+                    return;
+                var ready = new ManualResetEvent(false);
+                var thread = new Thread(() =>
+                {
+                    ui = new Control();
+                    ui.CreateControl();
+                    ready.Set();
+                    Application.Run();
+                }) { IsBackground = true };
+                thread.SetApartmentState(ApartmentState.STA);
+                thread.Start();
+                ready.WaitOne();
+            }
+        }
+
+        /// <summary>Runs showDialog on the UI thread; every 200 ms act sees the open forms, and message boxes are answered OK.</summary>
         public static T Run<T>(Func<T> showDialog, Action<Form> act, int timeoutSeconds = 120)
         {
+            EnsureUiThread();
             T result = default(T);
             Exception error = null;
             string seen = "";
-            var thread = new Thread(() =>
+            var done = new ManualResetEvent(false);
+            ui.BeginInvoke((Action)(() =>
             {
                 var timer = new System.Windows.Forms.Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
@@ -167,11 +196,13 @@ namespace CyraRel.Tests
                 timer.Start();
                 try { result = showDialog(); }
                 catch (Exception ex) { error = ex; }
-                timer.Stop();
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            if (!thread.Join(timeoutSeconds * 1000))
+                finally
+                {
+                    timer.Stop();
+                    done.Set();
+                }
+            }));
+            if (!done.WaitOne(timeoutSeconds * 1000))
                 throw new TimeoutException("The dialog did not close: " + seen);
             if (error != null)
                 throw error;
