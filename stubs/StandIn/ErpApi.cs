@@ -9,12 +9,13 @@
 //   ErrorReport/<n>/             request.json and the uploaded file of each error report
 // The ERP learns the local-server IP/port from its own web page, which receives them from the desktop's
 // ConfigureLocalServer operation and saves them: SaveServerConfig below plays that page's call.
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
 public static class ErpApi
 {
-    static readonly JsonSerializerOptions WireNames = new JsonSerializerOptions { PropertyNamingPolicy = null };
+    static readonly JsonSerializerOptions WireNames = new JsonSerializerOptions { PropertyNamingPolicy = null, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     static readonly object FileLock = new object();
 
     public static void Map(WebApplication app, string dataFolder)
@@ -31,7 +32,7 @@ public static class ErpApi
 
             item["ReceivedAt"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             lock (FileLock)
-                File.AppendAllText(Path.Combine(folder, "DesktopLog.jsonl"), item.ToJsonString() + "\n");
+                File.AppendAllText(Path.Combine(folder, "DesktopLog.jsonl"), item.ToJsonString(WireNames) + "\n");
             return Answer(true, "OK");
         });
 
@@ -60,7 +61,7 @@ public static class ErpApi
 
             Directory.CreateDirectory(Path.Combine(folder, "ServerConfig"));
             var config = new JsonObject { ["LocalServerIp"] = ip, ["LocalServerPort"] = port };
-            File.WriteAllText(Path.Combine(folder, "ServerConfig", installId + ".json"), config.ToJsonString());
+            File.WriteAllText(Path.Combine(folder, "ServerConfig", installId + ".json"), config.ToJsonString(WireNames));
             return Answer(true, "OK");
         });
 
@@ -97,7 +98,7 @@ public static class ErpApi
                 Directory.CreateDirectory(reportFolder);
             }
 
-            File.WriteAllText(Path.Combine(reportFolder, "request.json"), item.ToJsonString());
+            File.WriteAllText(Path.Combine(reportFolder, "request.json"), item.ToJsonString(WireNames));
             if (form != null)
             {
                 foreach (IFormFile file in form.Files)

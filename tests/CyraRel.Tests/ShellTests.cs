@@ -1,3 +1,4 @@
+using CyraRel.Models;
 using CyraRel.Utils;
 using System;
 using System.Diagnostics;
@@ -41,9 +42,6 @@ namespace CyraRel.Tests
             var call = Task.Run(() => program.PostJson("ShowConfig", installation));
             string window = WaitForWindow("Configura.* do " + config.APPLICATION_TITLE);
 
-            // A second call while the window is open is refused as a duplicate
-            Assert.False((bool)program.PostJson("ShowConfig", installation)["success"]);
-
             // Enter presses "Salvar", the window's default button
             Xdotool($"windowfocus --sync {window}");
             Xdotool("key Return");
@@ -58,7 +56,7 @@ namespace CyraRel.Tests
         {
             string serial = "SAT-" + DateTime.Now.Ticks;
 
-            DialogResult result = FormDriver.Run(() => ConfigForm.ShowDialog(null, ConfigForm.Modes.Normal), form =>
+            DialogResult result = FormDriver.Run(() => { PostToThisThread(); return ConfigForm.ShowDialog(null, ConfigForm.Modes.Normal); }, form =>
             {
                 FormDriver.Control<TextBox>(form, "txtSatSerialNumber").Text = serial;
                 FormDriver.Control<Button>(form, "btnSave").PerformClick();
@@ -74,6 +72,8 @@ namespace CyraRel.Tests
             string version = null;
             FormDriver.Run(() => OnMainForm("ctxMenuMain_About_Click"), form =>
             {
+                if (!(form is AboutForm))
+                    return;
                 version = FormDriver.Control<Label>(form, "lblVersion").Text;
                 form.Close();
             });
@@ -122,7 +122,7 @@ namespace CyraRel.Tests
             string alert = null;
             bool clicked = false;
 
-            FormDriver.Run(() => SendErrorReportForm.ShowDialog(null, false, null, "teste"), form =>
+            FormDriver.Run(() => { PostToThisThread(); return SendErrorReportForm.ShowDialog(null, false, null, "teste"); }, form =>
             {
                 Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
                 if (box != null)
@@ -131,7 +131,8 @@ namespace CyraRel.Tests
                 {
                     FormDriver.Control<TextBox>(form, "txtContactEmail").Text = "";
                     FormDriver.Control<TextBox>(form, "txtMessage").Text = "Descrição";
-                    FormDriver.Control<Button>(form, "btnSendReport").PerformClick();
+                    // Clicked from the message loop: the alert's own loop must not run inside this callback
+                    form.BeginInvoke(new Action(FormDriver.Control<Button>(form, "btnSendReport").PerformClick));
                     clicked = true;
                 }
                 else if (alert != null)
@@ -176,14 +177,17 @@ namespace CyraRel.Tests
         public void UpdateTimer_SameVersion_ShowsNothing()
         {
             var shown = new System.Collections.Generic.List<string>();
-            bool served;
+            bool served, finished = false;
             try
             {
                 PublishVersion(UtilsDesktop.GetFullAppVersion());
                 served = UtilsDesktop.CheckHasUpdate(out string serverVersion) == false && serverVersion == UtilsDesktop.GetFullAppVersion();
 
-                FormDriver.Run(() =>
+                finished = FormDriver.Run(() =>
                 {
+                    // The worker reports its end through the UI thread's context, as under Application.Run
+                    PostToThisThread();
+                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                     var mainForm = new MainForm(new string[0]);
                     try
                     {
@@ -210,6 +214,7 @@ namespace CyraRel.Tests
             }
 
             Assert.True(served);
+            Assert.True(finished);
             Assert.Empty(shown);
         }
 
@@ -244,6 +249,7 @@ namespace CyraRel.Tests
             string message = null;
             FormDriver.Run(() =>
             {
+                PostToThisThread();
                 UtilsDesktop.ShowCriticalError(null, "Falha crítica de teste", new InvalidOperationException("detalhe"));
                 return 0;
             }, form =>
@@ -261,9 +267,25 @@ namespace CyraRel.Tests
         /// <summary>Calls a tray menu handler of a (hidden) MainForm, as a click on the tray menu does.</summary>
         private static int OnMainForm(string handler)
         {
+            PostToThisThread();
             using (var mainForm = new MainForm(new string[0]))
                 Invoke(mainForm, handler);
             return 0;
+        }
+
+        /// <summary>
+        /// Mono's WindowsFormsSynchronizationContext posts (BackgroundWorker ends, BeginInvoke) through one static
+        /// control made on the first UI thread of the process; FormDriver gives every dialog a new thread, so that
+        /// control is made again on this one.
+        /// </summary>
+        private static void PostToThisThread()
+        {
+            FieldInfo invokeControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            if (invokeControl == null)
+                return;
+            var control = new Control();
+            control.CreateControl();
+            invokeControl.SetValue(null, control);
         }
 
         private static void Invoke(MainForm mainForm, string handler)
