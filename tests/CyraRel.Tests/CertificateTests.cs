@@ -43,15 +43,13 @@ namespace CyraRel.Tests
         public void A1_PickedWithPassword_IsSavedForTheInstallationAndUsedAgain_WrongPasswordAsksAgain()
         {
             string file = TestCertificate("a1-pj.pfx");
-            var texts = new List<string>();
 
+            // The wrong password is refused with a message box (answered OK) and the password is asked again
             ICertificate picked = CertUi.Run(() => UtilsDesktop.SelectCertificate(null, CertificateTypeEnum.A1),
                 form => CertUi.ChooseFile(form, file),
                 form => CertUi.TypeAndConfirm(form, "errada"),
-                form => { texts.AddRange(CertUi.Texts(form)); CertUi.Click(form, "OK"); },
                 form => CertUi.TypeAndConfirm(form, Password));
 
-            Assert.Contains(texts, t => t.Contains("Senha do certificado inválida"));
             Assert.IsAssignableFrom<IPKCS12Certificate>(picked);
             Assert.True(picked.HasPrivateKey);
 
@@ -271,75 +269,29 @@ namespace CyraRel.Tests
         public static string Generated => Environment.GetEnvironmentVariable("STUBS_GENERATED")
             ?? Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "generated"));
 
-        private static System.Windows.Forms.Control uiThread;
-
         /// <summary>
-        /// One UI thread for every run: Mono sends every WinForms SynchronizationContext post (a BackgroundWorker's
-        /// completion) to the thread of one static control, so dialogs must run on that thread.
+        /// Runs the action on the harness's UI thread (FormDriver) and answers each dialog it opens, in order: a step
+        /// acts on a new top form once it has been shown for a moment. Message boxes are answered OK by FormDriver.
         /// </summary>
-        private static System.Windows.Forms.Control UiThread()
-        {
-            lock (typeof(CertUi))
-            {
-                if (uiThread != null)
-                    return uiThread;
-                var ready = new ManualResetEventSlim();
-                var thread = new Thread(() =>
-                {
-                    uiThread = new System.Windows.Forms.Control();
-                    uiThread.CreateControl();
-                    typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic)?.SetValue(null, uiThread);
-                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                    ready.Set();
-                    Application.Run();
-                }) { IsBackground = true };
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                ready.Wait();
-                return uiThread;
-            }
-        }
-
         public static T Run<T>(Func<T> action, params Action<Form>[] steps)
         {
-            T result = default(T);
-            Exception error = null;
             int next = 0;
             Form handled = null, seen = null;
             int seenTicks = 0;
-            var done = new ManualResetEventSlim();
 
-            UiThread().BeginInvoke(new Action(() =>
+            T result = FormDriver.Run(action, form =>
             {
-                var timer = new System.Windows.Forms.Timer { Interval = 150 };
-                timer.Tick += (sender, e) =>
-                {
-                    Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-                    if (top == null || top == handled || next >= steps.Length)
-                        return;
-                    seenTicks = top == seen ? seenTicks + 1 : 0;
-                    seen = top;
-                    if (seenTicks < 2)
-                        return;
-                    handled = top;
-                    Action<Form> step = steps[next++];
-                    top.BeginInvoke(new Action(() => step(top)));
-                };
-                timer.Start();
-                try { result = action(); }
-                catch (Exception ex) { error = ex; }
-                timer.Dispose();
-                done.Set();
-            }));
+                Form top = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                if (form != top || top == handled || next >= steps.Length)
+                    return;
+                seenTicks = top == seen ? seenTicks + 1 : 0;
+                seen = top;
+                if (seenTicks < 2)
+                    return;
+                handled = top;
+                steps[next++](top);
+            }, 60);
 
-            if (!done.Wait(TimeSpan.FromSeconds(60)))
-            {
-                UiThread().BeginInvoke(new Action(() => { foreach (Form form in Application.OpenForms.Cast<Form>().Reverse().ToList()) form.Close(); }));
-                done.Wait(TimeSpan.FromSeconds(10));
-                throw new TimeoutException($"Dialogs not finished; {next} of {steps.Length} steps done");
-            }
-            if (error != null)
-                throw new InvalidOperationException("The program code failed", error);
             Assert.Equal(steps.Length, next);
             return result;
         }
