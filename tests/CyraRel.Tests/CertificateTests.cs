@@ -162,14 +162,12 @@ namespace CyraRel.Tests
         });
 
         /// <summary>Opens the wizard through ConfigureLocalServer, starts it with the first IP and the default port
-        /// and closes it when the LAN service runs; answers the operation's response.</summary>
+        /// and closes it when it has finished; answers the operation's response.</summary>
         private Newtonsoft.Json.Linq.JObject ConfigureLocalServer()
         {
             Task<string> call = Task.Run(() => program.Post("ConfigureLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
             ProgramUi.Click("Iniciar configura");
-            var watch = Stopwatch.StartNew();
-            while (watch.Elapsed < TimeSpan.FromSeconds(60) && !(bool)program.PostJson("ClientInfo", new { })["localServerRunning"])
-                Thread.Sleep(500);
+            ProgramUi.WaitWindow("Processo de configura", 120);   // "Processo de configuração finalizado"
             ProgramUi.Click("Fechar");
             return Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
         }
@@ -371,10 +369,10 @@ namespace CyraRel.Tests
             Thread.Sleep(500);
         }
 
-        public static string WaitWindow(string text)
+        public static string WaitWindow(string text, int seconds = 30)
         {
             var watch = Stopwatch.StartNew();
-            while (watch.Elapsed < TimeSpan.FromSeconds(30))
+            while (watch.Elapsed < TimeSpan.FromSeconds(seconds))
             {
                 string window = Xdotool($"search --onlyvisible --name \"^{text}\"")
                     .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).OrderBy(long.Parse).LastOrDefault();
