@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -145,41 +146,15 @@ namespace CyraRel.Tests
     /// <summary>Shows one of the program's dialogs in this process, as the program does, and acts on it as a user would.</summary>
     public static class FormDriver
     {
-        // One UI thread for the whole run: Mono's WinForms synchronization context posts every BackgroundWorker
-        // completion to the thread that first used it.
-        private static Control ui;
-        private static readonly object sync = new object();
-
-        private static void EnsureUiThread()
-        {
-            lock (sync)
-            {
-                if (ui != null)
-                    return;
-                var ready = new ManualResetEvent(false);
-                var thread = new Thread(() =>
-                {
-                    ui = new Control();
-                    ui.CreateControl();
-                    ready.Set();
-                    Application.Run();
-                }) { IsBackground = true };
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
-                ready.WaitOne();
-            }
-        }
-
-        /// <summary>Runs showDialog on the UI thread; every 200 ms act sees the open forms, and message boxes are answered OK.</summary>
+        /// <summary>Runs showDialog on a UI thread of its own; every 200 ms act sees the open forms, and message boxes are answered OK.</summary>
         public static T Run<T>(Func<T> showDialog, Action<Form> act, int timeoutSeconds = 120)
         {
-            EnsureUiThread();
             T result = default(T);
             Exception error = null;
             string seen = "";
-            var done = new ManualResetEvent(false);
-            ui.BeginInvoke((Action)(() =>
+            var thread = new Thread(() =>
             {
+                PostToThisThread();
                 var timer = new System.Windows.Forms.Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
                 {
@@ -196,17 +171,29 @@ namespace CyraRel.Tests
                 timer.Start();
                 try { result = showDialog(); }
                 catch (Exception ex) { error = ex; }
-                finally
-                {
-                    timer.Stop();
-                    done.Set();
-                }
-            }));
-            if (!done.WaitOne(timeoutSeconds * 1000))
+                timer.Stop();
+            }) { IsBackground = true };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            if (!thread.Join(timeoutSeconds * 1000))
                 throw new TimeoutException("The dialog did not close: " + seen);
             if (error != null)
                 throw error;
             return result;
+        }
+
+        /// <summary>
+        /// Mono's WindowsFormsSynchronizationContext posts (BackgroundWorker ends, BeginInvoke) through one static control
+        /// made on the first UI thread of the process; each dialog thread makes it again on itself.
+        /// </summary>
+        public static void PostToThisThread()
+        {
+            FieldInfo invokeControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
+            if (invokeControl == null)
+                return;
+            var control = new Control();
+            control.CreateControl();
+            invokeControl.SetValue(null, control);
         }
 
         public static TControl Control<TControl>(Form form, string name) where TControl : Control
