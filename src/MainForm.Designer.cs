@@ -20,6 +20,9 @@ namespace CyraRel
             if (disposing && (components != null))
             {
                 components.Dispose();
+                // Mono's NotifyIcon(IContainer) does not join the container; disposed here, the tray icon goes away
+                // while the display is still open (left to its finalizer, it hangs the process at exit)
+                notifyIconMain.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -264,6 +264,40 @@ namespace CyraRel.Tests
             Assert.Equal("Falha crítica de teste", message);
         }
 
+        [Fact]
+        public void TrayExit_EndsTheProgramAndStopsItsServices()
+        {
+            // A tray host must be in the display before the program puts its icon there
+            using (Process tray = Process.Start(new ProcessStartInfo("trayer", "--edge top --align right --widthtype request --height 24") { UseShellExecute = false }))
+            {
+                try
+                {
+                    program.Restart(null);
+                    var running = (Process)typeof(ProgramFixture).GetField("program", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(program);
+
+                    // Right click on the icon, then the menu's last item ("Sair") and OK on "Encerrar o ...?"
+                    string panel = WaitForWindow("panel", "--classname");
+                    string[] geometry = Xdotool($"getwindowgeometry --shell {panel}").Split('\n');
+                    int Value(string name) => int.Parse(geometry.First(l => l.StartsWith(name + "=")).Substring(name.Length + 1));
+                    Xdotool($"mousemove {Value("X") + Value("WIDTH") - 12} {Value("Y") + Value("HEIGHT") / 2} click 3");
+                    Thread.Sleep(1000);
+                    Xdotool("key Up");
+                    Thread.Sleep(300);
+                    Xdotool("key Return");
+                    Thread.Sleep(1000);
+                    Xdotool("key Return");
+
+                    Assert.True(running.WaitForExit(30000));
+                    Assert.Throws<System.Net.WebException>(() => program.Get("Test"));
+                }
+                finally
+                {
+                    tray.Kill();
+                    program.Restart(null);
+                }
+            }
+        }
+
         /// <summary>Calls a tray menu handler of a (hidden) MainForm, as a click on the tray menu does.</summary>
         private static int OnMainForm(string handler)
         {
@@ -331,17 +365,17 @@ namespace CyraRel.Tests
             return record;
         }
 
-        private static string WaitForWindow(string title)
+        private static string WaitForWindow(string pattern, string by = "--name")
         {
             var watch = Stopwatch.StartNew();
             while (watch.Elapsed < TimeSpan.FromSeconds(60))
             {
-                string id = Xdotool($"search --name \"^{title}$\"").Split('\n').FirstOrDefault(l => l.Trim().Length > 0);
+                string id = Xdotool($"search --onlyvisible {by} \"{pattern}\"").Split('\n').FirstOrDefault(l => l.Trim().Length > 0);
                 if (id != null)
                     return id.Trim();
                 Thread.Sleep(300);
             }
-            throw new TimeoutException("Window not shown: " + title);
+            throw new TimeoutException("Window not shown: " + pattern);
         }
 
         private static string Xdotool(string arguments)
