@@ -1,3 +1,4 @@
+using CyraRel.Models;
 using Microsoft.Win32;
 using System;
 using System.IO;
@@ -25,6 +26,7 @@ namespace CyraRel.Tests
             Registry.LocalMachine.OpenSubKey(config.REGISTRY_ROOT_PATH, true).DeleteValue("ServicePort", false);
             Assert.False(UtilsConfiguration.HasServicePort());
             bool started = false;
+            Environment.CurrentDirectory = ProgramFixture.ProgramFolder;
 
             DialogResult result = FormDriver.Run(() => ConfigServiceForm.ShowDialog(null, ConfigServiceForm.ModeEnum.Welcome), form =>
             {
@@ -34,7 +36,7 @@ namespace CyraRel.Tests
                     started = true;
                     start.PerformClick();
                 }
-                else if (FormDriver.Control<Label>(form, "lblLastStatus").Text == "Processo de configuração finalizado")
+                else if (started && FormDriver.Control<Label>(form, "lblLastStatus").Text.StartsWith("Processo"))
                     form.Close();
             });
 
