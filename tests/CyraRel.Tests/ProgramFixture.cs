@@ -95,8 +95,6 @@ namespace CyraRel.Tests
 
         public string Send(string method, string operation, string json)
         {
-            if (program == null || program.HasExited)
-                Restart(null);
             var request = (HttpWebRequest)WebRequest.Create($"{BaseUrl}/{operation}");
             request.Method = method;
             request.KeepAlive = false;
