@@ -34,6 +34,9 @@ fi
 cp ca.crt /usr/local/share/ca-certificates/cyrarel-test-ca.crt
 update-ca-certificates >/dev/null 2>&1
 cert-sync --quiet /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1 || true
+# Mono's TLS reads its trusted roots as <subject hash>.0 files; make sure this checkout's CA is one of them
+mkdir -p /usr/share/.mono/new-certs/Trust
+cp ca.crt "/usr/share/.mono/new-certs/Trust/$(openssl x509 -hash -noout -in ca.crt).0"
 
 # Host names of the program's services and of the outside servers (all on this machine)
 hosts="desktop.dsk.erp.example api.erp.example api.dev.erp.example invoiceissuer.erp.example desktop.retaildesk.example"
