@@ -214,8 +214,9 @@ namespace CyraRel.Tests
         private static T WhileClosingMessageBoxes<T>(Func<T> call)
         {
             var task = Task.Run(call);
+            // Each of the program's windows (the message boxes carry its title) is given the focus and an Escape
             while (!task.Wait(TimeSpan.FromSeconds(1)))
-                Process.Start(new ProcessStartInfo("xdotool", "key Escape") { UseShellExecute = false })?.WaitForExit();
+                Process.Start(new ProcessStartInfo("bash", $"-c \"for w in $(xdotool search --name '^{new CyraRel.Models.AppGlobalConfiguration().APPLICATION_TITLE}$'); do xdotool windowfocus $w key Escape; done\"") { UseShellExecute = false })?.WaitForExit();
             return task.Result;
         }
 
