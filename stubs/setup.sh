@@ -67,15 +67,14 @@ done
 
 for script in "$stubs"/setup.d/*.sh; do [ -f "$script" ] && bash "$script"; done
 
-# The StandIn (every outside HTTP server), started once
+# The StandIn (every outside HTTP server), started anew with this checkout's certificate
 dotnet build "$stubs/StandIn" -v q -nologo >/dev/null
-if ! curl -s -o /dev/null https://api.erp.example/ 2>/dev/null; then
-  mkdir -p "$STUBS_GENERATED/standin"
-  STANDIN_DATA="$STUBS_GENERATED/standin" \
-  ASPNETCORE_Kestrel__Certificates__Default__Path="$STUBS_GENERATED/server.pfx" \
-  ASPNETCORE_Kestrel__Certificates__Default__Password="" \
-  nohup dotnet "$stubs/StandIn/bin/Debug/net10.0/StandIn.dll" --urls "https://127.0.0.1:443;http://127.0.0.1:62554" \
-    > "$STUBS_GENERATED/standin.log" 2>&1 &
-  for i in $(seq 1 30); do curl -s -o /dev/null https://api.erp.example/ && break; sleep 1; done
-fi
+pkill -f "StandIn/bin/Debug/net10.0/StandIn.dll" && sleep 1 || true
+mkdir -p "$STUBS_GENERATED/standin"
+STANDIN_DATA="$STUBS_GENERATED/standin" \
+ASPNETCORE_Kestrel__Certificates__Default__Path="$STUBS_GENERATED/server.pfx" \
+ASPNETCORE_Kestrel__Certificates__Default__Password="" \
+nohup dotnet "$stubs/StandIn/bin/Debug/net10.0/StandIn.dll" --urls "https://127.0.0.1:443;http://127.0.0.1:62554" \
+  > "$STUBS_GENERATED/standin.log" 2>&1 &
+for i in $(seq 1 30); do curl -s -o /dev/null https://api.erp.example/ && break; sleep 1; done
 echo "setup: done"
