@@ -43,6 +43,14 @@ if [ ! -f "$pfx" ]; then
     -passout "pass:$pfxpass" -out "$pfx"
   rm -f ./*.csr ./*.ext
 fi
+# Mono's LocalMachine\My store: no other checkout's local-server certificate may answer to the same subject (the
+# wizard binds the one it finds there by subject)
+for f in /usr/share/.mono/certs/My/*.cer /usr/share/.mono/certs/MY/*.cer; do
+  [ -f "$f" ] || continue
+  case "$(openssl x509 -inform DER -in "$f" -noout -subject 2>/dev/null)" in *"*.dsk.erp.example"*)
+    cmp -s <(openssl x509 -inform DER -in "$f" -outform DER) <(openssl x509 -in localserver.crt -outform DER) || rm -f "$f";;
+  esac
+done
 for bin in "$repo"/src/bin/*/net48; do
   [ -d "$bin" ] && mkdir -p "$bin/Certificate" && cp "$cer1" "$cer2" "$cer3" "$pfx" "$bin/Certificate/"
 done
