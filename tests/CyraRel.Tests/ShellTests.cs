@@ -56,7 +56,7 @@ namespace CyraRel.Tests
         {
             string serial = "SAT-" + DateTime.Now.Ticks;
 
-            DialogResult result = FormDriver.Run(() => { PostToThisThread(); return ConfigForm.ShowDialog(null, ConfigForm.Modes.Normal); }, form =>
+            DialogResult result = FormDriver.Run(() => { FormDriver.PostToThisThread(); return ConfigForm.ShowDialog(null, ConfigForm.Modes.Normal); }, form =>
             {
                 FormDriver.Control<TextBox>(form, "txtSatSerialNumber").Text = serial;
                 FormDriver.Control<Button>(form, "btnSave").PerformClick();
@@ -122,7 +122,7 @@ namespace CyraRel.Tests
             string alert = null;
             bool clicked = false;
 
-            FormDriver.Run(() => { PostToThisThread(); return SendErrorReportForm.ShowDialog(null, false, null, "teste"); }, form =>
+            FormDriver.Run(() => { FormDriver.PostToThisThread(); return SendErrorReportForm.ShowDialog(null, false, null, "teste"); }, form =>
             {
                 Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
                 if (box != null)
@@ -186,7 +186,7 @@ namespace CyraRel.Tests
                 finished = FormDriver.Run(() =>
                 {
                     // The worker reports its end through the UI thread's context, as under Application.Run
-                    PostToThisThread();
+                    FormDriver.PostToThisThread();
                     SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                     var mainForm = new MainForm(new string[0]);
                     try
@@ -249,7 +249,7 @@ namespace CyraRel.Tests
             string message = null;
             FormDriver.Run(() =>
             {
-                PostToThisThread();
+                FormDriver.PostToThisThread();
                 UtilsDesktop.ShowCriticalError(null, "Falha crítica de teste", new InvalidOperationException("detalhe"));
                 return 0;
             }, form =>
@@ -301,25 +301,10 @@ namespace CyraRel.Tests
         /// <summary>Calls a tray menu handler of a (hidden) MainForm, as a click on the tray menu does.</summary>
         private static int OnMainForm(string handler)
         {
-            PostToThisThread();
+            FormDriver.PostToThisThread();
             using (var mainForm = new MainForm(new string[0]))
                 Invoke(mainForm, handler);
             return 0;
-        }
-
-        /// <summary>
-        /// Mono's WindowsFormsSynchronizationContext posts (BackgroundWorker ends, BeginInvoke) through one static
-        /// control made on the first UI thread of the process; FormDriver gives every dialog a new thread, so that
-        /// control is made again on this one.
-        /// </summary>
-        private static void PostToThisThread()
-        {
-            FieldInfo invokeControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static);
-            if (invokeControl == null)
-                return;
-            var control = new Control();
-            control.CreateControl();
-            invokeControl.SetValue(null, control);
         }
 
         private static void Invoke(MainForm mainForm, string handler)
