@@ -56,7 +56,7 @@ namespace CyraRel.Tests
         {
             string serial = "SAT-" + DateTime.Now.Ticks;
 
-            DialogResult result = FormDriver.Run(() => { FormDriver.PostToThisThread(); return ConfigForm.ShowDialog(null, ConfigForm.Modes.Normal); }, form =>
+            DialogResult result = FormDriver.Run(() => ConfigForm.ShowDialog(null, ConfigForm.Modes.Normal), form =>
             {
                 FormDriver.Control<TextBox>(form, "txtSatSerialNumber").Text = serial;
                 FormDriver.Control<Button>(form, "btnSave").PerformClick();
@@ -122,7 +122,7 @@ namespace CyraRel.Tests
             string alert = null;
             bool clicked = false;
 
-            FormDriver.Run(() => { FormDriver.PostToThisThread(); return SendErrorReportForm.ShowDialog(null, false, null, "teste"); }, form =>
+            FormDriver.Run(() => SendErrorReportForm.ShowDialog(null, false, null, "teste"), form =>
             {
                 Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm");
                 if (box != null)
@@ -186,7 +186,6 @@ namespace CyraRel.Tests
                 finished = FormDriver.Run(() =>
                 {
                     // The worker reports its end through the UI thread's context, as under Application.Run
-                    FormDriver.PostToThisThread();
                     SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                     var mainForm = new MainForm(new string[0]);
                     try
@@ -249,7 +248,6 @@ namespace CyraRel.Tests
             string message = null;
             FormDriver.Run(() =>
             {
-                FormDriver.PostToThisThread();
                 UtilsDesktop.ShowCriticalError(null, "Falha crítica de teste", new InvalidOperationException("detalhe"));
                 return 0;
             }, form =>
@@ -301,7 +299,6 @@ namespace CyraRel.Tests
         /// <summary>Calls a tray menu handler of a (hidden) MainForm, as a click on the tray menu does.</summary>
         private static int OnMainForm(string handler)
         {
-            FormDriver.PostToThisThread();
             using (var mainForm = new MainForm(new string[0]))
                 Invoke(mainForm, handler);
             return 0;
