@@ -43,9 +43,19 @@ if [ ! -f "$pfx" ]; then
     -passout "pass:$pfxpass" -out "$pfx"
   rm -f ./*.csr ./*.ext
 fi
+# Windows store names are case-insensitive: X509Store() opens "MY", StoreName.My opens "My". Under MONO_IOMAP=all two
+# such folders split one store (Add writes into one, Certificates reads the other), so "MY" is made a link to "My".
+for certs in /usr/share/.mono/certs "${XDG_CONFIG_HOME:-$HOME/.config}/.mono/certs"; do
+  mkdir -p "$certs/My"
+  if [ -d "$certs/MY" ] && [ ! -L "$certs/MY" ]; then
+    find "$certs/MY" -maxdepth 1 -type f -exec mv -n {} "$certs/My/" \;
+    rm -rf "$certs/MY"
+  fi
+  ln -sfn My "$certs/MY"
+done
 # Mono's LocalMachine\My store: no other checkout's local-server certificate may answer to the same subject (the
 # wizard binds the one it finds there by subject)
-for f in /usr/share/.mono/certs/My/*.cer /usr/share/.mono/certs/MY/*.cer; do
+for f in /usr/share/.mono/certs/My/*.cer; do
   [ -f "$f" ] || continue
   case "$(openssl x509 -inform DER -in "$f" -noout -subject 2>/dev/null)" in *"*.dsk.erp.example"*)
     cmp -s <(openssl x509 -inform DER -in "$f" -outform DER) <(openssl x509 -in localserver.crt -outform DER) || rm -f "$f";;

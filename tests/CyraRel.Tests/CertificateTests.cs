@@ -165,6 +165,10 @@ namespace CyraRel.Tests
         /// and closes it when it has finished; answers the operation's response.</summary>
         private Newtonsoft.Json.Linq.JObject ConfigureLocalServer()
         {
+            // The wizard counts every TCP connection on the port as a use, an earlier test's TIME_WAIT ones too
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed < TimeSpan.FromSeconds(90) && System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections().Any(c => c.LocalEndPoint.Port == 9003))
+                Thread.Sleep(1000);
             Task<string> call = Task.Run(() => program.Post("ConfigureLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
             ProgramUi.Click("Iniciar configura");
             ProgramUi.WaitWindow("Processo de configura", 120);   // "Processo de configuração finalizado"
@@ -172,7 +176,7 @@ namespace CyraRel.Tests
             return Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
         }
 
-        [Fact(Skip = "Issue 4 open: on a machine whose Mono LocalMachine store held an earlier local-server certificate, the wizard binds none (the added one is not found again by subject)")]
+        [Fact]
         public void ConfigureLocalServer_ServesTheLanServiceOverHttpsAtItsHostName()
         {
             RestartWithoutLocalServer();
@@ -223,7 +227,7 @@ namespace CyraRel.Tests
             }
         }
 
-        [Fact(Skip = "Issue 4 open: on a machine whose Mono LocalMachine store held an earlier local-server certificate, the wizard binds none (the added one is not found again by subject)")]
+        [Fact]
         public void RemoveLocalServer_StopsTheLanService()
         {
             RestartWithoutLocalServer();
