@@ -4,6 +4,7 @@ using RalsaZo.Models.Fiscal;
 using CyraRel.Models;
 using System;
 using System.ComponentModel;
+using System.Formats.Asn1;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -279,69 +280,23 @@ namespace CyraRel
         /// </summary>
         private static byte[] GetOtherNameValue(byte[] subjectAlternativeName, string oid)
         {
-            int position = 0;
-            ReadDerHeader(subjectAlternativeName, ref position, out byte tag, out int length);
-            int end = position + length;
+            var otherNameTag = new Asn1Tag(TagClass.ContextSpecific, 0, true);
+            AsnReader names = new AsnReader(subjectAlternativeName, AsnEncodingRules.BER).ReadSequence();
 
-            while (position < end)
+            while (names.HasData)
             {
-                ReadDerHeader(subjectAlternativeName, ref position, out tag, out length);
-                int next = position + length;
-
-                if (tag == 0xA0)
+                if (!names.PeekTag().HasSameClassAndValue(otherNameTag))
                 {
-                    ReadDerHeader(subjectAlternativeName, ref position, out byte oidTag, out int oidLength);
-                    string typeId = DecodeDerOid(subjectAlternativeName, position, oidLength);
-                    position += oidLength;
-
-                    if (oidTag == 0x06 && typeId == oid)
-                    {
-                        ReadDerHeader(subjectAlternativeName, ref position, out tag, out length);
-                        ReadDerHeader(subjectAlternativeName, ref position, out tag, out length);
-                        return subjectAlternativeName.Skip(position).Take(length).ToArray();
-                    }
+                    names.ReadEncodedValue();
+                    continue;
                 }
 
-                position = next;
+                AsnReader otherName = names.ReadSequence(otherNameTag);
+                if (otherName.ReadObjectIdentifier() == oid)
+                    return otherName.ReadSequence(otherNameTag).PeekContentBytes().ToArray();
             }
 
             return null;
-        }
-
-        private static void ReadDerHeader(byte[] data, ref int position, out byte tag, out int length)
-        {
-            tag = data[position++];
-            length = data[position++];
-            if ((length & 0x80) != 0)
-            {
-                int count = length & 0x7F;
-                length = 0;
-                for (int i = 0; i < count; i++)
-                    length = (length << 8) | data[position++];
-            }
-        }
-
-        private static string DecodeDerOid(byte[] data, int offset, int length)
-        {
-            var arcs = new System.Collections.Generic.List<long>();
-            long value = 0;
-            for (int i = offset; i < offset + length; i++)
-            {
-                value = (value << 7) | (data[i] & 0x7F);
-                if ((data[i] & 0x80) == 0)
-                {
-                    arcs.Add(value);
-                    value = 0;
-                }
-            }
-
-            if (arcs.Count == 0)
-                return string.Empty;
-
-            long first = Math.Min(arcs[0] / 40, 2);
-            arcs.Insert(1, arcs[0] - (first * 40));
-            arcs[0] = first;
-            return string.Join(".", arcs);
         }
 
         /// <summary>
