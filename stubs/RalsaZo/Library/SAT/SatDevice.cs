@@ -5,6 +5,7 @@
 // it cancels only its last coupon (07000) and reports its operational status (10000). Its memory (activation
 // code, serial number, taxpayer, last coupon) is a file; a new device is activated with the development kit's
 // values (activation code 12345678, CNPJ 11111111111111, IE 111111111111, serial 900000001).
+using RalsaZo.InvoiceIssuer.Business;
 using System;
 using System.Globalization;
 using System.IO;
@@ -104,7 +105,7 @@ namespace RalsaZo.Library.SAT
                 int number = memory.LastNumber + 1;
                 string cnf = NewCode();
                 string key = memory.UF + now.ToString("yyMM") + memory.Cnpj + "59" + memory.SerialNumber + number.ToString("000000") + cnf;
-                key += CheckDigit(key);
+                key += NFeXml.CheckDigit(key);
 
                 string customer = (string)infCFe.Element("dest")?.Element("CNPJ") ?? (string)infCFe.Element("dest")?.Element("CPF") ?? string.Empty;
                 string timeStamp = now.ToString("yyyyMMddHHmmss");
@@ -158,7 +159,7 @@ namespace RalsaZo.Library.SAT
                 int number = memory.LastNumber + 1;
                 string cnf = NewCode();
                 string cancelKey = memory.UF + now.ToString("yyMM") + memory.Cnpj + "59" + memory.SerialNumber + number.ToString("000000") + cnf;
-                cancelKey += CheckDigit(cancelKey);
+                cancelKey += NFeXml.CheckDigit(cancelKey);
                 string timeStamp = now.ToString("yyyyMMddHHmmss");
                 string qrSignature = QrSignature(cancelKey, timeStamp, memory.LastTotal, memory.LastCustomer, memory);
 
@@ -206,19 +207,6 @@ namespace RalsaZo.Library.SAT
         {
             string xml = Convert.ToBase64String(Encoding.UTF8.GetBytes(cfe.ToString(SaveOptions.DisableFormatting)));
             return string.Join("|", session.ToString(), code, "0000", message, "", "", xml, timeStamp, "CFe" + key, F(total), customer, qrSignature);
-        }
-
-        /// <summary>Module 11 check digit of the 43 digits (weights 2..9 from the right; 0 when the rest is 0 or 1).</summary>
-        public static int CheckDigit(string key43)
-        {
-            int sum = 0, weight = 2;
-            for (int i = key43.Length - 1; i >= 0; i--)
-            {
-                sum += (key43[i] - '0') * weight;
-                weight = weight == 9 ? 2 : weight + 1;
-            }
-            int rest = sum % 11;
-            return rest < 2 ? 0 : 11 - rest;
         }
 
         private static string QrSignature(string key, string timeStamp, decimal total, string customer, Memory memory)
