@@ -10,7 +10,7 @@ export STUBS_GENERATED="$stubs/generated"
 mkdir -p "$STUBS_GENERATED"
 cd "$STUBS_GENERATED"
 
-packages="mono-complete xvfb libsqlcipher0 openssl ca-certificates"
+packages="mono-complete xvfb xdotool libsqlcipher0 openssl ca-certificates"
 missing=""
 for p in $packages; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
 if [ -n "$missing" ]; then

@@ -1,11 +1,9 @@
 #!/usr/bin/env bash
 # Contingency NFC-e (issue 11): the issuer's A1 certificate of the offline NFC-e settings (NfceOfflineCertificatePath),
-# issued by the test CA to the test company (CNPJ in the subject, as ICP-Brasil e-CNPJ certificates carry it), and
-# xdotool, with which the tests answer the program's message boxes. Idempotent.
+# issued by the test CA to the test company (CNPJ in the subject, as ICP-Brasil e-CNPJ certificates carry it).
+# Idempotent.
 set -euo pipefail
 cd "$STUBS_GENERATED"
-
-dpkg -s xdotool >/dev/null 2>&1 || { apt-get update -qq; DEBIAN_FRONTEND=noninteractive apt-get install -y -qq xdotool >/dev/null; }
 
 if [ ! -f nfce-offline.pfx ]; then
   openssl req -newkey rsa:2048 -nodes -subj "/CN=EMPRESA TESTE NFCE LTDA:12345678000195" -keyout nfce-offline.key -out nfce-offline.csr 2>/dev/null

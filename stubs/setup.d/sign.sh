@@ -1,15 +1,9 @@
 #!/bin/bash
 # sign area (issue 9), idempotent, run as root by stubs/setup.sh after the test CA exists.
-# - The tax authority's web services (stubs/StandIn/Sefaz.cs) answer under nfe.sefaz.erp.example, the host the
-#   invoice-issuer stand-in names in `provider` (SEFAZ_URL, default https://nfe.sefaz.erp.example).
 # - Test A1 certificates for the SignAnd* jobs: sign-a1.pfx, issued by the test CA (the SEFAZ stand-in trusts it),
 #   and sign-untrusted.pfx, self-signed (the SEFAZ stand-in refuses its signatures). Password: 1234. PKCS#12
 #   with -legacy, as Mono cannot read OpenSSL 3's default.
-# - xdotool, with which SignTests closes the error window of a refused request.
 set -e
-dpkg -s xdotool >/dev/null 2>&1 || { apt-get update -qq; DEBIAN_FRONTEND=noninteractive apt-get install -y -qq xdotool >/dev/null; }
-SEFAZ_HOST=nfe.sefaz.erp.example
-grep -qE "^127\.0\.0\.1\s+(.*\s)?${SEFAZ_HOST//./\\.}(\s|$)" /etc/hosts || echo "127.0.0.1 $SEFAZ_HOST" >> /etc/hosts
 
 G="${STUBS_GENERATED:-$(cd "$(dirname "$0")/.." && pwd)/generated}"
 mkdir -p "$G"
