@@ -42,7 +42,9 @@ cp ca.crt "/usr/share/.mono/new-certs/Trust/$(openssl x509 -hash -noout -in ca.c
 hosts="desktop.dsk.erp.example api.erp.example api.dev.erp.example invoiceissuer.erp.example desktop.retaildesk.example"
 grep -q "cyrarel-stand-ins" /etc/hosts || echo "127.0.0.1 $hosts # cyrarel-stand-ins" >> /etc/hosts
 
-# The main service's certificate on its ports, for Mono's HttpListener (on Windows the installer binds it)
+# The main service's certificate on its ports, for Mono's HttpListener (on Windows the installer binds it); a program
+# left running from another checkout would hold those ports with a certificate no longer trusted, so it is ended
+pkill -f "mono TelleRa.exe" && sleep 1 || true
 for port in 9002 10323 11428; do
   httpcfg -del -port $port >/dev/null 2>&1 || true
   httpcfg -add -port $port -pvk server.pvk -cert server.cer >/dev/null

@@ -57,6 +57,7 @@ namespace CyraRel.Tests
             };
             startInfo.EnvironmentVariables["MONO_IOMAP"] = "all";
             program = Process.Start(startInfo);
+            WebException lastError = null;
             for (int i = 0; i < 120; i++)
             {
                 if (program.HasExited)
@@ -66,10 +67,10 @@ namespace CyraRel.Tests
                     if (Get("Test").Contains("OK!"))
                         return;
                 }
-                catch (WebException) { }
+                catch (WebException ex) { lastError = ex; }
                 Thread.Sleep(500);
             }
-            throw new TimeoutException("The program's service did not answer " + BaseUrl);
+            throw new TimeoutException($"The program's service did not answer {BaseUrl} ({lastError?.Status}: {lastError?.Message})");
         }
 
         /// <summary>Writes this process's pending registry changes to disk for the program to read.</summary>
