@@ -37,6 +37,9 @@ cert-sync --quiet /etc/ssl/certs/ca-certificates.crt >/dev/null 2>&1 || true
 # Mono's TLS reads its trusted roots as <subject hash>.0 files; make sure this checkout's CA is one of them
 mkdir -p /usr/share/.mono/new-certs/Trust
 cp ca.crt "/usr/share/.mono/new-certs/Trust/$(openssl x509 -hash -noout -in ca.crt).0"
+# Mono 6.8 builds that folder's path lazily without a lock: when two threads of a process make their first TLS
+# connection at once, the process may keep /usr/share/.mono/Trust instead and trust nothing; that path leads there too
+ln -sfn new-certs/Trust /usr/share/.mono/Trust
 
 # Host names of the program's services and of the outside servers (all on this machine)
 hosts="desktop.dsk.erp.example api.erp.example api.dev.erp.example invoiceissuer.erp.example desktop.retaildesk.example"
