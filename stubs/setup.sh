@@ -23,8 +23,17 @@ if [ ! -f ca.crt ]; then
   # a name of its own for each checkout, so that the CAs of several checkouts on one machine are all trusted
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=CyraRel Test CA $(date +%s%N)" -keyout ca.key -out ca.crt 2>/dev/null
 fi
-if [ ! -f server.crt ]; then
-  openssl req -newkey rsa:2048 -nodes -subj "/CN=*.erp.example" -keyout server.key -out server.csr 2>/dev/null
+# Mono's HttpListener reads its key from a .pvk, whose fields have fixed lengths, and hands on their zero padding, which
+# its TLS provider refuses: a key for it is made again until d is as long as the modulus and p, q, dp, dq, qinv half
+fills_pvk() {
+  openssl rsa -in "$1" -traditional -outform DER 2>/dev/null | openssl asn1parse -inform DER | awk -F: '/INTEGER/ {
+    n++; len[n] = length($NF) / 2 } END { h = len[2] / 2
+    exit !(n == 9 && len[4] == len[2] && len[5] == h && len[6] == h && len[7] == h && len[8] == h && len[9] == h) }'
+}
+export -f fills_pvk
+if [ ! -f server.crt ] || ! fills_pvk server.key; then
+  until openssl req -newkey rsa:2048 -nodes -subj "/CN=*.erp.example" -keyout server.key -out server.csr 2>/dev/null &&
+    fills_pvk server.key; do :; done
   printf 'subjectAltName=DNS:*.erp.example,DNS:*.dsk.erp.example,DNS:*.sefaz.erp.example,DNS:*.dev.erp.example,DNS:desktop.retaildesk.example,DNS:localhost\nextendedKeyUsage=serverAuth,clientAuth\n' > server.ext
   openssl x509 -req -in server.csr -CA ca.crt -CAkey ca.key -CAcreateserial -days 3650 -extfile server.ext -out server.crt 2>/dev/null
   openssl pkcs12 -export -legacy -in server.crt -inkey server.key -certfile ca.crt -passout pass: -out server.pfx

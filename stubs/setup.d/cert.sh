@@ -27,7 +27,7 @@ pfx=$(config CERTIFICATE_LOCALSERVER_FILENAME); pfxpass=$(config CERTIFICATE_LOC
 out="$generated/Certificate"
 mkdir -p "$out"
 cd "$out"
-if [ ! -f "$pfx" ]; then
+if [ ! -f "$pfx" ] || ! fills_pvk localserver.key; then
   openssl x509 -in "$generated/ca.crt" -outform DER -out "$cer1"
   printf 'basicConstraints=critical,CA:TRUE\nkeyUsage=critical,keyCertSign,cRLSign\n' > ca.ext
   for n in 2 3; do
@@ -35,7 +35,9 @@ if [ ! -f "$pfx" ]; then
     openssl x509 -req -in "ca$n.csr" -CA "$generated/ca.crt" -CAkey "$generated/ca.key" -CAcreateserial -days 3650 \
       -extfile ca.ext -outform DER -out "$(eval echo \$cer$n)" 2>/dev/null
   done
-  openssl req -newkey rsa:2048 -nodes -subj "/CN=*.dsk.erp.example" -keyout localserver.key -out localserver.csr 2>/dev/null
+  # fills_pvk (stubs/setup.sh): Mono's HttpListener serves this key through the netsh stand-in
+  until openssl req -newkey rsa:2048 -nodes -subj "/CN=*.dsk.erp.example" -keyout localserver.key -out localserver.csr \
+    2>/dev/null && fills_pvk localserver.key; do :; done
   printf 'subjectAltName=DNS:*.dsk.erp.example\nextendedKeyUsage=serverAuth\n' > localserver.ext
   openssl x509 -req -in localserver.csr -CA "$generated/ca.crt" -CAkey "$generated/ca.key" -CAcreateserial -days 3650 \
     -extfile localserver.ext -out localserver.crt 2>/dev/null

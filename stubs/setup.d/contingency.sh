@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Contingency NFC-e (issue 11): the issuer's A1 certificate of the offline NFC-e settings (NfceOfflineCertificatePath),
+# Contingency NFC-e: the issuer's A1 certificate of the offline NFC-e settings (NfceOfflineCertificatePath),
 # issued by the test CA to the test company (CNPJ in the subject, as ICP-Brasil e-CNPJ certificates carry it).
 # Idempotent.
 set -euo pipefail

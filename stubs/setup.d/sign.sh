@@ -1,5 +1,5 @@
 #!/bin/bash
-# sign area (issue 9), idempotent, run as root by stubs/setup.sh after the test CA exists.
+# sign area, idempotent, run as root by stubs/setup.sh after the test CA exists.
 # - Test A1 certificates for the SignAnd* jobs: sign-a1.pfx, issued by the test CA (the SEFAZ stand-in trusts it),
 #   and sign-untrusted.pfx, self-signed (the SEFAZ stand-in refuses its signatures). Password: 1234. PKCS#12
 #   with -legacy, as Mono cannot read OpenSSL 3's default.

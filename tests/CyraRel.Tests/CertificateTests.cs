@@ -18,7 +18,7 @@ using Xunit;
 namespace CyraRel.Tests
 {
     /// <summary>
-    /// Certificates (issue 5) and the local-server host (issue 4). The certificate files are made by
+    /// Certificates and the local-server host. The certificate files are made by
     /// stubs/setup.d/cert.sh: A1 .pfx files (password "senha123") and the SoftHSM2 token "CyraRel A3" (PIN 1234).
     /// Dialogs of the program's code run in this process are driven through their controls (CertUi); dialogs of the
     /// running program are driven with xdotool (ProgramUi).
@@ -37,7 +37,7 @@ namespace CyraRel.Tests
 
         private static string TestCertificate(string name) => Path.Combine(CertUi.Generated, "certificates-test", name);
 
-        #region Issue 5: certificates
+        #region Certificates
 
         [Fact]
         public void A1_PickedWithPassword_IsSavedForTheInstallationAndUsedAgain_WrongPasswordAsksAgain()
@@ -149,7 +149,7 @@ namespace CyraRel.Tests
 
         #endregion
 
-        #region Issue 4: local-server host
+        #region Local-server host
 
         private const int LocalServerInstall = 990020;
 

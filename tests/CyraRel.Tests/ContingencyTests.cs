@@ -20,7 +20,7 @@ using Xunit;
 namespace CyraRel.Tests
 {
     /// <summary>
-    /// NFC-e in offline contingency (issue 11): GenerateContingencyNfce and GenerateContingencyNfceCancel through the
+    /// NFC-e in offline contingency: GenerateContingencyNfce and GenerateContingencyNfceCancel through the
     /// running program, with the offline settings and the A1 certificate that stubs/setup.d/contingency.sh makes.
     /// </summary>
     [Collection("Program")]

@@ -9,7 +9,7 @@ using Xunit;
 namespace CyraRel.Tests
 {
     /// <summary>
-    /// Fiscal documents of the local issuer (issue 10) through the running program's HTTP service: the issuer library
+    /// Fiscal documents of the local issuer through the running program's HTTP service: the issuer library
     /// builds, signs and sends them to the SEFAZ stand-in (its SefazHost setting, written by stubs/setup.d/fiscal.sh,
     /// names the stand-in's host). The certificate is saved for the installation, so the forms run without clicks.
     /// </summary>

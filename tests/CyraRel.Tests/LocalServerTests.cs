@@ -32,7 +32,7 @@ namespace CyraRel.Tests
                 program.Restart(() => UtilsConfiguration.BarTabPrinterName = new Dictionary<int, string> { { 1, "CAIXA,Caixa" }, { 2, "COZINHA,Cozinha" }, { 3, "BAR,Bar" } });
         }
 
-        // ---- issue 6: sync, login, reads ----
+        // ---- sync, login, reads ----
 
         [Fact]
         public void SyncDesktop_FullThenPartial_CreatesEncryptedFileAndRemovesRowsNotListed()
@@ -129,7 +129,7 @@ namespace CyraRel.Tests
             Assert.True((bool)notSynced["SyncRequired"]);
         }
 
-        // ---- issue 7: writes and printing ----
+        // ---- writes and printing ----
 
         [Fact]
         public void SendConsumption_OpensTabAddsItemsPrintsKitchenTicket_AndRefusesWhileInPayment()

@@ -14,7 +14,7 @@ using Xunit;
 namespace CyraRel.Tests
 {
     /// <summary>
-    /// Tray menu and shell dialogs (issue 3). ShowConfig goes through the running program; the tray items, whose
+    /// Tray menu and shell dialogs. ShowConfig goes through the running program; the tray items, whose
     /// handlers the tray calls, run in this process on MainForm and the dialogs, with the StandIn as ERP web API and
     /// update server.
     /// </summary>

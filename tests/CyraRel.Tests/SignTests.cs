@@ -16,7 +16,7 @@ using Xunit;
 namespace CyraRel.Tests
 {
     /// <summary>
-    /// SignAnd* jobs (issue 9) through the running program's HTTP service, with the certificate saved for the
+    /// SignAnd* jobs through the running program's HTTP service, with the certificate saved for the
     /// installation so the forms run without clicks. The installation domain is a "dev" one, so the program asks the
     /// invoice-issuer stand-in on localhost:62554, which names the SEFAZ stand-in as the web service.
     /// </summary>

@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Tray menu and shell dialogs (issue 3): a tray host for the program's tray icon (trayer), in whose menu the tests act
+# Tray menu and shell dialogs: a tray host for the program's tray icon (trayer), in whose menu the tests act
 # with xdotool in the Xvfb display. Idempotent.
 set -euo pipefail
 missing=""
