@@ -53,6 +53,7 @@ namespace CyraRel {
             // This is read after the dialog closes, so it holds whatever Load, Cancel or
             // RunWorkerCompleted last assigned.
             cancelResponse = frm.ServiceResponse;
+            frm.Dispose();
             return result;
         }
 
@@ -115,7 +116,7 @@ namespace CyraRel {
             lblNfeType.Text = nfType;
 
             // When a certificate is saved for this InstallID, cancellation starts right away from
-            // Load without waiting for a button click.
+            // Load without waiting for a button click, unless a model error was collected above.
             if (!isCFe) {
                 var savedCertificate = UtilsCertificate.GetSavedCertificate(requestInvoice.invoice.InstallID);
                 if (savedCertificate != null) {
@@ -127,12 +128,12 @@ namespace CyraRel {
                     lblStatus.Text = string.Empty;
                     var certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
                     lblName.Text = certificateInfo.ShortName;
-                    DoAction();
+                    if (erro.Length == 0) DoAction();
                 }
             }
 
-            // Model errors are reported only here, after the certificate step above has already
-            // run.
+            // Model errors are reported only here, after the certificate step above, which then
+            // started no cancellation.
             if (erro.Length > 0) {
                 erro.Insert(0, "Parâmetros inválidos recebidos:\r\n");
                 ServiceResponse = new CancelResponse(new BaseResponse(false, erro.ToString()));
@@ -238,7 +239,7 @@ namespace CyraRel {
             var worker = (BackgroundWorker)sender;
             // The certificate panel is hidden only for CF-e, so a certificate is attached only for
             // the other models. A CF-e is cancelled through the SAT device instead.
-            if (pnlCertificate.Visible) {
+            if (!isCFe) {
                 if (selectedCertificate == null) throw new InvalidOperationException("Certificado não selecionado");
                 requestInvoice.certificate = selectedCertificate;
             }
@@ -410,7 +411,7 @@ namespace CyraRel {
         }
 
         private void OnLog(MethodBase method, string message, string details) {
-            Utils.Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
+            Utils.Log.WriteInformation(message, method, details);
         }
 
         private void OnLogEvent(string message, string details, long elapsedTime) {

@@ -429,8 +429,8 @@ namespace CyraRel
             btnStart.Enabled = true;
             pBarMain.Visible = false;
 
-            ConfigServiceResult result = (ConfigServiceResult)e.Result;
-            if (e.Error != null && e.Result == null) result = new ConfigServiceResult(false, e.Error.Message);
+            ConfigServiceResult result = e.Error == null ? (ConfigServiceResult)e.Result : null;
+            if (e.Error != null) result = new ConfigServiceResult(false, e.Error.Message);
 
 
             //Tenta novamente
@@ -467,13 +467,24 @@ namespace CyraRel
                     MainForm mainForm = UtilsDesktop.GetMainFormInstance();
                     if (mainForm != null)
                         mainForm.EnableLocalServer(ip: result.Ip, port: result.Port, updateConfigWindow: true, checkService: true);
+                    // EnableLocalServer has already shown a failed start; its status is then not Running.
+                    if (mainForm != null && mainForm.GetLocalServerSituation().Status != LocalServerStatus.Running)
+                        result = new ConfigServiceResult(false, mainForm.GetLocalServerSituation().Message);
                 }
                 catch (Exception ex)
                 {
-                    // result is replaced so the error dialog shows the restart failure. The code
-                    // below still reports success.
+                    // result is replaced so the error dialog shows the restart failure, and the
+                    // failure is answered below.
                     result = new ConfigServiceResult(false, "Erro ao iniciar o serviço do Servidor Local");
                     UtilsDesktop.ShowCriticalError(this, result.Message, ex, MethodBase.GetCurrentMethod());
+                }
+
+                if (!result.Success)
+                {
+                    lblLastStatus.Text = "Erro no processo de configuração";
+                    pctLastStatus.Image = global::CyraRel.Properties.Resources.cancel_16x16;
+                    ServiceResponse = new ConfigureLocalServerResponse() { success = false, message = result.Message };
+                    return;
                 }
 
                 // After success Start stays disabled, so the form runs the configuration at most

@@ -33,7 +33,7 @@ namespace CyraRel
         /// </summary>
         public bool Success = false;
         private int step = 0;
-        private int totalSteps = 9;
+        private int totalSteps = 3;
 
         public ConfigServiceForm()
         {
@@ -126,6 +126,7 @@ namespace CyraRel
             ConfigServiceForm form = new ConfigServiceForm();
             form.Mode = mode;
             form.ShowDialog(owner);
+            form.Dispose();
 
             if (form.Success)
                 return DialogResult.OK;
@@ -274,9 +275,9 @@ namespace CyraRel
             btnStart.Enabled = true;
             this.pBarMain.Visible = false;
 
-            var result = (ConfigServiceResult)e.Result;
+            var result = e.Error == null ? (ConfigServiceResult)e.Result : null;
 
-            if (e.Error != null && e.Result == null)
+            if (e.Error != null)
                 result = new ConfigServiceResult(success: false, message: e.Error.Message);
 
 

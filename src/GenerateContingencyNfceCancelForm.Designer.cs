@@ -75,6 +75,7 @@ namespace CyraRel
             var dr = frm.ShowDialog(owner);
 
             responseInvoice = frm.responseInvoice;
+            frm.Dispose();
 
             return dr;
         }
@@ -285,7 +286,7 @@ namespace CyraRel
 
         private void OnLog(System.Reflection.MethodBase method, string message, string details)
         {
-            Utils.Log.WriteInformation(message, System.Reflection.MethodInfo.GetCurrentMethod(), details);
+            Utils.Log.WriteInformation(message, method, details);
         }
 
         private void Cancel()

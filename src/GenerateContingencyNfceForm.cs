@@ -340,7 +340,7 @@ namespace CyraRel
 
 		private void OnLog(MethodBase method, string message, string details)
 		{
-			Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
+			Log.WriteInformation(message, method, details);
 		}
 
 		private void Cancel()

@@ -50,6 +50,7 @@ namespace CyraRel
             var result = frm.ShowDialog(owner);
             // Read only after the modal loop ends, so it holds whatever the last handler stored.
             serviceResponse = frm.ServiceResponse;
+            frm.Dispose();
 
             return result;
         }
@@ -116,8 +117,9 @@ namespace CyraRel
                     lblName.Text = certInfo.ShortName;
 
                     // With a saved certificate the send starts straight from Load, without the
-                    // user pressing the send button.
-                    this.DoAction();
+                    // user pressing the send button, unless the parameters were found invalid.
+                    if (errorMsg.Length == 0)
+                        this.DoAction();
                 }
                 
                 // Errors are only collected into the builder above; any message closes the dialog
@@ -260,17 +262,18 @@ namespace CyraRel
             RalsaZo.InvoiceIssuer.Business.SoapClient soap = Service.ErpFactory.CreateSoapClient();
             RalsaZo.InvoiceIssuer.Business.ProviderService providerService = Service.ErpFactory.CreateProviderService(soap);
 
-            // The signed XML replaces the field, so the parse, the stored invoice XML, the
-            // compression and the request below all use the signed text. Keep this step first.
-            this.xml = providerService.Sign(this.provider, this.xml, selectedCertificate);
+            // The signed XML is kept apart from the field, so a retry signs the original text again;
+            // the parse, the stored invoice XML, the compression and the request below all use the
+            // signed text. Keep this step first.
+            string signedXml = providerService.Sign(this.provider, this.xml, selectedCertificate);
 
             XmlDocument doc = new XmlDocument();
-            doc.LoadXml(xml);
+            doc.LoadXml(signedXml);
 
-            this.invoice.Xml = this.xml;
-            string compressString = providerService.CompressString(this.xml);
+            this.invoice.Xml = signedXml;
+            string compressString = providerService.CompressString(signedXml);
 
-            RalsaZo.InvoiceIssuer.Models.ViewModel.Request request = soap.buildRequest(Service.ErpFactory.CreateIssuerRequestInfo(), provider, this.xml, compressString, selectedCertificate, doc, null);
+            RalsaZo.InvoiceIssuer.Models.ViewModel.Request request = soap.buildRequest(Service.ErpFactory.CreateIssuerRequestInfo(), provider, signedXml, compressString, selectedCertificate, doc, null);
             string response = request.post(Service.ErpFactory.CreateIssuerRequestInfo());
 
             // Updates the response object created in ShowDialog in place; success turns true only
@@ -324,7 +327,7 @@ namespace CyraRel
 
         private void OnLog(MethodBase method, string message, string details)
         {
-            CyraRel.Utils.Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
+            CyraRel.Utils.Log.WriteInformation(message, method, details);
         }
 
         private void OnLogEvent(string message, string details, long elapsedTime)

@@ -70,6 +70,7 @@ namespace CyraRel
             DialogResult dialogResult = form.ShowDialog(owner);
 
             serviceResponse = form.ServiceResponse;
+            form.Dispose();
             return dialogResult;
         }
 

@@ -502,7 +502,9 @@ namespace CyraRel
             UtilsConfiguration.LocalServerIp = ip;
             UtilsConfiguration.LocalServerPort = port;
             StartLocalServerService(false, updateConfigWindow, checkService);
-            ChangeLocalServerStatus(LocalServerStatus.Running, LocalServerErpStatus.Correct, "OK", updateConfigWindow);
+            LocalServerStatus status = localServerServiceSituation.Status;
+            if (status != LocalServerStatus.ErrorIP && status != LocalServerStatus.ErrorStartService && status != LocalServerStatus.ErrorCheckService)
+                ChangeLocalServerStatus(LocalServerStatus.Running, LocalServerErpStatus.Correct, "OK", updateConfigWindow);
         }
 
         public void DisableLocalServer(Boolean updateConfigWindow)

@@ -48,6 +48,7 @@ namespace CyraRel
 
             certificateInfo = selectCertificateForm.CertificateInfo;
             password = selectCertificateForm.Password;
+            selectCertificateForm.Dispose();
 
             return dialogResult;
         }

@@ -76,6 +76,7 @@ namespace CyraRel
             f.Focus();
             DialogResult result = f.ShowDialog(owner);
             serviceResponse = f.ServiceResponse;
+            f.Dispose();
             return result;
         }
 
@@ -158,14 +159,14 @@ namespace CyraRel
                         break;
 
                     default:
-                        sb.AppendFormat("InvoiceModel {0} inválido\r\n", this.requestInvoice.invoice.InvoiceModel);
+                        sb.AppendFormat("InvoiceModel {0} inválido\r\n", this.requestInvoice.invoice?.InvoiceModel ?? this.requestInvoice.incident?.InvoiceModel);
                         break;
                 }
 
                 this.lblNfeType.Text = tipoNota;
 
                 // A certificate saved for this installId starts the send immediately, without
-                // waiting for a click.
+                // waiting for a click, unless the parameters were found invalid above.
                 RalsaZo.Interfaces.Security.Certificates.ICertificate selCert =
                     UtilsCertificate.GetSavedCertificate(this.ServiceRequest.installId);
                 if (selCert != null)
@@ -178,7 +179,8 @@ namespace CyraRel
                     CertificateInfo certInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
                     this.lblName.Text = certInfo.ShortName;
 
-                    this.DoAction();
+                    if (sb.Length == 0)
+                        this.DoAction();
                 }
 
                 if (sb.Length > 0)
@@ -201,9 +203,9 @@ namespace CyraRel
         {
             BackgroundWorker worker = (BackgroundWorker)sender;
 
-            // A certificate is only required while the certificate panel is visible. For SAT the
-            // panel is hidden in Load, so the request goes out without a certificate.
-            if (this.pnlCertificate.Visible)
+            // A certificate is required for every model but SAT, whose certificate panel is hidden
+            // in Load, so its request goes out without a certificate.
+            if ((this.requestInvoice.invoice?.InvoiceModel ?? this.requestInvoice.incident?.InvoiceModel) != RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal.EnumInvoiceModel.eSAT)
             {
                 // An exception thrown here is caught by BackgroundWorker and arrives as e.Error in
                 // RunWorkerCompleted, which re-enables the controls so the user can pick a

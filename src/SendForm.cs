@@ -66,6 +66,7 @@ namespace CyraRel
       form.Focus();
       DialogResult dialogResult = form.ShowDialog(owner);
       serviceResponse = form.ServiceResponse;
+      form.Dispose();
 
       return dialogResult;
     }
@@ -149,8 +150,9 @@ namespace CyraRel
           lblName.Text = ci.ShortName;
 
           // With a saved certificate the send starts straight from Load, without the user pressing
-          // the button, so the selection is not saved again.
-          DoAction();
+          // the button, so the selection is not saved again. Invalid parameters start no send.
+          if (sb.Length == 0)
+            DoAction();
         }
       }
 
@@ -272,7 +274,7 @@ namespace CyraRel
       #region Calcula e envia a NFE
       // The certificate panel is hidden only for CF-e, which the fiscal device signs. So only the
       // other models get the certificate attached before sending.
-      if (pnlCertificate.Visible)
+      if (!isCFe)
       {
         if (selectedCertificate == null)
           throw new InvalidOperationException("Certificado não selecionado");
@@ -596,7 +598,7 @@ namespace CyraRel
 
     private void OnLog(MethodBase method, string message, string details)
     {
-      Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
+      Log.WriteInformation(message, method, details);
     }
 
     private void OnLogEvent(string message, string details, long elapsedTime)

@@ -162,7 +162,7 @@ namespace CyraRel
                 // the user must pick a certificate.
                 ICertificate savedCertificate = UtilsCertificate.GetSavedCertificate(invoiceBasicInfo.InstallID);
 
-                if (savedCertificate != null)
+                if (savedCertificate != null && sb.Length == 0)
                 {
                     this.selectedCertificate = savedCertificate;
 
@@ -409,6 +409,7 @@ namespace CyraRel
                     }
                     else
                     {
+                        this.ServiceResponse.message = null;
                         this.ServiceResponse.success = true;
                         this.ServiceResponse.invoiceID = invoiceBasicInfo.InvoiceID;
                         this.ServiceResponse.Invoice = invoiceBasicInfo;

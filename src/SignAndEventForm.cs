@@ -152,7 +152,7 @@ namespace CyraRel
                 // When a certificate is saved for this installation, manual selection is skipped.
                 // The panel is filled and sending starts without a click.
                 ICertificate certificate = UtilsCertificate.GetSavedCertificate(invoiceBasicInfo.InstallID);
-                if (certificate != null)
+                if (certificate != null && sbErrors.Length == 0)
                 {
                     selectedCertificate = certificate;
                     checkBox1.Checked = true;
@@ -405,6 +405,7 @@ namespace CyraRel
                     else
                     {
                         /*se NÃO aconteceu erro no processamento do retorno, prosseguir (POREM RETORNO PODE TER "ERRO DE NEGÓCIO")*/
+                        ServiceResponse.message = null;
                         ServiceResponse.success = true;
                         ServiceResponse.invoiceID = invoiceBasicInfo.InvoiceID;
                         ServiceResponse.Invoice = invoiceBasicInfo;

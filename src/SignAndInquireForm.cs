@@ -164,7 +164,7 @@ namespace CyraRel
             // immediately, without a click on btnAction.
             ICertificate certificate = UtilsCertificate.GetSavedCertificate(invoiceBasicInfo.InstallID);
 
-            if (certificate != null)
+            if (certificate != null && sbErrors.Length == 0)
             {
                 this.selectedCertificate = certificate;
 
@@ -435,6 +435,8 @@ namespace CyraRel
                         else
                         {
                             #region SUCCESS
+                            this.ServiceResponse.message = null;
+                            this.ServiceResponse.errorMessage = null;
                             this.ServiceResponse.success = true;
                             this.ServiceResponse.invoiceID = invoiceBasicInfo.InvoiceID;
                             this.ServiceResponse.Invoice = invoiceBasicInfo;
@@ -600,7 +602,7 @@ namespace CyraRel
 
         private void OnLog(MethodBase method, string message, string details)
         {
-            Log.WriteInformation(message, System.Reflection.MethodBase.GetCurrentMethod(), details);
+            Log.WriteInformation(message, method, details);
         }
 
         private void OnLogEvent(string message, string details, long elapsedTime)

@@ -161,7 +161,7 @@ namespace CyraRel
 
             // A saved certificate ticks the save box and goes straight to DoAction, so the user
             // never sees the selection step.
-            if (certificate != null)
+            if (certificate != null && stringBuilder.Length == 0)
             {
                 selectedCertificate = certificate;
                 this.checkBox1.Checked = true;
@@ -443,6 +443,7 @@ namespace CyraRel
                 if (invoiceBasicInfo.Issued)
                 {
                     responseSignAndSend.invoiceData = null;
+                    this.ServiceResponse.message = null;
                     this.ServiceResponse.success = true;
                     this.ServiceResponse.Invoice = invoiceBasicInfo;
                     this.ServiceResponse.invoiceID = invoiceBasicInfo.InvoiceID;
@@ -534,6 +535,7 @@ namespace CyraRel
                     }
                     else
                     {
+                        this.ServiceResponse.message = null;
                         this.ServiceResponse.success = true;
                         this.ServiceResponse.invoiceID = invoiceBasicInfo.InvoiceID;
                         this.ServiceResponse.Invoice = invoiceBasicInfo;

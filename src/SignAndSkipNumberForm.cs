@@ -434,7 +434,7 @@ namespace CyraRel
         #region Logs
         private void OnLog(MethodBase method, string message, string details)
         {
-            Utils.Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
+            Utils.Log.WriteInformation(message, method, details);
         }
 
         private void OnLogEvent(string message, string details, long elapsedTime)

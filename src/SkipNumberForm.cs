@@ -123,7 +123,7 @@ namespace CyraRel
                 // A saved certificate for this install is reused and the request starts at once,
                 // without waiting for btnAction.
                 var certificateSaved = UtilsCertificate.GetSavedCertificate(this.ServiceRequest.installId);
-                if (certificateSaved != null)
+                if (certificateSaved != null && errosDados.Length == 0)
                 {
                     this.selectedCertificate = certificateSaved;
                     this.checkBox1.Checked = true;
@@ -336,7 +336,7 @@ namespace CyraRel
 
         private void OnLog(MethodBase method, String message, string details)
         {
-            Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
+            Log.WriteInformation(message, method, details);
         }
 
         private void OnLogEvent(String message, string details, long elapsedTime)

@@ -75,15 +75,13 @@ namespace CyraRel
         {
         // The +3 skips "CN=". A missing "CN=" gives -1 + 3 = 2, which the check below catches.
         var startIndex = distinguishedName.Name.IndexOf("CN=") + 3;
-        var endIndex = distinguishedName.Name.IndexOf(",") - 3;
-
-        if (startIndex < 3 || endIndex < 0)
+        if (startIndex < 3)
             return distinguishedName.Name;
 
-        // The second argument is a length, and it is right only when CN comes first. For example,
-        // "CN=Ana, O=X" gives start 3 and comma 6, so the length is 3 and the result is "Ana". A
-        // name with no comma is returned whole.
-        return distinguishedName.Name.Substring(startIndex, endIndex);
+        // The name runs to the first comma after "CN=", or to the end when CN is the last part. For
+        // example, "O=X, CN=Ana, C=BR" and "O=X, CN=Ana" both give "Ana".
+        var endIndex = distinguishedName.Name.IndexOf(",", startIndex);
+        return endIndex < 0 ? distinguishedName.Name.Substring(startIndex) : distinguishedName.Name.Substring(startIndex, endIndex - startIndex);
         }
 
         public static string GetCertificateLabel(X509Certificate2 x509Certificate)

@@ -12,6 +12,7 @@ namespace CyraRel
     using Microsoft.Win32;
     using Newtonsoft.Json;
     using Forms = System.Windows.Forms;
+    using System.Security.Cryptography;
     using System.Security.Cryptography.X509Certificates;
 
     public static class UtilsConfiguration
@@ -271,7 +272,15 @@ namespace CyraRel
                     if (string.IsNullOrEmpty(certificatePassword))
                         return null;
                     
-                    return certificatePassword;
+                    try
+                    {
+                        return System.Text.Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(certificatePassword), null, DataProtectionScope.LocalMachine));
+                    }
+                    catch
+                    {
+                        // Senha gravada sem proteção por versões anteriores
+                        return certificatePassword;
+                    }
                 }
                 catch
                 {
@@ -282,7 +291,7 @@ namespace CyraRel
             {
                 if (value != null)
                 {
-                    SaveRegistryKey("NfceOfflineCertificatePassword", value);
+                    SaveRegistryKey("NfceOfflineCertificatePassword", value.Length == 0 ? value : Convert.ToBase64String(ProtectedData.Protect(System.Text.Encoding.UTF8.GetBytes(value), null, DataProtectionScope.LocalMachine)));
                 }
             }
         }
@@ -299,7 +308,7 @@ namespace CyraRel
                         return null;
 
                     X509Certificate2 certificate = new X509Certificate2();
-                    certificate.Import(System.Text.Encoding.Default.GetBytes(certificateString));
+                    certificate.Import(ProtectedData.Unprotect(Convert.FromBase64String(certificateString), null, DataProtectionScope.LocalMachine));
 
                     return certificate;
                 }
@@ -312,7 +321,7 @@ namespace CyraRel
             {
                 if (value != null)
                 {
-                    string strCertificate = System.Text.Encoding.Default.GetString(value.Export(X509ContentType.Pfx));
+                    string strCertificate = Convert.ToBase64String(ProtectedData.Protect(value.Export(X509ContentType.Pfx), null, DataProtectionScope.LocalMachine));
                     SaveRegistryKey("NfceOfflineCertificate", strCertificate);
                 }
                 else

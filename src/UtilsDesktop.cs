@@ -288,6 +288,9 @@ namespace CyraRel
                 }
             }
 
+            if(ipGlobalProperties.GetActiveTcpListeners().Any(listener => listener.Port == port))
+                isAvailable = false;
+
             return isAvailable; 
         }
         public static bool CheckHasUpdate(out string serverVersion)

@@ -6,7 +6,7 @@ namespace CyraRel
     public class UtilsSecurity
     {
         // Detectar quais melhores protocolos de segurança são suportados pelo sistema operacional
-        // eu mantive o SSL3 e o TLS na lista pra dar mais chance de outras lojas conseguirem conectar
+        // SSL3 e TLS 1.0 não são habilitados por serem inseguros
         private const string TEST_ENDPOINT_SSL3 = "https://www.ssllabs.com:10444/ssl-labs-logo.gif";
 
         private const string TEST_ENDPOINT_TLS = "https://www.ssllabs.com:10300/1x1-transparent.png";
@@ -29,8 +29,6 @@ namespace CyraRel
         {
             SecurityProtocolType spt = SecurityProtocolType.SystemDefault;
 
-            if (TestEndpoint(TEST_ENDPOINT_SSL3)) spt |= SecurityProtocolType.Ssl3;
-            if (TestEndpoint(TEST_ENDPOINT_TLS)) spt |= SecurityProtocolType.Tls;
             if (TestEndpoint(TEST_ENDPOINT_TLS11)) spt |= SecurityProtocolType.Tls11;
             if (TestEndpoint(TEST_ENDPOINT_TLS12)) spt |= SecurityProtocolType.Tls12;
 

@@ -196,7 +196,7 @@ namespace CyraRel.BusinessDesktop
                     List<RalsaZo.Models.Sync.User> users = new CyraRel.DataAccess.User(transaction).ListUsers(userIds);
                     consumption.StartUserName = (from a in users
                                                  where a.ID == consumption.StartUserID.ToString()
-                                                 select a).FirstOrDefault<RalsaZo.Models.Sync.User>().Name;
+                                                 select a).FirstOrDefault<RalsaZo.Models.Sync.User>()?.Name;
 
                     foreach (ConsumptionItem consumptionItem in consumption.Items)
                     {
@@ -357,8 +357,8 @@ namespace CyraRel.BusinessDesktop
                             userIDs.Add(consumption.StartUserID);
                             List<RalsaZo.Models.Sync.User> users = new CyraRel.DataAccess.User(transaction).ListUsers(userIDs);
                             User user = users.FirstOrDefault<User>(a => a.ID == consumption.StartUserID.ToString());
-                            consumption.StartUserName = user.Name;
-                            consumption.StartUserID = user.OperatorID.HasValue ? user.OperatorID.Value : 1;
+                            consumption.StartUserName = user?.Name;
+                            consumption.StartUserID = user?.OperatorID ?? 1;
                         }
                         r.Consumption = consumption;
                     }
@@ -659,7 +659,7 @@ namespace CyraRel.BusinessDesktop
                     if (!string.IsNullOrEmpty(consumptionItem2.PrinterNumbers))
                     {
                         string[] consumptionItemPrinterNumbers = consumptionItem2.PrinterNumbers.Split(',');
-                        consumptionItemPrinterNumbers = consumptionItemPrinterNumbers.Distinct<string>().ToArray<string>();
+                        consumptionItemPrinterNumbers = consumptionItemPrinterNumbers.Select(x => x.Trim()).Distinct<string>().ToArray<string>();
                         foreach (string cipns in consumptionItemPrinterNumbers)
                         {
                             if (!consumptionItemsByPrinterNumber.ContainsKey(int.Parse(cipns)))
@@ -1898,7 +1898,10 @@ namespace CyraRel.BusinessDesktop
                 if (consumptionItemParent.ChildrenConsumptionItems != null && consumptionItemParent.ChildrenConsumptionItems.Count > 0)
                 {
                     foreach (ConsumptionItem consumptionItemChild3 in consumptionItemParent.ChildrenConsumptionItems)
+                    {
+                        consumptionItemsFound.Add(consumptionItemChild3);
                         consumptionItemsFound.AddRange((IEnumerable<ConsumptionItem>)this.GetAllChildrenConsumptionItems(consumptionItemChild3));
+                    }
                 }
                 consumptionItemsFound.Add(consumptionItemParent);
             }

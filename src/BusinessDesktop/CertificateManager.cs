@@ -582,6 +582,7 @@ namespace CyraRel.BusinessDesktop
             string certUtilPath = UtilsDesktop.GetCertUtilPath();
 
             string returnOutput;
+            int exitCode;
 
             string certificationPath = UtilsDesktop.GetCertificatePath(fileName);
 
@@ -606,11 +607,13 @@ namespace CyraRel.BusinessDesktop
                 certUtilPathProcess.Start();
                 returnOutput = certUtilPathProcess.StandardOutput.ReadToEnd().Replace("\r\n", string.Empty);
                 certUtilPathProcess.WaitForExit();
+                exitCode = certUtilPathProcess.ExitCode;
             }
             this.LogMessage(string.Format("retorno: {0}", returnOutput));
             Log.WriteInformation("Importando certificado -- output", System.Reflection.MethodBase.GetCurrentMethod(), string.Format("output: {0}", returnOutput));
-            // certutil output is not checked, so the success message is logged even when the
-            // import failed; the same holds for the export below.
+            // A failed certutil run (non-zero exit code) throws; the same holds for the export below.
+            if (exitCode != 0)
+                throw new InvalidOperationException(string.Format("Não foi possível importar o certificado -- {0}", returnOutput));
             this.LogMessage("Certificado importado com sucesso");
         }
 
@@ -619,6 +622,7 @@ namespace CyraRel.BusinessDesktop
             string certUtilPath = UtilsDesktop.GetCertUtilPath();
 
             string returnOutput;
+            int exitCode;
 
             string certificationPath = UtilsDesktop.GetCertificatePath(fileName);
             string command = string.Format("-exportPFX -p \"{0}\" {1} {2} \"{3}\"", certificatePassword, certificateStoreName, certificateSerialNumber, certificationPath);
@@ -637,9 +641,12 @@ namespace CyraRel.BusinessDesktop
                 certUtilPathProcess.Start();
                 returnOutput = certUtilPathProcess.StandardOutput.ReadToEnd().Replace("\r\n", string.Empty);
                 certUtilPathProcess.WaitForExit();
+                exitCode = certUtilPathProcess.ExitCode;
             }
             this.LogMessage(string.Format("retorno: {0}", returnOutput));
             Log.WriteInformation("Exportando Certificado -- output", System.Reflection.MethodBase.GetCurrentMethod(), string.Format("output: {0}", returnOutput));
+            if (exitCode != 0)
+                throw new InvalidOperationException(string.Format("Não foi possível exportar o certificado -- {0}", returnOutput));
             this.LogMessage("Certificado exportado com sucesso");
         }
 
@@ -665,9 +672,10 @@ namespace CyraRel.BusinessDesktop
         public static string SaveCertificateLocal(X509Certificate2 certificate, bool includePrivateKey, string certificateFilename)
         {
             // With includePrivateKey the PFX export needs an exportable key, or Export throws. The
-            // PFX is written without a password.
-            byte[] certData = includePrivateKey ? certificate.Export(X509ContentType.Pfx) : certificate.Export(X509ContentType.Cert);
-            X509Certificate2 _certificate = new X509Certificate2(certData);
+            // PFX is protected with the local-server certificate password.
+            string certificatePassword = UtilsDesktop.GetAppGlobalConfiguration().CERTIFICATE_LOCALSERVER_PASSWORD;
+            byte[] certData = includePrivateKey ? certificate.Export(X509ContentType.Pfx, certificatePassword) : certificate.Export(X509ContentType.Cert);
+            X509Certificate2 _certificate = new X509Certificate2(certData, certificatePassword);
 
             return SaveCertificateLocal(certificateFilename, certData);
         }

@@ -52,14 +52,14 @@ namespace CyraRel.BusinessDesktop
                         continue;
 
                     string[] printers = consumptionItem.PrinterNumbers.Split(',');
-                    // Duplicate numbers are removed so an item listed as "2,2" lands only once in
-                    // printer 2's group.
-                    printers = printers.Distinct().ToArray();
+                    // Duplicate numbers are removed so an item listed as "2,2" or "2, 2" lands only
+                    // once in printer 2's group.
+                    printers = printers.Select(x => x.Trim()).Distinct().ToArray();
 
                     foreach (string printer in printers)
                     {
-                        // A number that is not a valid integer, including one with spaces, makes
-                        // int.Parse throw, so nothing prints and the transaction is not committed.
+                        // A number that is not a valid integer makes int.Parse throw, so nothing
+                        // prints and the transaction is not committed.
                         if (!orderByPrinter.ContainsKey(int.Parse(printer)))
                             orderByPrinter.Add(int.Parse(printer), new List<ConsumptionItem>());
 

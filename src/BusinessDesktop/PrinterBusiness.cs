@@ -320,7 +320,7 @@ namespace CyraRel.BusinessDesktop
         private void PrintConsumptionsItems_PrintPage(object sender, PrintPageEventArgs e, long barTabNumber, string printerDisplayName, DateTime orderDate,
                                                       List<ConsumptionItem> listItems, List<ItemCategoryNote> listItemCategoryNotes, Consumption consumption, int currentPrinterCount, int totalPrinterCount)
         {
-            printerDisplayName = printerDisplayName.Length > 20 ? printerDisplayName.Substring(0, 22) : printerDisplayName;
+            printerDisplayName = printerDisplayName.Length > 20 ? printerDisplayName.Substring(0, 20) : printerDisplayName;
 
             Point startingPoint = new Point();
 
@@ -356,14 +356,16 @@ namespace CyraRel.BusinessDesktop
 
             foreach (ConsumptionItem item in newItemList)
             {
-                // Items are grouped only when ItemID, notes and observation all match. For
-                // example, two lines of 1.000 of the same plain dish print as one 2.000 line,
-                // while the same dish with a different note stays separate. Each key appears at
-                // most once in groupedItems, so SingleOrDefault cannot find two.
+                // Items are grouped only when ItemID, notes, observation and children all match.
+                // For example, two lines of 1.000 of the same plain dish print as one 2.000 line,
+                // while the same dish with a different note or children stays separate. Each key
+                // appears at most once in groupedItems, so SingleOrDefault cannot find two.
                 ConsumptionItem groupedItem = groupedItems.SingleOrDefault(x =>
                                                                             x.ItemID == item.ItemID
                                                                             && x.ItemNotes == item.ItemNotes
                                                                             && x.ItemObservation == item.ItemObservation
+                                                                            && JsonConvert.SerializeObject((x.ChildrenConsumptionItems ?? new List<ConsumptionItem>()).Select(c => new { c.ItemID, c.ItemAmount, c.ItemNotes, c.ItemObservation }))
+                                                                               == JsonConvert.SerializeObject((item.ChildrenConsumptionItems ?? new List<ConsumptionItem>()).Select(c => new { c.ItemID, c.ItemAmount, c.ItemNotes, c.ItemObservation }))
                                                                         );
                 if (groupedItem == null)
                 {
@@ -666,7 +668,7 @@ namespace CyraRel.BusinessDesktop
 
             startingPoint = PrintLine(e, GetCenteredText(item.Name, itemSaleValueLength), fontBigger, startingPoint);
             // SaleValue of null prints as zero.
-            startingPoint = PrintLine(e, GetCenteredText(item.SaleValue.GetValueOrDefault().ToString("R$ #,##.00"), tittleCompanyLength), fontMediumBold, startingPoint);
+            startingPoint = PrintLine(e, GetCenteredText(item.SaleValue.GetValueOrDefault().ToString("R$ #,##0.00"), tittleCompanyLength), fontMediumBold, startingPoint);
             startingPoint = PrintLine(e, string.Empty, fontSmall, startingPoint);
             startingPoint = PrintLine(e, string.Empty, fontSmall, startingPoint);
 

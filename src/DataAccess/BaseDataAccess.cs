@@ -317,6 +317,14 @@ namespace CyraRel.DataAccess
                         {
                             propertyDesc.SetValue(ret, Convert.ToBoolean(reader[propertyDesc.Name]), null);
                         }
+                        else if (propertyDesc.PropertyType == typeof(float) || propertyDesc.PropertyType == typeof(float?))
+                        {
+                            propertyDesc.SetValue(ret, Convert.ToSingle(reader[propertyDesc.Name]), null);
+                        }
+                        else if ((Nullable.GetUnderlyingType(propertyDesc.PropertyType) ?? propertyDesc.PropertyType).IsEnum)
+                        {
+                            propertyDesc.SetValue(ret, Enum.ToObject(Nullable.GetUnderlyingType(propertyDesc.PropertyType) ?? propertyDesc.PropertyType, Convert.ToInt32(reader[propertyDesc.Name])), null);
+                        }
                         else
                         {
                             propertyDesc.SetValue(ret, reader[propertyDesc.Name].ToString(), null);
@@ -436,7 +444,7 @@ namespace CyraRel.DataAccess
                 if (string.IsNullOrEmpty(operationID_whereClause))
                     throw new InvalidOperationException(string.Format("PrimaryKey da tabela {0} não identificada", tableStructure.Name));
 
-                sb.AppendFormat(operationID_whereClause);
+                sb.Append(operationID_whereClause);
             }
             else
             {

@@ -127,11 +127,11 @@ namespace CyraRel.OmegaNFHelper
         public static ResponseInvoice SendResponseToResponseInvoiceIsser(SendResponse response)
         {
             ResponseInvoice responseInvoice = NFResponseToResponseInvoiceIssuer(response);
-            // When an inquire result is present, it replaces the one built from the send fields
-            // entirely. Only danfe and qrcode are then taken from the outer response. Because
-            // SendResponse's constructor always creates InquireResponse, this replacement is the
-            // usual path.
-            if (response.InquireResponse != null)
+            // When the send succeeded and an inquire result is present, it replaces the one built
+            // from the send fields entirely. Only danfe and qrcode are then taken from the outer
+            // response. On failure the inquire result is the constructor's empty instance, so the
+            // send fields are kept.
+            if (response.Success && response.InquireResponse != null)
                 responseInvoice = InquireResponseToResponseInvoiceIssuer(response.InquireResponse);
             responseInvoice.danfe = response.InvoiceKey;
             responseInvoice.qrcode = response.QRCode;

@@ -2237,7 +2237,7 @@ namespace CyraRel.Service
             catch (Exception ex)
             {
                 Log.WriteError($"Erro no método Print -- {ex.Message}", ex, MethodBase.GetCurrentMethod());
-                return new PrintDeliveryConsumptionKitchenChangesResponse() { success = true, message = ex.Message };
+                return new PrintDeliveryConsumptionKitchenChangesResponse() { success = false, message = ex.Message };
             }
         }
 

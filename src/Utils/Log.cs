@@ -112,11 +112,11 @@ namespace CyraRel.Utils
             if (files.Length < 1)
                 return false;
 
-            // Passing false overwrites any earlier log.zip instead of appending to it.
-            using (StreamWriter streamWriter = new StreamWriter(GetLogFolder() + "\\log.zip", false, Encoding.UTF8))
+            // FileMode.Create overwrites any earlier log.zip instead of appending to it.
+            using (FileStream fileStream = new FileStream(GetLogFolder() + "\\log.zip", FileMode.Create))
             {
                 SharpCompress.Writers.Zip.ZipWriterOptions compressionInfo = new SharpCompress.Writers.Zip.ZipWriterOptions(SharpCompress.Common.CompressionType.Deflate);
-                using (SharpCompress.Writers.Zip.ZipWriter sharpCompressWriter = new SharpCompress.Writers.Zip.ZipWriter(streamWriter.BaseStream, compressionInfo))
+                using (SharpCompress.Writers.Zip.ZipWriter sharpCompressWriter = new SharpCompress.Writers.Zip.ZipWriter(fileStream, compressionInfo))
                 {
                     foreach (FileInfo fi in files)
                     {
@@ -132,7 +132,7 @@ namespace CyraRel.Utils
                         }
                     }
                 }
-                streamWriter.Flush();
+                fileStream.Flush();
             }
 
             return true;

@@ -76,6 +76,21 @@ namespace CyraRel.Tests
         }
 
         [Fact]
+        public void SavedCertificate_IsLabelledWithItsCommonName_WhereverItStandsInTheName()
+        {
+            // Named "O=Loja Teste, CN=LOJA TESTE LTDA" (issuer too); the company's issuer is "CN=CyraRel Test CA ..."
+            string crt = Path.Combine(Path.GetTempPath(), "cn-primeiro.crt");
+            Process.Start("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout /dev/null -days 30 -subj \"/CN=LOJA TESTE LTDA/O=Loja Teste\" -out {crt}").WaitForExit();
+
+            UtilsCertificate.SaveSelectedCertificate(990013, "teste-cn", new WindowsCertificate(new X509Certificate2(crt)));
+            UtilsCertificate.SaveSelectedCertificate(990014, "teste-cn", new PKCS12Certificate(Password, TestCertificate("a1-pj.pfx")));
+
+            var saved = UtilsConfiguration.GetSavedCertificates();
+            Assert.StartsWith($"LOJA TESTE LTDA{Environment.NewLine}Emitido por: LOJA TESTE LTDA{Environment.NewLine}", saved.Single(s => s.InstallID == 990013).Label);
+            Assert.StartsWith($"EMPRESA TESTE LTDA:11222333000181{Environment.NewLine}Emitido por: CyraRel Test CA", saved.Single(s => s.InstallID == 990014).Label);
+        }
+
+        [Fact]
         public void A3_PickedOnTheToken_IsSavedByItsUris_RestoredAndSigns()
         {
             ICertificate picked = CertUi.Run(() => UtilsDesktop.SelectCertificate(null, CertificateTypeEnum.A3),
@@ -224,6 +239,31 @@ namespace CyraRel.Tests
             finally
             {
                 listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ConfigureLocalServer_OnAPortThatFailsToOpen_AnswersTheFailure()
+        {
+            RestartWithoutLocalServer();
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 9003);
+            listener.Start();
+            try
+            {
+                Task<string> call = Task.Run(() => program.Post("ConfigureLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
+                ProgramUi.Click("Iniciar configura");
+                ProgramUi.Click("OK");                      // "A porta 9003 já está sendo utilizada...": the user goes on
+                ProgramUi.Click("OK");                      // "ATENÇÃO: ... * Erro: Erro ao iniciar o serviço do Servidor Local"
+                ProgramUi.Click("Fechar");
+
+                var response = Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
+                Assert.False((bool)response["success"]);
+                Assert.False((bool)program.PostJson("ClientInfo", new { })["localServerRunning"]);
+            }
+            finally
+            {
+                listener.Stop();
+                RestartWithoutLocalServer();
             }
         }
 

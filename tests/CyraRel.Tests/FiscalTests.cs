@@ -116,6 +116,24 @@ namespace CyraRel.Tests
         }
 
         [Fact]
+        public void SkipNumber_WithoutCityCode_IsRefusedAndVoidsNothing()
+        {
+            long start = NextNumber() + 6000000;
+            Func<int, JObject> skip = city => program.PostJson("SkipNumber", new
+            {
+                installId = InstallId, installationDomain = Domain, InvoiceModel = 1, Environment = 2, Cnpj, StateIbgeCode = 35, CityIbgeCode = city,
+                Serie = 1, StartNumber = start, EndNumber = start + 2, Year = 2026, Justification = "Quebra de sequencia na numeracao", OmegaNFSkipNumberRequest = "inutilizar"
+            });
+
+            JObject refused = ProgramFixture.Answering(() => skip(0));
+            JObject voided = skip(3550308);
+
+            Assert.Equal("Operação cancelada", (string)refused["message"]);
+            // Not "256 - Rejeição": the refused request voided nothing.
+            Assert.Equal(102, (int)JObject.Parse((string)voided["OmegaNFSkipNumberResponse"])["Code"]);
+        }
+
+        [Fact]
         public void Correction_AuthorisedNFe_RegistersTheLetter()
         {
             string key = (string)Authorised()["Danfe"];
@@ -126,6 +144,37 @@ namespace CyraRel.Tests
             var result = JObject.Parse((string)response["OmegaNFResponse"]);
             Assert.Equal(135, (int)result["Code"]);
             Assert.Contains("<tpEvento>110110</tpEvento>", (string)result["SentXml"]);
+        }
+
+        [Fact]
+        public void Correction_UnsupportedModel_IsRefusedAndSendsNoLetter()
+        {
+            string key = (string)Authorised()["Danfe"];
+            const string text = "Endereco do destinatario: Rua das Flores, 100";
+
+            JObject noInvoice = ProgramFixture.Answering(() => NFRequest("Correction", new { invoice = (object)null, incident = new { InvoiceModel = 6, Environment = 2, AccessKey = key, Description = text } }));
+            JObject cte = ProgramFixture.Answering(() => NFRequest("Correction", new { invoice = new { InvoiceModel = 6, Environment = 2, Danfe = key }, incident = new { InvoiceModel = 1, Environment = 2, AccessKey = key, Description = text } }));
+            JObject letter = ProgramFixture.Answering(() => NFRequest("Correction", new { invoice = (object)null, incident = new { InvoiceModel = 1, Environment = 2, AccessKey = key, Description = text } }));
+
+            Assert.Equal("Operação cancelada", (string)noInvoice["message"]);
+            Assert.Equal("Operação cancelada", (string)cte["message"]);
+            // The first letter of the invoice: the refused requests sent none.
+            Assert.Equal(135, (int)JObject.Parse((string)letter["OmegaNFResponse"])["Code"]);
+        }
+
+        [Fact]
+        public void InquireForm_UnknownModel_IsRefusedWithoutPosting()
+        {
+            var provider = new RalsaZo.InvoiceIssuer.Business.InvoiceIssuerControl(null).GetProvider(35, RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal.EnumInvoiceModel.NFe, RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration.EnumEnvironment.Homologation, "NFeConsultaProtocolo4");
+            string xml = "<consSitNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"4.00\"><tpAmb>2</tpAmb><xServ>CONSULTAR</xServ><chNFe>" + new string('3', 44) + "</chNFe></consSitNFe>";
+            var request = new CyraRel.Models.InquireRequest { installId = InstallId, installationDomain = Domain, OmegaNFSendRequest = Inner(new { invoice = new { InstallID = InstallId, InvoiceModel = 9 }, Xml = xml, Provider = provider }) };
+            CyraRel.Models.InquireResponse response = null;
+
+            FormDriver.Run(() => InquireForm.ShowDialog(null, request, out response), form => { if (form is ErrorForm) form.Close(); });
+            System.Threading.Thread.Sleep(3000);
+
+            Assert.False(response.success);
+            Assert.StartsWith("Parâmetros inválidos recebidos", response.message);
         }
 
         [Fact]
@@ -160,6 +209,7 @@ namespace CyraRel.Tests
             Assert.True((bool)response["success"], (string)response["message"]);
             return JObject.Parse((string)response["InvoiceJson"]);
         }
+
 
         private static string Inner(object value) => JsonConvert.SerializeObject(value);
 

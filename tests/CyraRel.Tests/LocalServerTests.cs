@@ -159,6 +159,51 @@ namespace CyraRel.Tests
         }
 
         [Fact]
+        public void SendConsumption_KitchenTicketKeepsTheChildrenOfEachLineOfTheSameItem()
+        {
+            var install = SyncedInstall();
+            DateTime since = DateTime.Now.AddSeconds(-2);
+            var catupiry = Item("102", "Pizza T7", 1, 50, "2");
+            catupiry.ChildrenConsumptionItems = new List<Sync.ConsumptionItem> { Item("103", "Borda Catupiry T7", 1, 5) };
+            var cheddar = Item("102", "Pizza T7", 1, 50, "2");
+            cheddar.ChildrenConsumptionItems = new List<Sync.ConsumptionItem> { Item("104", "Borda Cheddar T7", 1, 5) };
+
+            Assert.True((bool)Send(install, 1, 1, catupiry, cheddar)["success"]);
+
+            string printed = WaitPrinted("Cozinha", since, "PIZZA T7");
+            Assert.Contains("BORDA CATUPIRY T7", printed);
+            Assert.Contains("BORDA CHEDDAR T7", printed);
+        }
+
+        [Fact]
+        public void SendConsumption_PrintsTheKitchenTicketOnAPrinterWithALongLabel()
+        {
+            program.Restart(() => UtilsConfiguration.BarTabPrinterName = new Dictionary<int, string> { { 1, "CAIXA,Caixa" }, { 2, "COZINHA,Cozinha" }, { 3, "BAR,Bar" }, { 4, "COZINHA SEGUNDO ANDAR,Cozinha" } });
+            var install = SyncedInstall();
+            DateTime since = DateTime.Now.AddSeconds(-2);
+
+            Assert.True((bool)Send(install, 1, 1, Item("102", "Pizza T8", 1, 50, "4"))["success"]);
+
+            Assert.NotNull(WaitPrinted("Cozinha", since, "PIZZA T8"));
+        }
+
+        [Fact]
+        public void GetBarTabAndGetConsumption_AnswerWhenTheStartUserIsNoLongerSynced()
+        {
+            var install = SyncedInstall();
+            long consumptionId = (long)Send(install, 2, 2, Item("101", "Cerveja", 1, 12))["Consumption"]["ID"];
+            Assert.True((bool)Sync(install, false, new Sync.SyncData { UsersIdsList = new List<long> { 1 } })["success"]);
+
+            var tab = Post("GetBarTab", With(install, new { BarTabNumber = 2 }));
+            Assert.True((bool)tab["success"], (string)tab["message"]);
+            Assert.Equal(consumptionId, (long)tab["Consumption"]["ID"]);
+
+            var consumption = Post("GetConsumption", With(install, new { ConsumptionID = consumptionId }));
+            Assert.True((bool)consumption["success"], (string)consumption["message"]);
+            Assert.Equal(consumptionId, (long)consumption["Consumption"]["ID"]);
+        }
+
+        [Fact]
         public void TransferConsumptionItemsAndTransferConsumption_MoveItemsAndFreeTheEmptiedTab()
         {
             var install = SyncedInstall();
@@ -265,6 +310,15 @@ namespace CyraRel.Tests
             string printed = WaitPrinted("Cozinha", since, "PIZZA ENTREGA T5");
             Assert.Contains("PEDIDO DE ENTREGA 042", printed);
             Assert.Contains("RUA DAS FLORES", printed);
+        }
+
+        [Fact]
+        public void PrintDeliveryConsumptionKitchenChanges_BeforeFirstSync_AnswersTheFailure()
+        {
+            var delivery = new Sync.DeliveryConsumption { Sequence = 43, Date = DateTime.Now, Status = 1 };
+            var response = Post("PrintDeliveryConsumptionKitchenChanges", With(NewInstall(), new { DeliveryConsumption = delivery, ConsumptionItems = new[] { Item("102", "Pizza Entrega T5", 1, 50, "2") }, CurrentPrinterCount = 0, TotalPrinterCount = 1 }));
+
+            Assert.False((bool)response["success"]);
         }
 
         // ---- the PDV's side ----

@@ -73,6 +73,18 @@ namespace CyraRel.Tests
             throw new TimeoutException($"The program's service did not answer {BaseUrl} ({lastError?.Status}: {lastError?.Message})");
         }
 
+        /// <summary>
+        /// Makes the call while the program's windows (its error window carries its title) are each given the focus and a
+        /// Return, which closes the error window by its focused button.
+        /// </summary>
+        public static T Answering<T>(Func<T> call)
+        {
+            var task = System.Threading.Tasks.Task.Run(call);
+            while (!task.Wait(TimeSpan.FromSeconds(1)))
+                Process.Start(new ProcessStartInfo("bash", $"-c \"for w in $(xdotool search --name '^{new AppGlobalConfiguration().APPLICATION_TITLE}$'); do xdotool windowfocus $w key Return; done\"") { UseShellExecute = false })?.WaitForExit();
+            return task.Result;
+        }
+
         /// <summary>Writes this process's pending registry changes to disk for the program to read.</summary>
         public static void FlushSettings()
         {

@@ -67,6 +67,20 @@ namespace CyraRel.Tests
         }
 
         [Fact]
+        public void ConfigForm_StoresTheOfflineCertificatePasswordProtected()
+        {
+            DialogResult result = FormDriver.Run(() => ConfigForm.ShowDialog(null, ConfigForm.Modes.Normal), form =>
+            {
+                FormDriver.Control<TextBox>(form, "txtNfceOfflineCertificatePassword").Text = "1234";
+                FormDriver.Control<Button>(form, "btnSave").PerformClick();
+            });
+
+            Assert.Equal(DialogResult.OK, result);
+            Assert.NotEqual("1234", (string)Microsoft.Win32.Registry.LocalMachine.OpenSubKey(config.REGISTRY_ROOT_PATH).GetValue("NfceOfflineCertificatePassword"));
+            Assert.Equal("1234", UtilsConfiguration.NfceOfflineCertificatePassword);
+        }
+
+        [Fact]
         public void TrayAbout_ShowsTheVersion()
         {
             string version = null;
@@ -112,6 +126,7 @@ namespace CyraRel.Tests
             byte[] zip = File.ReadAllBytes(Path.Combine(report, "log.zip"));
             Assert.Equal("PK", Encoding.ASCII.GetString(zip, 0, 2));
             Assert.Contains(DateTime.Now.ToString("yyyy-MM-dd") + ".txt", Encoding.ASCII.GetString(zip));
+            Assert.Equal("PK\u0005\u0006", Encoding.ASCII.GetString(zip, zip.Length - 22, 4));    // the archive ends with its end record
         }
 
         [Fact]

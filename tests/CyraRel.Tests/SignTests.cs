@@ -56,6 +56,7 @@ namespace CyraRel.Tests
 
             Assert.True((bool)response["success"], (string)response["message"]);
             Assert.Null((string)response["errorMessage"]);
+            Assert.Null((string)response["message"]);
             Assert.True((bool)response["Invoice"]["Issued"]);
             var data = JObject.Parse((string)response["invoiceData"]);
             Assert.Equal("Authorised", (string)data["Status"]);
@@ -68,6 +69,7 @@ namespace CyraRel.Tests
             var response = SignAnd("SignAndSend", NewInvoiceData(), issync: 0);
 
             Assert.Null((string)response["errorMessage"]);
+            Assert.Null((string)response["message"]);
             Assert.True((bool)response["Invoice"]["Issued"]);
             var sendResponse = JObject.Parse((string)response["SendResponse"]);
             Assert.Equal(2, (int)sendResponse["methodRequest"]);
@@ -100,6 +102,7 @@ namespace CyraRel.Tests
             var response = SignAnd("SignAndCancel", Authorise(NewInvoiceData()));
 
             Assert.Null((string)response["errorMessage"]);
+            Assert.Null((string)response["message"]);
             var data = JObject.Parse((string)response["invoiceData"]);
             Assert.Equal("Cancelled", (string)data["Status"]);
             Assert.Matches("^[0-9]{15}$", (string)data["CancelProtocol"]);
@@ -111,6 +114,7 @@ namespace CyraRel.Tests
             var response = SignAnd("SignAndEvent", Authorise(NewInvoiceData()), incident: new { Sequence = 1, Description = "Endereco do destinatario: Rua das Flores, 100" });
 
             Assert.Null((string)response["errorMessage"]);
+            Assert.Null((string)response["message"]);
             var letter = JObject.Parse((string)response["invoiceData"])["Events"][0];
             Assert.Equal("110110", (string)letter["Type"]);
             Assert.Matches("^[0-9]{15}$", (string)letter["Protocol"]);
@@ -135,20 +139,87 @@ namespace CyraRel.Tests
         public void SignAndSend_RefusesARequestFromAnotherApp()
         {
             // The form shows its error window; Return presses its focused Close button.
-            var call = Task.Run(() => SignAnd("SignAndSend", NewInvoiceData(), issync: 1, sourceId: 57));
-            while (!call.Wait(TimeSpan.FromSeconds(1)))
-                Process.Start(new ProcessStartInfo("xdotool", "key Return") { UseShellExecute = false })?.WaitForExit();
+            var refused = ProgramFixture.Answering(() => SignAnd("SignAndSend", NewInvoiceData(), issync: 1, sourceId: 57));
 
-            Assert.False((bool)call.Result["success"]);
-            Assert.Equal("Operação cancelada", (string)call.Result["message"]);
+            Assert.False((bool)refused["success"]);
+            Assert.Equal("Operação cancelada", (string)refused["message"]);
         }
 
-        private JObject SignAnd(string operation, string invoiceData, int? issync = null, int installId = InstallId, string[] controlList = null, object incident = null, int sourceId = 0)
+        [Fact]
+        public void SignAndSend_UnknownModel_IsRefusedAndSendsNothing()
         {
-            var basicInfo = new { SourceID = sourceId, InvoiceModel = 1, InstallID = installId, InvoiceID = 77, IsSyncEmission = issync, IsContigency = (bool?)null, Issued = false };
+            string data = NewInvoiceData();
+
+            var refused = ProgramFixture.Answering(() => SignAnd("SignAndSend", data, issync: 1, model: 9));
+            var sent = SignAnd("SignAndSend", data, issync: 1);
+
+            Assert.False((bool)refused["success"]);
+            // Not "204 - Rejeição: Duplicidade de NF-e": the refused request sent nothing.
+            Assert.Null((string)sent["errorMessage"]);
+        }
+
+        [Fact]
+        public void SignAndCancel_UnknownModel_IsRefusedAndCancelsNothing()
+        {
+            string authorised = Authorise(NewInvoiceData());
+
+            var refused = ProgramFixture.Answering(() => SignAnd("SignAndCancel", authorised, model: 9));
+            var cancelled = SignAnd("SignAndCancel", authorised);
+
+            Assert.False((bool)refused["success"]);
+            Assert.Null((string)cancelled["errorMessage"]);
+        }
+
+        [Fact]
+        public void SignAndEvent_UnknownModel_IsRefusedAndRegistersNothing()
+        {
+            string authorised = Authorise(NewInvoiceData());
+            var letter = new { Sequence = 1, Description = "Endereco do destinatario: Rua das Flores, 100" };
+
+            var refused = ProgramFixture.Answering(() => SignAnd("SignAndEvent", authorised, incident: letter, model: 9));
+            var registered = SignAnd("SignAndEvent", authorised, incident: letter);
+
+            Assert.False((bool)refused["success"]);
+            Assert.Null((string)registered["errorMessage"]);
+        }
+
+        [Fact]
+        public void SignAndInquire_UnknownModel_IsRefusedAndInquiresNothing()
+        {
+            string authorised = Authorise(NewInvoiceData());
+            string key = (string)JObject.Parse(authorised)["AccessKey"];
+
+            var refused = ProgramFixture.Answering(() => SignAnd("SignAndInquire", authorised, controlList: new[] { key }, model: 9));
+            var inquired = SignAnd("SignAndInquire", authorised, controlList: new[] { key });
+
+            Assert.False((bool)refused["success"]);
+            Assert.Null((string)inquired["errorMessage"]);
+            // The inquiry leaves nothing at the stand-ins; the program's log of the day holds one authority answer for the key.
+            string log = File.ReadAllText(Path.Combine(ProgramFixture.ProgramFolder, "log", InstallId.ToString(), DateTime.Now.ToString("yyyy-MM-dd") + ".txt"));
+            Assert.Single(log.Split(new[] { "* LOG:" }, StringSplitOptions.None), entry => entry.Contains("SignAndInquire [response]") && entry.Contains(key));
+        }
+
+        [Fact]
+        public void SignAndInquire_SeveralKeys_TheAuthorisedOneComesBackWithoutTheEarlierError()
+        {
+            string authorised = Authorise(NewInvoiceData());
+            string key = (string)JObject.Parse(authorised)["AccessKey"];
+            string unknown = key.Substring(0, 25) + "999999999" + key.Substring(34);
+
+            var response = SignAnd("SignAndInquire", authorised, controlList: new[] { unknown, key });
+
+            Assert.Null((string)response["errorMessage"]);
+            Assert.Null((string)response["message"]);
+            Assert.Equal("100 - Autorizado o uso da NF-e", (string)JObject.Parse((string)response["SendResponse"])["description"]);
+        }
+
+        private JObject SignAnd(string operation, string invoiceData, int? issync = null, int installId = InstallId, string[] controlList = null, object incident = null, int sourceId = 0, int model = 1)
+        {
+            var basicInfo = new { SourceID = sourceId, InvoiceModel = model, InstallID = installId, InvoiceID = 77, IsSyncEmission = issync, IsContigency = (bool?)null, Issued = false };
             string inner = JsonConvert.SerializeObject(new { InvoiceData = invoiceData, InvoiceBasicInfo = basicInfo, InvoiceControlDataList = controlList, Incident = incident });
             return program.PostJson(operation, new { installId, installationDomain = Domain, fullInstallationDomain = FullDomain, OmegaNFSendRequest = inner });
         }
+
 
         /// <summary>An NF-e authorised beforehand through the stand-ins, signed by the program's library.</summary>
         private static string Authorise(string invoiceData)
