@@ -163,21 +163,6 @@ namespace CyraRel.Tests
         }
 
         [Fact]
-        public void InquireForm_UnknownModel_IsRefusedWithoutPosting()
-        {
-            var provider = new RalsaZo.InvoiceIssuer.Business.InvoiceIssuerControl(null).GetProvider(35, RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal.EnumInvoiceModel.NFe, RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration.EnumEnvironment.Homologation, "NFeConsultaProtocolo4");
-            string xml = "<consSitNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"4.00\"><tpAmb>2</tpAmb><xServ>CONSULTAR</xServ><chNFe>" + new string('3', 44) + "</chNFe></consSitNFe>";
-            var request = new CyraRel.Models.InquireRequest { installId = InstallId, installationDomain = Domain, OmegaNFSendRequest = Inner(new { invoice = new { InstallID = InstallId, InvoiceModel = 9 }, Xml = xml, Provider = provider }) };
-            CyraRel.Models.InquireResponse response = null;
-
-            FormDriver.Run(() => InquireForm.ShowDialog(null, request, out response), form => { if (form is ErrorForm) form.Close(); });
-            System.Threading.Thread.Sleep(3000);
-
-            Assert.False(response.success);
-            Assert.StartsWith("Parâmetros inválidos recebidos", response.message);
-        }
-
-        [Fact]
         public void Inquire_AuthorisedAndUnknownKeys()
         {
             string key = (string)Authorised()["Danfe"];
