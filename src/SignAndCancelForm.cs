@@ -159,7 +159,7 @@ namespace CyraRel
                 this.lblNfeType.Text = NfeTypeName;
 
                 // Keyed by the invoice's InstallID. Returns null when nothing was saved, and then
-                // the user must pick a certificate.
+                // the user must pick a certificate. Invalid parameters start nothing.
                 ICertificate savedCertificate = UtilsCertificate.GetSavedCertificate(invoiceBasicInfo.InstallID);
 
                 if (savedCertificate != null && sb.Length == 0)

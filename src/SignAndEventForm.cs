@@ -150,7 +150,8 @@ namespace CyraRel
                 this.lblNfeType.Text = invoiceModelDescription;
 
                 // When a certificate is saved for this installation, manual selection is skipped.
-                // The panel is filled and sending starts without a click.
+                // The panel is filled and sending starts without a click, unless the parameters
+                // were found invalid above.
                 ICertificate certificate = UtilsCertificate.GetSavedCertificate(invoiceBasicInfo.InstallID);
                 if (certificate != null && sbErrors.Length == 0)
                 {

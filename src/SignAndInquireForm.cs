@@ -161,7 +161,7 @@ namespace CyraRel
             #region CERTIFICATE
 
             // A certificate saved for this InstallID skips manual selection and starts the work
-            // immediately, without a click on btnAction.
+            // immediately, without a click on btnAction, unless the parameters were found invalid.
             ICertificate certificate = UtilsCertificate.GetSavedCertificate(invoiceBasicInfo.InstallID);
 
             if (certificate != null && sbErrors.Length == 0)

@@ -160,7 +160,7 @@ namespace CyraRel
             var certificate = UtilsCertificate.GetSavedCertificate(invoiceBasicInfo.InstallID);
 
             // A saved certificate ticks the save box and goes straight to DoAction, so the user
-            // never sees the selection step.
+            // never sees the selection step. Invalid parameters start nothing.
             if (certificate != null && stringBuilder.Length == 0)
             {
                 selectedCertificate = certificate;

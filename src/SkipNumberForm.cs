@@ -121,7 +121,7 @@ namespace CyraRel
                 }
 
                 // A saved certificate for this install is reused and the request starts at once,
-                // without waiting for btnAction.
+                // without waiting for btnAction, unless the data was found invalid above.
                 var certificateSaved = UtilsCertificate.GetSavedCertificate(this.ServiceRequest.installId);
                 if (certificateSaved != null && errosDados.Length == 0)
                 {

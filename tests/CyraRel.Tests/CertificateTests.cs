@@ -222,28 +222,26 @@ namespace CyraRel.Tests
         [Fact]
         public void ConfigureLocalServer_WizardRefusesAPortInUse()
         {
-            RestartWithoutLocalServer();
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 9003);
-            listener.Start();
-            try
-            {
-                Task<string> call = Task.Run(() => program.Post("ConfigureLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
-                ProgramUi.Click("Iniciar configura");
-                ProgramUi.Click("Cancel");                  // "A porta 9003 já está sendo utilizada...": the user cancels
-                ProgramUi.Click("Fechar");
+            // "A porta 9003 já está sendo utilizada...": the user cancels
+            var response = ConfigureLocalServerWhilePortIsTaken("Cancel");
 
-                var response = Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
-                Assert.False((bool)response["success"]);
-                Assert.False((bool)program.PostJson("ClientInfo", new { })["localServerEnabled"]);
-            }
-            finally
-            {
-                listener.Stop();
-            }
+            Assert.False((bool)response["success"]);
+            Assert.False((bool)program.PostJson("ClientInfo", new { })["localServerEnabled"]);
         }
 
         [Fact]
         public void ConfigureLocalServer_OnAPortThatFailsToOpen_AnswersTheFailure()
+        {
+            // The user goes on past the busy port; then "ATENÇÃO: ... * Erro: Erro ao iniciar o serviço do Servidor Local"
+            var response = ConfigureLocalServerWhilePortIsTaken("OK", "OK");
+
+            Assert.False((bool)response["success"]);
+            Assert.False((bool)program.PostJson("ClientInfo", new { })["localServerRunning"]);
+            RestartWithoutLocalServer();
+        }
+
+        /// <summary>Runs the local-server wizard from ConfigureLocalServer while another program listens on port 9003.</summary>
+        private Newtonsoft.Json.Linq.JObject ConfigureLocalServerWhilePortIsTaken(params string[] answers)
         {
             RestartWithoutLocalServer();
             var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 9003);
@@ -252,18 +250,15 @@ namespace CyraRel.Tests
             {
                 Task<string> call = Task.Run(() => program.Post("ConfigureLocalServer", new { installId = LocalServerInstall, installationDomain = "teste", fullInstallationDomain = "teste.erp.example" }));
                 ProgramUi.Click("Iniciar configura");
-                ProgramUi.Click("OK");                      // "A porta 9003 já está sendo utilizada...": the user goes on
-                ProgramUi.Click("OK");                      // "ATENÇÃO: ... * Erro: Erro ao iniciar o serviço do Servidor Local"
+                foreach (string answer in answers)
+                    ProgramUi.Click(answer);
                 ProgramUi.Click("Fechar");
 
-                var response = Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
-                Assert.False((bool)response["success"]);
-                Assert.False((bool)program.PostJson("ClientInfo", new { })["localServerRunning"]);
+                return Newtonsoft.Json.Linq.JObject.Parse(ProgramUi.Wait(call));
             }
             finally
             {
                 listener.Stop();
-                RestartWithoutLocalServer();
             }
         }
 
