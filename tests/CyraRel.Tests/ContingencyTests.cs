@@ -63,7 +63,7 @@ namespace CyraRel.Tests
             program.Restart(() => ConfigureOffline(false, 41));
 
             // The form asks whether to configure it and then says it is not configured: both boxes are closed.
-            var response = WhileClosingMessageBoxes(() => program.PostJson("GenerateContingencyNfce", GenerateRequest()));
+            var response = ProgramFixture.Answering(() => program.PostJson("GenerateContingencyNfce", GenerateRequest()), "Escape");
 
             Assert.False((bool)response["success"]);
             Assert.Equal("Operação cancelada", (string)response["message"]);
@@ -205,19 +205,6 @@ namespace CyraRel.Tests
                 QRCodeNfceTokenCsc = "0123456789ABCDEF0123456789ABCDEF",
                 BillingAddressInvoice = new AddressInfo { Address = "Rua dos Andradas", Number = "100", Quarter = "Centro", City = "Porto Alegre", CityIbgeCode = 4314902, State = "RS", ZipCode = "90020-000" },
             };
-        }
-
-        /// <summary>
-        /// Runs the call while pressing Escape in the display every second, which closes whatever message box
-        /// the program shows.
-        /// </summary>
-        private static T WhileClosingMessageBoxes<T>(Func<T> call)
-        {
-            var task = Task.Run(call);
-            // Each of the program's windows (the message boxes carry its title) is given the focus and an Escape
-            while (!task.Wait(TimeSpan.FromSeconds(1)))
-                Process.Start(new ProcessStartInfo("bash", $"-c \"for w in $(xdotool search --name '^{new CyraRel.Models.AppGlobalConfiguration().APPLICATION_TITLE}$'); do xdotool windowfocus $w key Escape; done\"") { UseShellExecute = false })?.WaitForExit();
-            return task.Result;
         }
 
         private static XmlDocument Xml(string text)

@@ -74,14 +74,14 @@ namespace CyraRel.Tests
         }
 
         /// <summary>
-        /// Makes the call while the program's windows (its error window carries its title) are each given the focus and a
-        /// Return, which closes the error window by its focused button.
+        /// Makes the call while the program's windows (its error window and message boxes carry its title) are each given
+        /// the focus and the key: Return closes the error window by its focused button, Escape a message box.
         /// </summary>
-        public static T Answering<T>(Func<T> call)
+        public static T Answering<T>(Func<T> call, string key = "Return")
         {
             var task = System.Threading.Tasks.Task.Run(call);
             while (!task.Wait(TimeSpan.FromSeconds(1)))
-                Process.Start(new ProcessStartInfo("bash", $"-c \"for w in $(xdotool search --name '^{new AppGlobalConfiguration().APPLICATION_TITLE}$'); do xdotool windowfocus $w key Return; done\"") { UseShellExecute = false })?.WaitForExit();
+                Process.Start(new ProcessStartInfo("bash", $"-c \"for w in $(xdotool search --name '^{new AppGlobalConfiguration().APPLICATION_TITLE}$'); do xdotool windowfocus $w key {key}; done\"") { UseShellExecute = false })?.WaitForExit();
             return task.Result;
         }
 
