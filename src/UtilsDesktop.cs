@@ -26,15 +26,15 @@ namespace CyraRel
 {
     public static class UtilsDesktop
     {
-        private static AppGlobalConfiguration static_AppGlobalConfiguration = null;
+        private static AppGlobalConfiguration appGlobalConfiguration = null;
 
         public static AppGlobalConfiguration GetAppGlobalConfiguration()
         {
-            if (static_AppGlobalConfiguration != null)
-                return static_AppGlobalConfiguration;
+            if (appGlobalConfiguration != null)
+                return appGlobalConfiguration;
 
-            static_AppGlobalConfiguration = new AppGlobalConfiguration();
-            return static_AppGlobalConfiguration;
+            appGlobalConfiguration = new AppGlobalConfiguration();
+            return appGlobalConfiguration;
         }
 
         public static bool ValidateBaseRequest(BaseRequest request)
