@@ -153,10 +153,10 @@ namespace CyraRel
 
         public static string GetCertUtilPath()
         {
-            string certUitlPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86), "certutil.exe");
-            if(!File.Exists(certUitlPath))
-                throw new InvalidOperationException(string.Format("Aplicativo do Windows certutil.exe não encontrado -- Caminho: {0}", certUitlPath));
-            return certUitlPath;
+            string certUtilPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86), "certutil.exe");
+            if(!File.Exists(certUtilPath))
+                throw new InvalidOperationException(string.Format("Aplicativo do Windows certutil.exe não encontrado -- Caminho: {0}", certUtilPath));
+            return certUtilPath;
         }
 
         public static string GetMakecertPath()
