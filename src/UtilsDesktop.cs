@@ -345,7 +345,7 @@ namespace CyraRel
                 string[] server = serverVersion.Split('.');
                 string[] clientParts = clientVersion.Split('.');
 
-                bool clientVersionIsLessThenServerVersion = false;
+                bool clientVersionIsLessThanServerVersion = false;
 
                 FileInfo fiUpdateToUncompress = new FileInfo(Path.Combine(executableFolderPath, config.UPDATE_FOLDER, config.UPDATE_FILE_NAME));
                 Uri urlDownloadExe = urlServerUpdate;
@@ -362,7 +362,7 @@ namespace CyraRel
                 fiUpdateToUncompress.Directory.GetFiles().ToList().ForEach(a => a.Delete());
                 fiUpdateToUncompress.Directory.GetDirectories().ToList().ForEach(a => a.Delete(true));
 
-                if(clientVersionIsLessThenServerVersion)
+                if(clientVersionIsLessThanServerVersion)
                 {
                     using(WebClient client2 = new WebClient())
                         client2.DownloadFile(urlDownloadExe, fiUpdateToUncompress.FullName);
@@ -929,10 +929,10 @@ namespace CyraRel
         {
             try
             {
-                LocalServerErpStatus localServerErrStatus = GetLocalServerErpStatus();
+                LocalServerErpStatus localServerErpStatus = GetLocalServerErpStatus();
                 MainForm form = GetMainFormInstance();
                 if(form != null)
-                    form.ChangeLocalServerErpStatus(localServerErrStatus, false);
+                    form.ChangeLocalServerErpStatus(localServerErpStatus, false);
             }
             catch(Exception ex)
             {
@@ -949,14 +949,14 @@ namespace CyraRel
             RalsaZo.Models.CyraRel.ServerConfigParameter parameters = new RalsaZo.Models.CyraRel.ServerConfigParameter(UtilsConfiguration.InstallID);
             RalsaZo.Models.CyraRel.ServerConfig erpServerConfig = UtilsApiErp.GetServerConfig(parameters);
             
-            LocalServerErpStatus localServerErrStatus = LocalServerErpStatus.Invalid;
+            LocalServerErpStatus localServerErpStatus = LocalServerErpStatus.Invalid;
             if(erpServerConfig != null && 
                 string.Equals(erpServerConfig.LocalServerIp, UtilsConfiguration.LocalServerIp, StringComparison.CurrentCultureIgnoreCase) &&
                 erpServerConfig.LocalServerPort == UtilsConfiguration.LocalServerPort)
             {
-                localServerErrStatus = LocalServerErpStatus.Correct;
+                localServerErpStatus = LocalServerErpStatus.Correct;
             }
-            return localServerErrStatus;
+            return localServerErpStatus;
         }
 
         public static bool CheckInstallDomainIsValid(string domain, out string errorMessage)
@@ -1002,9 +1002,9 @@ namespace CyraRel
 
             return tableStructure;
         }
-        public static TableStructure GetTableStructure(string tableName, List<TableStructure> listTableStrucure)
+        public static TableStructure GetTableStructure(string tableName, List<TableStructure> listTableStructure)
         {
-            TableStructure tableStructure = listTableStrucure.FirstOrDefault(a => a.Name.Equals(tableName, StringComparison.CurrentCultureIgnoreCase));
+            TableStructure tableStructure = listTableStructure.FirstOrDefault(a => a.Name.Equals(tableName, StringComparison.CurrentCultureIgnoreCase));
             return tableStructure;
         }
 
