@@ -980,7 +980,7 @@ namespace CyraRel
             return true;
         }
 
-        public static string TrucanteText(this string text, int maxLength)
+        public static string TruncateText(this string text, int maxLength)
         {
             if(text == null)
                 return null;

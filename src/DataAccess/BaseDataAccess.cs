@@ -58,7 +58,7 @@ namespace CyraRel.DataAccess
                 catch (Exception ex)
                 {
 
-                    string errorMsg = string.Format("Erro ao executar comando no SqLite -- ERRO: {0} -- SQL: {1} ...", ex.Message, sql.TrucanteText(2000));
+                    string errorMsg = string.Format("Erro ao executar comando no SqLite -- ERRO: {0} -- SQL: {1} ...", ex.Message, sql.TruncateText(2000));
                     Log.WriteError(errorMsg, ex, MethodBase.GetCurrentMethod(), sql);
                     throw new InvalidOperationException(errorMsg, ex);
                 }
@@ -94,7 +94,7 @@ namespace CyraRel.DataAccess
                 }
                 catch (Exception ex)
                 {
-                    string errorMsg = string.Format("Erro ao executar comando no SqLite -- ERRO: {0} -- SQL: {1} ...", ex.Message, sql.TrucanteText(2000));
+                    string errorMsg = string.Format("Erro ao executar comando no SqLite -- ERRO: {0} -- SQL: {1} ...", ex.Message, sql.TruncateText(2000));
                     Log.WriteError(errorMsg, ex, MethodBase.GetCurrentMethod(), sql);
                     throw new InvalidOperationException(errorMsg, ex);
                 }
@@ -217,7 +217,7 @@ namespace CyraRel.DataAccess
                 }
                 catch (Exception ex)
                 {
-                    string errorMsg = string.Format("Erro ao executar comando no GenerateTableSnapshot -- ERRO: {0} -- SQL: {1} ...", ex.Message, sql.TrucanteText(2000));
+                    string errorMsg = string.Format("Erro ao executar comando no GenerateTableSnapshot -- ERRO: {0} -- SQL: {1} ...", ex.Message, sql.TruncateText(2000));
                     Log.WriteError(errorMsg, ex, MethodBase.GetCurrentMethod(), sql);
                     throw new InvalidOperationException(errorMsg, ex);
                 }
@@ -253,7 +253,7 @@ namespace CyraRel.DataAccess
                 }
                 catch (Exception ex)
                 {
-                    string errorMsg = string.Format("Erro ao executar comando no SqLite -- ERRO: {0} -- SQL: {1} ...", ex.Message, sql.TrucanteText(2000));
+                    string errorMsg = string.Format("Erro ao executar comando no SqLite -- ERRO: {0} -- SQL: {1} ...", ex.Message, sql.TruncateText(2000));
                     Log.WriteError(errorMsg, ex, MethodBase.GetCurrentMethod(), sql);
                     throw new InvalidOperationException(errorMsg, ex);
                 }
