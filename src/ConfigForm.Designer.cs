@@ -63,7 +63,7 @@ namespace CyraRel
             this.colPrinterName = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.colPrinterDevice = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.label11 = new System.Windows.Forms.Label();
-            this.numCertificateWaintingTime = new System.Windows.Forms.NumericUpDown();
+            this.numCertificateWaitingTime = new System.Windows.Forms.NumericUpDown();
             this.chkUseWindowsCertificateInterfaceOnly = new System.Windows.Forms.CheckBox();
             this.pnlButtons.SuspendLayout();
             this.tabMain.SuspendLayout();
@@ -78,7 +78,7 @@ namespace CyraRel
             ((System.ComponentModel.ISupportInitialize)(this.numNfceOfflineSerie)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.numNfceOfflineNumber)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.gridPrinters)).BeginInit();
-            ((System.ComponentModel.ISupportInitialize)(this.numCertificateWaintingTime)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.numCertificateWaitingTime)).BeginInit();
             this.SuspendLayout();
             // 
             // pnlButtons
@@ -211,7 +211,7 @@ namespace CyraRel
             // tabCertificate
             // 
             this.tabCertificate.Controls.Add(this.label11);
-            this.tabCertificate.Controls.Add(this.numCertificateWaintingTime);
+            this.tabCertificate.Controls.Add(this.numCertificateWaitingTime);
             this.tabCertificate.Controls.Add(this.chkUseWindowsCertificateInterfaceOnly);
             this.tabCertificate.Location = new System.Drawing.Point(4, 22);
             this.tabCertificate.Name = "tabCertificate";
@@ -563,14 +563,14 @@ namespace CyraRel
             this.label11.TabIndex = 0;
             this.label11.Text = "Tempo de espera do certificado:";
             // 
-            // numCertificateWaintingTime
+            // numCertificateWaitingTime
             // 
-            this.numCertificateWaintingTime.Location = new System.Drawing.Point(200, 15);
-            this.numCertificateWaintingTime.Maximum = new decimal(new int[] { 999, 0, 0, 0});
-            this.numCertificateWaintingTime.Minimum = new decimal(new int[] { 1, 0, 0, 0});
-            this.numCertificateWaintingTime.Name = "numCertificateWaintingTime";
-            this.numCertificateWaintingTime.Size = new System.Drawing.Size(80, 20);
-            this.numCertificateWaintingTime.TabIndex = 1;
+            this.numCertificateWaitingTime.Location = new System.Drawing.Point(200, 15);
+            this.numCertificateWaitingTime.Maximum = new decimal(new int[] { 999, 0, 0, 0});
+            this.numCertificateWaitingTime.Minimum = new decimal(new int[] { 1, 0, 0, 0});
+            this.numCertificateWaitingTime.Name = "numCertificateWaitingTime";
+            this.numCertificateWaitingTime.Size = new System.Drawing.Size(80, 20);
+            this.numCertificateWaitingTime.TabIndex = 1;
             // 
             // chkUseWindowsCertificateInterfaceOnly
             // 
@@ -601,7 +601,7 @@ namespace CyraRel
             ((System.ComponentModel.ISupportInitialize)(this.numNfceOfflineSerie)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.numNfceOfflineNumber)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.gridPrinters)).EndInit();
-            ((System.ComponentModel.ISupportInitialize)(this.numCertificateWaintingTime)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.numCertificateWaitingTime)).EndInit();
             this.grpLocalServer.ResumeLayout(false);
             this.grpLocalServer.PerformLayout();
             this.grpMainService.ResumeLayout(false);
@@ -672,7 +672,7 @@ namespace CyraRel
         private System.Windows.Forms.DataGridViewTextBoxColumn colPrinterName;
         private System.Windows.Forms.DataGridViewTextBoxColumn colPrinterDevice;
         private System.Windows.Forms.Label label11;
-        private System.Windows.Forms.NumericUpDown numCertificateWaintingTime;
+        private System.Windows.Forms.NumericUpDown numCertificateWaitingTime;
         private System.Windows.Forms.CheckBox chkUseWindowsCertificateInterfaceOnly;
     }
 }

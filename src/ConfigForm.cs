@@ -98,7 +98,7 @@ namespace CyraRel
             }
 
             // Certificado
-            SetValue(numCertificateWaintingTime, UtilsConfiguration.CertificateWaintingTime);
+            SetValue(numCertificateWaitingTime, UtilsConfiguration.CertificateWaintingTime);
             chkUseWindowsCertificateInterfaceOnly.Checked = UtilsConfiguration.UseWindowsCertificateInterfaceOnly;
 
             if (this.Mode == Modes.LocalServer)
@@ -294,7 +294,7 @@ namespace CyraRel
             }
             UtilsConfiguration.BarTabPrinterName = printers;
 
-            UtilsConfiguration.CertificateWaintingTime = (int)numCertificateWaintingTime.Value;
+            UtilsConfiguration.CertificateWaintingTime = (int)numCertificateWaitingTime.Value;
             UtilsConfiguration.UseWindowsCertificateInterfaceOnly = chkUseWindowsCertificateInterfaceOnly.Checked;
 
             Log.WriteInformation("Configurações gravadas", MethodBase.GetCurrentMethod());

@@ -518,19 +518,19 @@ namespace CyraRel
             {
                 AppGlobalConfiguration appGlobalConfiguration = UtilsDesktop.GetAppGlobalConfiguration();
 
-                int waintingTime = RalsaZo.Library.Parser.ToInt32(GetRegistryKey("CertificateWaintingTime"));
+                int waitingTime = RalsaZo.Library.Parser.ToInt32(GetRegistryKey("CertificateWaintingTime"));
 
-                if (waintingTime <= 0)
-                    waintingTime = appGlobalConfiguration.CERTIFICATE_DEFAULT_WAINTING_TIME;
+                if (waitingTime <= 0)
+                    waitingTime = appGlobalConfiguration.CERTIFICATE_DEFAULT_WAITING_TIME;
 
-                return waintingTime;
+                return waitingTime;
             }
             set
             {
                 if (value <= 0)
                 {
                     AppGlobalConfiguration appGlobalConfiguration = UtilsDesktop.GetAppGlobalConfiguration();
-                    SaveRegistryKey("CertificateWaintingTime", appGlobalConfiguration.CERTIFICATE_DEFAULT_WAINTING_TIME.ToString());
+                    SaveRegistryKey("CertificateWaintingTime", appGlobalConfiguration.CERTIFICATE_DEFAULT_WAITING_TIME.ToString());
                 }
                 else
                 {
