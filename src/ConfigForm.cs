@@ -98,7 +98,7 @@ namespace CyraRel
             }
 
             // Certificado
-            SetValue(numCertificateWaitingTime, UtilsConfiguration.CertificateWaintingTime);
+            SetValue(numCertificateWaitingTime, UtilsConfiguration.CertificateWaitingTime);
             chkUseWindowsCertificateInterfaceOnly.Checked = UtilsConfiguration.UseWindowsCertificateInterfaceOnly;
 
             if (this.Mode == Modes.LocalServer)
@@ -294,7 +294,7 @@ namespace CyraRel
             }
             UtilsConfiguration.BarTabPrinterName = printers;
 
-            UtilsConfiguration.CertificateWaintingTime = (int)numCertificateWaitingTime.Value;
+            UtilsConfiguration.CertificateWaitingTime = (int)numCertificateWaitingTime.Value;
             UtilsConfiguration.UseWindowsCertificateInterfaceOnly = chkUseWindowsCertificateInterfaceOnly.Checked;
 
             Log.WriteInformation("Configurações gravadas", MethodBase.GetCurrentMethod());

@@ -368,9 +368,9 @@ namespace CyraRel
                                                         selectedCertificate,
                                                         xmlDocument);
 
-            // Each unit of CertificateWaintingTime adds 30 seconds before posting. For example, 2
+            // Each unit of CertificateWaitingTime adds 30 seconds before posting. For example, 2
             // gives 60000 ms; 0 gives no wait.
-            Thread.Sleep(UtilsConfiguration.CertificateWaintingTime * 30000);
+            Thread.Sleep(UtilsConfiguration.CertificateWaitingTime * 30000);
             string responseResult = issuerRequest.post(ErpFactory.CreateIssuerRequestInfo(0), string.Empty);
 
             // ServicePointManager.SecurityProtocol is process-wide, so after this retry every

@@ -512,7 +512,7 @@ namespace CyraRel
             }
         }
         
-        public static int CertificateWaintingTime
+        public static int CertificateWaitingTime
         {
             get
             {
