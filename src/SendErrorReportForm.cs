@@ -202,10 +202,10 @@ namespace CyraRel
                 // ms.
                 System.Threading.Thread.Sleep(500);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 param.StatusMessage = $"Erro ao coletar o log";
-                param.ErrorMessage = $"Erro ao coletar o log de erros: {ex2.Message}";
+                param.ErrorMessage = $"Erro ao coletar o log de erros: {ex.Message}";
                 param.Success = false;
                 worker.ReportProgress(UtilsDesktop.CalculateProgress(stepAtual, totalSteps), param);
                 e.Result = param;
@@ -218,24 +218,24 @@ namespace CyraRel
                 worker.ReportProgress(UtilsDesktop.CalculateProgress(stepAtual, totalSteps), param);
                 Utils.Log.SendErrorReportWebApi(param.ErrorReportInfo);
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                Utils.Log.WriteError($"Erro no envio do relatório de erro -- tentativa 1/2 -- {ex3.Message}", ex3, System.Reflection.MethodBase.GetCurrentMethod(), null);
+                Utils.Log.WriteError($"Erro no envio do relatório de erro -- tentativa 1/2 -- {ex.Message}", ex, System.Reflection.MethodBase.GetCurrentMethod(), null);
                 try
                 {
                     // Under the debugger the second attempt is skipped, so the first error goes
                     // straight to the failure path below.
-                    if (System.Diagnostics.Debugger.IsAttached) throw ex3;
+                    if (System.Diagnostics.Debugger.IsAttached) throw ex;
                     stepAtual++;
                     param.StatusMessage = $"Enviando o log de erros, tentativa 2/2...";
                     worker.ReportProgress(UtilsDesktop.CalculateProgress(stepAtual, totalSteps), param);
                     Utils.Log.SendErrorReportWebApi(param.ErrorReportInfo);
                 }
-                catch (Exception ex4)
+                catch (Exception retryEx)
                 {
-                    Utils.Log.WriteError($"Erro no envio do relatório de erro -- tentativa 2/2 -- {ex4.Message}", ex4, System.Reflection.MethodBase.GetCurrentMethod(), null);
+                    Utils.Log.WriteError($"Erro no envio do relatório de erro -- tentativa 2/2 -- {retryEx.Message}", retryEx, System.Reflection.MethodBase.GetCurrentMethod(), null);
                     param.StatusMessage = $"Erro no envio do log";
-                    param.ErrorMessage = $"Erro ao enviar o log de erros: {ex4.Message}";
+                    param.ErrorMessage = $"Erro ao enviar o log de erros: {retryEx.Message}";
                     param.Success = false;
                     worker.ReportProgress(UtilsDesktop.CalculateProgress(stepAtual, totalSteps), param);
                     e.Result = param;
