@@ -251,7 +251,6 @@ namespace CyraRel
 
         void sendErrorReportWorker_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            BackgroundWorker backgroundWorker = sender as BackgroundWorker;
             // Every report passes the same param instance, so the text read here is whatever
             // DoWork set most recently, not necessarily the value at the time of the report.
             SendErrorReportParam param = e.UserState as SendErrorReportParam;
@@ -261,7 +260,6 @@ namespace CyraRel
 
         private void sendErrorReportWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            BackgroundWorker backgroundWorker = sender as BackgroundWorker;
             // Reading e.Result when e.Error is set rethrows the worker's exception, so the result
             // is read only when the worker ended without an unhandled error.
             SendErrorReportParam param = e.Error == null ? e.Result as SendErrorReportParam : null;
