@@ -33,8 +33,7 @@ namespace CyraRel
         /// </summary>
         private bool IsAutoUpdateEnabled()
         {
-            var enabled = !System.Diagnostics.Debugger.IsAttached;
-            return enabled;
+            return !Debugger.IsAttached;
         }
 
         private MainServiceSituation mainServiceSituation;

@@ -183,15 +183,12 @@ namespace CyraRel
 
         public static string GetCertificatePath(string certificateFilename)
         {
-            string certificateFilepath = Path.Combine(GetCertificateFolderPath(), certificateFilename);
-
-            return certificateFilepath;
+            return Path.Combine(GetCertificateFolderPath(), certificateFilename);
         }
 
         public static string GetResourcesOmegaNFPath()
         {
-            string resourcesPath = Path.Combine(GetExecuteDirectory(), "ResourcesOmegaNF");
-            return resourcesPath;
+            return Path.Combine(GetExecuteDirectory(), "ResourcesOmegaNF");
         }
 
         public static X509Certificate2 GetCertificateRalsaZo()
@@ -205,8 +202,7 @@ namespace CyraRel
                 if(!File.Exists(filepath))
                     return null;
 
-                X509Certificate2 cert = new CertificateManager().GetCertificateFromFile(filepath, config.CERTIFICATE_RALSAZO_PASSWORD, false);
-                return cert;
+                return new CertificateManager().GetCertificateFromFile(filepath, config.CERTIFICATE_RALSAZO_PASSWORD, false);
             }
             catch(Exception ex)
             {
@@ -408,9 +404,7 @@ namespace CyraRel
             string updateFolderPath = Path.Combine(executableFolderPath, config.UPDATE_FOLDER);
             if(!Directory.Exists(updateFolderPath))
                 Directory.CreateDirectory(updateFolderPath);
-            string dotNetFilepath = Path.Combine(updateFolderPath, config.DOTNET_UPDATE_FILE_NAME);
-
-            return dotNetFilepath;
+            return Path.Combine(updateFolderPath, config.DOTNET_UPDATE_FILE_NAME);
         }
         public static void DownloadUpdateDotNet()
         {
@@ -795,8 +789,7 @@ namespace CyraRel
                     }
                 }
 
-                string logData = stringBuilderLog.ToString();
-                Log.WriteInformation(logData);
+                Log.WriteInformation(stringBuilderLog.ToString());
             }
             catch(Exception ex)
             {
@@ -988,7 +981,7 @@ namespace CyraRel
             if(text.Length < maxLength)
                 return text;
 
-            text = text.Substring(0, maxLength); return text;
+            return text.Substring(0, maxLength);
         }
 
         public static TableStructure GetTableStructure(TablesEnum table)
@@ -998,14 +991,11 @@ namespace CyraRel
         public static TableStructure GetTableStructure(string tableName)
         {
             var data = CyraRel.Service.ErpFactory.CreatePdvTableStructureBusiness().ListTableStructureAsync(CyraRel.Service.ErpFactory.CreateRequestInfo(0)).GetAwaiter().GetResult();
-            var tableStructure = CyraRel.UtilsDesktop.GetTableStructure(tableName, data);
-
-            return tableStructure;
+            return CyraRel.UtilsDesktop.GetTableStructure(tableName, data);
         }
         public static TableStructure GetTableStructure(string tableName, List<TableStructure> listTableStructure)
         {
-            TableStructure tableStructure = listTableStructure.FirstOrDefault(a => a.Name.Equals(tableName, StringComparison.CurrentCultureIgnoreCase));
-            return tableStructure;
+            return listTableStructure.FirstOrDefault(a => a.Name.Equals(tableName, StringComparison.CurrentCultureIgnoreCase));
         }
 
         public static void WriteDatabaseSnapshotOnDebug(DatabaseConfig databaseConfig, DatabaseTransaction transaction)

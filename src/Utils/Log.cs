@@ -81,8 +81,7 @@ namespace CyraRel.Utils
         private static String GetLogFolder()
         {
             // Logs are kept per install ID under log\<InstallID>.
-            String logFolder = RalsaZo.Library.IO.GetFullPathFromRelative(System.Reflection.Assembly.GetExecutingAssembly(), String.Format("log\\{0}", UtilsConfiguration.InstallID));
-            return logFolder;
+            return RalsaZo.Library.IO.GetFullPathFromRelative(System.Reflection.Assembly.GetExecutingAssembly(), String.Format("log\\{0}", UtilsConfiguration.InstallID));
         }
 
         public static void Clear(Boolean onlyExceeding = false)
@@ -142,8 +141,7 @@ namespace CyraRel.Utils
         {
             // Logging is always on while debugging. Otherwise the LogEnabled app setting must
             // equal "true" in any case, and a missing key reads as off.
-            Boolean isLogEnabled = Debugger.IsAttached || String.Equals(ConfigurationManager.AppSettings["LogEnabled"], "true", StringComparison.OrdinalIgnoreCase);
-            return isLogEnabled;
+            return Debugger.IsAttached || String.Equals(ConfigurationManager.AppSettings["LogEnabled"], "true", StringComparison.OrdinalIgnoreCase);
         }
 
         private static string FormatStringToPost(string text)
@@ -152,8 +150,7 @@ namespace CyraRel.Utils
             if (String.IsNullOrEmpty(text))
                 return text;
 
-            text = HttpUtility.UrlEncode(text);
-            return text;
+            return HttpUtility.UrlEncode(text);
         }
 
         public static void SendErrorReportWebApi(ErrorReportInfo info)
