@@ -599,9 +599,9 @@ namespace CyraRel
 
         public void CheckLocalServerErpStatus()
         {
-            ThreadStart objThreadStart = new ThreadStart(UtilsDesktop.UpdateLocalServerErpStatusThreadMethod);
-            var objThread = new Thread(objThreadStart);
-            objThread.Start();
+            ThreadStart threadStart = new ThreadStart(UtilsDesktop.UpdateLocalServerErpStatusThreadMethod);
+            var thread = new Thread(threadStart);
+            thread.Start();
         }
 
         public void ChangeLocalServerStatus(LocalServerStatus localServerStatus, LocalServerErpStatus erpStatus, string message, Boolean updateConfigWindow)

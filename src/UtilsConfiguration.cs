@@ -541,7 +541,7 @@ namespace CyraRel
 
         public static bool UseWindowsCertificateInterfaceOnly
         {
-            get => bool.TryParse(GetRegistryKey("UseWindowsCertificateInterfaceOnly", "false"), out bool uwcio) ? uwcio : false;
+            get => bool.TryParse(GetRegistryKey("UseWindowsCertificateInterfaceOnly", "false"), out bool enabled) ? enabled : false;
             set => SaveRegistryKey("UseWindowsCertificateInterfaceOnly", value.ToString().ToLowerInvariant());
         }
 
