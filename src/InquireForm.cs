@@ -55,7 +55,7 @@ namespace CyraRel
             return result;
         }
 
-        private void SendForm_Load(object sender, EventArgs e)
+        private void InquireForm_Load(object sender, EventArgs e)
         {
 
             InquireRequest serviceRequest = this.ServiceRequest;

@@ -264,7 +264,7 @@ namespace CyraRel
             this.MinimizeBox = false;
             this.Name = "NFeForm";
             this.Text = "Emissor de Nota Fiscal Eletrônica";
-            this.Load += new System.EventHandler(this.SendForm_Load);
+            this.Load += new System.EventHandler(this.NFeForm_Load);
             this.pnlButtons.ResumeLayout(false);
             this.pnlCertificate.ResumeLayout(false);
             this.pnlCertificate.PerformLayout();

@@ -80,7 +80,7 @@ namespace CyraRel
             return result;
         }
 
-        private void SendForm_Load(object sender, EventArgs e)
+        private void NFeForm_Load(object sender, EventArgs e)
         {
             BaseRequest sendRequest = this.ServiceRequest;
 

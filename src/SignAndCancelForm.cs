@@ -93,7 +93,7 @@ namespace CyraRel
         /// Validates the request and shows the document type. If a certificate was saved for this
         /// installation, the cancellation starts at once, with no click needed.
         /// </summary>
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndCancelForm_Load(object sender, EventArgs e)
         {
             SignAndSendRequest request = this.ServiceRequest;
 
@@ -786,7 +786,7 @@ namespace CyraRel
             this.MinimizeBox = false;
             this.Name = "SignAndSendForm";
             this.Text = "Emissor de Nota Fiscal Eletrônica";
-            this.Load += new System.EventHandler(this.SendForm_Load);
+            this.Load += new System.EventHandler(this.SignAndCancelForm_Load);
             this.pnlButtons.ResumeLayout(false);
             this.pnlCertificate.ResumeLayout(false);
             this.pnlCertificate.PerformLayout();

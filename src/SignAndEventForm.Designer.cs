@@ -271,7 +271,7 @@ namespace CyraRel
             this.MinimizeBox = false;
             this.Name = "SignAndSendForm";
             this.Text = "Emissor de Nota Fiscal Eletrônica";
-            this.Load += new System.EventHandler(this.SendForm_Load);
+            this.Load += new System.EventHandler(this.SignAndEventForm_Load);
             this.pnlButtons.ResumeLayout(false);
             this.pnlCertificate.ResumeLayout(false);
             this.pnlCertificate.PerformLayout();

@@ -78,7 +78,7 @@ namespace CyraRel
             private string xml { get; set; }
         }
 
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndEventForm_Load(object sender, EventArgs e)
         {
             SignAndSendRequest serviceRequest = ServiceRequest;
 

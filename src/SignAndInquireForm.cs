@@ -36,7 +36,7 @@ namespace CyraRel
         private AppGlobalConfiguration appGlobalConfiguration = UtilsDesktop.GetAppGlobalConfiguration();
         /// <summary>
         /// Source IDs that are tied to a specific build of the application. See the check in
-        /// SendForm_Load.
+        /// SignAndInquireForm_Load.
         /// </summary>
         private List<int> ValidateSourceIDList { get; set; } = new List<int>() { 57, 79, 78, 93, 46, 94 };
 
@@ -85,7 +85,7 @@ namespace CyraRel
             return result;
         }
 
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndInquireForm_Load(object sender, EventArgs e)
         {
             var serviceRequest = ServiceRequest;
 

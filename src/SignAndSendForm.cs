@@ -39,12 +39,12 @@ namespace CyraRel
         private string invoiceData { get; set; }
         /// <summary>
         /// Only these SourceID values must match the running application's SOURCE_ID; any other
-        /// value, including zero or a negative one, skips the version check in SendForm_Load.
+        /// value, including zero or a negative one, skips the version check in SignAndSendForm_Load.
         /// </summary>
         private List<int> ValidateSourceIDList { get; set; } = new List<int> { 57, 79, 78, 93, 46, 94 };
         private AppGlobalConfiguration appGlobalConfiguration = UtilsDesktop.GetAppGlobalConfiguration();
         /// <summary>
-        /// Stays null until the user picks a certificate or SendForm_Load restores the one saved
+        /// Stays null until the user picks a certificate or SignAndSendForm_Load restores the one saved
         /// for the InstallID.
         /// </summary>
         private ICertificate selectedCertificate = null;
@@ -85,7 +85,7 @@ namespace CyraRel
         /// Validates the request, shows the document type and, if a certificate was saved for this
         /// InstallID, starts sending at once without waiting for the user.
         /// </summary>
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndSendForm_Load(object sender, EventArgs e)
         {
             var request = this.ServiceRequest;
 

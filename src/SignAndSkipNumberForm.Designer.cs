@@ -226,7 +226,7 @@ namespace CyraRel
             this.MinimizeBox = false;
             this.Name = "SignAndSkipNumberForm";
             this.Text = "Emissor de Nota Fiscal Eletrônica";
-            this.Load += new System.EventHandler(this.SendForm_Load);
+            this.Load += new System.EventHandler(this.SignAndSkipNumberForm_Load);
             this.pnlButtons.ResumeLayout(false);
             this.pnlCertificate.ResumeLayout(false);
             this.pnlCertificate.PerformLayout();

@@ -80,7 +80,7 @@ namespace CyraRel
         #endregion
 
         #region Form events
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndSkipNumberForm_Load(object sender, EventArgs e)
         {
             var request = this.ServiceRequest;
             // The action button and certificate panel stay hidden until a certificate is
