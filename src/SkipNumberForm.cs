@@ -362,7 +362,7 @@ namespace CyraRel
             DoAction();
         }
 
-        private void btnSkipNumber_Click(object sender, EventArgs e)
+        private void btnCancel_Click(object sender, EventArgs e)
         {
             Cancel();
         }
