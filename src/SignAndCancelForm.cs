@@ -314,8 +314,6 @@ namespace CyraRel
             worker.ReportProgress(10, "Iniciando processo de cancelamento do documento fiscal. NÃO FECHE ESTÁ JANELA.");
 
             GenerateXmlRequest serviceGenerateRequest = new GenerateXmlRequest();
-
-            serviceGenerateRequest = new GenerateXmlRequest();
             serviceGenerateRequest.invoiceData = invoiceData;
             // The server returns the XML unsigned because it is signed below with
             // selectedCertificate.
@@ -324,7 +322,6 @@ namespace CyraRel
             serviceGenerateRequest.methodRequest = 6; //6 -- Cancelar o documento fiscal
 
             JsonWebClient jsonWebClientGen = new JsonWebClient();
-            jsonWebClientGen = new JsonWebClient();
             jsonWebClientGen.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
             // 180000 ms is 3 minutes per server call.
             jsonWebClientGen.TimeOutMilliseconds = 180000;
@@ -353,7 +350,6 @@ namespace CyraRel
                 // LoadXml throws on malformed signed XML, which ends the work as e.Error.
                 // buildRequest receives both the string and the parsed document.
                 XmlDocument xmlSignedDoc = new XmlDocument();
-                xmlSignedDoc = new XmlDocument();
                 xmlSignedDoc.LoadXml(xmlSigned);
 
                 Request issuerRequest = soapClient.buildRequest(Service.ErpFactory.CreateIssuerRequestInfo(0), generateXmlResponse.provider, xmlSigned, null, selectedCertificate, xmlSignedDoc);

@@ -308,8 +308,6 @@ namespace CyraRel
             worker.ReportProgress(10, "Iniciando processo de envio de evento para o documento fiscal. NÃO FECHE ESTÁ JANELA.");
 
             var genXmlReq = new GenerateXmlRequest();
-
-            genXmlReq = new GenerateXmlRequest();
             genXmlReq.incident = incident;
             genXmlReq.invoiceData = invoiceData;
             // The service returns unsigned XML because the signature is applied below with the
@@ -318,8 +316,6 @@ namespace CyraRel
             genXmlReq.methodRequest = 5;
 
             var customWb = new Utils.JsonWebClient();
-
-            customWb = new Utils.JsonWebClient();
             customWb.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
             // Three minutes equals 180000 ms.
             customWb.TimeOutMilliseconds = (int)TimeSpan.FromMinutes(3).TotalMilliseconds;
@@ -348,7 +344,6 @@ namespace CyraRel
                 // is parsed into doc, and both are handed to buildRequest.
                 string signedXML = providerService.Sign(dtoResp.provider, dtoResp.xml, selectedCertificate);
                 XmlDocument doc = new XmlDocument();
-                doc = new XmlDocument();
                 doc.LoadXml(signedXML);
                 RalsaZo.InvoiceIssuer.Models.ViewModel.Request requestVm = cliente.buildRequest(ErpFactory.CreateIssuerRequestInfo(), dtoResp.provider, signedXML, (string)null, selectedCertificate, doc, null);
                 string respOp = requestVm.post(ErpFactory.CreateIssuerRequestInfo(), string.Empty, (string)null);

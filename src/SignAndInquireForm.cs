@@ -331,7 +331,6 @@ namespace CyraRel
                 foreach (var item in InvoiceControlDataList)
                 {
                     GenerateXmlRequest generateXmlRequest = new GenerateXmlRequest();
-                    generateXmlRequest = new GenerateXmlRequest();
                     generateXmlRequest.invoiceData = this.invoiceData;
                     generateXmlRequest.invoiceControlData = item;
                     generateXmlRequest.signXml = false; /* DESNECESSÁRIO, pois nesse ponto ele só estará gerando o xml unitário do documento fiscal */
@@ -339,7 +338,6 @@ namespace CyraRel
                     generateXmlRequest.methodRequest = 2;
 
                     JsonWebClient invoiceIssuerApi = new JsonWebClient();
-                    invoiceIssuerApi = new JsonWebClient();
                     invoiceIssuerApi.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
                     // 180000 ms is a three-minute limit for each call to the issuing service.
                     invoiceIssuerApi.TimeOutMilliseconds = 180000;
@@ -370,7 +368,6 @@ namespace CyraRel
                     ProviderService providerService = ErpFactory.CreateProviderService(soapClient);
 
                     XmlDocument xmlS = new XmlDocument();
-                    xmlS = new XmlDocument();
                     // Malformed XML from the service throws here and ends the work through
                     // e.Error.
                     xmlS.LoadXml(xmlGenerated.xml);
@@ -409,7 +406,6 @@ namespace CyraRel
                         processResultRequest.methodRequest = 2;
 
                         JsonWebClient invoiceIssuerApi = new JsonWebClient();
-                        invoiceIssuerApi = new JsonWebClient();
                         invoiceIssuerApi.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
                         invoiceIssuerApi.TimeOutMilliseconds = 180000;
 
@@ -457,13 +453,11 @@ namespace CyraRel
             else
             {
                 GenerateXmlRequest generateXmlRequest = new GenerateXmlRequest();
-                generateXmlRequest = new GenerateXmlRequest();
                 generateXmlRequest.invoiceData = this.invoiceData;
                 generateXmlRequest.signXml = false; /* DESNECESSÁRIO, pois nesse ponto ele só estará gerando o xml unitário do documento fiscal */
                 generateXmlRequest.methodRequest = 2;
 
                 JsonWebClient invoiceIssuerApi = new JsonWebClient();
-                invoiceIssuerApi = new JsonWebClient();
                 invoiceIssuerApi.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
                 invoiceIssuerApi.TimeOutMilliseconds = 180000;
 
@@ -487,7 +481,6 @@ namespace CyraRel
                     ProviderService providerService = ErpFactory.CreateProviderService(soapClient);
 
                     XmlDocument xml = new XmlDocument();
-                    xml = new XmlDocument();
                     xml.LoadXml(generateXmlResponse.xml);
                     Request request = soapClient.buildRequest(ErpFactory.CreateIssuerRequestInfo(0), generateXmlResponse.provider, generateXmlResponse.xml, null, this.selectedCertificate, xml);
 
@@ -522,7 +515,6 @@ namespace CyraRel
                         processResultRequest.methodRequest = generateXmlRequest.methodRequest;
 
                         JsonWebClient invoiceIssuerApiNew = new JsonWebClient();
-                        invoiceIssuerApiNew = new JsonWebClient();
                         invoiceIssuerApiNew.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
                         invoiceIssuerApiNew.TimeOutMilliseconds = 180000;
 

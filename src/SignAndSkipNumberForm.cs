@@ -275,8 +275,6 @@ namespace CyraRel
 
             /// Envia para o issuer odbc gerar o XML
             GenerateXmlRequest generateXmlRequest = new GenerateXmlRequest();
-
-            generateXmlRequest = new GenerateXmlRequest();
             generateXmlRequest.invoiceData = invoiceData;
             // The issuer service returns unsigned XML, and it is signed locally with
             // selectedCertificate further down.
