@@ -32,7 +32,7 @@ namespace CyraRel {
             InitializeComponent();
             Text = appGlobalConfiguration.APPLICATION_TITLE;
             Icon = appGlobalConfiguration.APP_ICO;
-            pictureAppLogo.Image = (Image)appGlobalConfiguration.APP_LOGO_BIG;
+            pictureAppLogo.Image = appGlobalConfiguration.APP_LOGO_BIG;
             StartPosition = FormStartPosition.CenterScreen;
             lblStatus.Text = string.Empty;
             pBarStatus.Visible = false;

@@ -243,7 +243,6 @@ namespace CyraRel
 			// These async calls are blocked on inside DoWork. They run on the worker thread, so
 			// the form stays responsive while they wait.
 			var coupom = ErpFactory.CreateSyncBusiness(invoiceBusiness).ConvertOperationToCouponAsync(requestInfo, operation, pdv, addressCompany).GetAwaiter().GetResult();
-			var coupomNF = (Order)coupom;
 
 			// número da próxima nota a partir da última emitida
 			var invoiceNumber = UtilsConfiguration.NfceOfflineNumber + 1;
@@ -267,7 +266,7 @@ namespace CyraRel
 			var invoiceIssuerClient = ErpFactory.CreateInvoiceIssuer(providerService);
 
 
-			var invoice = invoiceBusiness.BuildInvoiceAutonomusAsync(requestInfo, InvoiceGenerationModeEnum.Offline, modelId, RalsaZo.Models.Fiscal.InvoiceOriginEnum.PDV, coupomNF, invoiceNumber, invoiceSerie.ToString(), client, company, listTaxCalc, listTransactionNatureTax, listTransacionNature, listTransactionNatureTaxItem, listTaxIBPT, emissionType, null, additionalInformation, contingencyDate, contigencyReason).GetAwaiter().GetResult();
+			var invoice = invoiceBusiness.BuildInvoiceAutonomusAsync(requestInfo, InvoiceGenerationModeEnum.Offline, modelId, RalsaZo.Models.Fiscal.InvoiceOriginEnum.PDV, coupom, invoiceNumber, invoiceSerie.ToString(), client, company, listTaxCalc, listTransactionNatureTax, listTransacionNature, listTransactionNatureTaxItem, listTaxIBPT, emissionType, null, additionalInformation, contingencyDate, contigencyReason).GetAwaiter().GetResult();
 			// The issue date takes the contingency date. The counter is saved right after this and
 			// before the issuer is called, so a later failure still uses up this number.
 			invoice.IssueDate = invoice.ContingencyDate;

@@ -31,7 +31,7 @@ namespace CyraRel
             this.Text = appGlobalConfiguration.APPLICATION_TITLE;
 
             Icon = appGlobalConfiguration.APP_ICO;
-            this.pictureAppLogo.Image = (System.Drawing.Image)appGlobalConfiguration.APP_LOGO_BIG;
+            this.pictureAppLogo.Image = appGlobalConfiguration.APP_LOGO_BIG;
 
             StartPosition = FormStartPosition.CenterScreen;
 

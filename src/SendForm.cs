@@ -335,16 +335,15 @@ namespace CyraRel
         }
 
         var satResponse = satBase.Send(result.file.request.xml);
-        var satResponseBase = (SatResponse)satResponse;
         
         // Only the exact code "06000" counts as authorized. Any other value, including null, takes
         // the rejection branch below.
-        bool authorized = satResponseBase.ErrorCode == "06000";
+        bool authorized = satResponse.ErrorCode == "06000";
 
         if (!authorized)
         {
-          response.Message = satResponseBase.ErrorMessage;
-          response.Code = int.TryParse(satResponseBase.ErrorCode, out int code) ? code : 666;
+          response.Message = satResponse.ErrorMessage;
+          response.Code = int.TryParse(satResponse.ErrorCode, out int code) ? code : 666;
           
           this.ServiceResponse.success = false;
           this.ServiceResponse.errorMessage = this.ServiceResponse.message = response.Message;
@@ -357,7 +356,7 @@ namespace CyraRel
 
         this.requestInvoice.invoice.Issued = true;
         this.requestInvoice.invoice.Danfe = satResponse.InvoiceKey;
-        this.requestInvoice.invoice.Protocol = satResponseBase.SessionCode.ToString();
+        this.requestInvoice.invoice.Protocol = satResponse.SessionCode.ToString();
         // The invoice number is taken from characters 31 to 36 of the returned key, counting from
         // zero. A key with "000123" there gives 123. long.Parse throws if the key is shorter or
         // those characters are not digits. The worker then ends through e.Error and no response is
@@ -369,7 +368,7 @@ namespace CyraRel
         // instead of an exception.
         response.InvoiceNumber = long.TryParse(requestInvoice.invoice.Danfe.Substring(31, 6), out long invoiceNumber) ? invoiceNumber : 0;
         response.Protocol = requestInvoice.invoice.Protocol;
-        response.Code = int.TryParse(satResponseBase.ErrorCode, out int responseCode) ? responseCode : 0;
+        response.Code = int.TryParse(satResponse.ErrorCode, out int responseCode) ? responseCode : 0;
         response.QRCode = satResponse.QRCode;
 
         var request = new RequestInvoice();

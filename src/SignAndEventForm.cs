@@ -345,8 +345,8 @@ namespace CyraRel
                 string signedXML = providerService.Sign(dtoResp.provider, dtoResp.xml, selectedCertificate);
                 XmlDocument doc = new XmlDocument();
                 doc.LoadXml(signedXML);
-                RalsaZo.InvoiceIssuer.Models.ViewModel.Request requestVm = cliente.buildRequest(ErpFactory.CreateIssuerRequestInfo(), dtoResp.provider, signedXML, (string)null, selectedCertificate, doc, null);
-                string respOp = requestVm.post(ErpFactory.CreateIssuerRequestInfo(), string.Empty, (string)null);
+                RalsaZo.InvoiceIssuer.Models.ViewModel.Request requestVm = cliente.buildRequest(ErpFactory.CreateIssuerRequestInfo(), dtoResp.provider, signedXML, null, selectedCertificate, doc, null);
+                string respOp = requestVm.post(ErpFactory.CreateIssuerRequestInfo(), string.Empty, null);
                 worker.ReportProgress(75, "Verificando a resposta da SEFAZ. NÃO FECHE ESTÁ JANELA.");
                 // An empty reply is reported as no connection to the tax authority, and the
                 // result-processing service is not called.

@@ -117,7 +117,7 @@ namespace CyraRel
                     if (int.Parse(requestInvoice.skipNumber.EndNumber) < 1) errosDados.Append("Número final não informado!\r\n");
                     if (string.IsNullOrEmpty(requestInvoice.skipNumber.Justification)) errosDados.Append("Justificativa não informado!\r\n");
                     if (requestInvoice.skipNumber.CityCode < 1) errosDados.Append("Código de cidade não informado!\r\n");
-                    if ((int)requestInvoice.skipNumber.StateCode < 1) errosDados.Append("Código de estado não informado!\r\n");
+                    if (requestInvoice.skipNumber.StateCode < 1) errosDados.Append("Código de estado não informado!\r\n");
                 }
 
                 // A saved certificate for this install is reused and the request starts at once,

@@ -225,8 +225,7 @@ namespace CyraRel.OmegaNFHelper
             // customer's Ie below, which is copied as is.
             invoiceIssuer.Company.Ie = ret.nl_company_ie.HasValue ? ret.nl_company_ie.ToString() : "";
             invoiceIssuer.Company.Im = ret.ds_company_im;
-            // The CRT value is cast to int without any range check.
-            invoiceIssuer.CompanyCrt = (int)ret.nu_company_crt;
+            invoiceIssuer.CompanyCrt = ret.nu_company_crt;
             invoiceIssuer.CompanyFatAddress = new RalsaZo.InvoiceIssuer.Models.Fiscal.CompanyAddress();
             invoiceIssuer.CompanyFatAddress.StreetName = ret.ds_company_address;
             invoiceIssuer.CompanyFatAddress.StreetNumber = ret.ds_company_number;
@@ -305,7 +304,7 @@ namespace CyraRel.OmegaNFHelper
             // An empty or null code gives 0, but non-numeric text makes int.Parse throw and aborts
             // the whole conversion.
             invoiceIssuer.OperationTypeCode = !string.IsNullOrEmpty(ret.ds_code_operation_type) ? int.Parse(ret.ds_code_operation_type) : 0;
-            ((BaseFiscal)invoiceIssuer).InvoiceModel = (EnumInvoiceModel)ret.id_invoice_model;
+            invoiceIssuer.InvoiceModel = (EnumInvoiceModel)ret.id_invoice_model;
             invoiceIssuer.TransactionNature = new TransactionNature();
             invoiceIssuer.TransactionNature.Name = ret._ds_transaction_nature;
             invoiceIssuer.PrintOrientationID = ret.id_invoice_nf_print_orientation;
