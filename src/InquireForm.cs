@@ -88,10 +88,10 @@ namespace CyraRel
                 // NFe, NFC-e, NFS-e e CT-e
                 switch (invoice.InvoiceModel)
                 {
-                    case 1: nfeType = "NF-e (Nota Fiscal Eletrônica)"; break;
-                    case 2: nfeType = "NFC-e (Nota Fiscal Consumidor)"; break;
-                    case 3: nfeType = "NFS-e (Nota Fiscal de Serviços)"; break;
-                    case 6: nfeType = "CT-e (Conhecimento de Transporte)"; break;
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.NFe: nfeType = "NF-e (Nota Fiscal Eletrônica)"; break;
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.NFCe: nfeType = "NFC-e (Nota Fiscal Consumidor)"; break;
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.NFSe: nfeType = "NFS-e (Nota Fiscal de Serviços)"; break;
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.CTe: nfeType = "CT-e (Conhecimento de Transporte)"; break;
                     // An unknown model leaves nfeType null, so the type label shows empty text.
                     default:
                         errorMsg.AppendFormat("InvoiceModel {0} inválido\r\n", invoice.InvoiceModel);

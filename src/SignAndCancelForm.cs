@@ -139,16 +139,16 @@ namespace CyraRel
                 // Cancel.
                 switch (invoiceBasicInfo.InvoiceModel)
                 {
-                    case 1:
+                    case (int)InvoiceModelEnum.NFe:
                         NfeTypeName = "NF-e (Nota Fiscal Eletrônica)";
                         break;
-                    case 2:
+                    case (int)InvoiceModelEnum.NFCe:
                         NfeTypeName = "NFC-e (Nota Fiscal Consumidor)";
                         break;
-                    case 3:
+                    case (int)InvoiceModelEnum.NFSe:
                         NfeTypeName = "NFS-e (Nota Fiscal de Serviços)";
                         break;
-                    case 6:
+                    case (int)InvoiceModelEnum.CTe:
                         NfeTypeName = "CT-e (Conhecimento de Transporte)";
                         break;
                     default:

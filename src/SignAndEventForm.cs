@@ -126,19 +126,19 @@ namespace CyraRel
                 // and reported after the saved-certificate step.
                 switch (invoiceBasicInfo.InvoiceModel)
                 {
-                    case 1: //NF-e
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.NFe:
                         invoiceModelDescription = "NF-e (Nota Fiscal Eletrônica)";
                         break;
 
-                    case 2: //NFC-e
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.NFCe:
                         invoiceModelDescription = "NFC-e (Nota Fiscal Consumidor)";
                         break;
 
-                    case 3: //NFS-e
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.NFSe:
                         invoiceModelDescription = "NFS-e (Nota Fiscal de Serviços)";
                         break;
 
-                    case 6: //CT-e
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.CTe:
                         invoiceModelDescription = "CT-e (Conhecimento de Transporte)";
                         break;
 

@@ -139,16 +139,16 @@ namespace CyraRel
             // lblNfeType empty.
             switch (invoiceBasicInfo.InvoiceModel)
             {
-                case 1:
+                case (int)InvoiceModelEnum.NFe:
                     nfeInfo = "NF-e (Nota Fiscal Eletrônica)";
                     break;
-                case 2:
+                case (int)InvoiceModelEnum.NFCe:
                     nfeInfo = "NFC-e (Nota Fiscal Consumidor)";
                     break;
-                case 3:
+                case (int)InvoiceModelEnum.NFSe:
                     nfeInfo = "NFS-e (Nota Fiscal de Serviços)";
                     break;
-                case 6:
+                case (int)InvoiceModelEnum.CTe:
                     nfeInfo = "CT-e (Conhecimento de Transporte)";
                     break;
                 default:
