@@ -1,6 +1,7 @@
 using RalsaZo.Interfaces.Security.Certificates;
 using RalsaZo.InvoiceIssuer.Business;
 using RalsaZo.InvoiceIssuer.Models.ViewModel;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using RalsaZo.Library;
 using RalsaZo.Models.Fiscal;
 using CyraRel.Models;
@@ -319,7 +320,7 @@ namespace CyraRel
             // selectedCertificate.
             serviceGenerateRequest.signXml = false;
             // 6 asks for cancellation. The same value is sent again to ProcessDesktopResults.
-            serviceGenerateRequest.methodRequest = 6; //6 -- Cancelar o documento fiscal
+            serviceGenerateRequest.methodRequest = (int)EnumMethodRequest.Cancel;
 
             JsonWebClient jsonWebClientGen = new JsonWebClient();
             jsonWebClientGen.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;

@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using CyraRel.Service;
 using RalsaZo.Business.Fiscal;
 using RalsaZo.InvoiceIssuer.Business;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using CyraRel.Utils;
 using RalsaZo.Interfaces.Security.Certificates;
 using System.Reflection;
@@ -313,7 +314,7 @@ namespace CyraRel
             // The service returns unsigned XML because the signature is applied below with the
             // selected local certificate, which for A3 lives on a token.
             genXmlReq.signXml = false;
-            genXmlReq.methodRequest = 5;
+            genXmlReq.methodRequest = (int)EnumMethodRequest.SendEvent;
 
             var customWb = new Utils.JsonWebClient();
             customWb.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;

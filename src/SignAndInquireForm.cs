@@ -15,6 +15,7 @@ using CyraRel.Utils;
 using Newtonsoft.Json;
 using RalsaZo.Library;
 using RalsaZo.InvoiceIssuer.Business;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using CyraRel.OmegaNFHelper;
 using RalsaZo.Models.Fiscal;
 using RalsaZo.Interfaces.Security.Certificates;
@@ -335,7 +336,7 @@ namespace CyraRel
                     generateXmlRequest.invoiceControlData = item;
                     generateXmlRequest.signXml = false; /* DESNECESSÁRIO, pois nesse ponto ele só estará gerando o xml unitário do documento fiscal */
                     // The same value is sent again to ProcessDesktopResults for this document.
-                    generateXmlRequest.methodRequest = 2;
+                    generateXmlRequest.methodRequest = (int)EnumMethodRequest.Inquire;
 
                     JsonWebClient invoiceIssuerApi = new JsonWebClient();
                     invoiceIssuerApi.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
@@ -403,7 +404,7 @@ namespace CyraRel
                         processResultRequest.xmlRequest = xmlGenerated.xml;
                         processResultRequest.xmlResponse = xmlResponse;
                         processResultRequest.useDesktop = true;
-                        processResultRequest.methodRequest = 2;
+                        processResultRequest.methodRequest = (int)EnumMethodRequest.Inquire;
 
                         JsonWebClient invoiceIssuerApi = new JsonWebClient();
                         invoiceIssuerApi.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
@@ -455,7 +456,7 @@ namespace CyraRel
                 GenerateXmlRequest generateXmlRequest = new GenerateXmlRequest();
                 generateXmlRequest.invoiceData = this.invoiceData;
                 generateXmlRequest.signXml = false; /* DESNECESSÁRIO, pois nesse ponto ele só estará gerando o xml unitário do documento fiscal */
-                generateXmlRequest.methodRequest = 2;
+                generateXmlRequest.methodRequest = (int)EnumMethodRequest.Inquire;
 
                 JsonWebClient invoiceIssuerApi = new JsonWebClient();
                 invoiceIssuerApi.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;

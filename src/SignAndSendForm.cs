@@ -25,6 +25,7 @@ using System.Security.Cryptography.X509Certificates;
 using RalsaZo.Models.Enumeration;
 using Newtonsoft.Json;
 using RalsaZo.InvoiceIssuer.Models.ViewModel;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using System.Threading;
 using RalsaZo.Library.Extensions;
 using RalsaZo.Interfaces.Security.Certificates;
@@ -313,7 +314,7 @@ namespace CyraRel
             {
                 invoiceData = invoiceData,
                 signXml = false,
-                methodRequest = (this.invoiceBasicInfo.IsSyncEmission.HasValue && this.invoiceBasicInfo.IsSyncEmission.Value == 1) ? 11 : 1,
+                methodRequest = (this.invoiceBasicInfo.IsSyncEmission.HasValue && this.invoiceBasicInfo.IsSyncEmission.Value == 1) ? (int)EnumMethodRequest.SendSync : (int)EnumMethodRequest.Send,
             };
 
             // 3 * 60 * 1000 = 180000 ms.
@@ -466,7 +467,7 @@ namespace CyraRel
                     {
                         invoiceData = invoiceData,
                         signXml = false,
-                        methodRequest = 2,
+                        methodRequest = (int)EnumMethodRequest.Inquire,
                     };
 
                     jsonWebClient = new JsonWebClient { UserAgent = this.appGlobalConfiguration.APPLICATION_TITLE, TimeOutMilliseconds = (3 * 60 * 1000) };//3 min

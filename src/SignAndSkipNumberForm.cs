@@ -1,4 +1,5 @@
 using RalsaZo.Library;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using CyraRel.Models;
 using CyraRel.Utils;
 using Newtonsoft.Json;
@@ -281,7 +282,7 @@ namespace CyraRel
             generateXmlRequest.signXml = false;
             // The same methodRequest value is copied into the processing request, so both service
             // calls carry it.
-            generateXmlRequest.methodRequest = 4;
+            generateXmlRequest.methodRequest = (int)EnumMethodRequest.SkipNumber;
 
             var cloudRequest = new CyraRel.Utils.JsonWebClient()
             {
