@@ -376,7 +376,7 @@ namespace CyraRel
 
             // ServicePointManager.SecurityProtocol is process-wide, so after this retry every
             // later connection in the process uses TLS 1.2 only.
-            if (!string.IsNullOrEmpty(responseResult) && responseResult == "InvalidHandShake")
+            if (!string.IsNullOrEmpty(responseResult) && responseResult == Request.INVALID_HANDSHAKE)
             {
                 OnLog(MethodInfo.GetCurrentMethod(), "SignAndSend [InvalidHandShake]", "Tentativa utilizando TLS 1.2.");
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -385,7 +385,7 @@ namespace CyraRel
 
             // An empty reply, or a second handshake failure, is reported as no connection to the
             // authority.
-            if (string.IsNullOrEmpty(responseResult) || (!string.IsNullOrEmpty(responseResult) && responseResult == "InvalidHandShake"))
+            if (string.IsNullOrEmpty(responseResult) || (!string.IsNullOrEmpty(responseResult) && responseResult == Request.INVALID_HANDSHAKE))
             {
                 this.ServiceResponse.success = true;
                 this.ServiceResponse.invoiceData = this.invoiceData;
