@@ -58,7 +58,7 @@ namespace CyraRel {
         }
 
         private void CancelForm_Load(object sender, EventArgs e) {
-            var me = ServiceRequest;
+            var request = ServiceRequest;
 
             btnAction.Visible = false;
             pnlSelectedCertficate.Visible = false;
@@ -66,7 +66,7 @@ namespace CyraRel {
             var erro = new StringBuilder();
             string nfType = null;
 
-            if (string.IsNullOrEmpty(me.OmegaNFCancelRequest)) {
+            if (string.IsNullOrEmpty(request.OmegaNFCancelRequest)) {
                 ServiceResponse = new CancelResponse(new BaseResponse(false, "CancelRequest não informado."));
                 UtilsDesktop.ShowCriticalError(this, "CancelRequest não informado.", null, MethodBase.GetCurrentMethod());
                 DialogResult = DialogResult.Cancel;
@@ -74,7 +74,7 @@ namespace CyraRel {
                 return;
             }
 
-            var sendRequest = JsonConvert.DeserializeObject<OmegaNFHelper.SendRequest>(me.OmegaNFCancelRequest);
+            var sendRequest = JsonConvert.DeserializeObject<OmegaNFHelper.SendRequest>(request.OmegaNFCancelRequest);
             requestInvoice = sendRequest.requestInvoice;
 
             switch (requestInvoice.invoice.InvoiceModel) {

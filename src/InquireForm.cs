@@ -337,7 +337,7 @@ namespace CyraRel
 
         private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
         {
-            string networkKey = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA");
+            string certificateCA = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA");
         }
 
         /// <summary>

@@ -235,14 +235,14 @@ namespace CyraRel
                 CertificateInfo certificateInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
                 this.lblName.Text = certificateInfo.ShortName;
             }
-            catch (Exception exy)
+            catch (Exception ex)
             {
                 this.selectedCertificate = null;
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
                 this.pnlSelectedCertficate.Visible = false;
                 this.lblStatus.Text = string.Empty;
-                UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, exy.Message, exy, MethodInfo.GetCurrentMethod());
+                UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodInfo.GetCurrentMethod());
             }
         }
 
@@ -266,9 +266,9 @@ namespace CyraRel
                     worker.RunWorkerAsync();
                 }
             }
-            catch (Exception exy)
+            catch (Exception ex)
             {
-                UtilsDesktop.ShowMessageBoxError(this, string.Format("Erro ao iniciar o processo de envio -- {0}", exy.Message), exy, MethodInfo.GetCurrentMethod());
+                UtilsDesktop.ShowMessageBoxError(this, string.Format("Erro ao iniciar o processo de envio -- {0}", ex.Message), ex, MethodInfo.GetCurrentMethod());
                 AfterAction(false);
             }
         }

@@ -310,7 +310,7 @@ namespace CyraRel
             
             // methodRequest is 11 only when IsSyncEmission is exactly 1; null or any other value
             // gives 1. The same value is forwarded later to ProcessDesktopResults.
-            var required = new GenerateXmlRequest()
+            var generateXmlRequest = new GenerateXmlRequest()
             {
                 invoiceData = invoiceData,
                 signXml = false,
@@ -319,9 +319,9 @@ namespace CyraRel
 
             // 3 * 60 * 1000 = 180000 ms.
             var jsonWebClient = new JsonWebClient { UserAgent = appGlobalConfiguration.APPLICATION_TITLE, TimeOutMilliseconds = (3 * 60 * 1000) };//3 min
-            var responsegenerateXml = jsonWebClient.PostObjReturnObject<GenerateXmlResponse>(new Uri(string.Format("{0}/GenerateXml", UtilsDesktop.GetInvoiceIssuerApiUrl())), required);
+            var generateXmlResponse = jsonWebClient.PostObjReturnObject<GenerateXmlResponse>(new Uri(string.Format("{0}/GenerateXml", UtilsDesktop.GetInvoiceIssuerApiUrl())), generateXmlRequest);
             
-            if(!responsegenerateXml.success)
+            if(!generateXmlResponse.success)
             {
                 // Service-side errors are returned inside the response rather than as an
                 // exception: success is set true and the text goes to message and errorMessage.
@@ -329,8 +329,8 @@ namespace CyraRel
                 // errorMessage.
                 this.ServiceResponse.success = true;
                 this.ServiceResponse.invoiceData = this.invoiceData;
-                this.ServiceResponse.message = this.ServiceResponse.errorMessage = responsegenerateXml.errorMessage;
-                OnLog(MethodInfo.GetCurrentMethod(), "GenerateXml [response][error]", string.Format("message: {0}; response: {1}", this.ServiceResponse.message, JsonConvert.SerializeObject(required)));
+                this.ServiceResponse.message = this.ServiceResponse.errorMessage = generateXmlResponse.errorMessage;
+                OnLog(MethodInfo.GetCurrentMethod(), "GenerateXml [response][error]", string.Format("message: {0}; response: {1}", this.ServiceResponse.message, JsonConvert.SerializeObject(generateXmlRequest)));
                 worker.ReportProgress(100, "Finalizado");
                 e.Result = this.ServiceResponse;
                 return;
@@ -338,7 +338,7 @@ namespace CyraRel
 
             // From here on, the invoiceData returned by the service replaces the caller's copy,
             // both for later requests and for the response.
-            this.invoiceData = responsegenerateXml.invoiceData;
+            this.invoiceData = generateXmlResponse.invoiceData;
 
             worker.ReportProgress(25, "Assinando documento fiscal e enviando para a SEFAZ. NÃO FECHE ESTÁ JANELA.");
             
@@ -351,9 +351,9 @@ namespace CyraRel
             // A null IsContigency counts as not in contingency, so the XML is signed. In
             // contingency, the generated XML is sent exactly as it was returned.
             if (!this.invoiceBasicInfo.IsContigency.HasValue || !this.invoiceBasicInfo.IsContigency.Value)
-                xmlSigned = providerService.Sign(responsegenerateXml.provider, responsegenerateXml.xml, selectedCertificate);
+                xmlSigned = providerService.Sign(generateXmlResponse.provider, generateXmlResponse.xml, selectedCertificate);
             else
-                xmlSigned = responsegenerateXml.xml;
+                xmlSigned = generateXmlResponse.xml;
 
             
             XmlDocument xmlDocument = new XmlDocument();
@@ -363,7 +363,7 @@ namespace CyraRel
             string compressXml = providerService.CompressString(xmlSigned);
 
             var issuerRequest = soapClient.buildRequest(ErpFactory.CreateIssuerRequestInfo(0),
-                                                        responsegenerateXml.provider, 
+                                                        generateXmlResponse.provider, 
                                                         xmlSigned, 
                                                         compressXml,
                                                         selectedCertificate,
@@ -403,7 +403,7 @@ namespace CyraRel
             OnLog(MethodInfo.GetCurrentMethod(), "invoiceBasicInfo ", string.Format("invoiceBasicInfo: {0};", JsonConvert.SerializeObject(this.invoiceBasicInfo)));
             var processSign = new ProcessSignAndSendResultRequest();
             processSign.invoiceData = invoiceData;
-            processSign.provider = responsegenerateXml.provider;
+            processSign.provider = generateXmlResponse.provider;
             processSign.invoiceID = invoiceBasicInfo.InvoiceID;
             // The certificate is sent as JSON of CertificateInfo, passed through Parser.ToBase64.
             // This line dereferences selectedCertificate whether or not the XML was signed.
@@ -412,7 +412,7 @@ namespace CyraRel
             processSign.xmlResponse = responseResult;
             processSign.useDesktop = true;
 
-            processSign.methodRequest = required.methodRequest;
+            processSign.methodRequest = generateXmlRequest.methodRequest;
             jsonWebClient = new JsonWebClient { UserAgent = this.appGlobalConfiguration.APPLICATION_TITLE, TimeOutMilliseconds = (3 * 60 * 1000) };//3 min
             var responseSignAndSend = jsonWebClient.PostObjReturnObject<ProcessSignAndSendResultResponse>(new Uri(string.Format("{0}/ProcessDesktopResults", UtilsDesktop.GetInvoiceIssuerApiUrl())), processSign);
 
@@ -463,7 +463,7 @@ namespace CyraRel
 
                     // methodRequest 2 asks GenerateXml for the inquiry XML, built from the
                     // invoiceData the service just returned.
-                    required = new GenerateXmlRequest()
+                    generateXmlRequest = new GenerateXmlRequest()
                     {
                         invoiceData = invoiceData,
                         signXml = false,
@@ -471,13 +471,13 @@ namespace CyraRel
                     };
 
                     jsonWebClient = new JsonWebClient { UserAgent = this.appGlobalConfiguration.APPLICATION_TITLE, TimeOutMilliseconds = (3 * 60 * 1000) };//3 min
-                    responsegenerateXml = jsonWebClient.PostObjReturnObject<GenerateXmlResponse>(new Uri(string.Format("{0}/GenerateXml", UtilsDesktop.GetInvoiceIssuerApiUrl())), required);
+                    generateXmlResponse = jsonWebClient.PostObjReturnObject<GenerateXmlResponse>(new Uri(string.Format("{0}/GenerateXml", UtilsDesktop.GetInvoiceIssuerApiUrl())), generateXmlRequest);
 
-                    if (!responsegenerateXml.success)
+                    if (!generateXmlResponse.success)
                     {
                         this.ServiceResponse.success = true;
                         this.ServiceResponse.invoiceData = this.invoiceData;
-                        this.ServiceResponse.message = this.ServiceResponse.errorMessage = responsegenerateXml.errorMessage;
+                        this.ServiceResponse.message = this.ServiceResponse.errorMessage = generateXmlResponse.errorMessage;
                         OnLog(MethodInfo.GetCurrentMethod(), "GenerateInquireXml [response][error]", string.Format("invoiceData: {0}; errorMessage: {1}", JsonConvert.SerializeObject(this.ServiceResponse.invoiceData), this.ServiceResponse.message));
                         worker.ReportProgress(100, "Finalizado");
                         e.Result = this.ServiceResponse;
@@ -485,10 +485,10 @@ namespace CyraRel
                     }
 
                     xmlDocument = new XmlDocument();
-                    xmlDocument.LoadXml(responsegenerateXml.xml);
+                    xmlDocument.LoadXml(generateXmlResponse.xml);
 
                     // The inquiry is posted with no compressed payload, unlike the send above.
-                    issuerRequest = soapClient.buildRequest(ErpFactory.CreateIssuerRequestInfo(0), responsegenerateXml.provider, responsegenerateXml.xml, null, selectedCertificate, xmlDocument);
+                    issuerRequest = soapClient.buildRequest(ErpFactory.CreateIssuerRequestInfo(0), generateXmlResponse.provider, generateXmlResponse.xml, null, selectedCertificate, xmlDocument);
                     responseResult = issuerRequest.post(ErpFactory.CreateIssuerRequestInfo(0), string.Empty);
                   
                     #region PROCESSA RESULTADO INQUIRE
@@ -507,14 +507,14 @@ namespace CyraRel
 
                     var processRequest = new ProcessInquireResultRequest();
                     processRequest.invoiceData = invoiceData;
-                    processRequest.provider = responsegenerateXml.provider;
+                    processRequest.provider = generateXmlResponse.provider;
                     processRequest.invoiceID = invoiceBasicInfo.InvoiceID;
                     processRequest.certificate = Parser.ToBase64(JsonConvert.SerializeObject(new CertificateInfo(selectedCertificate.X509Certificate)));
-                    processRequest.xmlRequest = responsegenerateXml.xml;
+                    processRequest.xmlRequest = generateXmlResponse.xml;
                     processRequest.xmlResponse = responseResult;
                     processRequest.useDesktop = true;
 
-                    processRequest.methodRequest = required.methodRequest;
+                    processRequest.methodRequest = generateXmlRequest.methodRequest;
                     jsonWebClient = new JsonWebClient { UserAgent = this.appGlobalConfiguration.APPLICATION_TITLE, TimeOutMilliseconds = (3 * 60 * 1000) };//3 min
                     var responseInquire = jsonWebClient.PostObjReturnObject<ProcessInquireResultResponse>(new Uri(string.Format("{0}/ProcessDesktopResults", UtilsDesktop.GetInvoiceIssuerApiUrl())), processRequest);
                     // The inquiry result replaces invoiceBasicInfo and invoiceData before its

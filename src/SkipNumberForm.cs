@@ -73,9 +73,9 @@ namespace CyraRel
             btnAction.Visible = false;
             this.pnlSelectedCertficate.Visible = false;
 
-            var skipNumberRequestv5 = ServiceRequest;
+            var serviceRequest = ServiceRequest;
 
-            if (string.IsNullOrEmpty(skipNumberRequestv5.OmegaNFSkipNumberRequest))
+            if (string.IsNullOrEmpty(serviceRequest.OmegaNFSkipNumberRequest))
             {
                 this.ServiceResponse = new SkipNumberResponse(new BaseResponse(false, "SkipNumberRequest não informado."));
                 UtilsDesktop.ShowCriticalError(this, "SkipNumberRequest não informado.", exception: null, method: MethodBase.GetCurrentMethod());
@@ -87,7 +87,7 @@ namespace CyraRel
                 // The JSON round trip copies the properties whose names match from the caller's
                 // model into the helper request. Properties that exist in only one of the two
                 // types keep their defaults.
-                var jsonvalue = JsonConvert.SerializeObject(skipNumberRequestv5);
+                var jsonvalue = JsonConvert.SerializeObject(serviceRequest);
                 OmegaNFHelper.SkipNumberRequest skipNumberRequest =
                     JsonConvert.DeserializeObject<OmegaNFHelper.SkipNumberRequest>(jsonvalue);
 
@@ -346,7 +346,7 @@ namespace CyraRel
 
         private void WebserviceComunicationProblemEvent(String url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
         {
-            String currentDirectory = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
+            String certificateCA = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
         }
 
         private void Cancel()
