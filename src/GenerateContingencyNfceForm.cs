@@ -242,7 +242,7 @@ namespace CyraRel
 			var addressCompany = company.BillingAddressInvoice;
 			// These async calls are blocked on inside DoWork. They run on the worker thread, so
 			// the form stays responsive while they wait.
-			var coupom = ErpFactory.CreateSyncBusiness(invoiceBusiness).ConvertOperationToCouponAsync(requestInfo, operation, pdv, addressCompany).GetAwaiter().GetResult();
+			var coupon = ErpFactory.CreateSyncBusiness(invoiceBusiness).ConvertOperationToCouponAsync(requestInfo, operation, pdv, addressCompany).GetAwaiter().GetResult();
 
 			// número da próxima nota a partir da última emitida
 			var invoiceNumber = UtilsConfiguration.NfceOfflineNumber + 1;
@@ -252,12 +252,12 @@ namespace CyraRel
 			var emissionType = ServiceRequest.EmissionCode;
 			var additionalInformation = ServiceRequest.AdditionalInformation;
 			var contingencyDate = ServiceRequest.ContigencyDate;
-			var contigencyReason = ServiceRequest.ContigencyReason;
+			var contingencyReason = ServiceRequest.ContigencyReason;
 			var isProduction = ServiceRequest.IsProduction;
 			var modelId = RalsaZo.Models.Fiscal.InvoiceModelEnum.NFCe;
 			var listTaxCalc = invoiceBusiness.CastITaxCalculationInvoiceAsync(requestInfo, ServiceRequest.ListTaxCalc).GetAwaiter().GetResult();
 			var listTaxIBPT = invoiceBusiness.CastITaxIBPTInvoiceAsync(requestInfo, ServiceRequest.ListTaxIBPT).GetAwaiter().GetResult();
-			var listTransacionNature = invoiceBusiness.CastITransactionNatureInvoiceAsync(requestInfo, ServiceRequest.ListTransactionNature).GetAwaiter().GetResult();
+			var listTransactionNature = invoiceBusiness.CastITransactionNatureInvoiceAsync(requestInfo, ServiceRequest.ListTransactionNature).GetAwaiter().GetResult();
 			var listTransactionNatureTax = invoiceBusiness.CastITransactionNatureTaxCfopInvoiceAsync(requestInfo, ServiceRequest.ListTransactionNatureTaxCFOP).GetAwaiter().GetResult();
 			var listTransactionNatureTaxItem = invoiceBusiness.CastITransactionNatureTaxCfopItemInvoiceAsync(requestInfo, ServiceRequest.ListTransactionNatureTaxCFOPItem).GetAwaiter().GetResult();
 
@@ -266,7 +266,7 @@ namespace CyraRel
 			var invoiceIssuerClient = ErpFactory.CreateInvoiceIssuer(providerService);
 
 
-			var invoice = invoiceBusiness.BuildInvoiceAutonomusAsync(requestInfo, InvoiceGenerationModeEnum.Offline, modelId, RalsaZo.Models.Fiscal.InvoiceOriginEnum.PDV, coupom, invoiceNumber, invoiceSerie.ToString(), client, company, listTaxCalc, listTransactionNatureTax, listTransacionNature, listTransactionNatureTaxItem, listTaxIBPT, emissionType, null, additionalInformation, contingencyDate, contigencyReason).GetAwaiter().GetResult();
+			var invoice = invoiceBusiness.BuildInvoiceAutonomusAsync(requestInfo, InvoiceGenerationModeEnum.Offline, modelId, RalsaZo.Models.Fiscal.InvoiceOriginEnum.PDV, coupon, invoiceNumber, invoiceSerie.ToString(), client, company, listTaxCalc, listTransactionNatureTax, listTransactionNature, listTransactionNatureTaxItem, listTaxIBPT, emissionType, null, additionalInformation, contingencyDate, contingencyReason).GetAwaiter().GetResult();
 			// The issue date takes the contingency date. The counter is saved right after this and
 			// before the issuer is called, so a later failure still uses up this number.
 			invoice.IssueDate = invoice.ContingencyDate;

@@ -103,7 +103,7 @@ namespace CyraRel
 
             StringBuilder sb = new StringBuilder();
 
-            string NfeTypeName = null;
+            string nfeTypeName = null;
 
             // With no request payload nothing can be deserialized, so the dialog closes at once
             // with Cancel.
@@ -116,10 +116,10 @@ namespace CyraRel
             }
             else
             {
-                CyraRel.OmegaNFHelper.SignAndSendRequest OmegaNFSendRequest = JsonConvert.DeserializeObject<CyraRel.OmegaNFHelper.SignAndSendRequest>(request.OmegaNFSendRequest);
+                CyraRel.OmegaNFHelper.SignAndSendRequest omegaNFSendRequest = JsonConvert.DeserializeObject<CyraRel.OmegaNFHelper.SignAndSendRequest>(request.OmegaNFSendRequest);
 
-                invoiceData = OmegaNFSendRequest.InvoiceData;
-                invoiceBasicInfo = OmegaNFSendRequest.InvoiceBasicInfo;
+                invoiceData = omegaNFSendRequest.InvoiceData;
+                invoiceBasicInfo = omegaNFSendRequest.InvoiceBasicInfo;
 
                 // The version check applies only to the source ids in ValidateSourceIDList. A zero
                 // or unlisted id skips it.
@@ -141,23 +141,23 @@ namespace CyraRel
                 switch (invoiceBasicInfo.InvoiceModel)
                 {
                     case (int)InvoiceModelEnum.NFe:
-                        NfeTypeName = "NF-e (Nota Fiscal Eletrônica)";
+                        nfeTypeName = "NF-e (Nota Fiscal Eletrônica)";
                         break;
                     case (int)InvoiceModelEnum.NFCe:
-                        NfeTypeName = "NFC-e (Nota Fiscal Consumidor)";
+                        nfeTypeName = "NFC-e (Nota Fiscal Consumidor)";
                         break;
                     case (int)InvoiceModelEnum.NFSe:
-                        NfeTypeName = "NFS-e (Nota Fiscal de Serviços)";
+                        nfeTypeName = "NFS-e (Nota Fiscal de Serviços)";
                         break;
                     case (int)InvoiceModelEnum.CTe:
-                        NfeTypeName = "CT-e (Conhecimento de Transporte)";
+                        nfeTypeName = "CT-e (Conhecimento de Transporte)";
                         break;
                     default:
                         sb.AppendFormat("InvoiceModel {0} inválido\r\n", invoiceBasicInfo.InvoiceModel);
                         break;
                 }
 
-                this.lblNfeType.Text = NfeTypeName;
+                this.lblNfeType.Text = nfeTypeName;
 
                 // Keyed by the invoice's InstallID. Returns null when nothing was saved, and then
                 // the user must pick a certificate. Invalid parameters start nothing.
@@ -462,7 +462,7 @@ namespace CyraRel
         private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
         {
 
-            string CertificatesFolder = IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA");
+            string certificatesFolder = IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA");
         }
 
         private void Cancel()
