@@ -282,7 +282,6 @@ namespace CyraRel {
                                                                                          response.code,
                                                                                          erroMessage,
                                                                                          response.file == null ? string.Empty : response.file.request.xml));
-                erroMessage = null;
             }
 
             var result = new OmegaNFHelper.CancelResponse();

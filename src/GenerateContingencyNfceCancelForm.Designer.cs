@@ -82,8 +82,6 @@ namespace CyraRel
 
         private void GenerateContingencyNfceCancelForm_Load(object sender, EventArgs e)
         {
-            var s = requestInvoice; // obtendo a requisição
-
             this.btnAction.Visible = false;
             this.pnlSelectedCertficate.Visible = false;
 

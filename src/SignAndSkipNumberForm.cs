@@ -90,7 +90,6 @@ namespace CyraRel
             this.pnlSelectedCertficate.Visible = false;
 
             StringBuilder errors = new StringBuilder();
-            string message = null;
 
             #region Valida os parâmetros
             // The raw JSON string is checked before it is deserialized, so a missing request
