@@ -430,9 +430,8 @@ namespace CyraRel
 
             try
             {
-                if (this.selectedCertificate == null)
-                    this.selectedCertificate = UtilsDesktop.SelectCertificate(this,
-                        this.radTypeA3.Checked ? Models.CertificateTypeEnum.A3 : Models.CertificateTypeEnum.A1, false);
+                this.selectedCertificate = UtilsDesktop.SelectCertificate(this,
+                    this.radTypeA3.Checked ? Models.CertificateTypeEnum.A3 : Models.CertificateTypeEnum.A1, false);
 
                 if (this.selectedCertificate == null)
                 {
