@@ -52,10 +52,9 @@ namespace CyraRel
     }
 
     /// <summary>
-    /// This hides Form.ShowDialog. The out response is always assigned, whichever way the dialog
-    /// closes.
+    /// The out response is always assigned, whichever way the dialog closes.
     /// </summary>
-    public new static DialogResult ShowDialog(IWin32Window owner, CyraRel.Models.SendRequest serviceRequest, out CyraRel.Models.SendResponse serviceResponse)
+    public static DialogResult ShowDialog(IWin32Window owner, CyraRel.Models.SendRequest serviceRequest, out CyraRel.Models.SendResponse serviceResponse)
     {
       SendForm form = new SendForm();
       form.ServiceRequest = serviceRequest;

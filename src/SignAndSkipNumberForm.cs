@@ -64,7 +64,7 @@ namespace CyraRel
         /// <summary>
         /// Exibe o formulário e retorna a resposta do processo
         /// </summary>
-        public static new DialogResult ShowDialog(IWin32Window owner, SignAndSendRequest serviceRequest, out SignAndSendResponse serviceResponse)
+        public static DialogResult ShowDialog(IWin32Window owner, SignAndSendRequest serviceRequest, out SignAndSendResponse serviceResponse)
         {
             var self = new SignAndSkipNumberForm();
             self.ServiceRequest = serviceRequest;
