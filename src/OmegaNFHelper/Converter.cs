@@ -124,7 +124,7 @@ namespace CyraRel.OmegaNFHelper
         /// <summary>
         /// Converts a legacy send result back into a ResponseInvoice.
         /// </summary>
-        public static ResponseInvoice SendResponseToResponseInvoiceIsser(SendResponse response)
+        public static ResponseInvoice SendResponseToResponseInvoiceIssuer(SendResponse response)
         {
             ResponseInvoice responseInvoice = NFResponseToResponseInvoiceIssuer(response);
             // When the send succeeded and an inquire result is present, it replaces the one built
