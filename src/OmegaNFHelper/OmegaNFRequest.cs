@@ -45,10 +45,7 @@ namespace CyraRel.OmegaNFHelper
     {
         public RequestInvoice requestInvoice { get; set; }
     }
-}
 
-namespace CyraRel.OmegaNFHelper
-{
     /// <summary>
     /// Payload of InquireForm: the invoice, the XML of the inquiry and the web service it goes to.
     /// </summary>
