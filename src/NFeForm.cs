@@ -448,7 +448,7 @@ namespace CyraRel
                 this.pnlSelectedCertficate.Visible = true;
                 this.lblStatus.Text = string.Empty;
                 CertificateInfo certInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
-                this.lblName.Text = $"{certInfo.ShortName}";
+                this.lblName.Text = certInfo.ShortName;
             }
             catch (Exception ex)
             {
