@@ -35,7 +35,7 @@ namespace CyraRel
         };
         #endregion
 
-        #region Contructors
+        #region Constructors
         public SignAndSkipNumberForm()
         {
             // The configuration values below must be set after InitializeComponent, otherwise the
@@ -210,7 +210,7 @@ namespace CyraRel
         }
         #endregion
 
-        #region Comunication
+        #region Communication
         private void DoAction()
         {
             this.BeforeAction();
