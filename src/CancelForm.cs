@@ -10,7 +10,6 @@ using CyraRel.Utils;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;

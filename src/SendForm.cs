@@ -5,7 +5,6 @@ using RalsaZo.InvoiceIssuer.Models.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Fiscal.Base;
 using RalsaZo.InvoiceIssuer.Models.Validation;
 using RalsaZo.Library.SAT;
-using RalsaZo.Library.SAT.Models;
 using CyraRel.Models;
 using CyraRel.OmegaNFHelper;
 using CyraRel.Service;

@@ -1,6 +1,5 @@
 using RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Fiscal;
-using RalsaZo.InvoiceIssuer.Models.Fiscal.Base;
 using RalsaZo.InvoiceIssuer.Models.Fiscal.Response;
 using InvoicePayment = RalsaZo.Models.Fiscal.InvoicePayment;
 using InvoiceDuplicate = RalsaZo.Models.Fiscal.InvoiceDuplicate;
