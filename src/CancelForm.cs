@@ -10,7 +10,6 @@ using CyraRel.Utils;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
@@ -32,7 +31,7 @@ namespace CyraRel {
             InitializeComponent();
             Text = appGlobalConfiguration.APPLICATION_TITLE;
             Icon = appGlobalConfiguration.APP_ICO;
-            pictureAppLogo.Image = (Image)appGlobalConfiguration.APP_LOGO_BIG;
+            pictureAppLogo.Image = appGlobalConfiguration.APP_LOGO_BIG;
             StartPosition = FormStartPosition.CenterScreen;
             lblStatus.Text = string.Empty;
             pBarStatus.Visible = false;
@@ -58,7 +57,7 @@ namespace CyraRel {
         }
 
         private void CancelForm_Load(object sender, EventArgs e) {
-            var me = ServiceRequest;
+            var request = ServiceRequest;
 
             btnAction.Visible = false;
             pnlSelectedCertficate.Visible = false;
@@ -66,7 +65,7 @@ namespace CyraRel {
             var erro = new StringBuilder();
             string nfType = null;
 
-            if (string.IsNullOrEmpty(me.OmegaNFCancelRequest)) {
+            if (string.IsNullOrEmpty(request.OmegaNFCancelRequest)) {
                 ServiceResponse = new CancelResponse(new BaseResponse(false, "CancelRequest não informado."));
                 UtilsDesktop.ShowCriticalError(this, "CancelRequest não informado.", null, MethodBase.GetCurrentMethod());
                 DialogResult = DialogResult.Cancel;
@@ -74,7 +73,7 @@ namespace CyraRel {
                 return;
             }
 
-            var sendRequest = JsonConvert.DeserializeObject<OmegaNFHelper.SendRequest>(me.OmegaNFCancelRequest);
+            var sendRequest = JsonConvert.DeserializeObject<OmegaNFHelper.SendRequest>(request.OmegaNFCancelRequest);
             requestInvoice = sendRequest.requestInvoice;
 
             switch (requestInvoice.invoice.InvoiceModel) {
@@ -282,7 +281,6 @@ namespace CyraRel {
                                                                                          response.code,
                                                                                          erroMessage,
                                                                                          response.file == null ? string.Empty : response.file.request.xml));
-                erroMessage = null;
             }
 
             var result = new OmegaNFHelper.CancelResponse();

@@ -80,7 +80,7 @@ namespace CyraRel
             return result;
         }
 
-        private void SendForm_Load(object sender, EventArgs e)
+        private void NFeForm_Load(object sender, EventArgs e)
         {
             BaseRequest sendRequest = this.ServiceRequest;
 
@@ -430,9 +430,8 @@ namespace CyraRel
 
             try
             {
-                if (this.selectedCertificate == null)
-                    this.selectedCertificate = UtilsDesktop.SelectCertificate(this,
-                        this.radTypeA3.Checked ? Models.CertificateTypeEnum.A3 : Models.CertificateTypeEnum.A1, false);
+                this.selectedCertificate = UtilsDesktop.SelectCertificate(this,
+                    this.radTypeA3.Checked ? Models.CertificateTypeEnum.A3 : Models.CertificateTypeEnum.A1, false);
 
                 if (this.selectedCertificate == null)
                 {
@@ -449,7 +448,7 @@ namespace CyraRel
                 this.pnlSelectedCertficate.Visible = true;
                 this.lblStatus.Text = string.Empty;
                 CertificateInfo certInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
-                this.lblName.Text = $"{certInfo.ShortName}";
+                this.lblName.Text = certInfo.ShortName;
             }
             catch (Exception ex)
             {

@@ -1,6 +1,7 @@
 using RalsaZo.Interfaces.Security.Certificates;
 using RalsaZo.InvoiceIssuer.Business;
 using RalsaZo.InvoiceIssuer.Models.ViewModel;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using RalsaZo.Library;
 using RalsaZo.Models.Fiscal;
 using CyraRel.Models;
@@ -93,7 +94,7 @@ namespace CyraRel
         /// Validates the request and shows the document type. If a certificate was saved for this
         /// installation, the cancellation starts at once, with no click needed.
         /// </summary>
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndCancelForm_Load(object sender, EventArgs e)
         {
             SignAndSendRequest request = this.ServiceRequest;
 
@@ -102,7 +103,7 @@ namespace CyraRel
 
             StringBuilder sb = new StringBuilder();
 
-            string NfeTypeName = null;
+            string nfeTypeName = null;
 
             // With no request payload nothing can be deserialized, so the dialog closes at once
             // with Cancel.
@@ -115,10 +116,10 @@ namespace CyraRel
             }
             else
             {
-                CyraRel.OmegaNFHelper.SignAndSendRequest OmegaNFSendRequest = JsonConvert.DeserializeObject<CyraRel.OmegaNFHelper.SignAndSendRequest>(request.OmegaNFSendRequest);
+                CyraRel.OmegaNFHelper.SignAndSendRequest omegaNFSendRequest = JsonConvert.DeserializeObject<CyraRel.OmegaNFHelper.SignAndSendRequest>(request.OmegaNFSendRequest);
 
-                invoiceData = OmegaNFSendRequest.InvoiceData;
-                invoiceBasicInfo = OmegaNFSendRequest.InvoiceBasicInfo;
+                invoiceData = omegaNFSendRequest.InvoiceData;
+                invoiceBasicInfo = omegaNFSendRequest.InvoiceBasicInfo;
 
                 // The version check applies only to the source ids in ValidateSourceIDList. A zero
                 // or unlisted id skips it.
@@ -139,24 +140,24 @@ namespace CyraRel
                 // Cancel.
                 switch (invoiceBasicInfo.InvoiceModel)
                 {
-                    case 1:
-                        NfeTypeName = "NF-e (Nota Fiscal Eletrônica)";
+                    case (int)InvoiceModelEnum.NFe:
+                        nfeTypeName = "NF-e (Nota Fiscal Eletrônica)";
                         break;
-                    case 2:
-                        NfeTypeName = "NFC-e (Nota Fiscal Consumidor)";
+                    case (int)InvoiceModelEnum.NFCe:
+                        nfeTypeName = "NFC-e (Nota Fiscal Consumidor)";
                         break;
-                    case 3:
-                        NfeTypeName = "NFS-e (Nota Fiscal de Serviços)";
+                    case (int)InvoiceModelEnum.NFSe:
+                        nfeTypeName = "NFS-e (Nota Fiscal de Serviços)";
                         break;
-                    case 6:
-                        NfeTypeName = "CT-e (Conhecimento de Transporte)";
+                    case (int)InvoiceModelEnum.CTe:
+                        nfeTypeName = "CT-e (Conhecimento de Transporte)";
                         break;
                     default:
                         sb.AppendFormat("InvoiceModel {0} inválido\r\n", invoiceBasicInfo.InvoiceModel);
                         break;
                 }
 
-                this.lblNfeType.Text = NfeTypeName;
+                this.lblNfeType.Text = nfeTypeName;
 
                 // Keyed by the invoice's InstallID. Returns null when nothing was saved, and then
                 // the user must pick a certificate. Invalid parameters start nothing.
@@ -234,14 +235,14 @@ namespace CyraRel
                 CertificateInfo certificateInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
                 this.lblName.Text = certificateInfo.ShortName;
             }
-            catch (Exception exy)
+            catch (Exception ex)
             {
                 this.selectedCertificate = null;
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
                 this.pnlSelectedCertficate.Visible = false;
                 this.lblStatus.Text = string.Empty;
-                UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, exy.Message, exy, MethodInfo.GetCurrentMethod());
+                UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodInfo.GetCurrentMethod());
             }
         }
 
@@ -265,9 +266,9 @@ namespace CyraRel
                     worker.RunWorkerAsync();
                 }
             }
-            catch (Exception exy)
+            catch (Exception ex)
             {
-                UtilsDesktop.ShowMessageBoxError(this, string.Format("Erro ao iniciar o processo de envio -- {0}", exy.Message), exy, MethodInfo.GetCurrentMethod());
+                UtilsDesktop.ShowMessageBoxError(this, string.Format("Erro ao iniciar o processo de envio -- {0}", ex.Message), ex, MethodInfo.GetCurrentMethod());
                 AfterAction(false);
             }
         }
@@ -314,17 +315,14 @@ namespace CyraRel
             worker.ReportProgress(10, "Iniciando processo de cancelamento do documento fiscal. NÃO FECHE ESTÁ JANELA.");
 
             GenerateXmlRequest serviceGenerateRequest = new GenerateXmlRequest();
-
-            serviceGenerateRequest = new GenerateXmlRequest();
             serviceGenerateRequest.invoiceData = invoiceData;
             // The server returns the XML unsigned because it is signed below with
             // selectedCertificate.
             serviceGenerateRequest.signXml = false;
             // 6 asks for cancellation. The same value is sent again to ProcessDesktopResults.
-            serviceGenerateRequest.methodRequest = 6; //6 -- Cancelar o documento fiscal
+            serviceGenerateRequest.methodRequest = (int)EnumMethodRequest.Cancel;
 
             JsonWebClient jsonWebClientGen = new JsonWebClient();
-            jsonWebClientGen = new JsonWebClient();
             jsonWebClientGen.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
             // 180000 ms is 3 minutes per server call.
             jsonWebClientGen.TimeOutMilliseconds = 180000;
@@ -353,7 +351,6 @@ namespace CyraRel
                 // LoadXml throws on malformed signed XML, which ends the work as e.Error.
                 // buildRequest receives both the string and the parsed document.
                 XmlDocument xmlSignedDoc = new XmlDocument();
-                xmlSignedDoc = new XmlDocument();
                 xmlSignedDoc.LoadXml(xmlSigned);
 
                 Request issuerRequest = soapClient.buildRequest(Service.ErpFactory.CreateIssuerRequestInfo(0), generateXmlResponse.provider, xmlSigned, null, selectedCertificate, xmlSignedDoc);
@@ -465,7 +462,7 @@ namespace CyraRel
         private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
         {
 
-            string CertificatesFolder = IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA");
+            string certificatesFolder = IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA");
         }
 
         private void Cancel()
@@ -786,7 +783,7 @@ namespace CyraRel
             this.MinimizeBox = false;
             this.Name = "SignAndSendForm";
             this.Text = "Emissor de Nota Fiscal Eletrônica";
-            this.Load += new System.EventHandler(this.SendForm_Load);
+            this.Load += new System.EventHandler(this.SignAndCancelForm_Load);
             this.pnlButtons.ResumeLayout(false);
             this.pnlCertificate.ResumeLayout(false);
             this.pnlCertificate.PerformLayout();

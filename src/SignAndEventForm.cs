@@ -10,6 +10,7 @@ using Newtonsoft.Json;
 using CyraRel.Service;
 using RalsaZo.Business.Fiscal;
 using RalsaZo.InvoiceIssuer.Business;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using CyraRel.Utils;
 using RalsaZo.Interfaces.Security.Certificates;
 using System.Reflection;
@@ -78,7 +79,7 @@ namespace CyraRel
             private string xml { get; set; }
         }
 
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndEventForm_Load(object sender, EventArgs e)
         {
             SignAndSendRequest serviceRequest = ServiceRequest;
 
@@ -126,19 +127,19 @@ namespace CyraRel
                 // and reported after the saved-certificate step.
                 switch (invoiceBasicInfo.InvoiceModel)
                 {
-                    case 1: //NF-e
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.NFe:
                         invoiceModelDescription = "NF-e (Nota Fiscal Eletrônica)";
                         break;
 
-                    case 2: //NFC-e
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.NFCe:
                         invoiceModelDescription = "NFC-e (Nota Fiscal Consumidor)";
                         break;
 
-                    case 3: //NFS-e
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.NFSe:
                         invoiceModelDescription = "NFS-e (Nota Fiscal de Serviços)";
                         break;
 
-                    case 6: //CT-e
+                    case (int)RalsaZo.Models.Fiscal.InvoiceModelEnum.CTe:
                         invoiceModelDescription = "CT-e (Conhecimento de Transporte)";
                         break;
 
@@ -308,18 +309,14 @@ namespace CyraRel
             worker.ReportProgress(10, "Iniciando processo de envio de evento para o documento fiscal. NÃO FECHE ESTÁ JANELA.");
 
             var genXmlReq = new GenerateXmlRequest();
-
-            genXmlReq = new GenerateXmlRequest();
             genXmlReq.incident = incident;
             genXmlReq.invoiceData = invoiceData;
             // The service returns unsigned XML because the signature is applied below with the
             // selected local certificate, which for A3 lives on a token.
             genXmlReq.signXml = false;
-            genXmlReq.methodRequest = 5;
+            genXmlReq.methodRequest = (int)EnumMethodRequest.SendEvent;
 
             var customWb = new Utils.JsonWebClient();
-
-            customWb = new Utils.JsonWebClient();
             customWb.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
             // Three minutes equals 180000 ms.
             customWb.TimeOutMilliseconds = (int)TimeSpan.FromMinutes(3).TotalMilliseconds;
@@ -348,10 +345,9 @@ namespace CyraRel
                 // is parsed into doc, and both are handed to buildRequest.
                 string signedXML = providerService.Sign(dtoResp.provider, dtoResp.xml, selectedCertificate);
                 XmlDocument doc = new XmlDocument();
-                doc = new XmlDocument();
                 doc.LoadXml(signedXML);
-                RalsaZo.InvoiceIssuer.Models.ViewModel.Request requestVm = cliente.buildRequest(ErpFactory.CreateIssuerRequestInfo(), dtoResp.provider, signedXML, (string)null, selectedCertificate, doc, null);
-                string respOp = requestVm.post(ErpFactory.CreateIssuerRequestInfo(), string.Empty, (string)null);
+                RalsaZo.InvoiceIssuer.Models.ViewModel.Request requestVm = cliente.buildRequest(ErpFactory.CreateIssuerRequestInfo(), dtoResp.provider, signedXML, null, selectedCertificate, doc, null);
+                string respOp = requestVm.post(ErpFactory.CreateIssuerRequestInfo(), string.Empty, null);
                 worker.ReportProgress(75, "Verificando a resposta da SEFAZ. NÃO FECHE ESTÁ JANELA.");
                 // An empty reply is reported as no connection to the tax authority, and the
                 // result-processing service is not called.

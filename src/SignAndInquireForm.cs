@@ -15,6 +15,7 @@ using CyraRel.Utils;
 using Newtonsoft.Json;
 using RalsaZo.Library;
 using RalsaZo.InvoiceIssuer.Business;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using CyraRel.OmegaNFHelper;
 using RalsaZo.Models.Fiscal;
 using RalsaZo.Interfaces.Security.Certificates;
@@ -36,7 +37,7 @@ namespace CyraRel
         private AppGlobalConfiguration appGlobalConfiguration = UtilsDesktop.GetAppGlobalConfiguration();
         /// <summary>
         /// Source IDs that are tied to a specific build of the application. See the check in
-        /// SendForm_Load.
+        /// SignAndInquireForm_Load.
         /// </summary>
         private List<int> ValidateSourceIDList { get; set; } = new List<int>() { 57, 79, 78, 93, 46, 94 };
 
@@ -85,7 +86,7 @@ namespace CyraRel
             return result;
         }
 
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndInquireForm_Load(object sender, EventArgs e)
         {
             var serviceRequest = ServiceRequest;
 
@@ -139,16 +140,16 @@ namespace CyraRel
             // lblNfeType empty.
             switch (invoiceBasicInfo.InvoiceModel)
             {
-                case 1:
+                case (int)InvoiceModelEnum.NFe:
                     nfeInfo = "NF-e (Nota Fiscal Eletrônica)";
                     break;
-                case 2:
+                case (int)InvoiceModelEnum.NFCe:
                     nfeInfo = "NFC-e (Nota Fiscal Consumidor)";
                     break;
-                case 3:
+                case (int)InvoiceModelEnum.NFSe:
                     nfeInfo = "NFS-e (Nota Fiscal de Serviços)";
                     break;
-                case 6:
+                case (int)InvoiceModelEnum.CTe:
                     nfeInfo = "CT-e (Conhecimento de Transporte)";
                     break;
                 default:
@@ -331,15 +332,13 @@ namespace CyraRel
                 foreach (var item in InvoiceControlDataList)
                 {
                     GenerateXmlRequest generateXmlRequest = new GenerateXmlRequest();
-                    generateXmlRequest = new GenerateXmlRequest();
                     generateXmlRequest.invoiceData = this.invoiceData;
                     generateXmlRequest.invoiceControlData = item;
                     generateXmlRequest.signXml = false; /* DESNECESSÁRIO, pois nesse ponto ele só estará gerando o xml unitário do documento fiscal */
                     // The same value is sent again to ProcessDesktopResults for this document.
-                    generateXmlRequest.methodRequest = 2;
+                    generateXmlRequest.methodRequest = (int)EnumMethodRequest.Inquire;
 
                     JsonWebClient invoiceIssuerApi = new JsonWebClient();
-                    invoiceIssuerApi = new JsonWebClient();
                     invoiceIssuerApi.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
                     // 180000 ms is a three-minute limit for each call to the issuing service.
                     invoiceIssuerApi.TimeOutMilliseconds = 180000;
@@ -370,7 +369,6 @@ namespace CyraRel
                     ProviderService providerService = ErpFactory.CreateProviderService(soapClient);
 
                     XmlDocument xmlS = new XmlDocument();
-                    xmlS = new XmlDocument();
                     // Malformed XML from the service throws here and ends the work through
                     // e.Error.
                     xmlS.LoadXml(xmlGenerated.xml);
@@ -406,10 +404,9 @@ namespace CyraRel
                         processResultRequest.xmlRequest = xmlGenerated.xml;
                         processResultRequest.xmlResponse = xmlResponse;
                         processResultRequest.useDesktop = true;
-                        processResultRequest.methodRequest = 2;
+                        processResultRequest.methodRequest = (int)EnumMethodRequest.Inquire;
 
                         JsonWebClient invoiceIssuerApi = new JsonWebClient();
-                        invoiceIssuerApi = new JsonWebClient();
                         invoiceIssuerApi.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
                         invoiceIssuerApi.TimeOutMilliseconds = 180000;
 
@@ -457,13 +454,11 @@ namespace CyraRel
             else
             {
                 GenerateXmlRequest generateXmlRequest = new GenerateXmlRequest();
-                generateXmlRequest = new GenerateXmlRequest();
                 generateXmlRequest.invoiceData = this.invoiceData;
                 generateXmlRequest.signXml = false; /* DESNECESSÁRIO, pois nesse ponto ele só estará gerando o xml unitário do documento fiscal */
-                generateXmlRequest.methodRequest = 2;
+                generateXmlRequest.methodRequest = (int)EnumMethodRequest.Inquire;
 
                 JsonWebClient invoiceIssuerApi = new JsonWebClient();
-                invoiceIssuerApi = new JsonWebClient();
                 invoiceIssuerApi.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
                 invoiceIssuerApi.TimeOutMilliseconds = 180000;
 
@@ -487,7 +482,6 @@ namespace CyraRel
                     ProviderService providerService = ErpFactory.CreateProviderService(soapClient);
 
                     XmlDocument xml = new XmlDocument();
-                    xml = new XmlDocument();
                     xml.LoadXml(generateXmlResponse.xml);
                     Request request = soapClient.buildRequest(ErpFactory.CreateIssuerRequestInfo(0), generateXmlResponse.provider, generateXmlResponse.xml, null, this.selectedCertificate, xml);
 
@@ -522,7 +516,6 @@ namespace CyraRel
                         processResultRequest.methodRequest = generateXmlRequest.methodRequest;
 
                         JsonWebClient invoiceIssuerApiNew = new JsonWebClient();
-                        invoiceIssuerApiNew = new JsonWebClient();
                         invoiceIssuerApiNew.UserAgent = appGlobalConfiguration.APPLICATION_TITLE;
                         invoiceIssuerApiNew.TimeOutMilliseconds = 180000;
 

@@ -25,6 +25,7 @@ using System.Security.Cryptography.X509Certificates;
 using RalsaZo.Models.Enumeration;
 using Newtonsoft.Json;
 using RalsaZo.InvoiceIssuer.Models.ViewModel;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using System.Threading;
 using RalsaZo.Library.Extensions;
 using RalsaZo.Interfaces.Security.Certificates;
@@ -39,12 +40,12 @@ namespace CyraRel
         private string invoiceData { get; set; }
         /// <summary>
         /// Only these SourceID values must match the running application's SOURCE_ID; any other
-        /// value, including zero or a negative one, skips the version check in SendForm_Load.
+        /// value, including zero or a negative one, skips the version check in SignAndSendForm_Load.
         /// </summary>
         private List<int> ValidateSourceIDList { get; set; } = new List<int> { 57, 79, 78, 93, 46, 94 };
         private AppGlobalConfiguration appGlobalConfiguration = UtilsDesktop.GetAppGlobalConfiguration();
         /// <summary>
-        /// Stays null until the user picks a certificate or SendForm_Load restores the one saved
+        /// Stays null until the user picks a certificate or SignAndSendForm_Load restores the one saved
         /// for the InstallID.
         /// </summary>
         private ICertificate selectedCertificate = null;
@@ -85,7 +86,7 @@ namespace CyraRel
         /// Validates the request, shows the document type and, if a certificate was saved for this
         /// InstallID, starts sending at once without waiting for the user.
         /// </summary>
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndSendForm_Load(object sender, EventArgs e)
         {
             var request = this.ServiceRequest;
 
@@ -309,18 +310,18 @@ namespace CyraRel
             
             // methodRequest is 11 only when IsSyncEmission is exactly 1; null or any other value
             // gives 1. The same value is forwarded later to ProcessDesktopResults.
-            var required = new GenerateXmlRequest()
+            var generateXmlRequest = new GenerateXmlRequest()
             {
                 invoiceData = invoiceData,
                 signXml = false,
-                methodRequest = (this.invoiceBasicInfo.IsSyncEmission.HasValue && this.invoiceBasicInfo.IsSyncEmission.Value == 1) ? 11 : 1,
+                methodRequest = (this.invoiceBasicInfo.IsSyncEmission.HasValue && this.invoiceBasicInfo.IsSyncEmission.Value == 1) ? (int)EnumMethodRequest.SendSync : (int)EnumMethodRequest.Send,
             };
 
             // 3 * 60 * 1000 = 180000 ms.
             var jsonWebClient = new JsonWebClient { UserAgent = appGlobalConfiguration.APPLICATION_TITLE, TimeOutMilliseconds = (3 * 60 * 1000) };//3 min
-            var responsegenerateXml = jsonWebClient.PostObjReturnObject<GenerateXmlResponse>(new Uri(string.Format("{0}/GenerateXml", UtilsDesktop.GetInvoiceIssuerApiUrl())), required);
+            var generateXmlResponse = jsonWebClient.PostObjReturnObject<GenerateXmlResponse>(new Uri(string.Format("{0}/GenerateXml", UtilsDesktop.GetInvoiceIssuerApiUrl())), generateXmlRequest);
             
-            if(!responsegenerateXml.success)
+            if(!generateXmlResponse.success)
             {
                 // Service-side errors are returned inside the response rather than as an
                 // exception: success is set true and the text goes to message and errorMessage.
@@ -328,8 +329,8 @@ namespace CyraRel
                 // errorMessage.
                 this.ServiceResponse.success = true;
                 this.ServiceResponse.invoiceData = this.invoiceData;
-                this.ServiceResponse.message = this.ServiceResponse.errorMessage = responsegenerateXml.errorMessage;
-                OnLog(MethodInfo.GetCurrentMethod(), "GenerateXml [response][error]", string.Format("message: {0}; response: {1}", this.ServiceResponse.message, JsonConvert.SerializeObject(required)));
+                this.ServiceResponse.message = this.ServiceResponse.errorMessage = generateXmlResponse.errorMessage;
+                OnLog(MethodInfo.GetCurrentMethod(), "GenerateXml [response][error]", string.Format("message: {0}; response: {1}", this.ServiceResponse.message, JsonConvert.SerializeObject(generateXmlRequest)));
                 worker.ReportProgress(100, "Finalizado");
                 e.Result = this.ServiceResponse;
                 return;
@@ -337,7 +338,7 @@ namespace CyraRel
 
             // From here on, the invoiceData returned by the service replaces the caller's copy,
             // both for later requests and for the response.
-            this.invoiceData = responsegenerateXml.invoiceData;
+            this.invoiceData = generateXmlResponse.invoiceData;
 
             worker.ReportProgress(25, "Assinando documento fiscal e enviando para a SEFAZ. NÃO FECHE ESTÁ JANELA.");
             
@@ -350,9 +351,9 @@ namespace CyraRel
             // A null IsContigency counts as not in contingency, so the XML is signed. In
             // contingency, the generated XML is sent exactly as it was returned.
             if (!this.invoiceBasicInfo.IsContigency.HasValue || !this.invoiceBasicInfo.IsContigency.Value)
-                xmlSigned = providerService.Sign(responsegenerateXml.provider, responsegenerateXml.xml, selectedCertificate);
+                xmlSigned = providerService.Sign(generateXmlResponse.provider, generateXmlResponse.xml, selectedCertificate);
             else
-                xmlSigned = responsegenerateXml.xml;
+                xmlSigned = generateXmlResponse.xml;
 
             
             XmlDocument xmlDocument = new XmlDocument();
@@ -362,7 +363,7 @@ namespace CyraRel
             string compressXml = providerService.CompressString(xmlSigned);
 
             var issuerRequest = soapClient.buildRequest(ErpFactory.CreateIssuerRequestInfo(0),
-                                                        responsegenerateXml.provider, 
+                                                        generateXmlResponse.provider, 
                                                         xmlSigned, 
                                                         compressXml,
                                                         selectedCertificate,
@@ -375,7 +376,7 @@ namespace CyraRel
 
             // ServicePointManager.SecurityProtocol is process-wide, so after this retry every
             // later connection in the process uses TLS 1.2 only.
-            if (!string.IsNullOrEmpty(responseResult) && responseResult == "InvalidHandShake")
+            if (!string.IsNullOrEmpty(responseResult) && responseResult == Request.INVALID_HANDSHAKE)
             {
                 OnLog(MethodInfo.GetCurrentMethod(), "SignAndSend [InvalidHandShake]", "Tentativa utilizando TLS 1.2.");
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -384,7 +385,7 @@ namespace CyraRel
 
             // An empty reply, or a second handshake failure, is reported as no connection to the
             // authority.
-            if (string.IsNullOrEmpty(responseResult) || (!string.IsNullOrEmpty(responseResult) && responseResult == "InvalidHandShake"))
+            if (string.IsNullOrEmpty(responseResult) || (!string.IsNullOrEmpty(responseResult) && responseResult == Request.INVALID_HANDSHAKE))
             {
                 this.ServiceResponse.success = true;
                 this.ServiceResponse.invoiceData = this.invoiceData;
@@ -402,7 +403,7 @@ namespace CyraRel
             OnLog(MethodInfo.GetCurrentMethod(), "invoiceBasicInfo ", string.Format("invoiceBasicInfo: {0};", JsonConvert.SerializeObject(this.invoiceBasicInfo)));
             var processSign = new ProcessSignAndSendResultRequest();
             processSign.invoiceData = invoiceData;
-            processSign.provider = responsegenerateXml.provider;
+            processSign.provider = generateXmlResponse.provider;
             processSign.invoiceID = invoiceBasicInfo.InvoiceID;
             // The certificate is sent as JSON of CertificateInfo, passed through Parser.ToBase64.
             // This line dereferences selectedCertificate whether or not the XML was signed.
@@ -411,7 +412,7 @@ namespace CyraRel
             processSign.xmlResponse = responseResult;
             processSign.useDesktop = true;
 
-            processSign.methodRequest = required.methodRequest;
+            processSign.methodRequest = generateXmlRequest.methodRequest;
             jsonWebClient = new JsonWebClient { UserAgent = this.appGlobalConfiguration.APPLICATION_TITLE, TimeOutMilliseconds = (3 * 60 * 1000) };//3 min
             var responseSignAndSend = jsonWebClient.PostObjReturnObject<ProcessSignAndSendResultResponse>(new Uri(string.Format("{0}/ProcessDesktopResults", UtilsDesktop.GetInvoiceIssuerApiUrl())), processSign);
 
@@ -462,21 +463,21 @@ namespace CyraRel
 
                     // methodRequest 2 asks GenerateXml for the inquiry XML, built from the
                     // invoiceData the service just returned.
-                    required = new GenerateXmlRequest()
+                    generateXmlRequest = new GenerateXmlRequest()
                     {
                         invoiceData = invoiceData,
                         signXml = false,
-                        methodRequest = 2,
+                        methodRequest = (int)EnumMethodRequest.Inquire,
                     };
 
                     jsonWebClient = new JsonWebClient { UserAgent = this.appGlobalConfiguration.APPLICATION_TITLE, TimeOutMilliseconds = (3 * 60 * 1000) };//3 min
-                    responsegenerateXml = jsonWebClient.PostObjReturnObject<GenerateXmlResponse>(new Uri(string.Format("{0}/GenerateXml", UtilsDesktop.GetInvoiceIssuerApiUrl())), required);
+                    generateXmlResponse = jsonWebClient.PostObjReturnObject<GenerateXmlResponse>(new Uri(string.Format("{0}/GenerateXml", UtilsDesktop.GetInvoiceIssuerApiUrl())), generateXmlRequest);
 
-                    if (!responsegenerateXml.success)
+                    if (!generateXmlResponse.success)
                     {
                         this.ServiceResponse.success = true;
                         this.ServiceResponse.invoiceData = this.invoiceData;
-                        this.ServiceResponse.message = this.ServiceResponse.errorMessage = responsegenerateXml.errorMessage;
+                        this.ServiceResponse.message = this.ServiceResponse.errorMessage = generateXmlResponse.errorMessage;
                         OnLog(MethodInfo.GetCurrentMethod(), "GenerateInquireXml [response][error]", string.Format("invoiceData: {0}; errorMessage: {1}", JsonConvert.SerializeObject(this.ServiceResponse.invoiceData), this.ServiceResponse.message));
                         worker.ReportProgress(100, "Finalizado");
                         e.Result = this.ServiceResponse;
@@ -484,10 +485,10 @@ namespace CyraRel
                     }
 
                     xmlDocument = new XmlDocument();
-                    xmlDocument.LoadXml(responsegenerateXml.xml);
+                    xmlDocument.LoadXml(generateXmlResponse.xml);
 
                     // The inquiry is posted with no compressed payload, unlike the send above.
-                    issuerRequest = soapClient.buildRequest(ErpFactory.CreateIssuerRequestInfo(0), responsegenerateXml.provider, responsegenerateXml.xml, null, selectedCertificate, xmlDocument);
+                    issuerRequest = soapClient.buildRequest(ErpFactory.CreateIssuerRequestInfo(0), generateXmlResponse.provider, generateXmlResponse.xml, null, selectedCertificate, xmlDocument);
                     responseResult = issuerRequest.post(ErpFactory.CreateIssuerRequestInfo(0), string.Empty);
                   
                     #region PROCESSA RESULTADO INQUIRE
@@ -506,14 +507,14 @@ namespace CyraRel
 
                     var processRequest = new ProcessInquireResultRequest();
                     processRequest.invoiceData = invoiceData;
-                    processRequest.provider = responsegenerateXml.provider;
+                    processRequest.provider = generateXmlResponse.provider;
                     processRequest.invoiceID = invoiceBasicInfo.InvoiceID;
                     processRequest.certificate = Parser.ToBase64(JsonConvert.SerializeObject(new CertificateInfo(selectedCertificate.X509Certificate)));
-                    processRequest.xmlRequest = responsegenerateXml.xml;
+                    processRequest.xmlRequest = generateXmlResponse.xml;
                     processRequest.xmlResponse = responseResult;
                     processRequest.useDesktop = true;
 
-                    processRequest.methodRequest = required.methodRequest;
+                    processRequest.methodRequest = generateXmlRequest.methodRequest;
                     jsonWebClient = new JsonWebClient { UserAgent = this.appGlobalConfiguration.APPLICATION_TITLE, TimeOutMilliseconds = (3 * 60 * 1000) };//3 min
                     var responseInquire = jsonWebClient.PostObjReturnObject<ProcessInquireResultResponse>(new Uri(string.Format("{0}/ProcessDesktopResults", UtilsDesktop.GetInvoiceIssuerApiUrl())), processRequest);
                     // The inquiry result replaces invoiceBasicInfo and invoiceData before its

@@ -1,4 +1,5 @@
 using RalsaZo.Library;
+using RalsaZo.InvoiceIssuer.Models.Enumeration.Configuration;
 using CyraRel.Models;
 using CyraRel.Utils;
 using Newtonsoft.Json;
@@ -34,7 +35,7 @@ namespace CyraRel
         };
         #endregion
 
-        #region Contructors
+        #region Constructors
         public SignAndSkipNumberForm()
         {
             // The configuration values below must be set after InitializeComponent, otherwise the
@@ -63,7 +64,7 @@ namespace CyraRel
         /// <summary>
         /// Exibe o formulário e retorna a resposta do processo
         /// </summary>
-        public static new DialogResult ShowDialog(IWin32Window owner, SignAndSendRequest serviceRequest, out SignAndSendResponse serviceResponse)
+        public static DialogResult ShowDialog(IWin32Window owner, SignAndSendRequest serviceRequest, out SignAndSendResponse serviceResponse)
         {
             var self = new SignAndSkipNumberForm();
             self.ServiceRequest = serviceRequest;
@@ -80,7 +81,7 @@ namespace CyraRel
         #endregion
 
         #region Form events
-        private void SendForm_Load(object sender, EventArgs e)
+        private void SignAndSkipNumberForm_Load(object sender, EventArgs e)
         {
             var request = this.ServiceRequest;
             // The action button and certificate panel stay hidden until a certificate is
@@ -89,7 +90,6 @@ namespace CyraRel
             this.pnlSelectedCertficate.Visible = false;
 
             StringBuilder errors = new StringBuilder();
-            string message = null;
 
             #region Valida os parâmetros
             // The raw JSON string is checked before it is deserialized, so a missing request
@@ -210,7 +210,7 @@ namespace CyraRel
         }
         #endregion
 
-        #region Comunication
+        #region Communication
         private void DoAction()
         {
             this.BeforeAction();
@@ -275,15 +275,13 @@ namespace CyraRel
 
             /// Envia para o issuer odbc gerar o XML
             GenerateXmlRequest generateXmlRequest = new GenerateXmlRequest();
-
-            generateXmlRequest = new GenerateXmlRequest();
             generateXmlRequest.invoiceData = invoiceData;
             // The issuer service returns unsigned XML, and it is signed locally with
             // selectedCertificate further down.
             generateXmlRequest.signXml = false;
             // The same methodRequest value is copied into the processing request, so both service
             // calls carry it.
-            generateXmlRequest.methodRequest = 4;
+            generateXmlRequest.methodRequest = (int)EnumMethodRequest.SkipNumber;
 
             var cloudRequest = new CyraRel.Utils.JsonWebClient()
             {

@@ -73,9 +73,9 @@ namespace CyraRel
             btnAction.Visible = false;
             this.pnlSelectedCertficate.Visible = false;
 
-            var skipNumberRequestv5 = ServiceRequest;
+            var serviceRequest = ServiceRequest;
 
-            if (string.IsNullOrEmpty(skipNumberRequestv5.OmegaNFSkipNumberRequest))
+            if (string.IsNullOrEmpty(serviceRequest.OmegaNFSkipNumberRequest))
             {
                 this.ServiceResponse = new SkipNumberResponse(new BaseResponse(false, "SkipNumberRequest não informado."));
                 UtilsDesktop.ShowCriticalError(this, "SkipNumberRequest não informado.", exception: null, method: MethodBase.GetCurrentMethod());
@@ -87,7 +87,7 @@ namespace CyraRel
                 // The JSON round trip copies the properties whose names match from the caller's
                 // model into the helper request. Properties that exist in only one of the two
                 // types keep their defaults.
-                var jsonvalue = JsonConvert.SerializeObject(skipNumberRequestv5);
+                var jsonvalue = JsonConvert.SerializeObject(serviceRequest);
                 OmegaNFHelper.SkipNumberRequest skipNumberRequest =
                     JsonConvert.DeserializeObject<OmegaNFHelper.SkipNumberRequest>(jsonvalue);
 
@@ -117,7 +117,7 @@ namespace CyraRel
                     if (int.Parse(requestInvoice.skipNumber.EndNumber) < 1) errosDados.Append("Número final não informado!\r\n");
                     if (string.IsNullOrEmpty(requestInvoice.skipNumber.Justification)) errosDados.Append("Justificativa não informado!\r\n");
                     if (requestInvoice.skipNumber.CityCode < 1) errosDados.Append("Código de cidade não informado!\r\n");
-                    if ((int)requestInvoice.skipNumber.StateCode < 1) errosDados.Append("Código de estado não informado!\r\n");
+                    if (requestInvoice.skipNumber.StateCode < 1) errosDados.Append("Código de estado não informado!\r\n");
                 }
 
                 // A saved certificate for this install is reused and the request starts at once,
@@ -346,7 +346,7 @@ namespace CyraRel
 
         private void WebserviceComunicationProblemEvent(String url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
         {
-            String currentDirectory = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
+            String certificateCA = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
         }
 
         private void Cancel()
@@ -362,7 +362,7 @@ namespace CyraRel
             DoAction();
         }
 
-        private void btnSkipNumber_Click(object sender, EventArgs e)
+        private void btnCancel_Click(object sender, EventArgs e)
         {
             Cancel();
         }

@@ -1,6 +1,5 @@
 using RalsaZo.InvoiceIssuer.Models.Enumeration.Fiscal;
 using RalsaZo.InvoiceIssuer.Models.Fiscal;
-using RalsaZo.InvoiceIssuer.Models.Fiscal.Base;
 using RalsaZo.InvoiceIssuer.Models.Fiscal.Response;
 using InvoicePayment = RalsaZo.Models.Fiscal.InvoicePayment;
 using InvoiceDuplicate = RalsaZo.Models.Fiscal.InvoiceDuplicate;
@@ -124,7 +123,7 @@ namespace CyraRel.OmegaNFHelper
         /// <summary>
         /// Converts a legacy send result back into a ResponseInvoice.
         /// </summary>
-        public static ResponseInvoice SendResponseToResponseInvoiceIsser(SendResponse response)
+        public static ResponseInvoice SendResponseToResponseInvoiceIssuer(SendResponse response)
         {
             ResponseInvoice responseInvoice = NFResponseToResponseInvoiceIssuer(response);
             // When the send succeeded and an inquire result is present, it replaces the one built
@@ -225,8 +224,7 @@ namespace CyraRel.OmegaNFHelper
             // customer's Ie below, which is copied as is.
             invoiceIssuer.Company.Ie = ret.nl_company_ie.HasValue ? ret.nl_company_ie.ToString() : "";
             invoiceIssuer.Company.Im = ret.ds_company_im;
-            // The CRT value is cast to int without any range check.
-            invoiceIssuer.CompanyCrt = (int)ret.nu_company_crt;
+            invoiceIssuer.CompanyCrt = ret.nu_company_crt;
             invoiceIssuer.CompanyFatAddress = new RalsaZo.InvoiceIssuer.Models.Fiscal.CompanyAddress();
             invoiceIssuer.CompanyFatAddress.StreetName = ret.ds_company_address;
             invoiceIssuer.CompanyFatAddress.StreetNumber = ret.ds_company_number;
@@ -305,7 +303,7 @@ namespace CyraRel.OmegaNFHelper
             // An empty or null code gives 0, but non-numeric text makes int.Parse throw and aborts
             // the whole conversion.
             invoiceIssuer.OperationTypeCode = !string.IsNullOrEmpty(ret.ds_code_operation_type) ? int.Parse(ret.ds_code_operation_type) : 0;
-            ((BaseFiscal)invoiceIssuer).InvoiceModel = (EnumInvoiceModel)ret.id_invoice_model;
+            invoiceIssuer.InvoiceModel = (EnumInvoiceModel)ret.id_invoice_model;
             invoiceIssuer.TransactionNature = new TransactionNature();
             invoiceIssuer.TransactionNature.Name = ret._ds_transaction_nature;
             invoiceIssuer.PrintOrientationID = ret.id_invoice_nf_print_orientation;
