@@ -1045,10 +1045,8 @@ namespace CyraRel.Service
 
                 RalsaZo.InvoiceIssuer.Business.ProviderService erpProviderService = ErpFactory.CreateProviderService(erpSoapClient);
 
-                /* InvoiceIssuerClient */
-                var invoiceIssuerBusiness = ErpFactory.CreateInvoiceIssuer(erpProviderService);
+                var invoiceIssuerClient = ErpFactory.CreateInvoiceIssuer(erpProviderService);
 
-                /* erpInvoiceBusiness */
                 RalsaZo.Business.Fiscal.InvoiceBusiness erpInvoiceBusiness = ErpFactory.CreateInvoiceBusiness();
 
                 var erpCoupon = ErpFactory.CreateSyncBusiness(erpInvoiceBusiness).ConvertOperationToCouponAsync(requestMup, operation, pdv, request.Company.BillingAddressInvoice).GetAwaiter().GetResult();
@@ -1074,7 +1072,7 @@ namespace CyraRel.Service
 
                 erpInvoice.IssueDate = operation.Date;
 
-                SendSatResponse SatResponse = new SendSatResponse();
+                SendSatResponse response = new SendSatResponse();
 
                 if (string.IsNullOrEmpty(UtilsConfiguration.SatSerialNumber))
                 {
@@ -1117,12 +1115,12 @@ namespace CyraRel.Service
                 invoiceIssuerGenerateXmlRequest.satSignature = request.Company.CfeSignature;
                 invoiceIssuerGenerateXmlRequest.satCashierNumber = pdv.PdvID;
 
-                var invoiceIssuerGenerateXmlResponse = invoiceIssuerBusiness.GenerateSatXml(invoiceIssuerGenerateXmlRequest);
+                var invoiceIssuerGenerateXmlResponse = invoiceIssuerClient.GenerateSatXml(invoiceIssuerGenerateXmlRequest);
                 if (!invoiceIssuerGenerateXmlResponse.success)
                 {
-                    SatResponse.success = false;
-                    SatResponse.message = string.Join(", ", invoiceIssuerGenerateXmlResponse.errors.Select(errorMessage => errorMessage.message));
-                    return SatResponse;
+                    response.success = false;
+                    response.message = string.Join(", ", invoiceIssuerGenerateXmlResponse.errors.Select(errorMessage => errorMessage.message));
+                    return response;
                 }
 
                 var satResponse = instance.Send(invoiceIssuerGenerateXmlResponse.file.request.xml);
@@ -1131,9 +1129,9 @@ namespace CyraRel.Service
 
                 if (!success)
                 {
-                    SatResponse.success = false;
-                    SatResponse.message = satResponse.ErrorMessage;
-                    return SatResponse;
+                    response.success = false;
+                    response.message = satResponse.ErrorMessage;
+                    return response;
                 }
 
                 erpInvoice.Danfe = invoice.Danfe = satResponse.InvoiceKey;
@@ -1150,26 +1148,26 @@ namespace CyraRel.Service
                 invoiceIssuerGenerateDanfeRequest.invoice.QRCode = satResponse.QRCode;
                 invoiceIssuerGenerateDanfeRequest.invoice.Company.SourceID = appGlobalConfiguration.SOURCE_ID;
 
-                var invoiceIssuerGenerateDanfeResponse = Task.Run(async () => await invoiceIssuerBusiness.GenerateDanfe(invoiceIssuerGenerateXmlRequest)).GetAwaiter().GetResult();
+                var invoiceIssuerGenerateDanfeResponse = Task.Run(async () => await invoiceIssuerClient.GenerateDanfe(invoiceIssuerGenerateXmlRequest)).GetAwaiter().GetResult();
 
                 if (!invoiceIssuerGenerateDanfeResponse.success)
                 {
-                    SatResponse.success = false;
-                    SatResponse.message = string.Join(", ", invoiceIssuerGenerateDanfeResponse.errors.Select(errorMessage => errorMessage.message));
-                    return SatResponse;
+                    response.success = false;
+                    response.message = string.Join(", ", invoiceIssuerGenerateDanfeResponse.errors.Select(errorMessage => errorMessage.message));
+                    return response;
                 }
 
-                SatResponse.success = success;
-                SatResponse.InvoiceID = 0;
-                SatResponse.InvoiceModelID = 2;
-                SatResponse.InvoiceSerie = invoice.InvoiceSerie;
-                SatResponse.InvoiceNumber = invoice.InvoiceNumber.GetValueOrDefault();
-                SatResponse.InvoiceJson = JsonConvert.SerializeObject(invoice);
-                SatResponse.Html = invoiceIssuerGenerateDanfeResponse.danfe;
+                response.success = success;
+                response.InvoiceID = 0;
+                response.InvoiceModelID = 2;
+                response.InvoiceSerie = invoice.InvoiceSerie;
+                response.InvoiceNumber = invoice.InvoiceNumber.GetValueOrDefault();
+                response.InvoiceJson = JsonConvert.SerializeObject(invoice);
+                response.Html = invoiceIssuerGenerateDanfeResponse.danfe;
 
-                Session.UpdateSatEmission(operation.ID, SatResponse);
+                Session.UpdateSatEmission(operation.ID, response);
 
-                return SatResponse;
+                return response;
             }
             catch (Exception ex)
             {
@@ -1224,8 +1222,7 @@ namespace CyraRel.Service
 
                 RalsaZo.InvoiceIssuer.Business.ProviderService erpProviderService = ErpFactory.CreateProviderService(erpSoapClient);
 
-                /* InvoiceIssuerClient */
-                var invoiceIssuerBusiness = ErpFactory.CreateInvoiceIssuer(erpProviderService);
+                var invoiceIssuerClient = ErpFactory.CreateInvoiceIssuer(erpProviderService);
 
                 CancelResponse response = new CancelResponse(new BaseResponse(false, string.Empty));
 
@@ -1257,7 +1254,7 @@ namespace CyraRel.Service
                 invoiceIssuerGenerateCancelXmlRequest.satSoftwareHouseCNPJ = instance.SoftwareHouseCNPJ;
                 invoiceIssuerGenerateCancelXmlRequest.satLayoutVersion = instance.LayoutVersion;
 
-                var invoiceIssuerGenerateCancelXmlResponse = invoiceIssuerBusiness.GenerateSatXmlCancel(invoiceIssuerGenerateCancelXmlRequest);
+                var invoiceIssuerGenerateCancelXmlResponse = invoiceIssuerClient.GenerateSatXmlCancel(invoiceIssuerGenerateCancelXmlRequest);
 
                 if (!invoiceIssuerGenerateCancelXmlResponse.success)
                 {
@@ -2087,9 +2084,9 @@ namespace CyraRel.Service
         /// <returns></returns>
         private bool IsCORSRequest()
         {
-            HttpRequestMessageProperty HttpRequestMethod = (HttpRequestMessageProperty)OperationContext.Current.RequestContext.RequestMessage.Properties[HttpRequestMessageProperty.Name];
+            HttpRequestMessageProperty httpRequest = (HttpRequestMessageProperty)OperationContext.Current.RequestContext.RequestMessage.Properties[HttpRequestMessageProperty.Name];
 
-            return HttpRequestMethod.Method.Equals("OPTIONS", StringComparison.CurrentCultureIgnoreCase);
+            return httpRequest.Method.Equals("OPTIONS", StringComparison.CurrentCultureIgnoreCase);
         }
 
         /// <summary>
@@ -2211,8 +2208,8 @@ namespace CyraRel.Service
 
             try
             {
-                var itensToPrint = JsonHelper.Deserialize<List<OperationItem>>(request.ItemList);
-                new PrinterBusiness().PrintItemTickets(itensToPrint, request.CompanyName, request.Columns);
+                var itemsToPrint = JsonHelper.Deserialize<List<OperationItem>>(request.ItemList);
+                new PrinterBusiness().PrintItemTickets(itemsToPrint, request.CompanyName, request.Columns);
 
                 return new PrintItemTickectsResponse(new BaseResponse(true, string.Empty));
             }
