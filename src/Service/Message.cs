@@ -178,7 +178,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SendResponse(GetResponseParamNull());
 
-                SendResponse response = new SendResponse(new BaseResponse(true, string.Empty));
+                SendResponse response = null;
 
                 if (SendForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -418,7 +418,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndSendForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -479,7 +479,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndInquireForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -527,7 +527,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndCancelForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -575,7 +575,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndSkipNumberForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -622,7 +622,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndEventForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -1039,8 +1039,6 @@ namespace CyraRel.Service
 
                 RalsaZo.Common.Models.RequestInfoMup requestMup = ErpFactory.CreateRequestInfo(request.OmegaID);
 
-                var loggerInvoiceIssuer = Log.GetLoggerInvoiceIssuer(0);
-
                 RalsaZo.InvoiceIssuer.Business.SoapClient erpSoapClient = ErpFactory.CreateSoapClient();
 
                 RalsaZo.InvoiceIssuer.Business.ProviderService erpProviderService = ErpFactory.CreateProviderService(erpSoapClient);
@@ -1215,8 +1213,6 @@ namespace CyraRel.Service
                         request.SatActivationCode = UtilsConfiguration.SatActivationCode;
                     }
                 }
-
-                var loggerInvoiceIssuer = Log.GetLoggerInvoiceIssuer(0);
 
                 RalsaZo.InvoiceIssuer.Business.SoapClient erpSoapClient = ErpFactory.CreateSoapClient();
 
@@ -2153,8 +2149,7 @@ namespace CyraRel.Service
         private void SetHttpStatus(HttpStatusCode httpStatusCode)
         {
             // https://docs.microsoft.com/pt-br/dotnet/api/system.servicemodel.web.webmessageformat?view=netframework-4.7.2
-            WebOperationContext ctx = WebOperationContext.Current;
-            ctx.OutgoingResponse.StatusCode = httpStatusCode;
+            WebOperationContext.Current.OutgoingResponse.StatusCode = httpStatusCode;
         }
 
         public BaseResponse GetCertificateInfo(BaseRequest request)
@@ -2293,7 +2288,7 @@ namespace CyraRel.Service
 
                 Log.WriteInformation("WCF LoadCertificateInfo()", MethodBase.GetCurrentMethod());
 
-                CyraRel.Models.LoadCertificateInfoResponse response = new Models.LoadCertificateInfoResponse(new Models.BaseResponse());
+                CyraRel.Models.LoadCertificateInfoResponse response = null;
 
                 if (LoadCertificateInfoForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
