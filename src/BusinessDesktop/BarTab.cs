@@ -89,14 +89,14 @@ namespace CyraRel.BusinessDesktop
                 if (barTab == null)
                     return new CheckBarTabNumberAndAttendantUserNumberResponse() { success = false, HttpStatusCode = HttpStatusCode.BadRequest, ErrorBarTabInvalid = true, message = string.Format("Mesa/Comanda {0} não encontrada", request.BarTabNumber) };
 
-                long newConsumptionID = barTab.ConsumptionID.GetValueOrDefault();
+                long consumptionID = barTab.ConsumptionID.GetValueOrDefault();
                 r.BarTabID = long.Parse(barTab.ID);
                 r.BarTabNumber = barTab.Number;
-                r.ConsumptionID = newConsumptionID;
+                r.ConsumptionID = consumptionID;
                 r.ConsumptionOperationID = null;
-                if (newConsumptionID != 0)
+                if (consumptionID != 0)
                 {
-                    Consumption consumption = new DataAccess.Consumption(transaction).GetConsumptionByID(newConsumptionID);
+                    Consumption consumption = new DataAccess.Consumption(transaction).GetConsumptionByID(consumptionID);
                     if (consumption != null)
                     {
                         r.ConsumptionID = consumption.ID;
@@ -200,37 +200,37 @@ namespace CyraRel.BusinessDesktop
 
                     foreach (ConsumptionItem consumptionItem in consumption.Items)
                     {
-                        RalsaZo.Models.Sync.User user1 = (from a in users
+                        RalsaZo.Models.Sync.User userOfConsumptionItem = (from a in users
                                                            where a.ID == consumptionItem.UserID.ToString()
                                                            select a).FirstOrDefault<RalsaZo.Models.Sync.User>();
-                        if (user1 != null)
-                            consumptionItem.UserName = user1.Name;
-                        RalsaZo.Models.Sync.User user2 = (from a in users
+                        if (userOfConsumptionItem != null)
+                            consumptionItem.UserName = userOfConsumptionItem.Name;
+                        RalsaZo.Models.Sync.User userOfAttendantConsumptionItem = (from a in users
                                                            where a.ID == consumptionItem.AttendantUserID.ToString()
                                                            select a).FirstOrDefault<RalsaZo.Models.Sync.User>();
-                        if (user2 != null)
-                            consumptionItem.AttendantUserName = user2.Name;
+                        if (userOfAttendantConsumptionItem != null)
+                            consumptionItem.AttendantUserName = userOfAttendantConsumptionItem.Name;
                                 else
                             consumptionItem.AttendantUserName = string.Format("Usuário: {0}", consumptionItem.AttendantUserID);
                         long? movedUserID = consumptionItem.MovedUserID;
                         if (movedUserID.HasValue)
                         {
-                            User qt = (from a in users
+                            User userMovedBy = (from a in users
                                        where a.ID == consumptionItem.MovedUserID.Value.ToString()
                                        select a).FirstOrDefault<User>();
-                            if (qt != null)
-                                consumptionItem.MovedUserName = qt.Name;
+                            if (userMovedBy != null)
+                                consumptionItem.MovedUserName = userMovedBy.Name;
                             else
                                 consumptionItem.MovedUserName = string.Format("Usuário: {0}", consumptionItem.MovedUserID.Value);
                         }
                         long? canceledUserID = consumptionItem.CanceledUserID;
                         if (canceledUserID.HasValue)
                         {
-                            User user3 = (from a in users
+                            User userCanceledBy = (from a in users
                                           where a.ID == consumptionItem.CanceledUserID.Value.ToString()
                                           select a).FirstOrDefault<User>();
-                            if (user3 != null)
-                                consumptionItem.CanceledUserName = user3.Name;
+                            if (userCanceledBy != null)
+                                consumptionItem.CanceledUserName = userCanceledBy.Name;
                             else
                                 consumptionItem.CanceledUserName = string.Format("Usuário: {0}", consumptionItem.CanceledUserID.Value);
                         }
@@ -324,8 +324,8 @@ namespace CyraRel.BusinessDesktop
 
                 using (DatabaseTransaction transaction = new DatabaseTransaction(databaseConfig))
                 {
-                    RalsaZo.Models.Sync.BarTab bt = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByNumber(request.BarTabNumber);
-                    if (bt == null)
+                    RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByNumber(request.BarTabNumber);
+                    if (barTab == null)
                     {
                         getBarTabResponse = new GetBarTabResponse()
                         {
@@ -336,18 +336,18 @@ namespace CyraRel.BusinessDesktop
                         };
                         return getBarTabResponse;
                     }
-                    r.BarTab = bt;
-                    long? consumptionID = bt.ConsumptionID;
+                    r.BarTab = barTab;
+                    long? consumptionID = barTab.ConsumptionID;
                     if (consumptionID.HasValue)
                     {
-                        Consumption consumption = new CyraRel.DataAccess.Consumption(transaction).GetConsumptionByID(bt.ConsumptionID.Value);
+                        Consumption consumption = new CyraRel.DataAccess.Consumption(transaction).GetConsumptionByID(barTab.ConsumptionID.Value);
                         if (consumption == null)
                         {
                             getBarTabResponse = new GetBarTabResponse()
                             {
                                 success = false,
                                 HttpStatusCode = HttpStatusCode.BadRequest,
-                                message = string.Format("Consumo ID {0} na Mesa/Comanda {1} não encontrado", bt.ConsumptionID, request.BarTabNumber)
+                                message = string.Format("Consumo ID {0} na Mesa/Comanda {1} não encontrado", barTab.ConsumptionID, request.BarTabNumber)
                             };
                             return getBarTabResponse;
                         }
@@ -413,8 +413,8 @@ namespace CyraRel.BusinessDesktop
                     message = string.Format("Atendente ID={0} não encontrada", request.AttendantUserID)
                 };
 
-            List<ConsumptionItem> cis = new List<ConsumptionItem>();
-            List<ItemCategoryNote> coi = new List<ItemCategoryNote>();
+            List<ConsumptionItem> consumptionItemsToPrint = new List<ConsumptionItem>();
+            List<ItemCategoryNote> itemCategoryNotes = new List<ItemCategoryNote>();
             DateTime now = DateTime.Now;
             using (DatabaseTransaction transaction = new DatabaseTransaction(databaseConfig))
             {
@@ -441,8 +441,8 @@ namespace CyraRel.BusinessDesktop
                         message = string.Format("Usuário ID={0} não encontrada", request.UserID) 
                     };
                 }
-                User user2 = new DataAccess.User(transaction).GetUser(request.AttendantUserID);
-                if (user2 == null)
+                User attendantUser = new DataAccess.User(transaction).GetUser(request.AttendantUserID);
+                if (attendantUser == null)
                 {
                     return new SendConsumptionResponse() 
                     { 
@@ -453,7 +453,7 @@ namespace CyraRel.BusinessDesktop
                     };
                 }
 
-                coi = new DataAccess.ItemCategoryNote(transaction).ListItemCategoryNotes();
+                itemCategoryNotes = new DataAccess.ItemCategoryNote(transaction).ListItemCategoryNotes();
                 List<int> printerNumbers = null;
                 if (request.PrintConsumptionItems)
                     printerNumbers = new DataAccess.BarTabPrinter(transaction).ListBarTabPrintersOfBarTab(request.BarTabNumber).Select((BarTabPrinter x) => x.PrinterNumber).ToList<int>();
@@ -549,15 +549,15 @@ namespace CyraRel.BusinessDesktop
                         c.ClientEmail = c.Client.Email;
                     }
 
-                    bool hasField_Block = new DataAccess.Database(transaction).GetTableStructure("Consumptions").ColumnDefitions.Any(x => x.Name == "Block");
-                    if (hasField_Block)
+                    bool hasBlockField = new DataAccess.Database(transaction).GetTableStructure("Consumptions").ColumnDefitions.Any(x => x.Name == "Block");
+                    if (hasBlockField)
                     {
                         c.Block = request.Block;
                     }
 
 
-                    RalsaZo.Models.Sync.TableStructure events = new CyraRel.DataAccess.Database(transaction).GetTableStructure("ConsumptionEvents");
-                    if (events != null) {
+                    RalsaZo.Models.Sync.TableStructure eventsTable = new CyraRel.DataAccess.Database(transaction).GetTableStructure("ConsumptionEvents");
+                    if (eventsTable != null) {
                         c.Events = request.Events;
                     }
 
@@ -588,11 +588,11 @@ namespace CyraRel.BusinessDesktop
 
                 if (request.Items != null && request.IsConsumptionUpdate == false)
                 {
-                    using (List<ConsumptionItem>.Enumerator enumerator3 = request.Items.GetEnumerator())
+                    using (List<ConsumptionItem>.Enumerator enumerator = request.Items.GetEnumerator())
                     {
-                        while (enumerator3.MoveNext())
+                        while (enumerator.MoveNext())
                         {
-                            ConsumptionItem consumptionItem = enumerator3.Current;
+                            ConsumptionItem consumptionItem = enumerator.Current;
                             if (consumptionItem.ItemAmount <= 0.0)
                                 throw new InvalidOperationException(string.Format("O Item ID={0} foi incluido no consumo, mas está com quantidade Zero", consumptionItem.ItemID));
 
@@ -606,8 +606,8 @@ namespace CyraRel.BusinessDesktop
                                 consumptionItem.ConsumptionID = c.ID;
                                 consumptionItem.UserID = long.Parse(user.ID);
                                 consumptionItem.UserName = user.Name;
-                                consumptionItem.AttendantUserID = long.Parse(user2.ID);
-                                consumptionItem.AttendantUserName = user2.Name;
+                                consumptionItem.AttendantUserID = long.Parse(attendantUser.ID);
+                                consumptionItem.AttendantUserName = attendantUser.Name;
                                 consumptionItem.IsNew = true;
                                 consumptionItem.Date = now;
                                 new DataAccess.ConsumptionItem(transaction).InsertConsumptionItem(consumptionItem);
@@ -615,12 +615,12 @@ namespace CyraRel.BusinessDesktop
                             else
                             {
                                 new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(consumptionItem);
-                                ConsumptionItem consumptionItem1 = c.Items.FindAll((ConsumptionItem a) => a.ItemID == consumptionItem.ItemID).FirstOrDefault<ConsumptionItem>();
-                                consumptionItem1.IsCanceled = consumptionItem.IsCanceled;
+                                ConsumptionItem matchingConsumptionItem = c.Items.FindAll((ConsumptionItem a) => a.ItemID == consumptionItem.ItemID).FirstOrDefault<ConsumptionItem>();
+                                matchingConsumptionItem.IsCanceled = consumptionItem.IsCanceled;
                             }
                             if (consumptionItem.ChildrenConsumptionItems != null && consumptionItem.ChildrenConsumptionItems.Count > 0)
                                 InsertChildrenConsumptionItems(transaction, consumptionItem, consumptionItem.ChildrenConsumptionItems);
-                            cis.Add(consumptionItem);
+                            consumptionItemsToPrint.Add(consumptionItem);
                         }
                     }
                 }
@@ -648,39 +648,39 @@ namespace CyraRel.BusinessDesktop
                     return r;
                 }
 
-                if (cis.Count < 1)
+                if (consumptionItemsToPrint.Count < 1)
                 {
                     return r;
                 }
 
                 Dictionary<int, List<ConsumptionItem>> consumptionItemsByPrinterNumber = new Dictionary<int, List<ConsumptionItem>>();
-                foreach (ConsumptionItem consumptionItem2 in cis)
+                foreach (ConsumptionItem consumptionItemToPrint in consumptionItemsToPrint)
                 {
-                    if (!string.IsNullOrEmpty(consumptionItem2.PrinterNumbers))
+                    if (!string.IsNullOrEmpty(consumptionItemToPrint.PrinterNumbers))
                     {
-                        string[] consumptionItemPrinterNumbers = consumptionItem2.PrinterNumbers.Split(',');
+                        string[] consumptionItemPrinterNumbers = consumptionItemToPrint.PrinterNumbers.Split(',');
                         consumptionItemPrinterNumbers = consumptionItemPrinterNumbers.Select(x => x.Trim()).Distinct<string>().ToArray<string>();
-                        foreach (string cipns in consumptionItemPrinterNumbers)
+                        foreach (string printerNumber in consumptionItemPrinterNumbers)
                         {
-                            if (!consumptionItemsByPrinterNumber.ContainsKey(int.Parse(cipns)))
-                                consumptionItemsByPrinterNumber.Add(int.Parse(cipns), new List<ConsumptionItem>());
-                            consumptionItemsByPrinterNumber[int.Parse(cipns)].Add(consumptionItem2);
+                            if (!consumptionItemsByPrinterNumber.ContainsKey(int.Parse(printerNumber)))
+                                consumptionItemsByPrinterNumber.Add(int.Parse(printerNumber), new List<ConsumptionItem>());
+                            consumptionItemsByPrinterNumber[int.Parse(printerNumber)].Add(consumptionItemToPrint);
                         }
                     }
                 }
-                foreach (KeyValuePair<int, List<ConsumptionItem>> cip in consumptionItemsByPrinterNumber)
+                foreach (KeyValuePair<int, List<ConsumptionItem>> printerItems in consumptionItemsByPrinterNumber)
                 {
 
                     ConsumptionPrintItem consumptionPrintItem = new ConsumptionPrintItem();
-                    int num = request.CurrentPrinterCount + 1;
-                    request.CurrentPrinterCount = num;
-                    consumptionPrintItem.CurrentPrinterCount = num;
+                    int printerCount = request.CurrentPrinterCount + 1;
+                    request.CurrentPrinterCount = printerCount;
+                    consumptionPrintItem.CurrentPrinterCount = printerCount;
                     consumptionPrintItem.Consumption = c;
-                    consumptionPrintItem.PrinterNumber = cip.Key;
+                    consumptionPrintItem.PrinterNumber = printerItems.Key;
                     consumptionPrintItem.BarTabNumber = request.BarTabNumber;
                     consumptionPrintItem.OrderDate = now;
-                    consumptionPrintItem.ListItems = cip.Value;
-                    consumptionPrintItem.ListItemCategoryNotes = coi;
+                    consumptionPrintItem.ListItems = printerItems.Value;
+                    consumptionPrintItem.ListItemCategoryNotes = itemCategoryNotes;
                     consumptionPrintItem.TotalPrinterCount = request.TotalPrinterCount;
                     new PrinterBusiness().PrintConsumptionItems(consumptionPrintItem);
                 }
@@ -691,15 +691,15 @@ namespace CyraRel.BusinessDesktop
 
         public TransferConsumptionResponse TransferConsumption(TransferConsumptionRequest request)
         {
-            TransferConsumptionItemsRequest request2 = new TransferConsumptionItemsRequest();
-            request2.UserID = request.UserID;
-            request2.BarTabNumberFrom = request.BarTabNumberFrom;
-            request2.BarTabNumberTo = request.BarTabNumberTo;
-            request2.ConsumptionItemIDs = new long[0];
-            request2.Name = request.Name;
-            request2.ReasonID = request.ReasonID;
-            request2.Date = request.Date;
-            TransferConsumptionItemsResponse r = this.TransferConsumptionItems(request2);
+            TransferConsumptionItemsRequest itemsRequest = new TransferConsumptionItemsRequest();
+            itemsRequest.UserID = request.UserID;
+            itemsRequest.BarTabNumberFrom = request.BarTabNumberFrom;
+            itemsRequest.BarTabNumberTo = request.BarTabNumberTo;
+            itemsRequest.ConsumptionItemIDs = new long[0];
+            itemsRequest.Name = request.Name;
+            itemsRequest.ReasonID = request.ReasonID;
+            itemsRequest.Date = request.Date;
+            TransferConsumptionItemsResponse r = this.TransferConsumptionItems(itemsRequest);
             return new TransferConsumptionResponse()
             {
                 success = r.success,
@@ -886,8 +886,8 @@ namespace CyraRel.BusinessDesktop
                     }
                 }
 
-                User user2 = new DataAccess.User(transaction).GetUser(request.UserID);
-                if (user2 == null)
+                User approvalUser = new DataAccess.User(transaction).GetUser(request.UserID);
+                if (approvalUser == null)
                 {
                     return new TransferConsumptionItemsResponse()
                     {
@@ -903,7 +903,7 @@ namespace CyraRel.BusinessDesktop
                     cTo = new RalsaZo.Models.Sync.Consumption();
                     cTo.ID = 0L;
                     cTo.StartDate = DateTime.Now;
-                    cTo.StartUserID = long.Parse(user2.ID);
+                    cTo.StartUserID = long.Parse(approvalUser.ID);
                     cTo.ClientQuantity = cFrom.ClientQuantity;
                     cTo.CourtesyUserID = cFrom.CourtesyUserID;
                     if (request.ConsumptionItemIDs.Length == 0)
@@ -927,13 +927,13 @@ namespace CyraRel.BusinessDesktop
                     };
                 }
                 List<RalsaZo.Models.Sync.ConsumptionItem> cItemsFromWithChildren = GetConsumptionItemsWithChildren(cFrom);
-                int itensMovedCount = 0;
+                int itemsMovedCount = 0;
                 foreach (ConsumptionItem consumptionItemFrom in cItemsFromWithChildren)
                 {
                     if (request.ConsumptionItemIDs.Length != 0 && !((IEnumerable<long>)request.ConsumptionItemIDs).Contains<long>(consumptionItemFrom.ID))
                         continue;
 
-                    ++itensMovedCount;
+                    ++itemsMovedCount;
                     long consumptionItemFromID = consumptionItemFrom.ID;
                     ConsumptionItem consumptionItemTo = JsonHelper.Deserialize<ConsumptionItem>(JsonHelper.Serialize(consumptionItemFrom, false, false, false));
                     consumptionItemTo.ID = 0L;
@@ -965,28 +965,28 @@ namespace CyraRel.BusinessDesktop
                         return parentConsumptionItemID.GetValueOrDefault() == num && parentConsumptionItemID.HasValue;
                     }).ToList();
 
-                    foreach (ConsumptionItem childConsumptionsumptionItem in childrenConsumptionItems)
+                    foreach (ConsumptionItem childConsumptionItem in childrenConsumptionItems)
                     {
-                        childConsumptionsumptionItem.ConsumptionID = cTo.ID;
-                        childConsumptionsumptionItem.ParentConsumptionItemID = new long?(consumptionItemTo.ID);
-                        new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(childConsumptionsumptionItem);
+                        childConsumptionItem.ConsumptionID = cTo.ID;
+                        childConsumptionItem.ParentConsumptionItemID = new long?(consumptionItemTo.ID);
+                        new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(childConsumptionItem);
                     }
 
                     consumptionItemFrom.MovedToConsumptionID = new long?(cTo.ID);
-                    consumptionItemFrom.MovedUserID = new long?(long.Parse(user2.ID));
+                    consumptionItemFrom.MovedUserID = new long?(long.Parse(approvalUser.ID));
                     consumptionItemFrom.IsCanceled = true;
-                    consumptionItemFrom.CanceledUserID = new long?(long.Parse(user2.ID));
+                    consumptionItemFrom.CanceledUserID = new long?(long.Parse(approvalUser.ID));
                     consumptionItemFrom.CanceledUserName = null;
                     new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(consumptionItemFrom);
                 }
-                if (request.ConsumptionItemIDs.Length != 0 && request.ConsumptionItemIDs.Length != itensMovedCount)
+                if (request.ConsumptionItemIDs.Length != 0 && request.ConsumptionItemIDs.Length != itemsMovedCount)
                 {
                     return new TransferConsumptionItemsResponse()
                     {
                         success = false, 
                         HttpStatusCode = HttpStatusCode.BadRequest, 
                         ErrorInvalidBarTabTo = true,
-                        message = string.Format("Foi solicitado mover {0} itens ({1}), no entando foram encontrados somente {2} itens dessa lista no Consumo de Origem", request.ConsumptionItemIDs.Length, string.Join<long>(",", request.ConsumptionItemIDs), itensMovedCount)
+                        message = string.Format("Foi solicitado mover {0} itens ({1}), no entando foram encontrados somente {2} itens dessa lista no Consumo de Origem", request.ConsumptionItemIDs.Length, string.Join<long>(",", request.ConsumptionItemIDs), itemsMovedCount)
                     };
                 }
                 cFrom = new DataAccess.Consumption(transaction).GetConsumptionByID(barTabFrom.ConsumptionID.Value);
@@ -994,7 +994,7 @@ namespace CyraRel.BusinessDesktop
                 if (cFrom.Items.Count((ConsumptionItem a) => !a.IsCanceled) == 0)
                 {
                     cFrom.EndDate = new DateTime?(DateTime.Now);
-                    cFrom.EndUserID = long.Parse(user2.ID);
+                    cFrom.EndUserID = long.Parse(approvalUser.ID);
                     cFrom.IsCanceled = true;
                     new DataAccess.Consumption(transaction).UpdateComsumption(cFrom);
                     barTabFrom.ConsumptionID = null;
@@ -1128,7 +1128,7 @@ namespace CyraRel.BusinessDesktop
 
         public RequestConsumptionBillResponse RequestConsumptionBill(RequestConsumptionBillRequest request)
         {
-            RequestConsumptionBillResponse r2 = new RequestConsumptionBillResponse()
+            RequestConsumptionBillResponse r = new RequestConsumptionBillResponse()
             {
                 success = true,
                 message = "OK"
@@ -1312,8 +1312,8 @@ namespace CyraRel.BusinessDesktop
                 }
 
                 transaction.Commit();
-                r2.success = true;
-                return r2;
+                r.success = true;
+                return r;
             }
         }
 
@@ -1592,14 +1592,14 @@ namespace CyraRel.BusinessDesktop
                     c.BillRequestDate = new DateTime?();
                     new DataAccess.Consumption(transaction).UpdateComsumption(c);
                 }
-                DataAccess.BarTab barTabConsumption = new DataAccess.BarTab(transaction);
-                List<RalsaZo.Models.Sync.BarTab> lbt = barTabConsumption.ListBarTabs();
-                foreach (RalsaZo.Models.Sync.BarTab bt in lbt)
+                DataAccess.BarTab barTabDataAccess = new DataAccess.BarTab(transaction);
+                List<RalsaZo.Models.Sync.BarTab> barTabs = barTabDataAccess.ListBarTabs();
+                foreach (RalsaZo.Models.Sync.BarTab barTab in barTabs)
                 {
-                    if(!string.IsNullOrEmpty(bt.ConsumptionOperationID))
+                    if(!string.IsNullOrEmpty(barTab.ConsumptionOperationID))
                     {
-                        bt.ConsumptionOperationID = null;
-                        barTabConsumption.UpdateBarTab(bt);
+                        barTab.ConsumptionOperationID = null;
+                        barTabDataAccess.UpdateBarTab(barTab);
                     }
                 }
                 transaction.Commit();
@@ -1723,8 +1723,8 @@ namespace CyraRel.BusinessDesktop
                         message = string.Format("Usuário de solicitação ({0}) inválido", request.UserID)
                     };
                 }
-                List<RalsaZo.Models.Sync.Consumption> cs = new DataAccess.Consumption(transaction).GetListConsumptionByOperationID(request.OperationID);
-                if (cs == null)
+                List<RalsaZo.Models.Sync.Consumption> consumptions = new DataAccess.Consumption(transaction).GetListConsumptionByOperationID(request.OperationID);
+                if (consumptions == null)
                 {
                     return new CloseConsumptionResponse()
                     {
@@ -1735,12 +1735,12 @@ namespace CyraRel.BusinessDesktop
                 }
 
                 DateTime now = DateTime.Now;
-                for (int i = 0; i < cs.Count; i++)
+                for (int i = 0; i < consumptions.Count; i++)
                 {
-                    cs[i].EndDate = new DateTime?(now);
-                    cs[i].EndUserID = long.Parse(user.ID);
-                    new DataAccess.Consumption(transaction).UpdateComsumption(cs[i]);
-                    RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByConsumptionID(cs[i].ID);
+                    consumptions[i].EndDate = new DateTime?(now);
+                    consumptions[i].EndUserID = long.Parse(user.ID);
+                    new DataAccess.Consumption(transaction).UpdateComsumption(consumptions[i]);
+                    RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByConsumptionID(consumptions[i].ID);
                     if (barTab != null)
                     {
                         barTab.ConsumptionID = new long?();
@@ -1897,10 +1897,10 @@ namespace CyraRel.BusinessDesktop
             {
                 if (consumptionItemParent.ChildrenConsumptionItems != null && consumptionItemParent.ChildrenConsumptionItems.Count > 0)
                 {
-                    foreach (ConsumptionItem consumptionItemChild3 in consumptionItemParent.ChildrenConsumptionItems)
+                    foreach (ConsumptionItem consumptionItemChild in consumptionItemParent.ChildrenConsumptionItems)
                     {
-                        consumptionItemsFound.Add(consumptionItemChild3);
-                        consumptionItemsFound.AddRange((IEnumerable<ConsumptionItem>)this.GetAllChildrenConsumptionItems(consumptionItemChild3));
+                        consumptionItemsFound.Add(consumptionItemChild);
+                        consumptionItemsFound.AddRange((IEnumerable<ConsumptionItem>)this.GetAllChildrenConsumptionItems(consumptionItemChild));
                     }
                 }
                 consumptionItemsFound.Add(consumptionItemParent);
