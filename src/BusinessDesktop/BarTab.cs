@@ -169,14 +169,13 @@ namespace CyraRel.BusinessDesktop
                     Consumption consumption = new CyraRel.DataAccess.Consumption(transaction).GetConsumptionByID(request.ConsumptionID);
                     if (consumption == null)
                     {
-                        GetConsumptionResponse getConsumptionResponse1 = new GetConsumptionResponse()
+                        return new GetConsumptionResponse()
                         {
                             success = false,
                             HttpStatusCode = HttpStatusCode.BadRequest,
                             ErrorInvalidConsumption = true,
                             message = string.Format("Consumo não encontrado (ID={0})", request.ConsumptionID)
                         };
-                        return getConsumptionResponse1;
                     }
                     List<long> itemIds = consumption.Items.Select((ConsumptionItem a) => long.Parse(a.ItemID)).Distinct<long>().ToList<long>();
 
@@ -212,8 +211,7 @@ namespace CyraRel.BusinessDesktop
                             consumptionItem.AttendantUserName = userOfAttendantConsumptionItem.Name;
                                 else
                             consumptionItem.AttendantUserName = string.Format("Usuário: {0}", consumptionItem.AttendantUserID);
-                        long? movedUserID = consumptionItem.MovedUserID;
-                        if (movedUserID.HasValue)
+                        if (consumptionItem.MovedUserID.HasValue)
                         {
                             User userMovedBy = (from a in users
                                        where a.ID == consumptionItem.MovedUserID.Value.ToString()
@@ -223,8 +221,7 @@ namespace CyraRel.BusinessDesktop
                             else
                                 consumptionItem.MovedUserName = string.Format("Usuário: {0}", consumptionItem.MovedUserID.Value);
                         }
-                        long? canceledUserID = consumptionItem.CanceledUserID;
-                        if (canceledUserID.HasValue)
+                        if (consumptionItem.CanceledUserID.HasValue)
                         {
                             User userCanceledBy = (from a in users
                                           where a.ID == consumptionItem.CanceledUserID.Value.ToString()
@@ -337,8 +334,7 @@ namespace CyraRel.BusinessDesktop
                         return getBarTabResponse;
                     }
                     r.BarTab = barTab;
-                    long? consumptionID = barTab.ConsumptionID;
-                    if (consumptionID.HasValue)
+                    if (barTab.ConsumptionID.HasValue)
                     {
                         Consumption consumption = new CyraRel.DataAccess.Consumption(transaction).GetConsumptionByID(barTab.ConsumptionID.Value);
                         if (consumption == null)
@@ -961,8 +957,7 @@ namespace CyraRel.BusinessDesktop
                     List<ConsumptionItem> childrenConsumptionItems = cItemsFromWithChildren.Where(childConsumptionItem =>
                     {
                         long? parentConsumptionItemID = childConsumptionItem.ParentConsumptionItemID;
-                        long num = consumptionItemFromID;
-                        return parentConsumptionItemID.GetValueOrDefault() == num && parentConsumptionItemID.HasValue;
+                        return parentConsumptionItemID.GetValueOrDefault() == consumptionItemFromID && parentConsumptionItemID.HasValue;
                     }).ToList();
 
                     foreach (ConsumptionItem childConsumptionItem in childrenConsumptionItems)
@@ -1280,8 +1275,7 @@ namespace CyraRel.BusinessDesktop
                 else
                     c.BillRequestDate = new DateTime?();
 
-                List<int> printerNumbers = null;
-                printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select((ConsumptionPrinter x) => x.PrinterNumber).ToList<int>();
+                List<int> printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select((ConsumptionPrinter x) => x.PrinterNumber).ToList<int>();
                 if (printerNumbers == null)
                     printerNumbers = new List<int>();
                 if (printerNumbers.Count() == 0)
@@ -1819,8 +1813,7 @@ namespace CyraRel.BusinessDesktop
                         consumptionItem.AttendantUserName = userOfAttendantConsumptionItem.Name;
                     else
                         consumptionItem.AttendantUserName = string.Format("Usuário: {0}", consumptionItem.AttendantUserID);
-                    long? movedUserID = consumptionItem.MovedUserID;
-                    if (movedUserID.HasValue)
+                    if (consumptionItem.MovedUserID.HasValue)
                     {
                         RalsaZo.Models.Sync.User userMovedBy = users.FirstOrDefault((User a) => a.ID == consumptionItem.MovedUserID.Value.ToString());
                         if (userMovedBy != null)
@@ -1828,8 +1821,7 @@ namespace CyraRel.BusinessDesktop
                         else
                             consumptionItem.MovedUserName = string.Format("Usuário: {0}", consumptionItem.MovedUserID.Value);
                     }
-                    long? canceledUserID = consumptionItem.CanceledUserID;
-                    if (canceledUserID.HasValue)
+                    if (consumptionItem.CanceledUserID.HasValue)
                     {
                         RalsaZo.Models.Sync.User userCanceledBy = users.FirstOrDefault((User a) => a.ID == consumptionItem.CanceledUserID.Value.ToString());
                         if (userCanceledBy != null)
