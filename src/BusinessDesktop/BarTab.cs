@@ -486,7 +486,7 @@ namespace CyraRel.BusinessDesktop
                     if (request.CourtesyLimit.HasValue)
                         c.CourtesyLimit = request.CourtesyLimit.Value;
                     if (request.BillRequestDate != null)
-                        c.BillRequestDate = new DateTime?(request.BillRequestDate.Value);
+                        c.BillRequestDate = request.BillRequestDate.Value;
                     c.CourtesyUserID = request.CourtesyUserID;
                     c.ConsumptionLimit = request.ConsumptionLimit;
                     c.BarTabNumber = request.BarTabNumber.ToString();
@@ -560,7 +560,7 @@ namespace CyraRel.BusinessDesktop
                     if (request.BillRequestDate != null)
                     {
                         printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select((ConsumptionPrinter x) => x.PrinterNumber).ToList<int>();
-                        c.BillRequestDate = new DateTime?(request.BillRequestDate.Value);
+                        c.BillRequestDate = request.BillRequestDate.Value;
                     }
                     else
                         c.BillRequestDate = null;
@@ -628,7 +628,7 @@ namespace CyraRel.BusinessDesktop
                     {
                         foreach (ConsumptionEvent consumptionEvent in request.Events)
                         {
-                            consumptionEvent.ConsumptionID = new long?(c.ID);
+                            consumptionEvent.ConsumptionID = c.ID;
                             if (!consumptionEvent.ID.HasValue || consumptionEvent.ID.Value == 0L)
                                 new DataAccess.ConsumptionEvent(transaction).InsertConsumptionEvent(consumptionEvent);
                         }
@@ -926,7 +926,7 @@ namespace CyraRel.BusinessDesktop
                 int itemsMovedCount = 0;
                 foreach (ConsumptionItem consumptionItemFrom in cItemsFromWithChildren)
                 {
-                    if (request.ConsumptionItemIDs.Length != 0 && !((IEnumerable<long>)request.ConsumptionItemIDs).Contains<long>(consumptionItemFrom.ID))
+                    if (request.ConsumptionItemIDs.Length != 0 && !request.ConsumptionItemIDs.Contains<long>(consumptionItemFrom.ID))
                         continue;
 
                     ++itemsMovedCount;
@@ -934,11 +934,11 @@ namespace CyraRel.BusinessDesktop
                     ConsumptionItem consumptionItemTo = JsonHelper.Deserialize<ConsumptionItem>(JsonHelper.Serialize(consumptionItemFrom, false, false, false));
                     consumptionItemTo.ID = 0L;
                     consumptionItemTo.IsCanceled = consumptionItemFrom.IsCanceled;
-                    consumptionItemTo.CanceledUserID = new long?();
+                    consumptionItemTo.CanceledUserID = null;
                     consumptionItemTo.CanceledUserName = null;
                     consumptionItemTo.ConsumptionID = cTo.ID;
-                    consumptionItemTo.MovedToConsumptionID = new long?();
-                    consumptionItemTo.MovedUserID = new long?();
+                    consumptionItemTo.MovedToConsumptionID = null;
+                    consumptionItemTo.MovedUserID = null;
                     consumptionItemTo.MovedUserName = null;
                     if (consumptionItemTo.ItemEvents == null)
                         consumptionItemTo.ItemEvents = new List<ItemEvent>();
@@ -963,14 +963,14 @@ namespace CyraRel.BusinessDesktop
                     foreach (ConsumptionItem childConsumptionItem in childrenConsumptionItems)
                     {
                         childConsumptionItem.ConsumptionID = cTo.ID;
-                        childConsumptionItem.ParentConsumptionItemID = new long?(consumptionItemTo.ID);
+                        childConsumptionItem.ParentConsumptionItemID = consumptionItemTo.ID;
                         new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(childConsumptionItem);
                     }
 
-                    consumptionItemFrom.MovedToConsumptionID = new long?(cTo.ID);
-                    consumptionItemFrom.MovedUserID = new long?(long.Parse(approvalUser.ID));
+                    consumptionItemFrom.MovedToConsumptionID = cTo.ID;
+                    consumptionItemFrom.MovedUserID = long.Parse(approvalUser.ID);
                     consumptionItemFrom.IsCanceled = true;
-                    consumptionItemFrom.CanceledUserID = new long?(long.Parse(approvalUser.ID));
+                    consumptionItemFrom.CanceledUserID = long.Parse(approvalUser.ID);
                     consumptionItemFrom.CanceledUserName = null;
                     new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(consumptionItemFrom);
                 }
@@ -988,7 +988,7 @@ namespace CyraRel.BusinessDesktop
                 cFrom.BarTabNumber = request.BarTabNumberFrom.ToString();
                 if (cFrom.Items.Count((ConsumptionItem a) => !a.IsCanceled) == 0)
                 {
-                    cFrom.EndDate = new DateTime?(DateTime.Now);
+                    cFrom.EndDate = DateTime.Now;
                     cFrom.EndUserID = long.Parse(approvalUser.ID);
                     cFrom.IsCanceled = true;
                     new DataAccess.Consumption(transaction).UpdateComsumption(cFrom);
@@ -1106,11 +1106,11 @@ namespace CyraRel.BusinessDesktop
 
                 DateTime now = DateTime.Now;
                 c.IsCanceled = true;
-                c.EndDate = new DateTime?(now);
+                c.EndDate = now;
                 c.EndUserID = long.Parse(user.ID);
                 c.BarTabNumber = barTab.Number.ToString();
                 new DataAccess.Consumption(transaction).UpdateComsumption(c);
-                barTab.ConsumptionID = new long?();
+                barTab.ConsumptionID = null;
                 new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTab);
 
                 transaction.Commit();
@@ -1271,9 +1271,9 @@ namespace CyraRel.BusinessDesktop
 
                 DateTime now = DateTime.Now;
                 if (!c.BillRequestDate.HasValue)
-                    c.BillRequestDate = new DateTime?(now);
+                    c.BillRequestDate = now;
                 else
-                    c.BillRequestDate = new DateTime?();
+                    c.BillRequestDate = null;
 
                 List<int> printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select((ConsumptionPrinter x) => x.PrinterNumber).ToList<int>();
                 if (printerNumbers == null)
@@ -1283,8 +1283,8 @@ namespace CyraRel.BusinessDesktop
                     printerNumbers.Add(1);
                 }
 
-                c.BillPrintDate = new DateTime?();
-                c.ClientQuantity = request.ClientQuantity > 0 ? new long?((long)request.ClientQuantity) : c.ClientQuantity;
+                c.BillPrintDate = null;
+                c.ClientQuantity = request.ClientQuantity > 0 ? request.ClientQuantity : c.ClientQuantity;
                 c.ClientName = request.ClientName;
                 c.ClientCpf = request.ClientCpf;
                 c.ClientCnpj = request.ClientCnpj;
@@ -1414,7 +1414,7 @@ namespace CyraRel.BusinessDesktop
                     };
                 }
 
-                c.BillRequestDate = new DateTime?();
+                c.BillRequestDate = null;
                 new DataAccess.Consumption(transaction).UpdateComsumption(c);
 
                 transaction.Commit();
@@ -1583,7 +1583,7 @@ namespace CyraRel.BusinessDesktop
                 foreach (RalsaZo.Models.Sync.Consumption c in consumptions)
                 {
                     c.OperationID = null;
-                    c.BillRequestDate = new DateTime?();
+                    c.BillRequestDate = null;
                     new DataAccess.Consumption(transaction).UpdateComsumption(c);
                 }
                 DataAccess.BarTab barTabDataAccess = new DataAccess.BarTab(transaction);
@@ -1663,13 +1663,13 @@ namespace CyraRel.BusinessDesktop
                 }
                 DateTime now = DateTime.Now;
                 if (request.FillRequestDate)
-                    c.BillRequestDate = new DateTime?(now);
+                    c.BillRequestDate = now;
                 else if (request.ClearRequestDate)
-                    c.BillRequestDate = new DateTime?();
+                    c.BillRequestDate = null;
                 if (request.FillPrintDate)
-                    c.BillPrintDate = new DateTime?(now);
+                    c.BillPrintDate = now;
                 else if (request.ClearPrintDate)
-                    c.BillPrintDate = new DateTime?();
+                    c.BillPrintDate = null;
                 new DataAccess.Consumption(transaction).UpdateComsumption(c);
 
                 transaction.Commit();
@@ -1731,13 +1731,13 @@ namespace CyraRel.BusinessDesktop
                 DateTime now = DateTime.Now;
                 for (int i = 0; i < consumptions.Count; i++)
                 {
-                    consumptions[i].EndDate = new DateTime?(now);
+                    consumptions[i].EndDate = now;
                     consumptions[i].EndUserID = long.Parse(user.ID);
                     new DataAccess.Consumption(transaction).UpdateComsumption(consumptions[i]);
                     RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByConsumptionID(consumptions[i].ID);
                     if (barTab != null)
                     {
-                        barTab.ConsumptionID = new long?();
+                        barTab.ConsumptionID = null;
                         barTab.ConsumptionOperationID = null;
                         new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTab);
                     }
@@ -1855,7 +1855,7 @@ namespace CyraRel.BusinessDesktop
             {
                 if (consumptionItem.ID == 0L)
                 {
-                    consumptionItem.ParentConsumptionItemID = new long?(parentConsumptionItem.ID);
+                    consumptionItem.ParentConsumptionItemID = parentConsumptionItem.ID;
                     consumptionItem.ConsumptionID = parentConsumptionItem.ConsumptionID;
                     consumptionItem.UserID = parentConsumptionItem.UserID;
                     consumptionItem.UserName = parentConsumptionItem.UserName;
@@ -1874,9 +1874,9 @@ namespace CyraRel.BusinessDesktop
         private List<ConsumptionItem> GetConsumptionItemsWithChildren(RalsaZo.Models.Sync.Consumption consumption)
         {
             List<ConsumptionItem> allConsumptionItems = new List<ConsumptionItem>();
-            allConsumptionItems.AddRange((IEnumerable<ConsumptionItem>)consumption.Items);
+            allConsumptionItems.AddRange(consumption.Items);
             foreach (ConsumptionItem consumptionItemParent in consumption.Items)
-                allConsumptionItems.AddRange((IEnumerable<ConsumptionItem>)this.GetAllChildrenConsumptionItems(consumptionItemParent));
+                allConsumptionItems.AddRange(this.GetAllChildrenConsumptionItems(consumptionItemParent));
             return allConsumptionItems;
         }
 
@@ -1892,7 +1892,7 @@ namespace CyraRel.BusinessDesktop
                     foreach (ConsumptionItem consumptionItemChild in consumptionItemParent.ChildrenConsumptionItems)
                     {
                         consumptionItemsFound.Add(consumptionItemChild);
-                        consumptionItemsFound.AddRange((IEnumerable<ConsumptionItem>)this.GetAllChildrenConsumptionItems(consumptionItemChild));
+                        consumptionItemsFound.AddRange(this.GetAllChildrenConsumptionItems(consumptionItemChild));
                     }
                 }
                 consumptionItemsFound.Add(consumptionItemParent);
