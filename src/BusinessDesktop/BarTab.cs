@@ -177,36 +177,36 @@ namespace CyraRel.BusinessDesktop
                             message = string.Format("Consumo não encontrado (ID={0})", request.ConsumptionID)
                         };
                     }
-                    List<long> itemIds = consumption.Items.Select((ConsumptionItem a) => long.Parse(a.ItemID)).Distinct<long>().ToList<long>();
+                    List<long> itemIds = consumption.Items.Select(a => long.Parse(a.ItemID)).Distinct().ToList();
 
                     List<RalsaZo.Models.Sync.Item> items = new CyraRel.DataAccess.Item(transaction).ListItems(itemIds);
 
                     List<long> userIds = (from a in consumption.Items
-                                          select a.UserID).ToList<long>();
+                                          select a.UserID).ToList();
                     userIds.AddRange((from a in consumption.Items
-                                      select a.AttendantUserID).Distinct<long>().ToList<long>());
+                                      select a.AttendantUserID).Distinct().ToList());
 
-                    userIds.AddRange(consumption.Items.Where((ConsumptionItem a) => a.MovedUserID.HasValue).Select((ConsumptionItem a) => a.MovedUserID.Value).Distinct<long>().ToList<long>());
-                    userIds.AddRange(consumption.Items.Where((ConsumptionItem a) => a.CanceledUserID.HasValue).Select((ConsumptionItem a) => a.CanceledUserID.Value).Distinct<long>().ToList<long>());
+                    userIds.AddRange(consumption.Items.Where(a => a.MovedUserID.HasValue).Select(a => a.MovedUserID.Value).Distinct().ToList());
+                    userIds.AddRange(consumption.Items.Where(a => a.CanceledUserID.HasValue).Select(a => a.CanceledUserID.Value).Distinct().ToList());
 
                     userIds.Add(consumption.StartUserID);
-                    userIds = userIds.Distinct<long>().ToList<long>();
+                    userIds = userIds.Distinct().ToList();
 
                     List<RalsaZo.Models.Sync.User> users = new CyraRel.DataAccess.User(transaction).ListUsers(userIds);
                     consumption.StartUserName = (from a in users
                                                  where a.ID == consumption.StartUserID.ToString()
-                                                 select a).FirstOrDefault<RalsaZo.Models.Sync.User>()?.Name;
+                                                 select a).FirstOrDefault()?.Name;
 
                     foreach (ConsumptionItem consumptionItem in consumption.Items)
                     {
                         RalsaZo.Models.Sync.User userOfConsumptionItem = (from a in users
                                                            where a.ID == consumptionItem.UserID.ToString()
-                                                           select a).FirstOrDefault<RalsaZo.Models.Sync.User>();
+                                                           select a).FirstOrDefault();
                         if (userOfConsumptionItem != null)
                             consumptionItem.UserName = userOfConsumptionItem.Name;
                         RalsaZo.Models.Sync.User userOfAttendantConsumptionItem = (from a in users
                                                            where a.ID == consumptionItem.AttendantUserID.ToString()
-                                                           select a).FirstOrDefault<RalsaZo.Models.Sync.User>();
+                                                           select a).FirstOrDefault();
                         if (userOfAttendantConsumptionItem != null)
                             consumptionItem.AttendantUserName = userOfAttendantConsumptionItem.Name;
                                 else
@@ -215,7 +215,7 @@ namespace CyraRel.BusinessDesktop
                         {
                             User userMovedBy = (from a in users
                                        where a.ID == consumptionItem.MovedUserID.Value.ToString()
-                                       select a).FirstOrDefault<User>();
+                                       select a).FirstOrDefault();
                             if (userMovedBy != null)
                                 consumptionItem.MovedUserName = userMovedBy.Name;
                             else
@@ -225,7 +225,7 @@ namespace CyraRel.BusinessDesktop
                         {
                             User userCanceledBy = (from a in users
                                           where a.ID == consumptionItem.CanceledUserID.Value.ToString()
-                                          select a).FirstOrDefault<User>();
+                                          select a).FirstOrDefault();
                             if (userCanceledBy != null)
                                 consumptionItem.CanceledUserName = userCanceledBy.Name;
                             else
@@ -233,7 +233,7 @@ namespace CyraRel.BusinessDesktop
                         }
                         RalsaZo.Models.Sync.Item item = (from a in items
                                                            where a.ID == consumptionItem.ItemID.ToString()
-                                                           select a).FirstOrDefault<RalsaZo.Models.Sync.Item>();
+                                                           select a).FirstOrDefault();
                         if (item != null)
                         {
                             consumptionItem.ItemBarcode = item.Barcode;
@@ -277,8 +277,8 @@ namespace CyraRel.BusinessDesktop
                             barTab.Consumption = new CyraRel.DataAccess.Consumption(transaction).GetConsumptionByID(barTab.ConsumptionID.GetValueOrDefault());
                     }
                     r.TotalQuantity = barTabs.Count;
-                    r.AvailableQuantity = barTabs.Where<RalsaZo.Models.Sync.BarTab>((RalsaZo.Models.Sync.BarTab a) => a.ConsumptionID == null).Count<RalsaZo.Models.Sync.BarTab>();
-                    r.InUseQuantity = barTabs.Where<RalsaZo.Models.Sync.BarTab>((RalsaZo.Models.Sync.BarTab a) => a.ConsumptionID != null).Count<RalsaZo.Models.Sync.BarTab>();
+                    r.AvailableQuantity = barTabs.Where(a => a.ConsumptionID == null).Count();
+                    r.InUseQuantity = barTabs.Where(a => a.ConsumptionID != null).Count();
                     r.BarTabs = barTabs;
                     transaction.Commit();
                     listBarTabResponse = r;
@@ -352,7 +352,7 @@ namespace CyraRel.BusinessDesktop
                             var userIDs = new List<long>();
                             userIDs.Add(consumption.StartUserID);
                             List<RalsaZo.Models.Sync.User> users = new CyraRel.DataAccess.User(transaction).ListUsers(userIDs);
-                            User user = users.FirstOrDefault<User>(a => a.ID == consumption.StartUserID.ToString());
+                            User user = users.FirstOrDefault(a => a.ID == consumption.StartUserID.ToString());
                             consumption.StartUserName = user?.Name;
                             consumption.StartUserID = user?.OperatorID ?? 1;
                         }
@@ -452,7 +452,7 @@ namespace CyraRel.BusinessDesktop
                 itemCategoryNotes = new DataAccess.ItemCategoryNote(transaction).ListItemCategoryNotes();
                 List<int> printerNumbers = null;
                 if (request.PrintConsumptionItems)
-                    printerNumbers = new DataAccess.BarTabPrinter(transaction).ListBarTabPrintersOfBarTab(request.BarTabNumber).Select((BarTabPrinter x) => x.PrinterNumber).ToList<int>();
+                    printerNumbers = new DataAccess.BarTabPrinter(transaction).ListBarTabPrintersOfBarTab(request.BarTabNumber).Select(x => x.PrinterNumber).ToList();
                 RalsaZo.Models.Sync.Consumption c = null;                
                 if (!barTab.ConsumptionID.HasValue)
                 {
@@ -559,7 +559,7 @@ namespace CyraRel.BusinessDesktop
 
                     if (request.BillRequestDate != null)
                     {
-                        printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select((ConsumptionPrinter x) => x.PrinterNumber).ToList<int>();
+                        printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select(x => x.PrinterNumber).ToList();
                         c.BillRequestDate = request.BillRequestDate.Value;
                     }
                     else
@@ -611,7 +611,7 @@ namespace CyraRel.BusinessDesktop
                             else
                             {
                                 new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(consumptionItem);
-                                ConsumptionItem matchingConsumptionItem = c.Items.FindAll((ConsumptionItem a) => a.ItemID == consumptionItem.ItemID).FirstOrDefault<ConsumptionItem>();
+                                ConsumptionItem matchingConsumptionItem = c.Items.FindAll(a => a.ItemID == consumptionItem.ItemID).FirstOrDefault();
                                 matchingConsumptionItem.IsCanceled = consumptionItem.IsCanceled;
                             }
                             if (consumptionItem.ChildrenConsumptionItems != null && consumptionItem.ChildrenConsumptionItems.Count > 0)
@@ -655,7 +655,7 @@ namespace CyraRel.BusinessDesktop
                     if (!string.IsNullOrEmpty(consumptionItemToPrint.PrinterNumbers))
                     {
                         string[] consumptionItemPrinterNumbers = consumptionItemToPrint.PrinterNumbers.Split(',');
-                        consumptionItemPrinterNumbers = consumptionItemPrinterNumbers.Select(x => x.Trim()).Distinct<string>().ToArray<string>();
+                        consumptionItemPrinterNumbers = consumptionItemPrinterNumbers.Select(x => x.Trim()).Distinct().ToArray();
                         foreach (string printerNumber in consumptionItemPrinterNumbers)
                         {
                             if (!consumptionItemsByPrinterNumber.ContainsKey(int.Parse(printerNumber)))
@@ -926,7 +926,7 @@ namespace CyraRel.BusinessDesktop
                 int itemsMovedCount = 0;
                 foreach (ConsumptionItem consumptionItemFrom in cItemsFromWithChildren)
                 {
-                    if (request.ConsumptionItemIDs.Length != 0 && !request.ConsumptionItemIDs.Contains<long>(consumptionItemFrom.ID))
+                    if (request.ConsumptionItemIDs.Length != 0 && !request.ConsumptionItemIDs.Contains(consumptionItemFrom.ID))
                         continue;
 
                     ++itemsMovedCount;
@@ -986,7 +986,7 @@ namespace CyraRel.BusinessDesktop
                 }
                 cFrom = new DataAccess.Consumption(transaction).GetConsumptionByID(barTabFrom.ConsumptionID.Value);
                 cFrom.BarTabNumber = request.BarTabNumberFrom.ToString();
-                if (cFrom.Items.Count((ConsumptionItem a) => !a.IsCanceled) == 0)
+                if (cFrom.Items.Count(a => !a.IsCanceled) == 0)
                 {
                     cFrom.EndDate = DateTime.Now;
                     cFrom.EndUserID = long.Parse(approvalUser.ID);
@@ -1275,7 +1275,7 @@ namespace CyraRel.BusinessDesktop
                 else
                     c.BillRequestDate = null;
 
-                List<int> printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select((ConsumptionPrinter x) => x.PrinterNumber).ToList<int>();
+                List<int> printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select(x => x.PrinterNumber).ToList();
                 if (printerNumbers == null)
                     printerNumbers = new List<int>();
                 if (printerNumbers.Count() == 0)
@@ -1792,30 +1792,30 @@ namespace CyraRel.BusinessDesktop
                 }
                 RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByConsumptionID(consumption.ID);
                 consumption.BarTabNumber = barTab.Number.ToString();
-                List<long> itemIds = consumption.Items.Select((ConsumptionItem a) => long.Parse(a.ItemID)).Distinct<long>().ToList<long>();
+                List<long> itemIds = consumption.Items.Select(a => long.Parse(a.ItemID)).Distinct().ToList();
                 List<RalsaZo.Models.Sync.Item> items = new CyraRel.DataAccess.Item(transaction).ListItems(itemIds);
                 List<long> userIds = (from a in consumption.Items
-                                      select a.UserID).ToList<long>();
+                                      select a.UserID).ToList();
                 userIds.AddRange((from a in consumption.Items
-                                  select a.AttendantUserID).Distinct<long>().ToList<long>());
-                userIds.AddRange(consumption.Items.Where((ConsumptionItem a) => a.MovedUserID.HasValue).Select((ConsumptionItem a) => a.MovedUserID.Value).Distinct<long>().ToList<long>());
-                userIds.AddRange(consumption.Items.Where((ConsumptionItem a) => a.CanceledUserID.HasValue).Select((ConsumptionItem a) => a.CanceledUserID.Value).Distinct<long>().ToList<long>());
-                userIds = userIds.Distinct<long>().ToList<long>();
+                                  select a.AttendantUserID).Distinct().ToList());
+                userIds.AddRange(consumption.Items.Where(a => a.MovedUserID.HasValue).Select(a => a.MovedUserID.Value).Distinct().ToList());
+                userIds.AddRange(consumption.Items.Where(a => a.CanceledUserID.HasValue).Select(a => a.CanceledUserID.Value).Distinct().ToList());
+                userIds = userIds.Distinct().ToList();
                 List<RalsaZo.Models.Sync.User> users = new CyraRel.DataAccess.User(transaction).ListUsers(userIds);
 
                 foreach (ConsumptionItem consumptionItem in consumption.Items)
                 {
-                    RalsaZo.Models.Sync.User userOfConsumptionItem = users.FirstOrDefault((User a) => a.ID == consumptionItem.UserID.ToString());
+                    RalsaZo.Models.Sync.User userOfConsumptionItem = users.FirstOrDefault(a => a.ID == consumptionItem.UserID.ToString());
                     if (userOfConsumptionItem != null)
                         consumptionItem.UserName = userOfConsumptionItem.Name;
-                    RalsaZo.Models.Sync.User userOfAttendantConsumptionItem = users.FirstOrDefault((User a) => a.ID == consumptionItem.AttendantUserID.ToString());
+                    RalsaZo.Models.Sync.User userOfAttendantConsumptionItem = users.FirstOrDefault(a => a.ID == consumptionItem.AttendantUserID.ToString());
                     if (userOfAttendantConsumptionItem != null)
                         consumptionItem.AttendantUserName = userOfAttendantConsumptionItem.Name;
                     else
                         consumptionItem.AttendantUserName = string.Format("Usuário: {0}", consumptionItem.AttendantUserID);
                     if (consumptionItem.MovedUserID.HasValue)
                     {
-                        RalsaZo.Models.Sync.User userMovedBy = users.FirstOrDefault((User a) => a.ID == consumptionItem.MovedUserID.Value.ToString());
+                        RalsaZo.Models.Sync.User userMovedBy = users.FirstOrDefault(a => a.ID == consumptionItem.MovedUserID.Value.ToString());
                         if (userMovedBy != null)
                             consumptionItem.MovedUserName = userMovedBy.Name;
                         else
@@ -1823,13 +1823,13 @@ namespace CyraRel.BusinessDesktop
                     }
                     if (consumptionItem.CanceledUserID.HasValue)
                     {
-                        RalsaZo.Models.Sync.User userCanceledBy = users.FirstOrDefault((User a) => a.ID == consumptionItem.CanceledUserID.Value.ToString());
+                        RalsaZo.Models.Sync.User userCanceledBy = users.FirstOrDefault(a => a.ID == consumptionItem.CanceledUserID.Value.ToString());
                         if (userCanceledBy != null)
                             consumptionItem.CanceledUserName = userCanceledBy.Name;
                         else
                             consumptionItem.CanceledUserName = string.Format("Usuário: {0}", consumptionItem.CanceledUserID.Value);
                     }
-                    RalsaZo.Models.Sync.Item itemOfConsumptionItem = items.FirstOrDefault<RalsaZo.Models.Sync.Item>(a => a.ID == consumptionItem.ItemID.ToString());
+                    RalsaZo.Models.Sync.Item itemOfConsumptionItem = items.FirstOrDefault(a => a.ID == consumptionItem.ItemID.ToString());
                     if (itemOfConsumptionItem != null)
                     {
                         consumptionItem.ItemBarcode = itemOfConsumptionItem.Barcode;
