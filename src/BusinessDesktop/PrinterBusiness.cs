@@ -193,9 +193,9 @@ namespace CyraRel.BusinessDesktop
                 // Index 0 of the configured "display,name" value is the label printed at the top
                 // of the ticket. Index 1 is the device name.
                 printDocument.PrintPage += new PrintPageEventHandler((sender, args) => PrintConsumptionsItems_PrintPage(sender, args, item.BarTabNumber, printerName.Split(',')[0], item.OrderDate, item.ListItems, item.ListItemCategoryNotes, item.Consumption, item.CurrentPrinterCount, item.TotalPrinterCount));
-                var itemListnew = item.ListItems.Where(x => x.IsNew || x.IsCanceled).ToList();
+                var newOrCanceledItems = item.ListItems.Where(x => x.IsNew || x.IsCanceled).ToList();
 
-                if (itemListnew.Count > 0)
+                if (newOrCanceledItems.Count > 0)
                 {
                     printDocument.Print();
                 }
@@ -241,7 +241,7 @@ namespace CyraRel.BusinessDesktop
             List<ConsumptionItem> listBarTabItems = listItems.Where(x => !x.IsCanceled).OrderBy(c => c.ItemName).ToList();
 
             double totalValueBarTab = 0;
-            double tipPercentage = 0;
+            double tipValue = 0;
             double totalValueWithTip = 0;
             double totalValueTipByPerson = 0;
 
@@ -273,16 +273,16 @@ namespace CyraRel.BusinessDesktop
                 totalValueBarTab = totalValueBarTab + item.ItemTotalValue;
             }
 
-            // Despite its name, tipPercentage holds the fee amount. For a subtotal of 100.00 and
+            // tipValue holds the fee amount, not a percentage. For a subtotal of 100.00 and
             // TipPercentage 10 it is 10.00, giving a total of 110.00. When UseServiceWaiterTip is
             // 0 the fee stays 0.
             if (company.UseServiceWaiterTip != 0)
             {
-                tipPercentage = (totalValueBarTab) * (Convert.ToDouble(company.TipPercentage) / 100);
+                tipValue = (totalValueBarTab) * (Convert.ToDouble(company.TipPercentage) / 100);
             }
 
 
-            totalValueWithTip = totalValueBarTab + tipPercentage;
+            totalValueWithTip = totalValueBarTab + tipValue;
             // ClientQuantity must have a value, because .Value throws on null. With 4 people and a
             // total of 110.00, each person pays 27.50.
             totalValueTipByPerson = totalValueWithTip / consumption.ClientQuantity.Value;
@@ -290,7 +290,7 @@ namespace CyraRel.BusinessDesktop
             // The label is right-aligned to 30 characters and the amount to 8, which keeps the
             // amounts in one column.
             startingPoint = PrintLine(e, string.Format("SUBTOTAL: {0}", "").PadLeft(30) + string.Format("R$ {0:0.0}", totalValueBarTab.ToString("0.00")).PadLeft(8) + "".PadLeft(2, ' '), fontSmallBold, startingPoint);
-            startingPoint = PrintLine(e, string.Format("TAXA DE SERVIÇO " + company.TipPercentage.ToString() + "%: {0}", "").PadLeft(30) + string.Format("R$ {0:0.0}", tipPercentage.ToString("0.00")).PadLeft(8) + "".PadLeft(2, ' '), fontSmallBold, startingPoint);
+            startingPoint = PrintLine(e, string.Format("TAXA DE SERVIÇO " + company.TipPercentage.ToString() + "%: {0}", "").PadLeft(30) + string.Format("R$ {0:0.0}", tipValue.ToString("0.00")).PadLeft(8) + "".PadLeft(2, ' '), fontSmallBold, startingPoint);
             startingPoint = PrintLine(e, string.Format("TOTAL GERAL: {0}", "").PadLeft(30) + string.Format("R$ {0:0.0}", totalValueWithTip.ToString("0.00")).PadLeft(8) + "".PadLeft(2, ' '), fontSmallBold, startingPoint);
             startingPoint = PrintLine(e, "----------------------", fontBigger, startingPoint);
 
@@ -633,9 +633,9 @@ namespace CyraRel.BusinessDesktop
         {
             Point startingPoint = new Point();
 
-            int tittleCompanyLength     = 32;
-            int itemNameLength          = 41;
-            int itemSaleValueLength     = 23;
+            int mediumBoldLineLength    = 32;
+            int smallBoldLineLength     = 41;
+            int biggerLineLength        = 23;
 
             string separationLine       = "-------------------------";
 
@@ -651,9 +651,9 @@ namespace CyraRel.BusinessDesktop
                 fontSmall           = new Font("Courier New", 6);
                 fontSmallBold       = new Font("Courier New", 6, FontStyle.Bold);
 
-                itemSaleValueLength = 19;
-                tittleCompanyLength = 26;
-                itemNameLength      = 36;
+                biggerLineLength     = 19;
+                mediumBoldLineLength = 26;
+                smallBoldLineLength  = 36;
 
                 separationLine      = "---------------------";
             }
@@ -662,18 +662,18 @@ namespace CyraRel.BusinessDesktop
 
             // Each centering width is given in characters of the font used on that line, so the
             // widths differ per font.
-            startingPoint = PrintLine(e, GetCenteredText(companyName, tittleCompanyLength), fontMediumBold, startingPoint);
+            startingPoint = PrintLine(e, GetCenteredText(companyName, mediumBoldLineLength), fontMediumBold, startingPoint);
             startingPoint = PrintLine(e, string.Empty, fontSmall, startingPoint);
             startingPoint = PrintLine(e, string.Empty, fontSmall, startingPoint);
 
-            startingPoint = PrintLine(e, GetCenteredText(item.Name, itemSaleValueLength), fontBigger, startingPoint);
+            startingPoint = PrintLine(e, GetCenteredText(item.Name, biggerLineLength), fontBigger, startingPoint);
             // SaleValue of null prints as zero.
-            startingPoint = PrintLine(e, GetCenteredText(item.SaleValue.GetValueOrDefault().ToString("R$ #,##0.00"), tittleCompanyLength), fontMediumBold, startingPoint);
+            startingPoint = PrintLine(e, GetCenteredText(item.SaleValue.GetValueOrDefault().ToString("R$ #,##0.00"), mediumBoldLineLength), fontMediumBold, startingPoint);
             startingPoint = PrintLine(e, string.Empty, fontSmall, startingPoint);
             startingPoint = PrintLine(e, string.Empty, fontSmall, startingPoint);
 
             // The timestamp is taken when the page is rendered, not from printDate.
-            startingPoint = PrintLine(e, GetCenteredText($"PDV1 | {DateTime.Now.ToString("dd/MM/yyyy HH:mm:sss")}", itemNameLength), fontSmallBold, startingPoint);
+            startingPoint = PrintLine(e, GetCenteredText($"PDV1 | {DateTime.Now.ToString("dd/MM/yyyy HH:mm:sss")}", smallBoldLineLength), fontSmallBold, startingPoint);
 
             startingPoint = PrintLine(e, string.Empty, fontSmall, startingPoint);
 
@@ -778,13 +778,13 @@ namespace CyraRel.BusinessDesktop
             // The label is centered in 32 characters. The example label is 25 characters long, so
             // (32-25)/2 = 3 spaces go on each side. With an odd difference, the right side gets
             // one space less than needed to fill 32.
-            int charToRemove = (totalLabelChar - deliveryLabel.Length) / 2;
+            int sidePadding = (totalLabelChar - deliveryLabel.Length) / 2;
             StringBuilder contentToPrint = new StringBuilder();
 
-            for (int i = 0; i < charToRemove; i++)
+            for (int i = 0; i < sidePadding; i++)
                 contentToPrint.Append(" ");
             contentToPrint.Append(deliveryLabel);
-            for (int i = 0; i < charToRemove; i++)
+            for (int i = 0; i < sidePadding; i++)
                 contentToPrint.Append(" ");
 
             startingPoint = PrintLine(e, contentToPrint.ToString(), fontMediumBold, startingPoint);
