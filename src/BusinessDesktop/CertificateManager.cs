@@ -196,12 +196,12 @@ namespace CyraRel.BusinessDesktop
         {
             this.LogMessage(">> Apagando certificado local");
 
-            string certificationPath = UtilsDesktop.GetCertificatePath(certificateFilename);
+            string certificatePath = UtilsDesktop.GetCertificatePath(certificateFilename);
 
-            if (System.IO.File.Exists(certificationPath))
+            if (System.IO.File.Exists(certificatePath))
             {
-                System.IO.File.Delete(certificationPath);
-                this.LogMessage(string.Format("Arquivo do certificado excluído: {0}", certificationPath));
+                System.IO.File.Delete(certificatePath);
+                this.LogMessage(string.Format("Arquivo do certificado excluído: {0}", certificatePath));
             }
         }
 
@@ -284,7 +284,7 @@ namespace CyraRel.BusinessDesktop
         /// Unlike GetCertificateStored, expiry is not checked. The result is rebuilt from the
         /// public DER bytes only, so the returned object never carries the private key.
         /// </summary>
-        public X509Certificate2 GetCertificateStoredWidthoutPrivateKey(string certificateHost, StoreName storeName, StoreLocation storeLocation)
+        public X509Certificate2 GetCertificateStoredWithoutPrivateKey(string certificateHost, StoreName storeName, StoreLocation storeLocation)
         {
             this.LogMessage(string.Format(">> Obtendo certificado do CertificateStore ({0} / {1})", storeName, storeLocation));
 
@@ -312,11 +312,11 @@ namespace CyraRel.BusinessDesktop
 
             Log.WriteInformation(string.Format("Certificado do Certificate Store ({0} / {1})", storeName, storeLocation), System.Reflection.MethodBase.GetCurrentMethod(), certificate.Subject);
             byte[] certData = certificate.Export(X509ContentType.Cert);
-            X509Certificate2 _certificate = new X509Certificate2(certData);
+            X509Certificate2 publicCertificate = new X509Certificate2(certData);
 
             this.LogMessage(string.Format("Certificado: {0}", certificate.Subject));
 
-            return _certificate;
+            return publicCertificate;
         }
 
         public void CreateSelfSignedCertificate(string certificateFilename, string certificateHost)
@@ -327,7 +327,7 @@ namespace CyraRel.BusinessDesktop
             string rootCertificateFilename = certificateFilename.Replace(".cer", "_MyCA.cer");
 
             this.LogMessage(">> Criando certificado RootCA");
-            string certificationPath = UtilsDesktop.GetCertificatePath(certificateFilename);
+            string certificatePath = UtilsDesktop.GetCertificatePath(certificateFilename);
 
             string makecertPath = UtilsDesktop.GetMakecertPath();
             string returnOutput;
@@ -477,7 +477,7 @@ namespace CyraRel.BusinessDesktop
         public void InstallCertificateInCertificateStoreByFilename(string certificateFilename, StoreName storeName, StoreLocation storeLocation)
         {
             this.LogMessage(">> Instalando certificado no CertificateStore");
-            string certificationPath = UtilsDesktop.GetCertificatePath(certificateFilename);
+            string certificatePath = UtilsDesktop.GetCertificatePath(certificateFilename);
 
             // The return value is ignored, so with validate=true any failure here shows up as an
             // exception thrown by that helper, not as a return value.
@@ -492,11 +492,11 @@ namespace CyraRel.BusinessDesktop
             {
                 string certificatePassword = appGlobalConfiguration.CERTIFICATE_LOCALSERVER_PASSWORD;
 
-                certificate = new X509Certificate2(certificationPath, certificatePassword, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                certificate = new X509Certificate2(certificatePath, certificatePassword, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
             }
             else
             {
-                certificate = new X509Certificate2(X509Certificate.CreateFromCertFile(certificationPath));
+                certificate = new X509Certificate2(X509Certificate.CreateFromCertFile(certificatePath));
             }
 
             InstallCertificateInCertificateStore(certificate, storeName, storeLocation);
@@ -584,13 +584,13 @@ namespace CyraRel.BusinessDesktop
             string returnOutput;
             int exitCode;
 
-            string certificationPath = UtilsDesktop.GetCertificatePath(fileName);
+            string certificatePath = UtilsDesktop.GetCertificatePath(fileName);
 
 
             // The password sits in quotes on the command line, so a password containing a double
             // quote changes how the arguments are split. The store is always "My" here;
             // certificateStoreName is not used in this method.
-            string command = string.Format("-f -p \"{0}\" -importpfx My \"{1}\"", certificatePassword, certificationPath);
+            string command = string.Format("-f -p \"{0}\" -importpfx My \"{1}\"", certificatePassword, certificatePath);
             // The password is replaced everywhere it appears in the command before logging; an
             // empty or null password is left as is, because Replace does not accept an empty
             // search string.
@@ -624,8 +624,8 @@ namespace CyraRel.BusinessDesktop
             string returnOutput;
             int exitCode;
 
-            string certificationPath = UtilsDesktop.GetCertificatePath(fileName);
-            string command = string.Format("-exportPFX -p \"{0}\" {1} {2} \"{3}\"", certificatePassword, certificateStoreName, certificateSerialNumber, certificationPath);
+            string certificatePath = UtilsDesktop.GetCertificatePath(fileName);
+            string command = string.Format("-exportPFX -p \"{0}\" {1} {2} \"{3}\"", certificatePassword, certificateStoreName, certificateSerialNumber, certificatePath);
             if (!string.IsNullOrWhiteSpace(additionalParameter))
                 command += " " + additionalParameter.Trim();
             string maskedCommand = string.IsNullOrEmpty(certificatePassword) ? command : command.Replace(certificatePassword, "*****");
@@ -682,19 +682,19 @@ namespace CyraRel.BusinessDesktop
 
         public static string SaveCertificateLocal(string certificateFilename, byte[] contentByteArray)
         {
-            string certificationPath = UtilsDesktop.GetCertificatePath(certificateFilename);
+            string certificatePath = UtilsDesktop.GetCertificatePath(certificateFilename);
 
             // Any existing file at the path is overwritten.
-            File.WriteAllBytes(certificationPath, contentByteArray);
+            File.WriteAllBytes(certificatePath, contentByteArray);
 
-            return certificationPath;
+            return certificatePath;
         }
 
         public static void DeleteCertificateLocal(string certificateFilename)
         {
-            string certificationPath = UtilsDesktop.GetCertificatePath(certificateFilename);
+            string certificatePath = UtilsDesktop.GetCertificatePath(certificateFilename);
 
-            FileInfo file = new FileInfo(certificationPath);
+            FileInfo file = new FileInfo(certificatePath);
 
             if (file.Exists)
                 file.Delete();
