@@ -48,9 +48,9 @@ namespace CyraRel.BusinessDesktop
                     throw new InvalidOperationException("Não há registro de empresa no Banco de dados local do CyraRel");
                 }
 
-                var InstallID = company.OmegaID;
+                var installID = company.OmegaID;
 
-                var encryptedLogin = RalsaZo.Library.Security.RC4Helper.Encrypt(InstallID, request.Login);
+                var encryptedLogin = RalsaZo.Library.Security.RC4Helper.Encrypt(installID, request.Login);
 
                 var userModel = new DataAccess.User(transaction).GetUserByLoginEncrypted(encryptedLogin);
 
@@ -75,7 +75,7 @@ namespace CyraRel.BusinessDesktop
 
                 response.InstallSummaryInfo = new RalsaZo.Models.Configuration.InstallSummaryInfo
                 {
-                    InstallID = InstallID,
+                    InstallID = installID,
                     Domain = company.Domain,
                     DesktopEnabled = company.DesktopEnabled == 1,
                     DesktopVersion = company.DesktopVersion,

@@ -75,15 +75,15 @@ namespace CyraRel.BusinessDesktop
             {
                 if (!completeSync)
                 {
-                    List<int> barTabsWithConsuptionList = new DataAccess.BarTab(transaction).GetBarTabWithConsumption().Select(x => x.Number).ToList();
+                    List<int> barTabsWithConsumptionList = new DataAccess.BarTab(transaction).GetBarTabWithConsumption().Select(x => x.Number).ToList();
 
                     new DataAccess.BarTab(transaction).DeleteBarTabWithoutConsumption();
                     new DataAccess.BarTab(transaction).DeleteInactiveConsumptionItems();
                     new DataAccess.BarTab(transaction).DeleteInactiveConsumptions();
 
-                    if (barTabsWithConsuptionList.Count() > 0)
+                    if (barTabsWithConsumptionList.Count() > 0)
                     {
-                        var newBarTabs = syncDataInfo.BarTabs.Where(x => !barTabsWithConsuptionList.Contains(x.Number)).ToList();
+                        var newBarTabs = syncDataInfo.BarTabs.Where(x => !barTabsWithConsumptionList.Contains(x.Number)).ToList();
                         syncDataInfo.BarTabs = newBarTabs;
                     }
 
