@@ -89,14 +89,14 @@ namespace CyraRel.BusinessDesktop
                 if (barTab == null)
                     return new CheckBarTabNumberAndAttendantUserNumberResponse() { success = false, HttpStatusCode = HttpStatusCode.BadRequest, ErrorBarTabInvalid = true, message = string.Format("Mesa/Comanda {0} não encontrada", request.BarTabNumber) };
 
-                long newConsumptionID = barTab.ConsumptionID.GetValueOrDefault();
+                long consumptionID = barTab.ConsumptionID.GetValueOrDefault();
                 r.BarTabID = long.Parse(barTab.ID);
                 r.BarTabNumber = barTab.Number;
-                r.ConsumptionID = newConsumptionID;
+                r.ConsumptionID = consumptionID;
                 r.ConsumptionOperationID = null;
-                if (newConsumptionID != 0)
+                if (consumptionID != 0)
                 {
-                    Consumption consumption = new DataAccess.Consumption(transaction).GetConsumptionByID(newConsumptionID);
+                    Consumption consumption = new DataAccess.Consumption(transaction).GetConsumptionByID(consumptionID);
                     if (consumption != null)
                     {
                         r.ConsumptionID = consumption.ID;
@@ -169,74 +169,71 @@ namespace CyraRel.BusinessDesktop
                     Consumption consumption = new CyraRel.DataAccess.Consumption(transaction).GetConsumptionByID(request.ConsumptionID);
                     if (consumption == null)
                     {
-                        GetConsumptionResponse getConsumptionResponse1 = new GetConsumptionResponse()
+                        return new GetConsumptionResponse()
                         {
                             success = false,
                             HttpStatusCode = HttpStatusCode.BadRequest,
                             ErrorInvalidConsumption = true,
                             message = string.Format("Consumo não encontrado (ID={0})", request.ConsumptionID)
                         };
-                        return getConsumptionResponse1;
                     }
-                    List<long> itemIds = consumption.Items.Select((ConsumptionItem a) => long.Parse(a.ItemID)).Distinct<long>().ToList<long>();
+                    List<long> itemIds = consumption.Items.Select(a => long.Parse(a.ItemID)).Distinct().ToList();
 
                     List<RalsaZo.Models.Sync.Item> items = new CyraRel.DataAccess.Item(transaction).ListItems(itemIds);
 
                     List<long> userIds = (from a in consumption.Items
-                                          select a.UserID).ToList<long>();
+                                          select a.UserID).ToList();
                     userIds.AddRange((from a in consumption.Items
-                                      select a.AttendantUserID).Distinct<long>().ToList<long>());
+                                      select a.AttendantUserID).Distinct().ToList());
 
-                    userIds.AddRange(consumption.Items.Where((ConsumptionItem a) => a.MovedUserID.HasValue).Select((ConsumptionItem a) => a.MovedUserID.Value).Distinct<long>().ToList<long>());
-                    userIds.AddRange(consumption.Items.Where((ConsumptionItem a) => a.CanceledUserID.HasValue).Select((ConsumptionItem a) => a.CanceledUserID.Value).Distinct<long>().ToList<long>());
+                    userIds.AddRange(consumption.Items.Where(a => a.MovedUserID.HasValue).Select(a => a.MovedUserID.Value).Distinct().ToList());
+                    userIds.AddRange(consumption.Items.Where(a => a.CanceledUserID.HasValue).Select(a => a.CanceledUserID.Value).Distinct().ToList());
 
                     userIds.Add(consumption.StartUserID);
-                    userIds = userIds.Distinct<long>().ToList<long>();
+                    userIds = userIds.Distinct().ToList();
 
                     List<RalsaZo.Models.Sync.User> users = new CyraRel.DataAccess.User(transaction).ListUsers(userIds);
                     consumption.StartUserName = (from a in users
                                                  where a.ID == consumption.StartUserID.ToString()
-                                                 select a).FirstOrDefault<RalsaZo.Models.Sync.User>()?.Name;
+                                                 select a).FirstOrDefault()?.Name;
 
                     foreach (ConsumptionItem consumptionItem in consumption.Items)
                     {
-                        RalsaZo.Models.Sync.User user1 = (from a in users
+                        RalsaZo.Models.Sync.User userOfConsumptionItem = (from a in users
                                                            where a.ID == consumptionItem.UserID.ToString()
-                                                           select a).FirstOrDefault<RalsaZo.Models.Sync.User>();
-                        if (user1 != null)
-                            consumptionItem.UserName = user1.Name;
-                        RalsaZo.Models.Sync.User user2 = (from a in users
+                                                           select a).FirstOrDefault();
+                        if (userOfConsumptionItem != null)
+                            consumptionItem.UserName = userOfConsumptionItem.Name;
+                        RalsaZo.Models.Sync.User userOfAttendantConsumptionItem = (from a in users
                                                            where a.ID == consumptionItem.AttendantUserID.ToString()
-                                                           select a).FirstOrDefault<RalsaZo.Models.Sync.User>();
-                        if (user2 != null)
-                            consumptionItem.AttendantUserName = user2.Name;
+                                                           select a).FirstOrDefault();
+                        if (userOfAttendantConsumptionItem != null)
+                            consumptionItem.AttendantUserName = userOfAttendantConsumptionItem.Name;
                                 else
                             consumptionItem.AttendantUserName = string.Format("Usuário: {0}", consumptionItem.AttendantUserID);
-                        long? movedUserID = consumptionItem.MovedUserID;
-                        if (movedUserID.HasValue)
+                        if (consumptionItem.MovedUserID.HasValue)
                         {
-                            User qt = (from a in users
+                            User userMovedBy = (from a in users
                                        where a.ID == consumptionItem.MovedUserID.Value.ToString()
-                                       select a).FirstOrDefault<User>();
-                            if (qt != null)
-                                consumptionItem.MovedUserName = qt.Name;
+                                       select a).FirstOrDefault();
+                            if (userMovedBy != null)
+                                consumptionItem.MovedUserName = userMovedBy.Name;
                             else
                                 consumptionItem.MovedUserName = string.Format("Usuário: {0}", consumptionItem.MovedUserID.Value);
                         }
-                        long? canceledUserID = consumptionItem.CanceledUserID;
-                        if (canceledUserID.HasValue)
+                        if (consumptionItem.CanceledUserID.HasValue)
                         {
-                            User user3 = (from a in users
+                            User userCanceledBy = (from a in users
                                           where a.ID == consumptionItem.CanceledUserID.Value.ToString()
-                                          select a).FirstOrDefault<User>();
-                            if (user3 != null)
-                                consumptionItem.CanceledUserName = user3.Name;
+                                          select a).FirstOrDefault();
+                            if (userCanceledBy != null)
+                                consumptionItem.CanceledUserName = userCanceledBy.Name;
                             else
                                 consumptionItem.CanceledUserName = string.Format("Usuário: {0}", consumptionItem.CanceledUserID.Value);
                         }
                         RalsaZo.Models.Sync.Item item = (from a in items
                                                            where a.ID == consumptionItem.ItemID.ToString()
-                                                           select a).FirstOrDefault<RalsaZo.Models.Sync.Item>();
+                                                           select a).FirstOrDefault();
                         if (item != null)
                         {
                             consumptionItem.ItemBarcode = item.Barcode;
@@ -280,8 +277,8 @@ namespace CyraRel.BusinessDesktop
                             barTab.Consumption = new CyraRel.DataAccess.Consumption(transaction).GetConsumptionByID(barTab.ConsumptionID.GetValueOrDefault());
                     }
                     r.TotalQuantity = barTabs.Count;
-                    r.AvailableQuantity = barTabs.Where<RalsaZo.Models.Sync.BarTab>((RalsaZo.Models.Sync.BarTab a) => a.ConsumptionID == null).Count<RalsaZo.Models.Sync.BarTab>();
-                    r.InUseQuantity = barTabs.Where<RalsaZo.Models.Sync.BarTab>((RalsaZo.Models.Sync.BarTab a) => a.ConsumptionID != null).Count<RalsaZo.Models.Sync.BarTab>();
+                    r.AvailableQuantity = barTabs.Where(a => a.ConsumptionID == null).Count();
+                    r.InUseQuantity = barTabs.Where(a => a.ConsumptionID != null).Count();
                     r.BarTabs = barTabs;
                     transaction.Commit();
                     listBarTabResponse = r;
@@ -324,8 +321,8 @@ namespace CyraRel.BusinessDesktop
 
                 using (DatabaseTransaction transaction = new DatabaseTransaction(databaseConfig))
                 {
-                    RalsaZo.Models.Sync.BarTab bt = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByNumber(request.BarTabNumber);
-                    if (bt == null)
+                    RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByNumber(request.BarTabNumber);
+                    if (barTab == null)
                     {
                         getBarTabResponse = new GetBarTabResponse()
                         {
@@ -336,18 +333,17 @@ namespace CyraRel.BusinessDesktop
                         };
                         return getBarTabResponse;
                     }
-                    r.BarTab = bt;
-                    long? consumptionID = bt.ConsumptionID;
-                    if (consumptionID.HasValue)
+                    r.BarTab = barTab;
+                    if (barTab.ConsumptionID.HasValue)
                     {
-                        Consumption consumption = new CyraRel.DataAccess.Consumption(transaction).GetConsumptionByID(bt.ConsumptionID.Value);
+                        Consumption consumption = new CyraRel.DataAccess.Consumption(transaction).GetConsumptionByID(barTab.ConsumptionID.Value);
                         if (consumption == null)
                         {
                             getBarTabResponse = new GetBarTabResponse()
                             {
                                 success = false,
                                 HttpStatusCode = HttpStatusCode.BadRequest,
-                                message = string.Format("Consumo ID {0} na Mesa/Comanda {1} não encontrado", bt.ConsumptionID, request.BarTabNumber)
+                                message = string.Format("Consumo ID {0} na Mesa/Comanda {1} não encontrado", barTab.ConsumptionID, request.BarTabNumber)
                             };
                             return getBarTabResponse;
                         }
@@ -356,7 +352,7 @@ namespace CyraRel.BusinessDesktop
                             var userIDs = new List<long>();
                             userIDs.Add(consumption.StartUserID);
                             List<RalsaZo.Models.Sync.User> users = new CyraRel.DataAccess.User(transaction).ListUsers(userIDs);
-                            User user = users.FirstOrDefault<User>(a => a.ID == consumption.StartUserID.ToString());
+                            User user = users.FirstOrDefault(a => a.ID == consumption.StartUserID.ToString());
                             consumption.StartUserName = user?.Name;
                             consumption.StartUserID = user?.OperatorID ?? 1;
                         }
@@ -413,8 +409,8 @@ namespace CyraRel.BusinessDesktop
                     message = string.Format("Atendente ID={0} não encontrada", request.AttendantUserID)
                 };
 
-            List<ConsumptionItem> cis = new List<ConsumptionItem>();
-            List<ItemCategoryNote> coi = new List<ItemCategoryNote>();
+            List<ConsumptionItem> consumptionItemsToPrint = new List<ConsumptionItem>();
+            List<ItemCategoryNote> itemCategoryNotes = new List<ItemCategoryNote>();
             DateTime now = DateTime.Now;
             using (DatabaseTransaction transaction = new DatabaseTransaction(databaseConfig))
             {
@@ -441,8 +437,8 @@ namespace CyraRel.BusinessDesktop
                         message = string.Format("Usuário ID={0} não encontrada", request.UserID) 
                     };
                 }
-                User user2 = new DataAccess.User(transaction).GetUser(request.AttendantUserID);
-                if (user2 == null)
+                User attendantUser = new DataAccess.User(transaction).GetUser(request.AttendantUserID);
+                if (attendantUser == null)
                 {
                     return new SendConsumptionResponse() 
                     { 
@@ -453,10 +449,10 @@ namespace CyraRel.BusinessDesktop
                     };
                 }
 
-                coi = new DataAccess.ItemCategoryNote(transaction).ListItemCategoryNotes();
+                itemCategoryNotes = new DataAccess.ItemCategoryNote(transaction).ListItemCategoryNotes();
                 List<int> printerNumbers = null;
                 if (request.PrintConsumptionItems)
-                    printerNumbers = new DataAccess.BarTabPrinter(transaction).ListBarTabPrintersOfBarTab(request.BarTabNumber).Select((BarTabPrinter x) => x.PrinterNumber).ToList<int>();
+                    printerNumbers = new DataAccess.BarTabPrinter(transaction).ListBarTabPrintersOfBarTab(request.BarTabNumber).Select(x => x.PrinterNumber).ToList();
                 RalsaZo.Models.Sync.Consumption c = null;                
                 if (!barTab.ConsumptionID.HasValue)
                 {
@@ -490,7 +486,7 @@ namespace CyraRel.BusinessDesktop
                     if (request.CourtesyLimit.HasValue)
                         c.CourtesyLimit = request.CourtesyLimit.Value;
                     if (request.BillRequestDate != null)
-                        c.BillRequestDate = new DateTime?(request.BillRequestDate.Value);
+                        c.BillRequestDate = request.BillRequestDate.Value;
                     c.CourtesyUserID = request.CourtesyUserID;
                     c.ConsumptionLimit = request.ConsumptionLimit;
                     c.BarTabNumber = request.BarTabNumber.ToString();
@@ -549,22 +545,22 @@ namespace CyraRel.BusinessDesktop
                         c.ClientEmail = c.Client.Email;
                     }
 
-                    bool hasField_Block = new DataAccess.Database(transaction).GetTableStructure("Consumptions").ColumnDefitions.Any(x => x.Name == "Block");
-                    if (hasField_Block)
+                    bool hasBlockField = new DataAccess.Database(transaction).GetTableStructure("Consumptions").ColumnDefitions.Any(x => x.Name == "Block");
+                    if (hasBlockField)
                     {
                         c.Block = request.Block;
                     }
 
 
-                    RalsaZo.Models.Sync.TableStructure events = new CyraRel.DataAccess.Database(transaction).GetTableStructure("ConsumptionEvents");
-                    if (events != null) {
+                    RalsaZo.Models.Sync.TableStructure eventsTable = new CyraRel.DataAccess.Database(transaction).GetTableStructure("ConsumptionEvents");
+                    if (eventsTable != null) {
                         c.Events = request.Events;
                     }
 
                     if (request.BillRequestDate != null)
                     {
-                        printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select((ConsumptionPrinter x) => x.PrinterNumber).ToList<int>();
-                        c.BillRequestDate = new DateTime?(request.BillRequestDate.Value);
+                        printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select(x => x.PrinterNumber).ToList();
+                        c.BillRequestDate = request.BillRequestDate.Value;
                     }
                     else
                         c.BillRequestDate = null;
@@ -588,11 +584,11 @@ namespace CyraRel.BusinessDesktop
 
                 if (request.Items != null && request.IsConsumptionUpdate == false)
                 {
-                    using (List<ConsumptionItem>.Enumerator enumerator3 = request.Items.GetEnumerator())
+                    using (List<ConsumptionItem>.Enumerator enumerator = request.Items.GetEnumerator())
                     {
-                        while (enumerator3.MoveNext())
+                        while (enumerator.MoveNext())
                         {
-                            ConsumptionItem consumptionItem = enumerator3.Current;
+                            ConsumptionItem consumptionItem = enumerator.Current;
                             if (consumptionItem.ItemAmount <= 0.0)
                                 throw new InvalidOperationException(string.Format("O Item ID={0} foi incluido no consumo, mas está com quantidade Zero", consumptionItem.ItemID));
 
@@ -606,8 +602,8 @@ namespace CyraRel.BusinessDesktop
                                 consumptionItem.ConsumptionID = c.ID;
                                 consumptionItem.UserID = long.Parse(user.ID);
                                 consumptionItem.UserName = user.Name;
-                                consumptionItem.AttendantUserID = long.Parse(user2.ID);
-                                consumptionItem.AttendantUserName = user2.Name;
+                                consumptionItem.AttendantUserID = long.Parse(attendantUser.ID);
+                                consumptionItem.AttendantUserName = attendantUser.Name;
                                 consumptionItem.IsNew = true;
                                 consumptionItem.Date = now;
                                 new DataAccess.ConsumptionItem(transaction).InsertConsumptionItem(consumptionItem);
@@ -615,12 +611,12 @@ namespace CyraRel.BusinessDesktop
                             else
                             {
                                 new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(consumptionItem);
-                                ConsumptionItem consumptionItem1 = c.Items.FindAll((ConsumptionItem a) => a.ItemID == consumptionItem.ItemID).FirstOrDefault<ConsumptionItem>();
-                                consumptionItem1.IsCanceled = consumptionItem.IsCanceled;
+                                ConsumptionItem matchingConsumptionItem = c.Items.FindAll(a => a.ItemID == consumptionItem.ItemID).FirstOrDefault();
+                                matchingConsumptionItem.IsCanceled = consumptionItem.IsCanceled;
                             }
                             if (consumptionItem.ChildrenConsumptionItems != null && consumptionItem.ChildrenConsumptionItems.Count > 0)
                                 InsertChildrenConsumptionItems(transaction, consumptionItem, consumptionItem.ChildrenConsumptionItems);
-                            cis.Add(consumptionItem);
+                            consumptionItemsToPrint.Add(consumptionItem);
                         }
                     }
                 }
@@ -632,7 +628,7 @@ namespace CyraRel.BusinessDesktop
                     {
                         foreach (ConsumptionEvent consumptionEvent in request.Events)
                         {
-                            consumptionEvent.ConsumptionID = new long?(c.ID);
+                            consumptionEvent.ConsumptionID = c.ID;
                             if (!consumptionEvent.ID.HasValue || consumptionEvent.ID.Value == 0L)
                                 new DataAccess.ConsumptionEvent(transaction).InsertConsumptionEvent(consumptionEvent);
                         }
@@ -648,39 +644,39 @@ namespace CyraRel.BusinessDesktop
                     return r;
                 }
 
-                if (cis.Count < 1)
+                if (consumptionItemsToPrint.Count < 1)
                 {
                     return r;
                 }
 
                 Dictionary<int, List<ConsumptionItem>> consumptionItemsByPrinterNumber = new Dictionary<int, List<ConsumptionItem>>();
-                foreach (ConsumptionItem consumptionItem2 in cis)
+                foreach (ConsumptionItem consumptionItemToPrint in consumptionItemsToPrint)
                 {
-                    if (!string.IsNullOrEmpty(consumptionItem2.PrinterNumbers))
+                    if (!string.IsNullOrEmpty(consumptionItemToPrint.PrinterNumbers))
                     {
-                        string[] consumptionItemPrinterNumbers = consumptionItem2.PrinterNumbers.Split(',');
-                        consumptionItemPrinterNumbers = consumptionItemPrinterNumbers.Select(x => x.Trim()).Distinct<string>().ToArray<string>();
-                        foreach (string cipns in consumptionItemPrinterNumbers)
+                        string[] consumptionItemPrinterNumbers = consumptionItemToPrint.PrinterNumbers.Split(',');
+                        consumptionItemPrinterNumbers = consumptionItemPrinterNumbers.Select(x => x.Trim()).Distinct().ToArray();
+                        foreach (string printerNumber in consumptionItemPrinterNumbers)
                         {
-                            if (!consumptionItemsByPrinterNumber.ContainsKey(int.Parse(cipns)))
-                                consumptionItemsByPrinterNumber.Add(int.Parse(cipns), new List<ConsumptionItem>());
-                            consumptionItemsByPrinterNumber[int.Parse(cipns)].Add(consumptionItem2);
+                            if (!consumptionItemsByPrinterNumber.ContainsKey(int.Parse(printerNumber)))
+                                consumptionItemsByPrinterNumber.Add(int.Parse(printerNumber), new List<ConsumptionItem>());
+                            consumptionItemsByPrinterNumber[int.Parse(printerNumber)].Add(consumptionItemToPrint);
                         }
                     }
                 }
-                foreach (KeyValuePair<int, List<ConsumptionItem>> cip in consumptionItemsByPrinterNumber)
+                foreach (KeyValuePair<int, List<ConsumptionItem>> printerItems in consumptionItemsByPrinterNumber)
                 {
 
                     ConsumptionPrintItem consumptionPrintItem = new ConsumptionPrintItem();
-                    int num = request.CurrentPrinterCount + 1;
-                    request.CurrentPrinterCount = num;
-                    consumptionPrintItem.CurrentPrinterCount = num;
+                    int printerCount = request.CurrentPrinterCount + 1;
+                    request.CurrentPrinterCount = printerCount;
+                    consumptionPrintItem.CurrentPrinterCount = printerCount;
                     consumptionPrintItem.Consumption = c;
-                    consumptionPrintItem.PrinterNumber = cip.Key;
+                    consumptionPrintItem.PrinterNumber = printerItems.Key;
                     consumptionPrintItem.BarTabNumber = request.BarTabNumber;
                     consumptionPrintItem.OrderDate = now;
-                    consumptionPrintItem.ListItems = cip.Value;
-                    consumptionPrintItem.ListItemCategoryNotes = coi;
+                    consumptionPrintItem.ListItems = printerItems.Value;
+                    consumptionPrintItem.ListItemCategoryNotes = itemCategoryNotes;
                     consumptionPrintItem.TotalPrinterCount = request.TotalPrinterCount;
                     new PrinterBusiness().PrintConsumptionItems(consumptionPrintItem);
                 }
@@ -691,15 +687,15 @@ namespace CyraRel.BusinessDesktop
 
         public TransferConsumptionResponse TransferConsumption(TransferConsumptionRequest request)
         {
-            TransferConsumptionItemsRequest request2 = new TransferConsumptionItemsRequest();
-            request2.UserID = request.UserID;
-            request2.BarTabNumberFrom = request.BarTabNumberFrom;
-            request2.BarTabNumberTo = request.BarTabNumberTo;
-            request2.ConsumptionItemIDs = new long[0];
-            request2.Name = request.Name;
-            request2.ReasonID = request.ReasonID;
-            request2.Date = request.Date;
-            TransferConsumptionItemsResponse r = this.TransferConsumptionItems(request2);
+            TransferConsumptionItemsRequest itemsRequest = new TransferConsumptionItemsRequest();
+            itemsRequest.UserID = request.UserID;
+            itemsRequest.BarTabNumberFrom = request.BarTabNumberFrom;
+            itemsRequest.BarTabNumberTo = request.BarTabNumberTo;
+            itemsRequest.ConsumptionItemIDs = new long[0];
+            itemsRequest.Name = request.Name;
+            itemsRequest.ReasonID = request.ReasonID;
+            itemsRequest.Date = request.Date;
+            TransferConsumptionItemsResponse r = this.TransferConsumptionItems(itemsRequest);
             return new TransferConsumptionResponse()
             {
                 success = r.success,
@@ -886,8 +882,8 @@ namespace CyraRel.BusinessDesktop
                     }
                 }
 
-                User user2 = new DataAccess.User(transaction).GetUser(request.UserID);
-                if (user2 == null)
+                User approvalUser = new DataAccess.User(transaction).GetUser(request.UserID);
+                if (approvalUser == null)
                 {
                     return new TransferConsumptionItemsResponse()
                     {
@@ -903,7 +899,7 @@ namespace CyraRel.BusinessDesktop
                     cTo = new RalsaZo.Models.Sync.Consumption();
                     cTo.ID = 0L;
                     cTo.StartDate = DateTime.Now;
-                    cTo.StartUserID = long.Parse(user2.ID);
+                    cTo.StartUserID = long.Parse(approvalUser.ID);
                     cTo.ClientQuantity = cFrom.ClientQuantity;
                     cTo.CourtesyUserID = cFrom.CourtesyUserID;
                     if (request.ConsumptionItemIDs.Length == 0)
@@ -927,22 +923,22 @@ namespace CyraRel.BusinessDesktop
                     };
                 }
                 List<RalsaZo.Models.Sync.ConsumptionItem> cItemsFromWithChildren = GetConsumptionItemsWithChildren(cFrom);
-                int itensMovedCount = 0;
+                int itemsMovedCount = 0;
                 foreach (ConsumptionItem consumptionItemFrom in cItemsFromWithChildren)
                 {
-                    if (request.ConsumptionItemIDs.Length != 0 && !((IEnumerable<long>)request.ConsumptionItemIDs).Contains<long>(consumptionItemFrom.ID))
+                    if (request.ConsumptionItemIDs.Length != 0 && !request.ConsumptionItemIDs.Contains(consumptionItemFrom.ID))
                         continue;
 
-                    ++itensMovedCount;
+                    ++itemsMovedCount;
                     long consumptionItemFromID = consumptionItemFrom.ID;
                     ConsumptionItem consumptionItemTo = JsonHelper.Deserialize<ConsumptionItem>(JsonHelper.Serialize(consumptionItemFrom, false, false, false));
                     consumptionItemTo.ID = 0L;
                     consumptionItemTo.IsCanceled = consumptionItemFrom.IsCanceled;
-                    consumptionItemTo.CanceledUserID = new long?();
+                    consumptionItemTo.CanceledUserID = null;
                     consumptionItemTo.CanceledUserName = null;
                     consumptionItemTo.ConsumptionID = cTo.ID;
-                    consumptionItemTo.MovedToConsumptionID = new long?();
-                    consumptionItemTo.MovedUserID = new long?();
+                    consumptionItemTo.MovedToConsumptionID = null;
+                    consumptionItemTo.MovedUserID = null;
                     consumptionItemTo.MovedUserName = null;
                     if (consumptionItemTo.ItemEvents == null)
                         consumptionItemTo.ItemEvents = new List<ItemEvent>();
@@ -961,40 +957,39 @@ namespace CyraRel.BusinessDesktop
                     List<ConsumptionItem> childrenConsumptionItems = cItemsFromWithChildren.Where(childConsumptionItem =>
                     {
                         long? parentConsumptionItemID = childConsumptionItem.ParentConsumptionItemID;
-                        long num = consumptionItemFromID;
-                        return parentConsumptionItemID.GetValueOrDefault() == num && parentConsumptionItemID.HasValue;
+                        return parentConsumptionItemID.GetValueOrDefault() == consumptionItemFromID && parentConsumptionItemID.HasValue;
                     }).ToList();
 
-                    foreach (ConsumptionItem childConsumptionsumptionItem in childrenConsumptionItems)
+                    foreach (ConsumptionItem childConsumptionItem in childrenConsumptionItems)
                     {
-                        childConsumptionsumptionItem.ConsumptionID = cTo.ID;
-                        childConsumptionsumptionItem.ParentConsumptionItemID = new long?(consumptionItemTo.ID);
-                        new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(childConsumptionsumptionItem);
+                        childConsumptionItem.ConsumptionID = cTo.ID;
+                        childConsumptionItem.ParentConsumptionItemID = consumptionItemTo.ID;
+                        new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(childConsumptionItem);
                     }
 
-                    consumptionItemFrom.MovedToConsumptionID = new long?(cTo.ID);
-                    consumptionItemFrom.MovedUserID = new long?(long.Parse(user2.ID));
+                    consumptionItemFrom.MovedToConsumptionID = cTo.ID;
+                    consumptionItemFrom.MovedUserID = long.Parse(approvalUser.ID);
                     consumptionItemFrom.IsCanceled = true;
-                    consumptionItemFrom.CanceledUserID = new long?(long.Parse(user2.ID));
+                    consumptionItemFrom.CanceledUserID = long.Parse(approvalUser.ID);
                     consumptionItemFrom.CanceledUserName = null;
                     new DataAccess.ConsumptionItem(transaction).UpdateConsumptionItem(consumptionItemFrom);
                 }
-                if (request.ConsumptionItemIDs.Length != 0 && request.ConsumptionItemIDs.Length != itensMovedCount)
+                if (request.ConsumptionItemIDs.Length != 0 && request.ConsumptionItemIDs.Length != itemsMovedCount)
                 {
                     return new TransferConsumptionItemsResponse()
                     {
                         success = false, 
                         HttpStatusCode = HttpStatusCode.BadRequest, 
                         ErrorInvalidBarTabTo = true,
-                        message = string.Format("Foi solicitado mover {0} itens ({1}), no entando foram encontrados somente {2} itens dessa lista no Consumo de Origem", request.ConsumptionItemIDs.Length, string.Join<long>(",", request.ConsumptionItemIDs), itensMovedCount)
+                        message = string.Format("Foi solicitado mover {0} itens ({1}), no entando foram encontrados somente {2} itens dessa lista no Consumo de Origem", request.ConsumptionItemIDs.Length, string.Join<long>(",", request.ConsumptionItemIDs), itemsMovedCount)
                     };
                 }
                 cFrom = new DataAccess.Consumption(transaction).GetConsumptionByID(barTabFrom.ConsumptionID.Value);
                 cFrom.BarTabNumber = request.BarTabNumberFrom.ToString();
-                if (cFrom.Items.Count((ConsumptionItem a) => !a.IsCanceled) == 0)
+                if (cFrom.Items.Count(a => !a.IsCanceled) == 0)
                 {
-                    cFrom.EndDate = new DateTime?(DateTime.Now);
-                    cFrom.EndUserID = long.Parse(user2.ID);
+                    cFrom.EndDate = DateTime.Now;
+                    cFrom.EndUserID = long.Parse(approvalUser.ID);
                     cFrom.IsCanceled = true;
                     new DataAccess.Consumption(transaction).UpdateComsumption(cFrom);
                     barTabFrom.ConsumptionID = null;
@@ -1111,11 +1106,11 @@ namespace CyraRel.BusinessDesktop
 
                 DateTime now = DateTime.Now;
                 c.IsCanceled = true;
-                c.EndDate = new DateTime?(now);
+                c.EndDate = now;
                 c.EndUserID = long.Parse(user.ID);
                 c.BarTabNumber = barTab.Number.ToString();
                 new DataAccess.Consumption(transaction).UpdateComsumption(c);
-                barTab.ConsumptionID = new long?();
+                barTab.ConsumptionID = null;
                 new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTab);
 
                 transaction.Commit();
@@ -1128,7 +1123,7 @@ namespace CyraRel.BusinessDesktop
 
         public RequestConsumptionBillResponse RequestConsumptionBill(RequestConsumptionBillRequest request)
         {
-            RequestConsumptionBillResponse r2 = new RequestConsumptionBillResponse()
+            RequestConsumptionBillResponse r = new RequestConsumptionBillResponse()
             {
                 success = true,
                 message = "OK"
@@ -1276,12 +1271,11 @@ namespace CyraRel.BusinessDesktop
 
                 DateTime now = DateTime.Now;
                 if (!c.BillRequestDate.HasValue)
-                    c.BillRequestDate = new DateTime?(now);
+                    c.BillRequestDate = now;
                 else
-                    c.BillRequestDate = new DateTime?();
+                    c.BillRequestDate = null;
 
-                List<int> printerNumbers = null;
-                printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select((ConsumptionPrinter x) => x.PrinterNumber).ToList<int>();
+                List<int> printerNumbers = new DataAccess.ConsumptionPrinter(transaction).ListConsumptionPrintersOfBarTab(request.BarTabNumber).Select(x => x.PrinterNumber).ToList();
                 if (printerNumbers == null)
                     printerNumbers = new List<int>();
                 if (printerNumbers.Count() == 0)
@@ -1289,8 +1283,8 @@ namespace CyraRel.BusinessDesktop
                     printerNumbers.Add(1);
                 }
 
-                c.BillPrintDate = new DateTime?();
-                c.ClientQuantity = request.ClientQuantity > 0 ? new long?((long)request.ClientQuantity) : c.ClientQuantity;
+                c.BillPrintDate = null;
+                c.ClientQuantity = request.ClientQuantity > 0 ? request.ClientQuantity : c.ClientQuantity;
                 c.ClientName = request.ClientName;
                 c.ClientCpf = request.ClientCpf;
                 c.ClientCnpj = request.ClientCnpj;
@@ -1312,8 +1306,8 @@ namespace CyraRel.BusinessDesktop
                 }
 
                 transaction.Commit();
-                r2.success = true;
-                return r2;
+                r.success = true;
+                return r;
             }
         }
 
@@ -1420,7 +1414,7 @@ namespace CyraRel.BusinessDesktop
                     };
                 }
 
-                c.BillRequestDate = new DateTime?();
+                c.BillRequestDate = null;
                 new DataAccess.Consumption(transaction).UpdateComsumption(c);
 
                 transaction.Commit();
@@ -1589,17 +1583,17 @@ namespace CyraRel.BusinessDesktop
                 foreach (RalsaZo.Models.Sync.Consumption c in consumptions)
                 {
                     c.OperationID = null;
-                    c.BillRequestDate = new DateTime?();
+                    c.BillRequestDate = null;
                     new DataAccess.Consumption(transaction).UpdateComsumption(c);
                 }
-                DataAccess.BarTab barTabConsumption = new DataAccess.BarTab(transaction);
-                List<RalsaZo.Models.Sync.BarTab> lbt = barTabConsumption.ListBarTabs();
-                foreach (RalsaZo.Models.Sync.BarTab bt in lbt)
+                DataAccess.BarTab barTabDataAccess = new DataAccess.BarTab(transaction);
+                List<RalsaZo.Models.Sync.BarTab> barTabs = barTabDataAccess.ListBarTabs();
+                foreach (RalsaZo.Models.Sync.BarTab barTab in barTabs)
                 {
-                    if(!string.IsNullOrEmpty(bt.ConsumptionOperationID))
+                    if(!string.IsNullOrEmpty(barTab.ConsumptionOperationID))
                     {
-                        bt.ConsumptionOperationID = null;
-                        barTabConsumption.UpdateBarTab(bt);
+                        barTab.ConsumptionOperationID = null;
+                        barTabDataAccess.UpdateBarTab(barTab);
                     }
                 }
                 transaction.Commit();
@@ -1669,13 +1663,13 @@ namespace CyraRel.BusinessDesktop
                 }
                 DateTime now = DateTime.Now;
                 if (request.FillRequestDate)
-                    c.BillRequestDate = new DateTime?(now);
+                    c.BillRequestDate = now;
                 else if (request.ClearRequestDate)
-                    c.BillRequestDate = new DateTime?();
+                    c.BillRequestDate = null;
                 if (request.FillPrintDate)
-                    c.BillPrintDate = new DateTime?(now);
+                    c.BillPrintDate = now;
                 else if (request.ClearPrintDate)
-                    c.BillPrintDate = new DateTime?();
+                    c.BillPrintDate = null;
                 new DataAccess.Consumption(transaction).UpdateComsumption(c);
 
                 transaction.Commit();
@@ -1723,8 +1717,8 @@ namespace CyraRel.BusinessDesktop
                         message = string.Format("Usuário de solicitação ({0}) inválido", request.UserID)
                     };
                 }
-                List<RalsaZo.Models.Sync.Consumption> cs = new DataAccess.Consumption(transaction).GetListConsumptionByOperationID(request.OperationID);
-                if (cs == null)
+                List<RalsaZo.Models.Sync.Consumption> consumptions = new DataAccess.Consumption(transaction).GetListConsumptionByOperationID(request.OperationID);
+                if (consumptions == null)
                 {
                     return new CloseConsumptionResponse()
                     {
@@ -1735,15 +1729,15 @@ namespace CyraRel.BusinessDesktop
                 }
 
                 DateTime now = DateTime.Now;
-                for (int i = 0; i < cs.Count; i++)
+                for (int i = 0; i < consumptions.Count; i++)
                 {
-                    cs[i].EndDate = new DateTime?(now);
-                    cs[i].EndUserID = long.Parse(user.ID);
-                    new DataAccess.Consumption(transaction).UpdateComsumption(cs[i]);
-                    RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByConsumptionID(cs[i].ID);
+                    consumptions[i].EndDate = now;
+                    consumptions[i].EndUserID = long.Parse(user.ID);
+                    new DataAccess.Consumption(transaction).UpdateComsumption(consumptions[i]);
+                    RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByConsumptionID(consumptions[i].ID);
                     if (barTab != null)
                     {
-                        barTab.ConsumptionID = new long?();
+                        barTab.ConsumptionID = null;
                         barTab.ConsumptionOperationID = null;
                         new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTab);
                     }
@@ -1798,46 +1792,44 @@ namespace CyraRel.BusinessDesktop
                 }
                 RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByConsumptionID(consumption.ID);
                 consumption.BarTabNumber = barTab.Number.ToString();
-                List<long> itemIds = consumption.Items.Select((ConsumptionItem a) => long.Parse(a.ItemID)).Distinct<long>().ToList<long>();
+                List<long> itemIds = consumption.Items.Select(a => long.Parse(a.ItemID)).Distinct().ToList();
                 List<RalsaZo.Models.Sync.Item> items = new CyraRel.DataAccess.Item(transaction).ListItems(itemIds);
                 List<long> userIds = (from a in consumption.Items
-                                      select a.UserID).ToList<long>();
+                                      select a.UserID).ToList();
                 userIds.AddRange((from a in consumption.Items
-                                  select a.AttendantUserID).Distinct<long>().ToList<long>());
-                userIds.AddRange(consumption.Items.Where((ConsumptionItem a) => a.MovedUserID.HasValue).Select((ConsumptionItem a) => a.MovedUserID.Value).Distinct<long>().ToList<long>());
-                userIds.AddRange(consumption.Items.Where((ConsumptionItem a) => a.CanceledUserID.HasValue).Select((ConsumptionItem a) => a.CanceledUserID.Value).Distinct<long>().ToList<long>());
-                userIds = userIds.Distinct<long>().ToList<long>();
+                                  select a.AttendantUserID).Distinct().ToList());
+                userIds.AddRange(consumption.Items.Where(a => a.MovedUserID.HasValue).Select(a => a.MovedUserID.Value).Distinct().ToList());
+                userIds.AddRange(consumption.Items.Where(a => a.CanceledUserID.HasValue).Select(a => a.CanceledUserID.Value).Distinct().ToList());
+                userIds = userIds.Distinct().ToList();
                 List<RalsaZo.Models.Sync.User> users = new CyraRel.DataAccess.User(transaction).ListUsers(userIds);
 
                 foreach (ConsumptionItem consumptionItem in consumption.Items)
                 {
-                    RalsaZo.Models.Sync.User userOfConsumptionItem = users.FirstOrDefault((User a) => a.ID == consumptionItem.UserID.ToString());
+                    RalsaZo.Models.Sync.User userOfConsumptionItem = users.FirstOrDefault(a => a.ID == consumptionItem.UserID.ToString());
                     if (userOfConsumptionItem != null)
                         consumptionItem.UserName = userOfConsumptionItem.Name;
-                    RalsaZo.Models.Sync.User userOfAttendantConsumptionItem = users.FirstOrDefault((User a) => a.ID == consumptionItem.AttendantUserID.ToString());
+                    RalsaZo.Models.Sync.User userOfAttendantConsumptionItem = users.FirstOrDefault(a => a.ID == consumptionItem.AttendantUserID.ToString());
                     if (userOfAttendantConsumptionItem != null)
                         consumptionItem.AttendantUserName = userOfAttendantConsumptionItem.Name;
                     else
                         consumptionItem.AttendantUserName = string.Format("Usuário: {0}", consumptionItem.AttendantUserID);
-                    long? movedUserID = consumptionItem.MovedUserID;
-                    if (movedUserID.HasValue)
+                    if (consumptionItem.MovedUserID.HasValue)
                     {
-                        RalsaZo.Models.Sync.User userMovedBy = users.FirstOrDefault((User a) => a.ID == consumptionItem.MovedUserID.Value.ToString());
+                        RalsaZo.Models.Sync.User userMovedBy = users.FirstOrDefault(a => a.ID == consumptionItem.MovedUserID.Value.ToString());
                         if (userMovedBy != null)
                             consumptionItem.MovedUserName = userMovedBy.Name;
                         else
                             consumptionItem.MovedUserName = string.Format("Usuário: {0}", consumptionItem.MovedUserID.Value);
                     }
-                    long? canceledUserID = consumptionItem.CanceledUserID;
-                    if (canceledUserID.HasValue)
+                    if (consumptionItem.CanceledUserID.HasValue)
                     {
-                        RalsaZo.Models.Sync.User userCanceledBy = users.FirstOrDefault((User a) => a.ID == consumptionItem.CanceledUserID.Value.ToString());
+                        RalsaZo.Models.Sync.User userCanceledBy = users.FirstOrDefault(a => a.ID == consumptionItem.CanceledUserID.Value.ToString());
                         if (userCanceledBy != null)
                             consumptionItem.CanceledUserName = userCanceledBy.Name;
                         else
                             consumptionItem.CanceledUserName = string.Format("Usuário: {0}", consumptionItem.CanceledUserID.Value);
                     }
-                    RalsaZo.Models.Sync.Item itemOfConsumptionItem = items.FirstOrDefault<RalsaZo.Models.Sync.Item>(a => a.ID == consumptionItem.ItemID.ToString());
+                    RalsaZo.Models.Sync.Item itemOfConsumptionItem = items.FirstOrDefault(a => a.ID == consumptionItem.ItemID.ToString());
                     if (itemOfConsumptionItem != null)
                     {
                         consumptionItem.ItemBarcode = itemOfConsumptionItem.Barcode;
@@ -1863,7 +1855,7 @@ namespace CyraRel.BusinessDesktop
             {
                 if (consumptionItem.ID == 0L)
                 {
-                    consumptionItem.ParentConsumptionItemID = new long?(parentConsumptionItem.ID);
+                    consumptionItem.ParentConsumptionItemID = parentConsumptionItem.ID;
                     consumptionItem.ConsumptionID = parentConsumptionItem.ConsumptionID;
                     consumptionItem.UserID = parentConsumptionItem.UserID;
                     consumptionItem.UserName = parentConsumptionItem.UserName;
@@ -1882,9 +1874,9 @@ namespace CyraRel.BusinessDesktop
         private List<ConsumptionItem> GetConsumptionItemsWithChildren(RalsaZo.Models.Sync.Consumption consumption)
         {
             List<ConsumptionItem> allConsumptionItems = new List<ConsumptionItem>();
-            allConsumptionItems.AddRange((IEnumerable<ConsumptionItem>)consumption.Items);
+            allConsumptionItems.AddRange(consumption.Items);
             foreach (ConsumptionItem consumptionItemParent in consumption.Items)
-                allConsumptionItems.AddRange((IEnumerable<ConsumptionItem>)this.GetAllChildrenConsumptionItems(consumptionItemParent));
+                allConsumptionItems.AddRange(this.GetAllChildrenConsumptionItems(consumptionItemParent));
             return allConsumptionItems;
         }
 
@@ -1897,10 +1889,10 @@ namespace CyraRel.BusinessDesktop
             {
                 if (consumptionItemParent.ChildrenConsumptionItems != null && consumptionItemParent.ChildrenConsumptionItems.Count > 0)
                 {
-                    foreach (ConsumptionItem consumptionItemChild3 in consumptionItemParent.ChildrenConsumptionItems)
+                    foreach (ConsumptionItem consumptionItemChild in consumptionItemParent.ChildrenConsumptionItems)
                     {
-                        consumptionItemsFound.Add(consumptionItemChild3);
-                        consumptionItemsFound.AddRange((IEnumerable<ConsumptionItem>)this.GetAllChildrenConsumptionItems(consumptionItemChild3));
+                        consumptionItemsFound.Add(consumptionItemChild);
+                        consumptionItemsFound.AddRange(this.GetAllChildrenConsumptionItems(consumptionItemChild));
                     }
                 }
                 consumptionItemsFound.Add(consumptionItemParent);

@@ -178,7 +178,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SendResponse(GetResponseParamNull());
 
-                SendResponse response = new SendResponse(new BaseResponse(true, string.Empty));
+                SendResponse response = null;
 
                 if (SendForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -418,7 +418,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndSendForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -479,7 +479,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndInquireForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -527,7 +527,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndCancelForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -575,7 +575,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndSkipNumberForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -622,7 +622,7 @@ namespace CyraRel.Service
 
                 if (request == null) return new SignAndSendResponse(GetResponseParamNull());
 
-                SignAndSendResponse response = new SignAndSendResponse(new BaseResponse(true, string.Empty));
+                SignAndSendResponse response = null;
 
                 if (SignAndEventForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
@@ -1039,16 +1039,12 @@ namespace CyraRel.Service
 
                 RalsaZo.Common.Models.RequestInfoMup requestMup = ErpFactory.CreateRequestInfo(request.OmegaID);
 
-                var loggerInvoiceIssuer = Log.GetLoggerInvoiceIssuer(0);
-
                 RalsaZo.InvoiceIssuer.Business.SoapClient erpSoapClient = ErpFactory.CreateSoapClient();
 
                 RalsaZo.InvoiceIssuer.Business.ProviderService erpProviderService = ErpFactory.CreateProviderService(erpSoapClient);
 
-                /* InvoiceIssuerClient */
-                var invoiceIssuerBusiness = ErpFactory.CreateInvoiceIssuer(erpProviderService);
+                var invoiceIssuerClient = ErpFactory.CreateInvoiceIssuer(erpProviderService);
 
-                /* erpInvoiceBusiness */
                 RalsaZo.Business.Fiscal.InvoiceBusiness erpInvoiceBusiness = ErpFactory.CreateInvoiceBusiness();
 
                 var erpCoupon = ErpFactory.CreateSyncBusiness(erpInvoiceBusiness).ConvertOperationToCouponAsync(requestMup, operation, pdv, request.Company.BillingAddressInvoice).GetAwaiter().GetResult();
@@ -1074,7 +1070,7 @@ namespace CyraRel.Service
 
                 erpInvoice.IssueDate = operation.Date;
 
-                SendSatResponse SatResponse = new SendSatResponse();
+                SendSatResponse response = new SendSatResponse();
 
                 if (string.IsNullOrEmpty(UtilsConfiguration.SatSerialNumber))
                 {
@@ -1117,12 +1113,12 @@ namespace CyraRel.Service
                 invoiceIssuerGenerateXmlRequest.satSignature = request.Company.CfeSignature;
                 invoiceIssuerGenerateXmlRequest.satCashierNumber = pdv.PdvID;
 
-                var invoiceIssuerGenerateXmlResponse = invoiceIssuerBusiness.GenerateSatXml(invoiceIssuerGenerateXmlRequest);
+                var invoiceIssuerGenerateXmlResponse = invoiceIssuerClient.GenerateSatXml(invoiceIssuerGenerateXmlRequest);
                 if (!invoiceIssuerGenerateXmlResponse.success)
                 {
-                    SatResponse.success = false;
-                    SatResponse.message = string.Join(", ", invoiceIssuerGenerateXmlResponse.errors.Select(errorMessage => errorMessage.message));
-                    return SatResponse;
+                    response.success = false;
+                    response.message = string.Join(", ", invoiceIssuerGenerateXmlResponse.errors.Select(errorMessage => errorMessage.message));
+                    return response;
                 }
 
                 var satResponse = instance.Send(invoiceIssuerGenerateXmlResponse.file.request.xml);
@@ -1131,9 +1127,9 @@ namespace CyraRel.Service
 
                 if (!success)
                 {
-                    SatResponse.success = false;
-                    SatResponse.message = satResponse.ErrorMessage;
-                    return SatResponse;
+                    response.success = false;
+                    response.message = satResponse.ErrorMessage;
+                    return response;
                 }
 
                 erpInvoice.Danfe = invoice.Danfe = satResponse.InvoiceKey;
@@ -1150,26 +1146,26 @@ namespace CyraRel.Service
                 invoiceIssuerGenerateDanfeRequest.invoice.QRCode = satResponse.QRCode;
                 invoiceIssuerGenerateDanfeRequest.invoice.Company.SourceID = appGlobalConfiguration.SOURCE_ID;
 
-                var invoiceIssuerGenerateDanfeResponse = Task.Run(async () => await invoiceIssuerBusiness.GenerateDanfe(invoiceIssuerGenerateXmlRequest)).GetAwaiter().GetResult();
+                var invoiceIssuerGenerateDanfeResponse = Task.Run(async () => await invoiceIssuerClient.GenerateDanfe(invoiceIssuerGenerateXmlRequest)).GetAwaiter().GetResult();
 
                 if (!invoiceIssuerGenerateDanfeResponse.success)
                 {
-                    SatResponse.success = false;
-                    SatResponse.message = string.Join(", ", invoiceIssuerGenerateDanfeResponse.errors.Select(errorMessage => errorMessage.message));
-                    return SatResponse;
+                    response.success = false;
+                    response.message = string.Join(", ", invoiceIssuerGenerateDanfeResponse.errors.Select(errorMessage => errorMessage.message));
+                    return response;
                 }
 
-                SatResponse.success = success;
-                SatResponse.InvoiceID = 0;
-                SatResponse.InvoiceModelID = 2;
-                SatResponse.InvoiceSerie = invoice.InvoiceSerie;
-                SatResponse.InvoiceNumber = invoice.InvoiceNumber.GetValueOrDefault();
-                SatResponse.InvoiceJson = JsonConvert.SerializeObject(invoice);
-                SatResponse.Html = invoiceIssuerGenerateDanfeResponse.danfe;
+                response.success = success;
+                response.InvoiceID = 0;
+                response.InvoiceModelID = 2;
+                response.InvoiceSerie = invoice.InvoiceSerie;
+                response.InvoiceNumber = invoice.InvoiceNumber.GetValueOrDefault();
+                response.InvoiceJson = JsonConvert.SerializeObject(invoice);
+                response.Html = invoiceIssuerGenerateDanfeResponse.danfe;
 
-                Session.UpdateSatEmission(operation.ID, SatResponse);
+                Session.UpdateSatEmission(operation.ID, response);
 
-                return SatResponse;
+                return response;
             }
             catch (Exception ex)
             {
@@ -1218,14 +1214,11 @@ namespace CyraRel.Service
                     }
                 }
 
-                var loggerInvoiceIssuer = Log.GetLoggerInvoiceIssuer(0);
-
                 RalsaZo.InvoiceIssuer.Business.SoapClient erpSoapClient = ErpFactory.CreateSoapClient();
 
                 RalsaZo.InvoiceIssuer.Business.ProviderService erpProviderService = ErpFactory.CreateProviderService(erpSoapClient);
 
-                /* InvoiceIssuerClient */
-                var invoiceIssuerBusiness = ErpFactory.CreateInvoiceIssuer(erpProviderService);
+                var invoiceIssuerClient = ErpFactory.CreateInvoiceIssuer(erpProviderService);
 
                 CancelResponse response = new CancelResponse(new BaseResponse(false, string.Empty));
 
@@ -1257,7 +1250,7 @@ namespace CyraRel.Service
                 invoiceIssuerGenerateCancelXmlRequest.satSoftwareHouseCNPJ = instance.SoftwareHouseCNPJ;
                 invoiceIssuerGenerateCancelXmlRequest.satLayoutVersion = instance.LayoutVersion;
 
-                var invoiceIssuerGenerateCancelXmlResponse = invoiceIssuerBusiness.GenerateSatXmlCancel(invoiceIssuerGenerateCancelXmlRequest);
+                var invoiceIssuerGenerateCancelXmlResponse = invoiceIssuerClient.GenerateSatXmlCancel(invoiceIssuerGenerateCancelXmlRequest);
 
                 if (!invoiceIssuerGenerateCancelXmlResponse.success)
                 {
@@ -2087,9 +2080,9 @@ namespace CyraRel.Service
         /// <returns></returns>
         private bool IsCORSRequest()
         {
-            HttpRequestMessageProperty HttpRequestMethod = (HttpRequestMessageProperty)OperationContext.Current.RequestContext.RequestMessage.Properties[HttpRequestMessageProperty.Name];
+            HttpRequestMessageProperty httpRequest = (HttpRequestMessageProperty)OperationContext.Current.RequestContext.RequestMessage.Properties[HttpRequestMessageProperty.Name];
 
-            return HttpRequestMethod.Method.Equals("OPTIONS", StringComparison.CurrentCultureIgnoreCase);
+            return httpRequest.Method.Equals("OPTIONS", StringComparison.CurrentCultureIgnoreCase);
         }
 
         /// <summary>
@@ -2156,8 +2149,7 @@ namespace CyraRel.Service
         private void SetHttpStatus(HttpStatusCode httpStatusCode)
         {
             // https://docs.microsoft.com/pt-br/dotnet/api/system.servicemodel.web.webmessageformat?view=netframework-4.7.2
-            WebOperationContext ctx = WebOperationContext.Current;
-            ctx.OutgoingResponse.StatusCode = httpStatusCode;
+            WebOperationContext.Current.OutgoingResponse.StatusCode = httpStatusCode;
         }
 
         public BaseResponse GetCertificateInfo(BaseRequest request)
@@ -2211,8 +2203,8 @@ namespace CyraRel.Service
 
             try
             {
-                var itensToPrint = JsonHelper.Deserialize<List<OperationItem>>(request.ItemList);
-                new PrinterBusiness().PrintItemTickets(itensToPrint, request.CompanyName, request.Columns);
+                var itemsToPrint = JsonHelper.Deserialize<List<OperationItem>>(request.ItemList);
+                new PrinterBusiness().PrintItemTickets(itemsToPrint, request.CompanyName, request.Columns);
 
                 return new PrintItemTickectsResponse(new BaseResponse(true, string.Empty));
             }
@@ -2296,7 +2288,7 @@ namespace CyraRel.Service
 
                 Log.WriteInformation("WCF LoadCertificateInfo()", MethodBase.GetCurrentMethod());
 
-                CyraRel.Models.LoadCertificateInfoResponse response = new Models.LoadCertificateInfoResponse(new Models.BaseResponse());
+                CyraRel.Models.LoadCertificateInfoResponse response = null;
 
                 if (LoadCertificateInfoForm.ShowDialog(null, request, out response) == DialogResult.OK)
                     return response;
