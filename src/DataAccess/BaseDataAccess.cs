@@ -114,7 +114,7 @@ namespace CyraRel.DataAccess
 
             List<string> columnNames = new List<string>();
 
-            List<string> listColumnNames = new List<string>();
+            List<string> columnInfoLines = new List<string>();
 
             var columnsWhichShouldShowQuotes = new List<string>();
 
@@ -132,7 +132,7 @@ namespace CyraRel.DataAccess
                     while (reader.Read())
                     {
                         columnNames.Add(reader["name"].ToString());
-                        listColumnNames.Add(string.Format("{0};{1};{2};{3};{4};{5}", reader[0].ToString(),
+                        columnInfoLines.Add(string.Format("{0};{1};{2};{3};{4};{5}", reader[0].ToString(),
                                                                                      reader[1].ToString(),
                                                                                      reader[2].ToString(),
                                                                                      reader[3].ToString(),
@@ -149,7 +149,7 @@ namespace CyraRel.DataAccess
             }
 
             sb.Append("CID;NAME;TYPE;NOT NULL;DEFAULT;PK\r\n");
-            foreach (var item in listColumnNames)
+            foreach (var item in columnInfoLines)
             {
                 sb.AppendFormat("{0}\r\n", item);
             }
@@ -362,11 +362,11 @@ namespace CyraRel.DataAccess
         {
             StringBuilder sb = new StringBuilder();
 
-            List<PairColumnAndFormattedValue> listColumnAndValues = ListCollumnAndFormattedValues(tableStructure, item);
+            List<PairColumnAndFormattedValue> listColumnAndValues = ListColumnAndFormattedValues(tableStructure, item);
 
             int itemsAppendedCount = 0;
 
-            string operationID_whereClause = null;
+            string primaryKeyWhereClause = null;
 
             if (sqlOperationType == SqlOperationType.Insert || sqlOperationType == SqlOperationType.InsertOrReplace)
             {
@@ -429,7 +429,7 @@ namespace CyraRel.DataAccess
                     {
                         // If several columns are marked as primary key, only the last one ends up
                         // in the WHERE clause.
-                        operationID_whereClause = string.Format(" WHERE {0} = {1}", pair.Column.Name, pair.Value);
+                        primaryKeyWhereClause = string.Format(" WHERE {0} = {1}", pair.Column.Name, pair.Value);
                         continue; //Campo PrimaryKey não entra no SET. Vai para a frase WHERE
                     }
 
@@ -441,10 +441,10 @@ namespace CyraRel.DataAccess
                     sb.AppendFormat("{0} = {1}", pair.Column.Name, pair.Value);
                 }
 
-                if (string.IsNullOrEmpty(operationID_whereClause))
+                if (string.IsNullOrEmpty(primaryKeyWhereClause))
                     throw new InvalidOperationException(string.Format("PrimaryKey da tabela {0} não identificada", tableStructure.Name));
 
-                sb.Append(operationID_whereClause);
+                sb.Append(primaryKeyWhereClause);
             }
             else
             {
@@ -473,7 +473,7 @@ namespace CyraRel.DataAccess
         /// matching property, or whose property is null, gets NULL. Property lookup here is
         /// case-sensitive, unlike the reader binding.
         /// </summary>
-        private List<PairColumnAndFormattedValue> ListCollumnAndFormattedValues(TableStructure tableStructure, object item)
+        private List<PairColumnAndFormattedValue> ListColumnAndFormattedValues(TableStructure tableStructure, object item)
         {
             var dataType = item.GetType();
             Type propertyType;
