@@ -218,7 +218,7 @@ namespace CyraRel.DataAccess
 
                 // The passes below all look up columns in this list, captured before any changes
                 // are made.
-                var currentTableColums = currentTableStructure.ColumnDefitions ?? new List<TableColumnDefinition>();
+                var currentTableColumns = currentTableStructure.ColumnDefitions ?? new List<TableColumnDefinition>();
                 var expectedTableColumns = tableStructure.ColumnDefitions;
 
                 #region "Creating columns"
@@ -227,7 +227,7 @@ namespace CyraRel.DataAccess
                 {
                     // Column names are compared case-insensitively, matching SQLite's own
                     // treatment of identifiers.
-                    var existingColumn = currentTableColums.FirstOrDefault(a => string.Equals(a.Name, expectedColumn.Name, StringComparison.CurrentCultureIgnoreCase));
+                    var existingColumn = currentTableColumns.FirstOrDefault(a => string.Equals(a.Name, expectedColumn.Name, StringComparison.CurrentCultureIgnoreCase));
                     if (existingColumn == null)
                     {
                         CreateTableColumn(tableName, expectedColumn);
@@ -241,7 +241,7 @@ namespace CyraRel.DataAccess
 
                 #region "Dropping columns"
 
-                foreach (var existingColumn in currentTableColums)
+                foreach (var existingColumn in currentTableColumns)
                 {
                     var expectedColumn = expectedTableColumns.FirstOrDefault(a => string.Equals(a.Name, existingColumn.Name, StringComparison.CurrentCultureIgnoreCase));
                     if (expectedColumn == null)
@@ -261,7 +261,7 @@ namespace CyraRel.DataAccess
 
                 foreach (var expectedColumn in expectedTableColumns)
                 {
-                    var existingColumn = currentTableColums.FirstOrDefault(a => string.Equals(a.Name, expectedColumn.Name, StringComparison.CurrentCultureIgnoreCase));
+                    var existingColumn = currentTableColumns.FirstOrDefault(a => string.Equals(a.Name, expectedColumn.Name, StringComparison.CurrentCultureIgnoreCase));
                     if (existingColumn != null)
                     {
                         // Type names are compared exactly and case-sensitively, so "integer" and
@@ -287,18 +287,18 @@ namespace CyraRel.DataAccess
         /// Adding a column uses only the bare type, without the constraints that appear in the full
         /// type.
         /// </summary>
-        private int CreateTableColumn(string tableName, TableColumnDefinition collumnDefinition)
+        private int CreateTableColumn(string tableName, TableColumnDefinition columnDefinition)
         {
             try
             {
-                string sql = $"ALTER TABLE {tableName} ADD COLUMN {collumnDefinition.Name} {collumnDefinition.Type};";
+                string sql = $"ALTER TABLE {tableName} ADD COLUMN {columnDefinition.Name} {columnDefinition.Type};";
                 int returnValue = ExecuteNonQuery(transaction, sql);
 
                 return returnValue;
             }
             catch (Exception ex)
             {
-                throw new InvalidOperationException($"Erro ao criar coluna: \"{collumnDefinition.Name}\" do tipo: \"{collumnDefinition.FullType}\" na tabela: \"{tableName}\" -- Erro: {ex.Message}");
+                throw new InvalidOperationException($"Erro ao criar coluna: \"{columnDefinition.Name}\" do tipo: \"{columnDefinition.FullType}\" na tabela: \"{tableName}\" -- Erro: {ex.Message}");
             }
         }
 
@@ -306,9 +306,9 @@ namespace CyraRel.DataAccess
         /// Changes a column's type by copying through a temporary table: create temp, copy in, drop
         /// the original, recreate it with the new column, copy back, drop temp.
         /// </summary>
-        private int AlterTableColumn(TableColumnDefinition collumnDefinition, TableStructure currentTableStructure)
+        private int AlterTableColumn(TableColumnDefinition columnDefinition, TableStructure currentTableStructure)
         {
-            string collumnName = collumnDefinition.Name;
+            string columnName = columnDefinition.Name;
 
             try
             {
@@ -316,8 +316,8 @@ namespace CyraRel.DataAccess
                 // The millisecond timestamp gives each temporary table a distinct name.
                 string tmpTableName = $"Temp_{currentTableStructure.Name}_{DateTime.Now.ToString("yyyyMMddHHmmssfff")}";
 
-                if (!currentTableStructure.ColumnDefitions.Exists(a => string.Equals(a.Name, collumnName, StringComparison.CurrentCultureIgnoreCase)))
-                    throw new InvalidOperationException($"Tabela {currentTableName} não tem uma coluna {collumnName}");
+                if (!currentTableStructure.ColumnDefitions.Exists(a => string.Equals(a.Name, columnName, StringComparison.CurrentCultureIgnoreCase)))
+                    throw new InvalidOperationException($"Tabela {currentTableName} não tem uma coluna {columnName}");
 
                 //Create new temporary table
                 TableStructure newTableStructure = new TableStructure();
@@ -331,13 +331,13 @@ namespace CyraRel.DataAccess
                 //Delete current table
                 DropTable(currentTableName);
 
-                //Recreate current table with correct collumn type
+                //Recreate current table with correct column type
                 TableStructure newTableStructure2 = new TableStructure();
                 newTableStructure2.Name = currentTableName;
-                newTableStructure2.ColumnDefitions = currentTableStructure.ColumnDefitions.Where(a => !string.Equals(a.Name, collumnName, StringComparison.CurrentCultureIgnoreCase)).ToList();
+                newTableStructure2.ColumnDefitions = currentTableStructure.ColumnDefitions.Where(a => !string.Equals(a.Name, columnName, StringComparison.CurrentCultureIgnoreCase)).ToList();
                 // The altered column moves to the end of the column list. GetDeleteSqlNotIn takes
                 // the first column as the key, so this can change which column it uses.
-                newTableStructure2.ColumnDefitions.Add(collumnDefinition);
+                newTableStructure2.ColumnDefitions.Add(columnDefinition);
                 CreateTable(newTableStructure2);
 
                 //Copy temporary table data to current table
@@ -350,18 +350,18 @@ namespace CyraRel.DataAccess
             }
             catch (Exception ex)
             {
-                throw new InvalidOperationException($"Erro ao excluir coluna: \"{collumnName}\" da tabela: \"{currentTableStructure.Name}\" -- Erro: {ex.Message}");
+                throw new InvalidOperationException($"Erro ao excluir coluna: \"{columnName}\" da tabela: \"{currentTableStructure.Name}\" -- Erro: {ex.Message}");
             }
         }
 
         /// <summary>
         /// Columns are copied by name, so every listed column must exist in both tables.
         /// </summary>
-        private int CopyTable(string fromTableName, string toTableName, List<TableColumnDefinition> tableCollumns)
+        private int CopyTable(string fromTableName, string toTableName, List<TableColumnDefinition> tableColumns)
         {
             try
             {
-                string columnNames = string.Join(", ", tableCollumns.Select(a => a.Name));
+                string columnNames = string.Join(", ", tableColumns.Select(a => a.Name));
                 string sql = $"INSERT INTO {toTableName} ({columnNames}) SELECT {columnNames} FROM {fromTableName};";
                 int returnValue = ExecuteNonQuery(transaction, sql);
 
@@ -377,15 +377,15 @@ namespace CyraRel.DataAccess
         /// Removes a column with the same temporary-table round trip, then copies back only the
         /// columns that remain.
         /// </summary>
-        private int DropTableColumn(string collumnName, TableStructure currentTableStructure)
+        private int DropTableColumn(string columnName, TableStructure currentTableStructure)
         {
             try
             {
                 string currentTableName = currentTableStructure.Name;
                 string tmpTableName = $"Temp_{currentTableStructure.Name}_{DateTime.Now.ToString("yyyyMMddHHmmssfff")}";
 
-                if (!currentTableStructure.ColumnDefitions.Exists(a => string.Equals(a.Name, collumnName, StringComparison.CurrentCultureIgnoreCase)))
-                    throw new InvalidOperationException($"Tabela {currentTableName} não tem uma coluna {collumnName}");
+                if (!currentTableStructure.ColumnDefitions.Exists(a => string.Equals(a.Name, columnName, StringComparison.CurrentCultureIgnoreCase)))
+                    throw new InvalidOperationException($"Tabela {currentTableName} não tem uma coluna {columnName}");
 
                 //Create new temporary table
                 TableStructure newTableStructure = new TableStructure();
@@ -399,10 +399,10 @@ namespace CyraRel.DataAccess
                 //Delete current table
                 DropTable(currentTableName);
 
-                //Recreate current table without excluded collumn
+                //Recreate current table without excluded column
                 TableStructure newTableStructure2 = new TableStructure();
                 newTableStructure2.Name = currentTableName;
-                newTableStructure2.ColumnDefitions = currentTableStructure.ColumnDefitions.Where(a => !string.Equals(a.Name, collumnName, StringComparison.CurrentCultureIgnoreCase)).ToList();
+                newTableStructure2.ColumnDefitions = currentTableStructure.ColumnDefitions.Where(a => !string.Equals(a.Name, columnName, StringComparison.CurrentCultureIgnoreCase)).ToList();
                 CreateTable(newTableStructure2);
 
                 //Copy temporary table data to current table
@@ -415,7 +415,7 @@ namespace CyraRel.DataAccess
             }
             catch (Exception ex)
             {
-                throw new InvalidOperationException($"Erro ao excluir coluna: \"{collumnName}\" da tabela: \"{currentTableStructure.Name}\" -- Erro: {ex.Message}");
+                throw new InvalidOperationException($"Erro ao excluir coluna: \"{columnName}\" da tabela: \"{currentTableStructure.Name}\" -- Erro: {ex.Message}");
             }
         }
 
