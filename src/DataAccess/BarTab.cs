@@ -104,23 +104,23 @@ namespace CyraRel.DataAccess
         /// </summary>
         public int DeleteInactiveConsumptionItems()
         {
-            var inactiveConsumptions = ExecuteList<RalsaZo.Models.Sync.ConsumptionItem>(transaction, "SELECT ci.ID FROM Consumptions c LEFT JOIN BarTabs b ON b.ConsumptionID = c.ID INNER JOIN ConsumptionItems ci ON c.ID = ci.ConsumptionID WHERE b.ID IS NULL");
-            var inactiveConsumptionIds = inactiveConsumptions.Select(x => x.ID).ToList();
+            var inactiveConsumptionItems = ExecuteList<RalsaZo.Models.Sync.ConsumptionItem>(transaction, "SELECT ci.ID FROM Consumptions c LEFT JOIN BarTabs b ON b.ConsumptionID = c.ID INNER JOIN ConsumptionItems ci ON c.ID = ci.ConsumptionID WHERE b.ID IS NULL");
+            var inactiveConsumptionItemIds = inactiveConsumptionItems.Select(x => x.ID).ToList();
 
-            if (inactiveConsumptionIds.Count() == 0)
+            if (inactiveConsumptionItemIds.Count() == 0)
                 return 0;
 
-            if (inactiveConsumptionIds.Count == 0)
+            if (inactiveConsumptionItemIds.Count == 0)
                 return 0;
 
-            StringBuilder inactiveConsumptionIdsToDelete = new StringBuilder();
+            StringBuilder inactiveConsumptionItemIdsToDelete = new StringBuilder();
 
-            inactiveConsumptionIds.ForEach(consumptionItemID =>
+            inactiveConsumptionItemIds.ForEach(consumptionItemID =>
             {
-                inactiveConsumptionIdsToDelete.Append($"{consumptionItemID},");
+                inactiveConsumptionItemIdsToDelete.Append($"{consumptionItemID},");
             });
 
-            return ExecuteNonQuery(transaction, $"DELETE FROM ConsumptionItems WHERE ID IN ({inactiveConsumptionIdsToDelete.ToString().Substring(0, inactiveConsumptionIdsToDelete.Length - 1)})");
+            return ExecuteNonQuery(transaction, $"DELETE FROM ConsumptionItems WHERE ID IN ({inactiveConsumptionItemIdsToDelete.ToString().Substring(0, inactiveConsumptionItemIdsToDelete.Length - 1)})");
         }
 
         /// <summary>

@@ -35,13 +35,13 @@ namespace CyraRel.DataAccess
             string insert = GetSqlInsertOrUpdateFromObject(UtilsDesktop.GetTableStructure(table), consumptionEvent, SqlOperationType.Insert);
 
             // execute it and get id of last identity
-            int newExecute = ExecuteNonQuery(transaction, insert);
+            int rowsAffected = ExecuteNonQuery(transaction, insert);
             consumptionEvent.ID = GetLastInsertRowId(transaction);
             
             // A zero ID means the last inserted row ID was not read back, so this throws and no
             // event is left without an ID.
             if(consumptionEvent.ID == 0) throw new System.InvalidOperationException("Registro Consumption inserido, mas o ID não foi atualizado no objeto");
-            return newExecute;
+            return rowsAffected;
         }
     }
 }

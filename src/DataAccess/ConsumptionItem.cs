@@ -70,7 +70,7 @@ namespace CyraRel.DataAccess
             string insert = GetSqlInsertOrUpdateFromObject(tableStructure, consumptionItem, SqlOperationType.Insert);
 
             // execute it and get id of last identity
-            int newExecute = ExecuteNonQuery(transaction, insert);
+            int rowsAffected = ExecuteNonQuery(transaction, insert);
             // The new ID must be read before the events are saved, because each event stores it as
             // its ConsumptionItemID.
             consumptionItem.ID = GetLastInsertRowId(transaction);
@@ -108,7 +108,7 @@ namespace CyraRel.DataAccess
                 
             }
 
-            return newExecute;
+            return rowsAffected;
         }
         /// <summary>
         /// Updates the item and saves its events in the same way as on insert. The returned count
@@ -126,7 +126,7 @@ namespace CyraRel.DataAccess
             // The extra condition also requires the row to belong to the same tab, so an item with
             // a different ConsumptionID matches no row and the count is 0.
             sqlInsertOrUpdateFromObject = sqlInsertOrUpdateFromObject + $" and ConsumptionID = {consumptionItem.ConsumptionID}";
-            int executeHistoricTable = ExecuteNonQuery(transaction, sqlInsertOrUpdateFromObject);
+            int rowsAffected = ExecuteNonQuery(transaction, sqlInsertOrUpdateFromObject);
 
             var tableConsumptionItemsEvents = new Database(transaction).GetTableStructure("ConsumptionItemEvents");
             if (tableConsumptionItemsEvents != null)
@@ -154,7 +154,7 @@ namespace CyraRel.DataAccess
                 }
             }
 
-            return executeHistoricTable;
+            return rowsAffected;
         }
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace CyraRel.DataAccess
             string selectQuery = $"SELECT ci.ID, ci.ConsumptionItemID, ci.ReasonID, ci.Name, ci.UserID, ci.Date, ci.BarTabNumberTo, ci.BarTabNumberFrom " +
                 $"FROM {TablesEnum.ConsumptionItemEvents.ToString("g")} ci " +
                 $"WHERE ci.ConsumptionItemID = {consumptionItemID} ";
-            List<RalsaZo.Models.Sync.ItemEvent> consumptionEvents = ExecuteList<RalsaZo.Models.Sync.ItemEvent>(transaction, selectQuery);
-            return consumptionEvents;
+            List<RalsaZo.Models.Sync.ItemEvent> consumptionItemEvents = ExecuteList<RalsaZo.Models.Sync.ItemEvent>(transaction, selectQuery);
+            return consumptionItemEvents;
         }
 
         public int InsertConsumptionItemEvent(RalsaZo.Models.Sync.ItemEvent consumptionItemEvent)//https://stackoverflow.com/questions/692042/how-to-return-the-value-from-an-sqlcommands-insert-command
@@ -33,7 +33,7 @@ namespace CyraRel.DataAccess
             string insert = GetSqlInsertOrUpdateFromObject(UtilsDesktop.GetTableStructure(table), consumptionItemEvent, SqlOperationType.Insert);
                          
             // execute it and get id of last identity
-            int newExecute = ExecuteNonQuery(transaction, insert);
+            int rowsAffected = ExecuteNonQuery(transaction, insert);
             // The new ID is written back into the event, so a later save of the same item updates
             // this row instead of inserting it again.
             consumptionItemEvent.ID = GetLastInsertRowId(transaction);
@@ -41,7 +41,7 @@ namespace CyraRel.DataAccess
             // Throws when no row ID was read back, so an event with ID 0 is never left looking
             // saved.
             if (consumptionItemEvent.ID == 0) throw new System.InvalidOperationException("Registro Consumption inserido, mas o ID não foi atualizado no objeto");
-            return newExecute;
+            return rowsAffected;
         }
 
 
@@ -54,8 +54,8 @@ namespace CyraRel.DataAccess
             TablesEnum table = TablesEnum.ConsumptionItemEvents;
             string sqlInsertOrUpdateFromObject = GetSqlInsertOrUpdateFromObject(UtilsDesktop.GetTableStructure(table), consumptionItemEvent, SqlOperationType.Update);
 
-            int executeHistoricTable = ExecuteNonQuery(transaction, sqlInsertOrUpdateFromObject);
-            return executeHistoricTable;
+            int rowsAffected = ExecuteNonQuery(transaction, sqlInsertOrUpdateFromObject);
+            return rowsAffected;
         }
     }
 }

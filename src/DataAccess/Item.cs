@@ -137,8 +137,8 @@ namespace CyraRel.DataAccess
         {
             TableStructure table = GetTableStructure(TablesEnum.Items);
             var sql = GetSqlInsertOrUpdateFromObject(table, item, SqlOperationType.Update);
-            var numberOfInsertedRows = this.ExecuteNonQuery(this.transaction, sql);
-            return numberOfInsertedRows;
+            var rowsAffected = this.ExecuteNonQuery(this.transaction, sql);
+            return rowsAffected;
         }
     }
 }

@@ -22,8 +22,8 @@ namespace CyraRel.DataAccess
         public List<RalsaZo.Models.Sync.Seller> ListSellers()
         {
             var sql = $@"SELECT * FROM {TablesEnum.Seller}";
-            var users = ExecuteList<RalsaZo.Models.Sync.Seller>(transaction, sql);
-            return users;
+            var sellers = ExecuteList<RalsaZo.Models.Sync.Seller>(transaction, sql);
+            return sellers;
         }
     }
 }
