@@ -58,12 +58,12 @@ namespace CyraRel.DataAccess
                 {
                     // Combo tags are split by IsExtra: false goes to Tags, true to ExtraTags. IDs
                     // are compared as strings because ComboItemID is converted with ToString.
-                    var combotags = comboTags.Where(c => c.ComboItemID.ToString() == itemCombo.ID && c.IsExtra == false).ToList();
-                    var extratags = comboTags.Where(c => c.ComboItemID.ToString() == itemCombo.ID && c.IsExtra == true).ToList();
+                    var tags = comboTags.Where(c => c.ComboItemID.ToString() == itemCombo.ID && c.IsExtra == false).ToList();
+                    var extraTags = comboTags.Where(c => c.ComboItemID.ToString() == itemCombo.ID && c.IsExtra == true).ToList();
 
-                    itemCombo.Tags = combotags;
+                    itemCombo.Tags = tags;
 
-                    itemCombo.ExtraTags = extratags;
+                    itemCombo.ExtraTags = extraTags;
                 }
                 
                 var additionalTagsSql = $@"SELECT A.AdditionalItemTagID, A.TagID, A.ItemID, A.Name FROM {TablesEnum.AdditionalItemTags} A ";
