@@ -10,10 +10,10 @@ namespace CyraRel.Models
         /// <summary>
         /// Only constructor; invoice fields are set after copying success and message.
         /// </summary>
-        public CancelResponse(BaseResponse baseReponse) : base()
+        public CancelResponse(BaseResponse baseResponse) : base()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
     }
 }

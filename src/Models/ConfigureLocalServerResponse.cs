@@ -14,10 +14,10 @@ namespace CyraRel.Models
         /// Copies only success and message from a generic response; IP and port are left at
         /// defaults.
         /// </summary>
-        public ConfigureLocalServerResponse(BaseResponse baseReponse) : base()
+        public ConfigureLocalServerResponse(BaseResponse baseResponse) : base()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
     }
 }

@@ -6,10 +6,10 @@ namespace CyraRel.Models
         /// Copies only success and message; the snake_case invoice fields keep serialized names as
         /// they are.
         /// </summary>
-        public CouponOfflineResponse(BaseResponse baseReponse) : this()
+        public CouponOfflineResponse(BaseResponse baseResponse) : this()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
 
         public CouponOfflineResponse()

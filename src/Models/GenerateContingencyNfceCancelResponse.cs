@@ -5,10 +5,10 @@ namespace CyraRel.Models
         /// <summary>
         /// Copies only success and message; the cancel fields stay empty until filled.
         /// </summary>
-        public GenerateContingencyNfceCancelResponse(BaseResponse baseReponse) : this()
+        public GenerateContingencyNfceCancelResponse(BaseResponse baseResponse) : this()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
 
         public GenerateContingencyNfceCancelResponse() : base()

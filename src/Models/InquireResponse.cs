@@ -7,10 +7,10 @@ namespace CyraRel.Models
         public string Certificate { get; set; }
         public string XmlInquireResponse { get; set; }
 
-        public InquireResponse(BaseResponse baseReponse) : base()
+        public InquireResponse(BaseResponse baseResponse) : base()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
     }
 }

@@ -2,10 +2,10 @@ namespace CyraRel.Models
 {
     public class PrintItemTickectsResponse : BaseResponse
     {
-        public PrintItemTickectsResponse(BaseResponse baseReponse) : this()
+        public PrintItemTickectsResponse(BaseResponse baseResponse) : this()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
 
         public PrintItemTickectsResponse() : base()

@@ -12,10 +12,10 @@ namespace CyraRel.Models
         /// Only constructor; invoice and raw response fields are set after copying success and
         /// message.
         /// </summary>
-        public SendResponse(BaseResponse baseReponse) : base()
+        public SendResponse(BaseResponse baseResponse) : base()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
     }
 }

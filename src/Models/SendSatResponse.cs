@@ -5,10 +5,10 @@ namespace CyraRel.Models
         /// <summary>
         /// Copies only success and message; invoice fields stay at defaults until filled.
         /// </summary>
-        public SendSatResponse(BaseResponse baseReponse) : this()
+        public SendSatResponse(BaseResponse baseResponse) : this()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
 
         public SendSatResponse()

@@ -10,10 +10,10 @@ namespace CyraRel.Models
         /// <summary>
         /// Copies only success and message from a generic response.
         /// </summary>
-        public ShowConfigResponse(BaseResponse baseReponse) : this()
+        public ShowConfigResponse(BaseResponse baseResponse) : this()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
     }
 }

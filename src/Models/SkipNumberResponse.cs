@@ -8,10 +8,10 @@ namespace CyraRel.Models
         /// <summary>
         /// Only constructor, so an instance always starts from another response.
         /// </summary>
-        public SkipNumberResponse(BaseResponse baseReponse) : base()
+        public SkipNumberResponse(BaseResponse baseResponse) : base()
         {
-            this.success = baseReponse.success;
-            this.message = baseReponse.message;
+            this.success = baseResponse.success;
+            this.message = baseResponse.message;
         }
     }
 }
