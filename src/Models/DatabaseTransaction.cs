@@ -13,7 +13,7 @@ namespace CyraRel.Models
         /// </summary>
         private DatabaseConfig databaseConfig;
         private SQLiteConnection sqLiteConnection;
-        private SQLiteTransaction sqlLitetransaction;
+        private SQLiteTransaction sqLiteTransaction;
         private bool success = false;
 
         public DatabaseTransaction(DatabaseConfig databaseConfig)
@@ -25,12 +25,12 @@ namespace CyraRel.Models
 
             // Begin right after Open so every command using this transaction runs on this
             // connection.
-            sqlLitetransaction = sqLiteConnection.BeginTransaction();
+            sqLiteTransaction = sqLiteConnection.BeginTransaction();
         }
 
         public SQLiteTransaction GetSqLiteTransaction()
         {
-            return sqlLitetransaction;
+            return sqLiteTransaction;
         }
 
         public DatabaseConfig GetDatabaseConfig()
@@ -45,17 +45,17 @@ namespace CyraRel.Models
 
             // Set before Commit so Dispose does not roll back a committed transaction.
             success = true;
-            sqlLitetransaction.Commit();
+            sqLiteTransaction.Commit();
         }
 
         public void Dispose()
         {
             // Guards a constructor that threw before both fields were set.
-            if (sqLiteConnection == null || sqlLitetransaction == null)
+            if (sqLiteConnection == null || sqLiteTransaction == null)
                 return;
 
             if (!success)
-                sqlLitetransaction.Rollback();
+                sqLiteTransaction.Rollback();
 
             // Close runs in both paths, releasing the file after rollback or commit.
             sqLiteConnection.Close();
