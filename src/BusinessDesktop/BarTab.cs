@@ -495,7 +495,7 @@ namespace CyraRel.BusinessDesktop
                     c.ConsumptionLimit = request.ConsumptionLimit;
                     c.BarTabNumber = request.BarTabNumber.ToString();
 
-                    new DataAccess.Consumption(transaction).InsertComsumption(c);
+                    new DataAccess.Consumption(transaction).InsertConsumption(c);
 
                     barTab.ConsumptionID = c.ID;
                     new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTab);
@@ -583,7 +583,7 @@ namespace CyraRel.BusinessDesktop
                         c.IsCourtesy = request.IsCourtesy;
                     }
 
-                    new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                    new DataAccess.Consumption(transaction).UpdateConsumption(c);
                 }
 
                 if (request.Items != null && request.IsConsumptionUpdate == false)
@@ -912,7 +912,7 @@ namespace CyraRel.BusinessDesktop
                         cTo.CourtesyLimit = cFrom.CourtesyLimit;
                         cTo.ConsumptionLimit = cFrom.ConsumptionLimit;
                     }
-                    new DataAccess.Consumption(transaction).InsertComsumption(cTo);
+                    new DataAccess.Consumption(transaction).InsertConsumption(cTo);
                     barTabTo.ConsumptionID = cTo.ID;
                     new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTabTo);
                 }
@@ -996,7 +996,7 @@ namespace CyraRel.BusinessDesktop
                     cFrom.EndDate = new DateTime?(DateTime.Now);
                     cFrom.EndUserID = long.Parse(user2.ID);
                     cFrom.IsCanceled = true;
-                    new DataAccess.Consumption(transaction).UpdateComsumption(cFrom);
+                    new DataAccess.Consumption(transaction).UpdateConsumption(cFrom);
                     barTabFrom.ConsumptionID = null;
                     new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTabFrom);
                 }
@@ -1114,7 +1114,7 @@ namespace CyraRel.BusinessDesktop
                 c.EndDate = new DateTime?(now);
                 c.EndUserID = long.Parse(user.ID);
                 c.BarTabNumber = barTab.Number.ToString();
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
                 barTab.ConsumptionID = new long?();
                 new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTab);
 
@@ -1296,7 +1296,7 @@ namespace CyraRel.BusinessDesktop
                 c.ClientCnpj = request.ClientCnpj;
                 c.ClientEmail = request.ClientEmail;
                 c.ClientAlias = request.ClientAlias;
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
 
                 BarTabConsumptionPrint barTabPrint = new BarTabConsumptionPrint();
                 barTabPrint.Companies = new DataAccess.Company(transaction).ListCompanies();
@@ -1421,7 +1421,7 @@ namespace CyraRel.BusinessDesktop
                 }
 
                 c.BillRequestDate = new DateTime?();
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
 
                 transaction.Commit();
                 r.success = true;
@@ -1519,7 +1519,7 @@ namespace CyraRel.BusinessDesktop
                 }
 
                 c.OperationID = request.OperationID;
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
 
                 transaction.Commit();
                 r.success = true;
@@ -1590,7 +1590,7 @@ namespace CyraRel.BusinessDesktop
                 {
                     c.OperationID = null;
                     c.BillRequestDate = new DateTime?();
-                    new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                    new DataAccess.Consumption(transaction).UpdateConsumption(c);
                 }
                 DataAccess.BarTab barTabConsumption = new DataAccess.BarTab(transaction);
                 List<RalsaZo.Models.Sync.BarTab> lbt = barTabConsumption.ListBarTabs();
@@ -1676,7 +1676,7 @@ namespace CyraRel.BusinessDesktop
                     c.BillPrintDate = new DateTime?(now);
                 else if (request.ClearPrintDate)
                     c.BillPrintDate = new DateTime?();
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
 
                 transaction.Commit();
                 r.success = true;
@@ -1739,7 +1739,7 @@ namespace CyraRel.BusinessDesktop
                 {
                     cs[i].EndDate = new DateTime?(now);
                     cs[i].EndUserID = long.Parse(user.ID);
-                    new DataAccess.Consumption(transaction).UpdateComsumption(cs[i]);
+                    new DataAccess.Consumption(transaction).UpdateConsumption(cs[i]);
                     RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByConsumptionID(cs[i].ID);
                     if (barTab != null)
                     {

@@ -95,7 +95,7 @@ namespace CyraRel.DataAccess
         /// Returns the number of rows affected and sets consumption.ID from last_insert_rowid. The
         /// ID has to be 0 or null beforehand so that the key is left out and SQLite generates it.
         /// </summary>
-        public int InsertComsumption(RalsaZo.Models.Sync.Consumption consumption)
+        public int InsertConsumption(RalsaZo.Models.Sync.Consumption consumption)
         {
             var tableStructure = CyraRel.UtilsDesktop.GetTableStructure(TablesEnum.Consumptions);
 
@@ -123,7 +123,7 @@ namespace CyraRel.DataAccess
         /// The WHERE clause uses consumption's primary key, so consumption.ID must already be set.
         /// Block is handled the same way as on insert.
         /// </summary>
-        public int UpdateComsumption(RalsaZo.Models.Sync.Consumption consumption)
+        public int UpdateConsumption(RalsaZo.Models.Sync.Consumption consumption)
         {
             var tableStructure = CyraRel.UtilsDesktop.GetTableStructure(TablesEnum.Consumptions);
 
