@@ -721,7 +721,7 @@ namespace CyraRel
 
             if(major <= 5 || (major == 6 && minor == 0))
             {
-                return WindowsCompatibilityInfo.CreateImcompatible();
+                return WindowsCompatibilityInfo.CreateIncompatible();
             }
             else if(major == 6 && minor == 1 && Environment.OSVersion.VersionString.IndexOf("Service Pack", StringComparison.CurrentCultureIgnoreCase) == -1)
             {

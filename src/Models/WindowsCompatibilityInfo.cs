@@ -5,7 +5,7 @@ namespace CyraRel.Models
         public bool WindowsSupported { get; private set; }
         public bool NeedServicePack { get; private set; }
 
-        public static WindowsCompatibilityInfo CreateImcompatible()
+        public static WindowsCompatibilityInfo CreateIncompatible()
         {
             return new WindowsCompatibilityInfo { WindowsSupported = false };
         }
