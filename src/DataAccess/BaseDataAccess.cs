@@ -4,7 +4,6 @@ using CyraRel.Utils;
 using System;
 using System.Text;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Data.SQLite;
 using System.Globalization;
 using System.Linq;
@@ -52,7 +51,6 @@ namespace CyraRel.DataAccess
                 cmd.CommandText = sql;
                 try
                 {
-                    Stopwatch sw = Stopwatch.StartNew();
                     rowsAffected = cmd.ExecuteNonQuery();
                 }
                 catch (Exception ex)
@@ -82,7 +80,6 @@ namespace CyraRel.DataAccess
                 cmd.CommandText = sql;
                 try
                 {
-                    Stopwatch sw = Stopwatch.StartNew();
                     using (var reader = cmd.ExecuteReader())
                     {
                         while (reader.Read())
@@ -178,7 +175,6 @@ namespace CyraRel.DataAccess
                 cmd.CommandText = sql;
                 try
                 {
-                    Stopwatch sw = Stopwatch.StartNew();
                     int counter = 0;
                     using (var reader = cmd.ExecuteReader())
                     {
