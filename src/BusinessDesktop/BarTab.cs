@@ -491,7 +491,7 @@ namespace CyraRel.BusinessDesktop
                     c.ConsumptionLimit = request.ConsumptionLimit;
                     c.BarTabNumber = request.BarTabNumber.ToString();
 
-                    new DataAccess.Consumption(transaction).InsertComsumption(c);
+                    new DataAccess.Consumption(transaction).InsertConsumption(c);
 
                     barTab.ConsumptionID = c.ID;
                     new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTab);
@@ -579,7 +579,7 @@ namespace CyraRel.BusinessDesktop
                         c.IsCourtesy = request.IsCourtesy;
                     }
 
-                    new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                    new DataAccess.Consumption(transaction).UpdateConsumption(c);
                 }
 
                 if (request.Items != null && request.IsConsumptionUpdate == false)
@@ -908,7 +908,7 @@ namespace CyraRel.BusinessDesktop
                         cTo.CourtesyLimit = cFrom.CourtesyLimit;
                         cTo.ConsumptionLimit = cFrom.ConsumptionLimit;
                     }
-                    new DataAccess.Consumption(transaction).InsertComsumption(cTo);
+                    new DataAccess.Consumption(transaction).InsertConsumption(cTo);
                     barTabTo.ConsumptionID = cTo.ID;
                     new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTabTo);
                 }
@@ -991,7 +991,7 @@ namespace CyraRel.BusinessDesktop
                     cFrom.EndDate = DateTime.Now;
                     cFrom.EndUserID = long.Parse(approvalUser.ID);
                     cFrom.IsCanceled = true;
-                    new DataAccess.Consumption(transaction).UpdateComsumption(cFrom);
+                    new DataAccess.Consumption(transaction).UpdateConsumption(cFrom);
                     barTabFrom.ConsumptionID = null;
                     new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTabFrom);
                 }
@@ -1109,7 +1109,7 @@ namespace CyraRel.BusinessDesktop
                 c.EndDate = now;
                 c.EndUserID = long.Parse(user.ID);
                 c.BarTabNumber = barTab.Number.ToString();
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
                 barTab.ConsumptionID = null;
                 new CyraRel.DataAccess.BarTab(transaction).UpdateBarTab(barTab);
 
@@ -1290,7 +1290,7 @@ namespace CyraRel.BusinessDesktop
                 c.ClientCnpj = request.ClientCnpj;
                 c.ClientEmail = request.ClientEmail;
                 c.ClientAlias = request.ClientAlias;
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
 
                 BarTabConsumptionPrint barTabPrint = new BarTabConsumptionPrint();
                 barTabPrint.Companies = new DataAccess.Company(transaction).ListCompanies();
@@ -1415,7 +1415,7 @@ namespace CyraRel.BusinessDesktop
                 }
 
                 c.BillRequestDate = null;
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
 
                 transaction.Commit();
                 r.success = true;
@@ -1513,7 +1513,7 @@ namespace CyraRel.BusinessDesktop
                 }
 
                 c.OperationID = request.OperationID;
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
 
                 transaction.Commit();
                 r.success = true;
@@ -1584,7 +1584,7 @@ namespace CyraRel.BusinessDesktop
                 {
                     c.OperationID = null;
                     c.BillRequestDate = null;
-                    new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                    new DataAccess.Consumption(transaction).UpdateConsumption(c);
                 }
                 DataAccess.BarTab barTabDataAccess = new DataAccess.BarTab(transaction);
                 List<RalsaZo.Models.Sync.BarTab> barTabs = barTabDataAccess.ListBarTabs();
@@ -1670,7 +1670,7 @@ namespace CyraRel.BusinessDesktop
                     c.BillPrintDate = now;
                 else if (request.ClearPrintDate)
                     c.BillPrintDate = null;
-                new DataAccess.Consumption(transaction).UpdateComsumption(c);
+                new DataAccess.Consumption(transaction).UpdateConsumption(c);
 
                 transaction.Commit();
                 r.success = true;
@@ -1733,7 +1733,7 @@ namespace CyraRel.BusinessDesktop
                 {
                     consumptions[i].EndDate = now;
                     consumptions[i].EndUserID = long.Parse(user.ID);
-                    new DataAccess.Consumption(transaction).UpdateComsumption(consumptions[i]);
+                    new DataAccess.Consumption(transaction).UpdateConsumption(consumptions[i]);
                     RalsaZo.Models.Sync.BarTab barTab = new CyraRel.DataAccess.BarTab(transaction).GetBarTabByConsumptionID(consumptions[i].ID);
                     if (barTab != null)
                     {
