@@ -60,7 +60,7 @@ namespace CyraRel {
             var request = ServiceRequest;
 
             btnAction.Visible = false;
-            pnlSelectedCertficate.Visible = false;
+            pnlSelectedCertificate.Visible = false;
 
             var erro = new StringBuilder();
             string nfType = null;
@@ -123,7 +123,7 @@ namespace CyraRel {
                     checkBox1.Checked = true;
                     btnAction.Visible = true;
                     btnCancel.Visible = true;
-                    pnlSelectedCertficate.Visible = true;
+                    pnlSelectedCertificate.Visible = true;
                     lblStatus.Text = string.Empty;
                     var certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
                     lblName.Text = certificateInfo.ShortName;
@@ -146,7 +146,7 @@ namespace CyraRel {
         private void SelectCertificate() {
             btnCancel.Visible = false;
             btnAction.Visible = false;
-            pnlSelectedCertficate.Visible = false;
+            pnlSelectedCertificate.Visible = false;
             lblStatus.Text = string.Empty;
 
             // This is cleared first so a failed or abandoned selection never leaves the previous
@@ -162,7 +162,7 @@ namespace CyraRel {
                 if (selectedCertificate == null) {
                     btnCancel.Visible = true;
                     btnAction.Visible = false;
-                    pnlSelectedCertficate.Visible = false;
+                    pnlSelectedCertificate.Visible = false;
                     lblStatus.Text = string.Empty;
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, MethodBase.GetCurrentMethod());
                     return;
@@ -170,7 +170,7 @@ namespace CyraRel {
 
                 btnCancel.Visible = true;
                 btnAction.Visible = true;
-                pnlSelectedCertficate.Visible = true;
+                pnlSelectedCertificate.Visible = true;
                 lblStatus.Text = string.Empty;
                 var certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
                 lblName.Text = certificateInfo.ShortName;
@@ -178,7 +178,7 @@ namespace CyraRel {
                 selectedCertificate = null;
                 btnCancel.Visible = true;
                 btnAction.Visible = false;
-                pnlSelectedCertficate.Visible = false;
+                pnlSelectedCertificate.Visible = false;
                 lblStatus.Text = string.Empty;
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, erro.Message, erro, MethodBase.GetCurrentMethod());
                 return;

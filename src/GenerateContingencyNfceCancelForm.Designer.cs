@@ -23,7 +23,7 @@ namespace CyraRel
         private Label label1;
         private Label lblName;
         private PictureBox pictureBox2;
-        private GroupBox pnlSelectedCertficate;
+        private GroupBox pnlSelectedCertificate;
         private RequestInvoice requestInvoice { get; set; }
         private ResponseInvoice responseInvoice { get; set; }
         private Panel panel1;
@@ -83,7 +83,7 @@ namespace CyraRel
         private void GenerateContingencyNfceCancelForm_Load(object sender, EventArgs e)
         {
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
 
             #region Validações
 
@@ -133,7 +133,7 @@ namespace CyraRel
                 radTypeA1.Checked = true;
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
                 var cInfo = new CyraRel.Models.CertificateInfo(this.selectedCertificate.X509Certificate);
                 lblName.Text = cInfo.ShortName;
@@ -148,7 +148,7 @@ namespace CyraRel
         {
             this.btnCancel.Visible = false;
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
             this.lblStatus.Text = string.Empty;
             this.selectedCertificate = null;
 
@@ -160,7 +160,7 @@ namespace CyraRel
                 {
                     this.btnCancel.Visible = true;
                     this.btnAction.Visible = false;
-                    this.pnlSelectedCertficate.Visible = false;
+                    this.pnlSelectedCertificate.Visible = false;
                     this.lblStatus.Text = string.Empty;
 
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, System.Reflection.MethodBase.GetCurrentMethod(), null);
@@ -169,7 +169,7 @@ namespace CyraRel
 
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
                 var cInfo = new CyraRel.Models.CertificateInfo(this.selectedCertificate.X509Certificate);
                 lblName.Text = cInfo.ShortName;
@@ -180,7 +180,7 @@ namespace CyraRel
 
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
-                this.pnlSelectedCertficate.Visible = false;
+                this.pnlSelectedCertificate.Visible = false;
                 this.lblStatus.Text = string.Empty;
 
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, System.Reflection.MethodBase.GetCurrentMethod(), null);
@@ -338,7 +338,7 @@ namespace CyraRel
             this.label1 = new System.Windows.Forms.Label();
             this.lblName = new System.Windows.Forms.Label();
             this.pictureBox2 = new System.Windows.Forms.PictureBox();
-            this.pnlSelectedCertficate = new System.Windows.Forms.GroupBox();
+            this.pnlSelectedCertificate = new System.Windows.Forms.GroupBox();
             this.panel1 = new System.Windows.Forms.Panel();
             this.pnlCertificate = new System.Windows.Forms.GroupBox();
             this.radTypeA3 = new System.Windows.Forms.RadioButton();
@@ -351,7 +351,7 @@ namespace CyraRel
             this.pnlButtons = new System.Windows.Forms.GroupBox();
             this.pictureAppLogo = new System.Windows.Forms.PictureBox();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).BeginInit();
-            this.pnlSelectedCertficate.SuspendLayout();
+            this.pnlSelectedCertificate.SuspendLayout();
             this.pnlCertificate.SuspendLayout();
             this.pnlButtons.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureAppLogo)).BeginInit();
@@ -406,18 +406,18 @@ namespace CyraRel
             this.pictureBox2.TabIndex = 0;
             this.pictureBox2.TabStop = false;
             // 
-            // pnlSelectedCertficate
+            // pnlSelectedCertificate
             // 
-            this.pnlSelectedCertficate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            this.pnlSelectedCertificate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.pnlSelectedCertficate.Controls.Add(this.lblName);
-            this.pnlSelectedCertficate.Controls.Add(this.pictureBox2);
-            this.pnlSelectedCertficate.Location = new System.Drawing.Point(24, 107);
-            this.pnlSelectedCertficate.Name = "pnlSelectedCertficate";
-            this.pnlSelectedCertficate.Size = new System.Drawing.Size(428, 66);
-            this.pnlSelectedCertficate.TabIndex = 8;
-            this.pnlSelectedCertficate.TabStop = false;
-            this.pnlSelectedCertficate.Text = "Certificado";
+            this.pnlSelectedCertificate.Controls.Add(this.lblName);
+            this.pnlSelectedCertificate.Controls.Add(this.pictureBox2);
+            this.pnlSelectedCertificate.Location = new System.Drawing.Point(24, 107);
+            this.pnlSelectedCertificate.Name = "pnlSelectedCertificate";
+            this.pnlSelectedCertificate.Size = new System.Drawing.Size(428, 66);
+            this.pnlSelectedCertificate.TabIndex = 8;
+            this.pnlSelectedCertificate.TabStop = false;
+            this.pnlSelectedCertificate.Text = "Certificado";
             // 
             // panel1
             // 
@@ -431,7 +431,7 @@ namespace CyraRel
             // 
             // pnlCertificate
             // 
-            this.pnlCertificate.Controls.Add(this.pnlSelectedCertficate);
+            this.pnlCertificate.Controls.Add(this.pnlSelectedCertificate);
             this.pnlCertificate.Controls.Add(this.radTypeA3);
             this.pnlCertificate.Controls.Add(this.btnSelectCertificate);
             this.pnlCertificate.Controls.Add(this.radTypeA1);
@@ -560,7 +560,7 @@ namespace CyraRel
             this.Text = "Cancelamento de NFCe em contingência";
             this.Load += new System.EventHandler(this.GenerateContingencyNfceCancelForm_Load);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).EndInit();
-            this.pnlSelectedCertficate.ResumeLayout(false);
+            this.pnlSelectedCertificate.ResumeLayout(false);
             this.pnlCertificate.ResumeLayout(false);
             this.pnlCertificate.PerformLayout();
             this.pnlButtons.ResumeLayout(false);

@@ -68,7 +68,7 @@ namespace CyraRel
 			var sr = this.ServiceRequest;
 
 			btnAction.Visible = false;
-			pnlSelectedCertficate.Visible = false;
+			pnlSelectedCertificate.Visible = false;
 
 			// This is checked before deserializing, because a null or empty string yields no
 			// request to work with.
@@ -124,7 +124,7 @@ namespace CyraRel
 				radTypeA1.Checked = true;
 				btnCancel.Visible = true;
 				btnAction.Visible = true;
-				pnlSelectedCertficate.Visible = true;
+				pnlSelectedCertificate.Visible = true;
 				lblStatus.Text = string.Empty;
 				var certificateInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
 				this.lblName.Text = certificateInfo.ShortName;
@@ -138,7 +138,7 @@ namespace CyraRel
 		{
 			this.btnCancel.Visible = false;
 			this.btnAction.Visible = false;
-			this.pnlSelectedCertficate.Visible = false;
+			this.pnlSelectedCertificate.Visible = false;
 			this.lblStatus.Text = string.Empty;
 			this.selectedCertificate = null;
 
@@ -151,7 +151,7 @@ namespace CyraRel
 				{
 					btnCancel.Visible = true;
 					btnAction.Visible = false;
-					pnlSelectedCertficate.Visible = false;
+					pnlSelectedCertificate.Visible = false;
 					this.lblStatus.Text = string.Empty;
 					UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, MethodBase.GetCurrentMethod());
 					return;
@@ -159,7 +159,7 @@ namespace CyraRel
 
 				this.btnCancel.Visible = true;
 				this.btnAction.Visible = true;
-				this.pnlSelectedCertficate.Visible = true;
+				this.pnlSelectedCertificate.Visible = true;
 				this.lblStatus.Text = string.Empty;
 				var certificateInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
 				this.lblName.Text = certificateInfo.ShortName;
@@ -169,7 +169,7 @@ namespace CyraRel
 				this.selectedCertificate = null;
 				this.btnCancel.Visible = true;
 				this.btnAction.Visible = false;
-				this.pnlSelectedCertficate.Visible = false;
+				this.pnlSelectedCertificate.Visible = false;
 				this.lblStatus.Text = string.Empty;
 				UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodBase.GetCurrentMethod());
 			}

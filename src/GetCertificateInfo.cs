@@ -52,14 +52,14 @@ namespace CyraRel
         private void GetCertificateInfo_Load(object sender, EventArgs e)
         {
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
         }
 
         private void SelectCertificate()
         {
             this.btnCancel.Visible = false;
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
             this.lblStatus.Text = string.Empty;
             this.selectedCertificate = null;
 
@@ -77,7 +77,7 @@ namespace CyraRel
                 else
                 {
                     this.btnAction.Visible = true;
-                    this.pnlSelectedCertficate.Visible = true;
+                    this.pnlSelectedCertificate.Visible = true;
 
                     CertificateInfo certificateInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
                     this.lblName.Text = certificateInfo.ShortName;
@@ -88,7 +88,7 @@ namespace CyraRel
                 this.selectedCertificate = null;
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
-                this.pnlSelectedCertficate.Visible = false;
+                this.pnlSelectedCertificate.Visible = false;
 
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, System.Reflection.MethodBase.GetCurrentMethod());
             }

@@ -61,7 +61,7 @@ namespace CyraRel
             InquireRequest serviceRequest = this.ServiceRequest;
 
             btnAction.Visible = false;
-            pnlSelectedCertficate.Visible = false;
+            pnlSelectedCertificate.Visible = false;
 
             var errorMsg = new System.Text.StringBuilder();
             string nfeType = null;
@@ -109,7 +109,7 @@ namespace CyraRel
 
                     btnAction.Visible = true;
                     btnCancel.Visible = true;
-                    pnlSelectedCertficate.Visible = true;
+                    pnlSelectedCertificate.Visible = true;
                     lblStatus.Text = string.Empty;
 
                     CyraRel.Models.CertificateInfo certInfo = new CyraRel.Models.CertificateInfo(this.selectedCertificate.X509Certificate);
@@ -141,7 +141,7 @@ namespace CyraRel
         {
             this.btnCancel.Visible = false;
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
             this.lblStatus.Text = string.Empty;
 
             // Cleared first so a cancelled or failed pick never leaves an earlier certificate in
@@ -157,7 +157,7 @@ namespace CyraRel
                 {
                     this.btnCancel.Visible = true;
                     this.btnAction.Visible = false;
-                    this.pnlSelectedCertficate.Visible = false;
+                    this.pnlSelectedCertificate.Visible = false;
                     this.lblStatus.Text = string.Empty;
 
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, MethodBase.GetCurrentMethod(), null);
@@ -166,7 +166,7 @@ namespace CyraRel
 
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
 
                 CyraRel.Models.CertificateInfo certInfo = new CyraRel.Models.CertificateInfo(this.selectedCertificate.X509Certificate);
@@ -180,7 +180,7 @@ namespace CyraRel
 
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
-                this.pnlSelectedCertficate.Visible = false;
+                this.pnlSelectedCertificate.Visible = false;
                 this.lblStatus.Text = string.Empty;
 
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodBase.GetCurrentMethod(), null);

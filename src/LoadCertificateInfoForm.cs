@@ -26,7 +26,7 @@ namespace CyraRel
         private Label lblStatus;
         private Label label2;
         private ProgressBar pBarStatus;
-        private GroupBox pnlSelectedCertficate;
+        private GroupBox pnlSelectedCertificate;
         private Label lblName;
         private PictureBox pictureBox2;
         private PictureBox pictureAppLogo;
@@ -79,7 +79,7 @@ namespace CyraRel
         private void SendForm_Load(object sender, EventArgs e)
         {
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
 
             StringBuilder sbInvalidParameters = new StringBuilder();
 
@@ -103,7 +103,7 @@ namespace CyraRel
         {
             this.btnCancel.Visible = false;
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
             this.lblStatus.Text = string.Empty;
             this.selectedCertificate = null;
 
@@ -117,7 +117,7 @@ namespace CyraRel
                 {
                     this.btnCancel.Visible = true;
                     this.btnAction.Visible = false;
-                    this.pnlSelectedCertficate.Visible = false;
+                    this.pnlSelectedCertificate.Visible = false;
                     this.lblStatus.Text = string.Empty;
 
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, System.Reflection.MethodBase.GetCurrentMethod());
@@ -126,7 +126,7 @@ namespace CyraRel
                 {
                     this.btnCancel.Visible = true;
                     this.btnAction.Visible = true;
-                    this.pnlSelectedCertficate.Visible = true;
+                    this.pnlSelectedCertificate.Visible = true;
                     this.lblStatus.Text = string.Empty;
 
                     CertificateInfo certificateInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
@@ -138,7 +138,7 @@ namespace CyraRel
                 this.selectedCertificate = null;
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
-                this.pnlSelectedCertficate.Visible = false;
+                this.pnlSelectedCertificate.Visible = false;
                 this.lblStatus.Text = string.Empty;
 
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, System.Reflection.MethodBase.GetCurrentMethod());
@@ -389,7 +389,7 @@ namespace CyraRel
             this.radTypeA3 = new System.Windows.Forms.RadioButton();
             this.radTypeA1 = new System.Windows.Forms.RadioButton();
             this.pnlCertificate = new System.Windows.Forms.GroupBox();
-            this.pnlSelectedCertficate = new System.Windows.Forms.GroupBox();
+            this.pnlSelectedCertificate = new System.Windows.Forms.GroupBox();
             this.lblName = new System.Windows.Forms.Label();
             this.pictureBox2 = new System.Windows.Forms.PictureBox();
             this.panel1 = new System.Windows.Forms.Panel();
@@ -397,7 +397,7 @@ namespace CyraRel
             this.pictureAppLogo = new System.Windows.Forms.PictureBox();
             this.pnlButtons.SuspendLayout();
             this.pnlCertificate.SuspendLayout();
-            this.pnlSelectedCertficate.SuspendLayout();
+            this.pnlSelectedCertificate.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureAppLogo)).BeginInit();
             this.SuspendLayout();
@@ -492,7 +492,7 @@ namespace CyraRel
             // 
             // pnlCertificate
             // 
-            this.pnlCertificate.Controls.Add(this.pnlSelectedCertficate);
+            this.pnlCertificate.Controls.Add(this.pnlSelectedCertificate);
             this.pnlCertificate.Controls.Add(this.radTypeA3);
             this.pnlCertificate.Controls.Add(this.btnSelectCertificate);
             this.pnlCertificate.Controls.Add(this.radTypeA1);
@@ -503,18 +503,18 @@ namespace CyraRel
             this.pnlCertificate.TabStop = false;
             this.pnlCertificate.Text = "Tipo de certificado";
             // 
-            // pnlSelectedCertficate
+            // pnlSelectedCertificate
             // 
-            this.pnlSelectedCertficate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            this.pnlSelectedCertificate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.pnlSelectedCertficate.Controls.Add(this.lblName);
-            this.pnlSelectedCertficate.Controls.Add(this.pictureBox2);
-            this.pnlSelectedCertficate.Location = new System.Drawing.Point(24, 138);
-            this.pnlSelectedCertficate.Name = "pnlSelectedCertficate";
-            this.pnlSelectedCertficate.Size = new System.Drawing.Size(428, 79);
-            this.pnlSelectedCertficate.TabIndex = 9;
-            this.pnlSelectedCertficate.TabStop = false;
-            this.pnlSelectedCertficate.Text = "Certificado";
+            this.pnlSelectedCertificate.Controls.Add(this.lblName);
+            this.pnlSelectedCertificate.Controls.Add(this.pictureBox2);
+            this.pnlSelectedCertificate.Location = new System.Drawing.Point(24, 138);
+            this.pnlSelectedCertificate.Name = "pnlSelectedCertificate";
+            this.pnlSelectedCertificate.Size = new System.Drawing.Size(428, 79);
+            this.pnlSelectedCertificate.TabIndex = 9;
+            this.pnlSelectedCertificate.TabStop = false;
+            this.pnlSelectedCertificate.Text = "Certificado";
             // 
             // lblName
             // 
@@ -585,7 +585,7 @@ namespace CyraRel
             this.pnlButtons.ResumeLayout(false);
             this.pnlCertificate.ResumeLayout(false);
             this.pnlCertificate.PerformLayout();
-            this.pnlSelectedCertficate.ResumeLayout(false);
+            this.pnlSelectedCertificate.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureAppLogo)).EndInit();
             this.ResumeLayout(false);

@@ -38,7 +38,7 @@ namespace CyraRel
         private Label label1;
         private Label lblNfeType;
         private Panel panel1;
-        private GroupBox pnlSelectedCertficate;
+        private GroupBox pnlSelectedCertificate;
         private PictureBox pictureBox2;
         private Label lblName;
         private Label lblStatus;
@@ -85,7 +85,7 @@ namespace CyraRel
             BaseRequest sendRequest = this.ServiceRequest;
 
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
 
             // An empty request can't be parsed, so the dialog closes with Cancel and an error
             // response.
@@ -174,7 +174,7 @@ namespace CyraRel
                     this.selectedCertificate = selCert;
                     this.btnAction.Visible = true;
                     this.btnCancel.Visible = true;
-                    this.pnlSelectedCertficate.Visible = true;
+                    this.pnlSelectedCertificate.Visible = true;
                     this.lblStatus.Text = string.Empty;
                     CertificateInfo certInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
                     this.lblName.Text = certInfo.ShortName;
@@ -422,7 +422,7 @@ namespace CyraRel
         {
             this.btnCancel.Visible = false;
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
             this.lblStatus.Text = string.Empty;
             // The previous certificate is cleared first, so a cancelled or failed pick leaves no
             // certificate selected.
@@ -437,7 +437,7 @@ namespace CyraRel
                 {
                     this.btnCancel.Visible = true;
                     this.btnAction.Visible = false;
-                    this.pnlSelectedCertficate.Visible = false;
+                    this.pnlSelectedCertificate.Visible = false;
                     this.lblStatus.Text = string.Empty;
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, MethodBase.GetCurrentMethod(), null);
                     return;
@@ -445,7 +445,7 @@ namespace CyraRel
 
                 this.btnAction.Visible = true;
                 this.btnCancel.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
                 CertificateInfo certInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
                 this.lblName.Text = certInfo.ShortName;
@@ -455,7 +455,7 @@ namespace CyraRel
                 this.selectedCertificate = null;
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
-                this.pnlSelectedCertficate.Visible = false;
+                this.pnlSelectedCertificate.Visible = false;
                 this.lblStatus.Text = string.Empty;
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodBase.GetCurrentMethod(), null);
                 return;

@@ -74,7 +74,7 @@ namespace CyraRel
       CyraRel.Models.SendRequest request = this.ServiceRequest;
 
       btnAction.Visible = false;
-      pnlSelectedCertficate.Visible = false;
+      pnlSelectedCertificate.Visible = false;
 
       StringBuilder sb = new StringBuilder();
       string nfeTypeDescription = null;
@@ -141,7 +141,7 @@ namespace CyraRel
 
           btnAction.Visible = true;
           btnCancel.Visible = true;
-          pnlSelectedCertficate.Visible = true;
+          pnlSelectedCertificate.Visible = true;
           lblStatus.Text = string.Empty;
 
           CertificateInfo ci = new CertificateInfo(selectedCertificate.X509Certificate);
@@ -173,7 +173,7 @@ namespace CyraRel
     {
       btnCancel.Visible = false;
       btnAction.Visible = false;
-      pnlSelectedCertficate.Visible = false;
+      pnlSelectedCertificate.Visible = false;
       lblStatus.Text = string.Empty;
       // The old selection is cleared first so a failed or cancelled pick never leaves the previous
       // certificate in use.
@@ -187,7 +187,7 @@ namespace CyraRel
         {
           btnCancel.Visible = true;
           btnAction.Visible = false;
-          pnlSelectedCertficate.Visible = false;
+          pnlSelectedCertificate.Visible = false;
           lblStatus.Text = string.Empty;
           UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, MethodBase.GetCurrentMethod(), null);
           return;
@@ -195,7 +195,7 @@ namespace CyraRel
 
         btnCancel.Visible = true;
         btnAction.Visible = true;
-        pnlSelectedCertficate.Visible = true;
+        pnlSelectedCertificate.Visible = true;
         lblStatus.Text = string.Empty;
 
         CertificateInfo ci = new CertificateInfo(selectedCertificate.X509Certificate);
@@ -206,7 +206,7 @@ namespace CyraRel
         selectedCertificate = null;
         btnCancel.Visible = true;
         btnAction.Visible = false;
-        pnlSelectedCertficate.Visible = false;
+        pnlSelectedCertificate.Visible = false;
         lblStatus.Text = string.Empty;
         UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodBase.GetCurrentMethod(), null);
       }

@@ -41,7 +41,7 @@ namespace CyraRel
         Label lblStatus;
         Label label2;
         ProgressBar pBarStatus;
-        GroupBox pnlSelectedCertficate;
+        GroupBox pnlSelectedCertificate;
         Label lblName;
         PictureBox pictureBox2;
         CheckBox checkBox1;
@@ -99,7 +99,7 @@ namespace CyraRel
             SignAndSendRequest request = this.ServiceRequest;
 
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
 
             StringBuilder sb = new StringBuilder();
 
@@ -173,7 +173,7 @@ namespace CyraRel
 
                     this.btnAction.Visible = true;
                     this.btnCancel.Visible = true;
-                    this.pnlSelectedCertficate.Visible = true;
+                    this.pnlSelectedCertificate.Visible = true;
 
                     this.lblStatus.Text = string.Empty;
 
@@ -204,7 +204,7 @@ namespace CyraRel
         {
             this.btnCancel.Visible = false;
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
 
             this.lblStatus.Text = string.Empty;
 
@@ -218,7 +218,7 @@ namespace CyraRel
                 {
                     this.btnCancel.Visible = true;
                     this.btnAction.Visible = false;
-                    this.pnlSelectedCertficate.Visible = false;
+                    this.pnlSelectedCertificate.Visible = false;
 
                     this.lblStatus.Text = string.Empty;
 
@@ -229,7 +229,7 @@ namespace CyraRel
 
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
 
                 CertificateInfo certificateInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
@@ -240,7 +240,7 @@ namespace CyraRel
                 this.selectedCertificate = null;
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
-                this.pnlSelectedCertficate.Visible = false;
+                this.pnlSelectedCertificate.Visible = false;
                 this.lblStatus.Text = string.Empty;
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodInfo.GetCurrentMethod());
             }
@@ -534,7 +534,7 @@ namespace CyraRel
             this.radTypeA3 = new System.Windows.Forms.RadioButton();
             this.radTypeA1 = new System.Windows.Forms.RadioButton();
             this.pnlCertificate = new System.Windows.Forms.GroupBox();
-            this.pnlSelectedCertficate = new System.Windows.Forms.GroupBox();
+            this.pnlSelectedCertificate = new System.Windows.Forms.GroupBox();
             this.checkBox1 = new System.Windows.Forms.CheckBox();
             this.lblName = new System.Windows.Forms.Label();
             this.pictureBox2 = new System.Windows.Forms.PictureBox();
@@ -545,7 +545,7 @@ namespace CyraRel
             this.pictureAppLogo = new System.Windows.Forms.PictureBox();
             this.pnlButtons.SuspendLayout();
             this.pnlCertificate.SuspendLayout();
-            this.pnlSelectedCertficate.SuspendLayout();
+            this.pnlSelectedCertificate.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureAppLogo)).BeginInit();
             this.SuspendLayout();
@@ -649,7 +649,7 @@ namespace CyraRel
             // 
             // pnlCertificate
             // 
-            this.pnlCertificate.Controls.Add(this.pnlSelectedCertficate);
+            this.pnlCertificate.Controls.Add(this.pnlSelectedCertificate);
             this.pnlCertificate.Controls.Add(this.radTypeA3);
             this.pnlCertificate.Controls.Add(this.btnSelectCertificate);
             this.pnlCertificate.Controls.Add(this.radTypeA1);
@@ -662,21 +662,21 @@ namespace CyraRel
             this.pnlCertificate.TabStop = false;
             this.pnlCertificate.Text = "Tipo de certificado";
             // 
-            // pnlSelectedCertficate
+            // pnlSelectedCertificate
             // 
-            this.pnlSelectedCertficate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
+            this.pnlSelectedCertificate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) 
             | System.Windows.Forms.AnchorStyles.Right)));
-            this.pnlSelectedCertficate.Controls.Add(this.checkBox1);
-            this.pnlSelectedCertficate.Controls.Add(this.lblName);
-            this.pnlSelectedCertficate.Controls.Add(this.pictureBox2);
-            this.pnlSelectedCertficate.Location = new System.Drawing.Point(32, 132);
-            this.pnlSelectedCertficate.Margin = new System.Windows.Forms.Padding(4);
-            this.pnlSelectedCertficate.Name = "pnlSelectedCertficate";
-            this.pnlSelectedCertficate.Padding = new System.Windows.Forms.Padding(4);
-            this.pnlSelectedCertficate.Size = new System.Drawing.Size(571, 97);
-            this.pnlSelectedCertficate.TabIndex = 9;
-            this.pnlSelectedCertficate.TabStop = false;
-            this.pnlSelectedCertficate.Text = "Certificado";
+            this.pnlSelectedCertificate.Controls.Add(this.checkBox1);
+            this.pnlSelectedCertificate.Controls.Add(this.lblName);
+            this.pnlSelectedCertificate.Controls.Add(this.pictureBox2);
+            this.pnlSelectedCertificate.Location = new System.Drawing.Point(32, 132);
+            this.pnlSelectedCertificate.Margin = new System.Windows.Forms.Padding(4);
+            this.pnlSelectedCertificate.Name = "pnlSelectedCertificate";
+            this.pnlSelectedCertificate.Padding = new System.Windows.Forms.Padding(4);
+            this.pnlSelectedCertificate.Size = new System.Drawing.Size(571, 97);
+            this.pnlSelectedCertificate.TabIndex = 9;
+            this.pnlSelectedCertificate.TabStop = false;
+            this.pnlSelectedCertificate.Text = "Certificado";
             // 
             // checkBox1
             // 
@@ -787,8 +787,8 @@ namespace CyraRel
             this.pnlButtons.ResumeLayout(false);
             this.pnlCertificate.ResumeLayout(false);
             this.pnlCertificate.PerformLayout();
-            this.pnlSelectedCertficate.ResumeLayout(false);
-            this.pnlSelectedCertficate.PerformLayout();
+            this.pnlSelectedCertificate.ResumeLayout(false);
+            this.pnlSelectedCertificate.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureAppLogo)).EndInit();
             this.ResumeLayout(false);

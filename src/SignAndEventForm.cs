@@ -84,7 +84,7 @@ namespace CyraRel
             SignAndSendRequest serviceRequest = ServiceRequest;
 
             btnAction.Visible = false;
-            pnlSelectedCertficate.Visible = false;
+            pnlSelectedCertificate.Visible = false;
 
             StringBuilder sbErrors = new StringBuilder();
             string invoiceModelDescription = null;
@@ -161,7 +161,7 @@ namespace CyraRel
 
                     btnAction.Visible = true;
                     btnCancel.Visible = true;
-                    pnlSelectedCertficate.Visible = true;
+                    pnlSelectedCertificate.Visible = true;
                     lblStatus.Text = string.Empty;
 
                     CertificateInfo certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
@@ -195,7 +195,7 @@ namespace CyraRel
         {
             btnCancel.Visible = false;
             btnAction.Visible = false;
-            pnlSelectedCertficate.Visible = false;
+            pnlSelectedCertificate.Visible = false;
             lblStatus.Text = string.Empty;
             selectedCertificate = null;
 
@@ -207,7 +207,7 @@ namespace CyraRel
                 {
                     btnCancel.Visible = true;
                     btnAction.Visible = false;
-                    pnlSelectedCertficate.Visible = false;
+                    pnlSelectedCertificate.Visible = false;
                     lblStatus.Text = string.Empty;
 
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, System.Reflection.MethodBase.GetCurrentMethod());
@@ -216,7 +216,7 @@ namespace CyraRel
 
                 btnCancel.Visible = true;
                 btnAction.Visible = true;
-                pnlSelectedCertficate.Visible = true;
+                pnlSelectedCertificate.Visible = true;
                 lblStatus.Text = string.Empty;
 
                 CertificateInfo certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
@@ -228,7 +228,7 @@ namespace CyraRel
 
                 btnCancel.Visible = true;
                 btnAction.Visible = false;
-                pnlSelectedCertficate.Visible = false;
+                pnlSelectedCertificate.Visible = false;
                 lblStatus.Text = string.Empty;
 
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, exc.Message, exc, System.Reflection.MethodBase.GetCurrentMethod());

@@ -91,7 +91,7 @@ namespace CyraRel
             var serviceRequest = ServiceRequest;
 
             btnAction.Visible = false;
-            pnlSelectedCertficate.Visible = false;
+            pnlSelectedCertificate.Visible = false;
 
             StringBuilder sbErrors = new StringBuilder();
 
@@ -174,7 +174,7 @@ namespace CyraRel
                 checkBox1.Checked = true;
                 btnAction.Visible = true;
                 btnCancel.Visible = true;
-                pnlSelectedCertficate.Visible = true;
+                pnlSelectedCertificate.Visible = true;
                 lblStatus.Text = string.Empty;
                 CertificateInfo certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
                 lblName.Text = certificateInfo.ShortName;
@@ -209,7 +209,7 @@ namespace CyraRel
         {
             btnCancel.Visible = false;
             btnAction.Visible = false;
-            pnlSelectedCertficate.Visible = false;
+            pnlSelectedCertificate.Visible = false;
             lblStatus.Text = string.Empty;
             selectedCertificate = null;
 
@@ -222,7 +222,7 @@ namespace CyraRel
                 {
                     btnCancel.Visible = true;
                     btnAction.Visible = false;
-                    pnlSelectedCertficate.Visible = false;
+                    pnlSelectedCertificate.Visible = false;
                     lblStatus.Text = string.Empty;
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, MethodBase.GetCurrentMethod(), null);
                     return;
@@ -231,7 +231,7 @@ namespace CyraRel
                 {
                     btnCancel.Visible = true;
                     btnAction.Visible = true;
-                    pnlSelectedCertficate.Visible = true;
+                    pnlSelectedCertificate.Visible = true;
                     lblStatus.Text = string.Empty;
                     CertificateInfo certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
                     lblName.Text = certificateInfo.ShortName;
@@ -243,7 +243,7 @@ namespace CyraRel
                 this.selectedCertificate = null;
                 btnCancel.Visible = true;
                 btnAction.Visible = false;
-                pnlSelectedCertficate.Visible = false;
+                pnlSelectedCertificate.Visible = false;
                 lblStatus.Text = string.Empty;
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodBase.GetCurrentMethod(), null);
             }

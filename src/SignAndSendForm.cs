@@ -91,7 +91,7 @@ namespace CyraRel
             var request = this.ServiceRequest;
 
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
 
             var stringBuilder = new System.Text.StringBuilder();
 
@@ -168,7 +168,7 @@ namespace CyraRel
                 this.checkBox1.Checked = true;
                 this.btnAction.Visible = true;
                 this.btnCancel.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
                 CertificateInfo certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
                 this.lblName.Text = certificateInfo.ShortName;
@@ -193,7 +193,7 @@ namespace CyraRel
         {
             this.btnCancel.Visible = false;
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
             this.lblStatus.Text = string.Empty;
             selectedCertificate = null;
 
@@ -207,7 +207,7 @@ namespace CyraRel
                 {
                     this.btnCancel.Visible = true;
                     this.btnAction.Visible = false;
-                    this.pnlSelectedCertficate.Visible = false;
+                    this.pnlSelectedCertificate.Visible = false;
                     this.lblStatus.Text = string.Empty;
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, MethodInfo.GetCurrentMethod(), null);
                     return;
@@ -215,7 +215,7 @@ namespace CyraRel
 
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
 
                 CertificateInfo certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
@@ -226,7 +226,7 @@ namespace CyraRel
                 selectedCertificate = null;
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
-                this.pnlSelectedCertficate.Visible = false;
+                this.pnlSelectedCertificate.Visible = false;
                 this.lblStatus.Text = string.Empty;
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodInfo.GetCurrentMethod(), null);
             }

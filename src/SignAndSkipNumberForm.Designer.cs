@@ -25,7 +25,7 @@ namespace CyraRel
             this.radTypeA3 = new System.Windows.Forms.RadioButton();
             this.radTypeA1 = new System.Windows.Forms.RadioButton();
             this.pnlCertificate = new System.Windows.Forms.GroupBox();
-            this.pnlSelectedCertficate = new System.Windows.Forms.GroupBox();
+            this.pnlSelectedCertificate = new System.Windows.Forms.GroupBox();
             this.checkBox1 = new System.Windows.Forms.CheckBox();
             this.lblName = new System.Windows.Forms.Label();
             this.pictureBox2 = new System.Windows.Forms.PictureBox();
@@ -34,7 +34,7 @@ namespace CyraRel
             this.pictureAppLogo = new System.Windows.Forms.PictureBox();
             this.pnlButtons.SuspendLayout();
             this.pnlCertificate.SuspendLayout();
-            this.pnlSelectedCertficate.SuspendLayout();
+            this.pnlSelectedCertificate.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureAppLogo)).BeginInit();
             this.SuspendLayout();
@@ -129,7 +129,7 @@ namespace CyraRel
             // 
             // pnlCertificate
             // 
-            this.pnlCertificate.Controls.Add(this.pnlSelectedCertficate);
+            this.pnlCertificate.Controls.Add(this.pnlSelectedCertificate);
             this.pnlCertificate.Controls.Add(this.radTypeA3);
             this.pnlCertificate.Controls.Add(this.btnSelectCertificate);
             this.pnlCertificate.Controls.Add(this.radTypeA1);
@@ -140,18 +140,18 @@ namespace CyraRel
             this.pnlCertificate.TabStop = false;
             this.pnlCertificate.Text = "Tipo de certificado";
             // 
-            // pnlSelectedCertficate
+            // pnlSelectedCertificate
             // 
-            this.pnlSelectedCertficate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.pnlSelectedCertficate.Controls.Add(this.checkBox1);
-            this.pnlSelectedCertficate.Controls.Add(this.lblName);
-            this.pnlSelectedCertficate.Controls.Add(this.pictureBox2);
-            this.pnlSelectedCertficate.Location = new System.Drawing.Point(24, 107);
-            this.pnlSelectedCertficate.Name = "pnlSelectedCertficate";
-            this.pnlSelectedCertficate.Size = new System.Drawing.Size(428, 79);
-            this.pnlSelectedCertficate.TabIndex = 9;
-            this.pnlSelectedCertficate.TabStop = false;
-            this.pnlSelectedCertficate.Text = "Certificado";
+            this.pnlSelectedCertificate.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.pnlSelectedCertificate.Controls.Add(this.checkBox1);
+            this.pnlSelectedCertificate.Controls.Add(this.lblName);
+            this.pnlSelectedCertificate.Controls.Add(this.pictureBox2);
+            this.pnlSelectedCertificate.Location = new System.Drawing.Point(24, 107);
+            this.pnlSelectedCertificate.Name = "pnlSelectedCertificate";
+            this.pnlSelectedCertificate.Size = new System.Drawing.Size(428, 79);
+            this.pnlSelectedCertificate.TabIndex = 9;
+            this.pnlSelectedCertificate.TabStop = false;
+            this.pnlSelectedCertificate.Text = "Certificado";
             // 
             // checkBox1
             // 
@@ -230,8 +230,8 @@ namespace CyraRel
             this.pnlButtons.ResumeLayout(false);
             this.pnlCertificate.ResumeLayout(false);
             this.pnlCertificate.PerformLayout();
-            this.pnlSelectedCertficate.ResumeLayout(false);
-            this.pnlSelectedCertficate.PerformLayout();
+            this.pnlSelectedCertificate.ResumeLayout(false);
+            this.pnlSelectedCertificate.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.pictureAppLogo)).EndInit();
             this.ResumeLayout(false);
@@ -250,7 +250,7 @@ namespace CyraRel
         private System.Windows.Forms.Label lblStatus;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.ProgressBar pBarStatus;
-        private System.Windows.Forms.GroupBox pnlSelectedCertficate;
+        private System.Windows.Forms.GroupBox pnlSelectedCertificate;
         private System.Windows.Forms.Label lblName;
         private System.Windows.Forms.PictureBox pictureBox2;
         private System.Windows.Forms.CheckBox checkBox1;

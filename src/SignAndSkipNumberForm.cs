@@ -87,7 +87,7 @@ namespace CyraRel
             // The action button and certificate panel stay hidden until a certificate is
             // available, either saved or picked.
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
 
             StringBuilder errors = new StringBuilder();
 
@@ -133,7 +133,7 @@ namespace CyraRel
                 this.checkBox1.Checked = true;
                 this.btnAction.Visible = true;
                 this.btnCancel.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
                 var certificateInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
                 this.lblName.Text = certificateInfo.ShortName;
@@ -161,7 +161,7 @@ namespace CyraRel
         {
             this.btnCancel.Visible = false;
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
             this.lblStatus.Text = string.Empty;
 
             // This is cleared before the picker opens, so a cancelled or failed pick leaves no
@@ -182,7 +182,7 @@ namespace CyraRel
                 {
                     this.btnCancel.Visible = true;
                     this.btnAction.Visible = false;
-                    this.pnlSelectedCertficate.Visible = false;
+                    this.pnlSelectedCertificate.Visible = false;
                     this.lblStatus.Text = string.Empty;
 
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", null, MethodBase.GetCurrentMethod(), null);
@@ -191,7 +191,7 @@ namespace CyraRel
 
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
 
                 var certificateInfo = new CertificateInfo(this.selectedCertificate.X509Certificate);
@@ -202,7 +202,7 @@ namespace CyraRel
                 selectedCertificate = null;
                 this.btnCancel.Visible = true;
                 this.btnAction.Visible = false;
-                this.pnlSelectedCertficate.Visible = false;
+                this.pnlSelectedCertificate.Visible = false;
                 this.lblStatus.Text = string.Empty;
 
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodBase.GetCurrentMethod(), null);

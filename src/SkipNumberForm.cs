@@ -71,7 +71,7 @@ namespace CyraRel
         private void SkipNumberForm_Load(object sender, EventArgs e)
         {
             btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
 
             var serviceRequest = ServiceRequest;
 
@@ -130,7 +130,7 @@ namespace CyraRel
 
                     btnAction.Visible = true;
                     btnCancel.Visible = true;
-                    this.pnlSelectedCertficate.Visible = true;
+                    this.pnlSelectedCertificate.Visible = true;
                     this.lblStatus.Text = string.Empty;
 
                     var certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
@@ -154,7 +154,7 @@ namespace CyraRel
             this.btnCancel.Visible = false;
 
             this.btnAction.Visible = false;
-            this.pnlSelectedCertficate.Visible = false;
+            this.pnlSelectedCertificate.Visible = false;
             this.lblStatus.Text = string.Empty;
             // Cleared before the picker opens, so a cancelled or failed selection never leaves the
             // previous certificate active. btnAction is shown only while a certificate is held.
@@ -170,7 +170,7 @@ namespace CyraRel
                     this.btnCancel.Visible = true;
 
                     this.btnAction.Visible = false;
-                    this.pnlSelectedCertficate.Visible = false;
+                    this.pnlSelectedCertificate.Visible = false;
                     this.lblStatus.Text = string.Empty;
 
                     UtilsDesktop.ShowMessageBoxError(this, "Certificado não selecionado", exception: null, method: MethodBase.GetCurrentMethod());
@@ -180,7 +180,7 @@ namespace CyraRel
                 this.btnCancel.Visible = true;
 
                 this.btnAction.Visible = true;
-                this.pnlSelectedCertficate.Visible = true;
+                this.pnlSelectedCertificate.Visible = true;
                 this.lblStatus.Text = string.Empty;
 
                 var certificateInfo = new CertificateInfo(selectedCertificate.X509Certificate);
@@ -193,7 +193,7 @@ namespace CyraRel
                 this.btnCancel.Visible = true;
 
                 this.btnAction.Visible = false;
-                this.pnlSelectedCertficate.Visible = false;
+                this.pnlSelectedCertificate.Visible = false;
                 this.lblStatus.Text = string.Empty;
 
                 UtilsDesktop.ShowCustomErrorOrMessageBoxError(this, ex.Message, ex, MethodBase.GetCurrentMethod());
