@@ -8,7 +8,7 @@ namespace CyraRel
         private System.Windows.Forms.ContextMenuStrip ctxMenuMain;
         private System.Windows.Forms.ToolStripMenuItem ctxMenuMain_Exit;
         private System.Windows.Forms.ToolStripMenuItem ctxMenuMain_About;
-        private System.Windows.Forms.ToolStripMenuItem ctxMenuMain_SendErroReport;
+        private System.Windows.Forms.ToolStripMenuItem ctxMenuMain_SendErrorReport;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator1;
         private System.Windows.Forms.ToolStripMenuItem ctxMenuMain_Config;
         private System.Windows.Forms.ToolStripMenuItem ctxMenuMain_OpenSite;
@@ -35,7 +35,7 @@ namespace CyraRel
             this.notifyIconMain = new System.Windows.Forms.NotifyIcon(this.components);
             this.ctxMenuMain = new System.Windows.Forms.ContextMenuStrip(this.components);
             this.ctxMenuMain_OpenSite = new System.Windows.Forms.ToolStripMenuItem();
-            this.ctxMenuMain_SendErroReport = new System.Windows.Forms.ToolStripMenuItem();
+            this.ctxMenuMain_SendErrorReport = new System.Windows.Forms.ToolStripMenuItem();
             this.ctxMenuMain_Config = new System.Windows.Forms.ToolStripMenuItem();
             this.ctxMenuMain_CheckUpdates = new System.Windows.Forms.ToolStripMenuItem();
             this.ctxMenuMain_About = new System.Windows.Forms.ToolStripMenuItem();
@@ -58,7 +58,7 @@ namespace CyraRel
             // 
             this.ctxMenuMain.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.ctxMenuMain_OpenSite,
-            this.ctxMenuMain_SendErroReport,
+            this.ctxMenuMain_SendErrorReport,
             this.ctxMenuMain_Config,
             this.ctxMenuMain_CheckUpdates,
             this.ctxMenuMain_About,
@@ -75,13 +75,13 @@ namespace CyraRel
             this.ctxMenuMain_OpenSite.Text = "Abrir o ERP...";
             this.ctxMenuMain_OpenSite.Click += new System.EventHandler(this.ctxMenuMain_OpenSite_Click);
             // 
-            // ctxMenuMain_SendErroReport
+            // ctxMenuMain_SendErrorReport
             // 
-            this.ctxMenuMain_SendErroReport.Image = global::CyraRel.Properties.Resources.report_error_16x16;
-            this.ctxMenuMain_SendErroReport.Name = "ctxMenuMain_SendErroReport";
-            this.ctxMenuMain_SendErroReport.Size = new System.Drawing.Size(185, 22);
-            this.ctxMenuMain_SendErroReport.Text = "Relatar um problema";
-            this.ctxMenuMain_SendErroReport.Click += new System.EventHandler(this.ctxMenuMain_SendErroReport_Click);
+            this.ctxMenuMain_SendErrorReport.Image = global::CyraRel.Properties.Resources.report_error_16x16;
+            this.ctxMenuMain_SendErrorReport.Name = "ctxMenuMain_SendErrorReport";
+            this.ctxMenuMain_SendErrorReport.Size = new System.Drawing.Size(185, 22);
+            this.ctxMenuMain_SendErrorReport.Text = "Relatar um problema";
+            this.ctxMenuMain_SendErrorReport.Click += new System.EventHandler(this.ctxMenuMain_SendErrorReport_Click);
             // 
             // ctxMenuMain_Config
             // 

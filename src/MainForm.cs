@@ -706,7 +706,7 @@ namespace CyraRel
             frmAbout.ShowDialog(this);
         }
 
-        private void ctxMenuMain_SendErroReport_Click(object sender, EventArgs e)
+        private void ctxMenuMain_SendErrorReport_Click(object sender, EventArgs e)
         {
             SendErrorReportForm.ShowDialog(this, false, null, "Relatório de erros enviado por iniciativa do usuário, nenhuma exception iniciou esse processo");
         }

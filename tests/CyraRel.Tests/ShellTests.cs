@@ -103,7 +103,7 @@ namespace CyraRel.Tests
             int before = CountReports();
             bool sent = false;
 
-            FormDriver.Run(() => OnMainForm("ctxMenuMain_SendErroReport_Click"), form =>
+            FormDriver.Run(() => OnMainForm("ctxMenuMain_SendErrorReport_Click"), form =>
             {
                 if (sent)
                 {
