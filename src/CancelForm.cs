@@ -400,10 +400,10 @@ namespace CyraRel {
                 return;
             }
 
-            CancelResponse optimCancelResult = (CancelResponse)e.Result;
-            AfterAction(optimCancelResult.success);
+            CancelResponse result = (CancelResponse)e.Result;
+            AfterAction(result.success);
 
-            ServiceResponse = optimCancelResult;
+            ServiceResponse = result;
             DialogResult = DialogResult.OK;
             Close();
         }
