@@ -360,8 +360,8 @@ namespace CyraRel
 
                 if(clientVersionIsLessThanServerVersion)
                 {
-                    using(WebClient client2 = new WebClient())
-                        client2.DownloadFile(urlDownloadExe, fiUpdateToUncompress.FullName);
+                    using(WebClient client = new WebClient())
+                        client.DownloadFile(urlDownloadExe, fiUpdateToUncompress.FullName);
 
                     // descompacta o pacote de atualização
                     DirectoryInfo diUnrarFolder = new DirectoryInfo(Path.Combine(executableFolderPath, config.UPDATE_FOLDER, config.UNRAR_FOLDER));
