@@ -416,7 +416,7 @@ namespace CyraRel {
             Utils.Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
         }
 
-        private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate) {
+        private void WebserviceCommunicationProblemEvent(string url, X509Certificate2 certificate) {
             var certificatesCA = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
         }
 

@@ -335,7 +335,7 @@ namespace CyraRel
             CyraRel.Utils.Log.WriteInformation(message, additionalInfo: details, method: MethodBase.GetCurrentMethod());
         }
 
-        private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
+        private void WebserviceCommunicationProblemEvent(string url, X509Certificate2 certificate)
         {
             string certificateCA = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA");
         }

@@ -402,7 +402,7 @@ namespace CyraRel
             Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
         }
 
-        private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
+        private void WebserviceCommunicationProblemEvent(string url, X509Certificate2 certificate)
         {
             string caFolder = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
         }

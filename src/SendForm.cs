@@ -603,7 +603,7 @@ namespace CyraRel
       Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
     }
 
-    private void WebserviceComunicationProblemEvent(string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
+    private void WebserviceCommunicationProblemEvent(string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
     {
       string certificateCA = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
     }

@@ -459,7 +459,7 @@ namespace CyraRel
         {
             Log.WriteInformation(message, MethodInfo.GetCurrentMethod(), details);
         }
-        private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
+        private void WebserviceCommunicationProblemEvent(string url, X509Certificate2 certificate)
         {
 
             string certificatesFolder = IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA");

@@ -456,7 +456,7 @@ namespace CyraRel
             Utils.Log.WriteInformation(message, System.Reflection.MethodBase.GetCurrentMethod(), details);
         }
 
-        private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
+        private void WebserviceCommunicationProblemEvent(string url, X509Certificate2 certificate)
         {
             string certFolder = IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA");
         }

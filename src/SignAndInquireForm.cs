@@ -603,7 +603,7 @@ namespace CyraRel
             Log.WriteInformation(message, System.Reflection.MethodBase.GetCurrentMethod(), details);
         }
 
-        private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
+        private void WebserviceCommunicationProblemEvent(string url, X509Certificate2 certificate)
         {
             string strCADirectory = IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
         }

@@ -598,7 +598,7 @@ namespace CyraRel
             Utils.Log.WriteInformation(message, MethodInfo.GetCurrentMethod(), details);
         }
 
-        void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
+        void WebserviceCommunicationProblemEvent(string url, X509Certificate2 certificate)
         {
             var certificateCAPath = IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA", isDirectory: false);
         }

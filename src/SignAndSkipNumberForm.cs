@@ -445,7 +445,7 @@ namespace CyraRel
         /// <summary>
         /// Obtém o caminho da cadeia de certificados em caso de problema de comunicação com o webservice
         /// </summary>
-        private void WebserviceComunicationProblemEvent(string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
+        private void WebserviceCommunicationProblemEvent(string url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
         {
             string cadeiaDeCertificados = RalsaZo.Library.IO.GetFullPathFromRelative(System.Reflection.Assembly.GetExecutingAssembly(), "ResourcesOmegaNF\\CertificatesCA", false);
         }

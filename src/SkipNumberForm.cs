@@ -344,7 +344,7 @@ namespace CyraRel
             Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
         }
 
-        private void WebserviceComunicationProblemEvent(String url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
+        private void WebserviceCommunicationProblemEvent(String url, System.Security.Cryptography.X509Certificates.X509Certificate2 certificate)
         {
             String certificateCA = RalsaZo.Library.IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
         }

@@ -1381,7 +1381,7 @@ namespace CyraRel.Service
             Log.WriteInformation(message, MethodBase.GetCurrentMethod(), details);
         }
 
-        private void WebserviceComunicationProblemEvent(string url, X509Certificate2 certificate)
+        private void WebserviceCommunicationProblemEvent(string url, X509Certificate2 certificate)
         {
             string sourceAlternativeRelativePath = IO.GetFullPathFromRelative(Assembly.GetExecutingAssembly(), @"ResourcesOmegaNF\CertificatesCA", false);
         }
