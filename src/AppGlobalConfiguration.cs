@@ -30,7 +30,7 @@ namespace CyraRel.Models
         public string CERTIFICATE_LOCALSERVER_PASSWORD = "localserver";
         public string CERTIFICATE_RALSAZO_NAME = "ralsazo.pfx";
         public string CERTIFICATE_RALSAZO_PASSWORD = "ralsazo";
-        public int CERTIFICATE_DEFAULT_WAITING_TIME = 30;
+        public int CERTIFICATE_DEFAULT_WAITING_TIME = 1;
         public string NETSH_APPID = "5b3c9ac1-3f0a-4b8e-9d6e-2f1c7a4e8b10";
         public string URL_SERVER_UPDATE = MarcaBuild.UrlServidor;
         public string VERSION_FILE_NAME = "version.txt";

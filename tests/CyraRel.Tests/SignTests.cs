@@ -43,8 +43,6 @@ namespace CyraRel.Tests
             {
                 UtilsCertificate.SaveSelectedCertificate(InstallId, Domain, new PKCS12Certificate("1234", Path.Combine(Generated, "sign-a1.pfx")));
                 UtilsCertificate.SaveSelectedCertificate(UntrustedInstallId, Domain, new PKCS12Certificate("1234", Path.Combine(Generated, "sign-untrusted.pfx")));
-                // SignAndSend waits 30 s per unit before it posts (a stored 0 reads as the 15-minute default).
-                UtilsConfiguration.CertificateWaitingTime = 1;
             });
             configured = true;
         }
