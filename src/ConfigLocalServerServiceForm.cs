@@ -466,10 +466,13 @@ namespace CyraRel
                 {
                     MainForm mainForm = UtilsDesktop.GetMainFormInstance();
                     if (mainForm != null)
+                    {
                         mainForm.EnableLocalServer(ip: result.Ip, port: result.Port, updateConfigWindow: true, checkService: true);
-                    // EnableLocalServer has already shown a failed start; its status is then not Running.
-                    if (mainForm != null && mainForm.GetLocalServerSituation().Status != LocalServerStatus.Running)
-                        result = new ConfigServiceResult(false, mainForm.GetLocalServerSituation().Message);
+                        // EnableLocalServer has already shown a failed start; its status is then not Running.
+                        var situation = mainForm.GetLocalServerSituation();
+                        if (situation.Status != LocalServerStatus.Running)
+                            result = new ConfigServiceResult(false, situation.Message);
+                    }
                 }
                 catch (Exception ex)
                 {

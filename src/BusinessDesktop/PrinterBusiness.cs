@@ -312,6 +312,12 @@ namespace CyraRel.BusinessDesktop
             e.HasMorePages = false;
         }
 
+        /// <summary>The children of a kitchen-ticket line as they print: two lines group only when these match.</summary>
+        private static string ChildrenKey(ConsumptionItem item)
+        {
+            return JsonConvert.SerializeObject((item.ChildrenConsumptionItems ?? new List<ConsumptionItem>()).Select(c => new { c.ItemID, c.ItemAmount, c.ItemNotes, c.ItemObservation }));
+        }
+
         /// <summary>
         /// The kitchen ticket has three sections: new items grouped as (NOVO), changed items as
         /// (ALTERADO), and cancelled items as (CANCELADO). Each section header is printed only when
@@ -360,12 +366,12 @@ namespace CyraRel.BusinessDesktop
                 // For example, two lines of 1.000 of the same plain dish print as one 2.000 line,
                 // while the same dish with a different note or children stays separate. Each key
                 // appears at most once in groupedItems, so SingleOrDefault cannot find two.
+                string children = ChildrenKey(item);
                 ConsumptionItem groupedItem = groupedItems.SingleOrDefault(x =>
                                                                             x.ItemID == item.ItemID
                                                                             && x.ItemNotes == item.ItemNotes
                                                                             && x.ItemObservation == item.ItemObservation
-                                                                            && JsonConvert.SerializeObject((x.ChildrenConsumptionItems ?? new List<ConsumptionItem>()).Select(c => new { c.ItemID, c.ItemAmount, c.ItemNotes, c.ItemObservation }))
-                                                                               == JsonConvert.SerializeObject((item.ChildrenConsumptionItems ?? new List<ConsumptionItem>()).Select(c => new { c.ItemID, c.ItemAmount, c.ItemNotes, c.ItemObservation }))
+                                                                            && ChildrenKey(x) == children
                                                                         );
                 if (groupedItem == null)
                 {

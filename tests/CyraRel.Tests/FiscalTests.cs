@@ -195,7 +195,6 @@ namespace CyraRel.Tests
             return JObject.Parse((string)response["InvoiceJson"]);
         }
 
-
         private static string Inner(object value) => JsonConvert.SerializeObject(value);
 
         private static string Spaced(string key) => string.Join(" ", System.Text.RegularExpressions.Regex.Matches(key, ".{1,4}").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value));
