@@ -363,11 +363,18 @@ namespace CyraRel.Tests
             Control<Button>(form, "btnOK").PerformClick();
         }
 
-        /// <summary>Answers Mono's open-file dialog with a path.</summary>
+        /// <summary>
+        /// Answers Mono's open-file dialog with a path. It opens the file's folder first: the dialog starts in the last
+        /// folder used, or on the Desktop once that folder is gone, and refuses any file while its folder does not exist.
+        /// </summary>
         public static void ChooseFile(Form form, string path)
         {
-            All(form).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-            All(form).OfType<Button>().First(b => b.Text.Contains("Open")).PerformClick();
+            var fileName = All(form).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+            foreach (string text in new[] { Path.GetDirectoryName(path), path })
+            {
+                fileName.Text = text;
+                All(form).OfType<Button>().First(b => b.Text.Contains("Open")).PerformClick();
+            }
         }
 
         public static void SelectListItem(Form form, string text)
