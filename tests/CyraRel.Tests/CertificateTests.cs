@@ -370,10 +370,11 @@ namespace CyraRel.Tests
         public static void ChooseFile(Form form, string path)
         {
             var fileName = All(form).OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown);
+            var open = All(form).OfType<Button>().First(b => b.Text.Contains("Open"));
             foreach (string text in new[] { Path.GetDirectoryName(path), path })
             {
                 fileName.Text = text;
-                All(form).OfType<Button>().First(b => b.Text.Contains("Open")).PerformClick();
+                open.PerformClick();
             }
         }
 
